@@ -1,0 +1,12 @@
+using System.Windows.Forms;
+
+namespace RalleTra.Visualizers;
+/// <summary>
+/// Visualizers that show acquired data are implemented according to this interface.
+/// </summary>
+public interface IVisualizer {
+   string GetMenuName();
+   void Start(Form parent);
+   bool ShowData(AcqSettings settings, 
+      double[] dataOutL, double[] dataInL, double []dataOutR, double [] dataInR);
+}

@@ -1,0 +1,10 @@
+namespace RalleTra.TestPlugins.PwrThdVersusPower
+{
+    public class TestPoint
+    {
+        public double OutputLevelDbv;
+        public double InputLevelDbv;
+        internal Analyzer.MeasurementResult primaryMeasurement;
+        internal Analyzer.MeasurementResult secondaryMeasurement;
+    }
+}

@@ -1,0 +1,5 @@
+internal class SweepResult
+{
+    public double Magnitude, Phase;
+    public Analyzer.MeasurementResult Impedance;
+}

@@ -1,0 +1,417 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using RalleTra;
+
+internal static class ResultsPanel
+{
+    private static SplitContainer splitContainer = new SplitContainer();
+    private static FlowLayoutPanel flowLayoutPanel = new FlowLayoutPanel();
+
+    public const int PanelPadding = 10;
+
+    private enum ValueState
+    {
+        Unavailable,
+        Available,
+        Pending
+    }
+
+    public static void BuildLayout()
+    {
+        splitContainer.Orientation = Orientation.Horizontal;
+        AppState.Devices.MainSplitter.Panel2.Controls.Add(splitContainer);
+        splitContainer.Panel1.BackColor = GraphView.BackgroundColors[(int)AppState.Devices.GraphDisplay.ColorTheme];
+        splitContainer.Panel2.BackColor = GraphView.BackgroundColors[(int)AppState.Devices.GraphDisplay.ColorTheme];
+        splitContainer.Dock = DockStyle.Fill;
+        splitContainer.Panel1.Controls.Add(flowLayoutPanel);
+        flowLayoutPanel.Dock = DockStyle.Fill;
+        flowLayoutPanel.Padding = new Padding(PanelPadding);
+        flowLayoutPanel.AllowDrop = true;
+        splitContainer.BackColor = Color.Black;
+        splitContainer.IsSplitterFixed = true; // Splitter bar can no longer be moved
+        flowLayoutPanel.Click += new System.EventHandler(FlowLayoutPanel_Click);
+
+        ResizeListItems();
+    }
+
+    // Fill the measurement panel
+    public static void RefreshMeasurementList()
+    {
+        flowLayoutPanel.Controls.Clear();
+        flowLayoutPanel.SuspendLayout();
+
+        for (int i = 0; i < AppState.AppSettings.MeasurementList.Count; i++)
+            flowLayoutPanel.Controls.Add(new UiListItem() { Header = MeasurementLabels.ToLabel(AppState.AppSettings.MeasurementList[i]) });
+
+        ResizeListItems();
+        flowLayoutPanel.ResumeLayout();
+    }
+
+    // Opens a selection dialog
+    private static void FlowLayoutPanel_Click(object sender, EventArgs e)
+    {
+        var frm = new DlgAddMeasurements();
+        frm.selectedMeasurements = AppState.AppSettings.MeasurementList;
+        frm.JamStateToControls();
+        if (frm.ShowDialog() == DialogResult.OK)
+        {
+            AppState.AppSettings.MeasurementList = frm.selectedMeasurements;
+            RefreshMeasurementList();
+            UpdateValuesFromSettings(AppState.AppSettings);
+            AcquisitionController.ProcessCapture(null);
+        }
+    }
+
+    public static Panel GetLeftPanel()
+    {
+        return splitContainer.Panel1;
+    }
+
+    public static Panel GetRightPanel()
+    {
+        return splitContainer.Panel2;
+    }
+
+    // Controls the size of the measurement items
+    public static void ResizeListItems()
+    {
+        const int margin = 20;
+        int w = flowLayoutPanel.Width - margin;
+
+        double itemsPerRow = System.Math.Floor((double)w / (UiListItem.MinimumWidth + 2));
+
+        int maxItemWidth = (int)(System.Math.Floor((double)w / (int)itemsPerRow) - 2);
+        int newWidth = maxItemWidth;
+
+        if (newWidth < UiListItem.MinimumWidth)
+            newWidth = UiListItem.MinimumWidth;
+
+        for (int i = 0; i < flowLayoutPanel.Controls.Count; i++)
+            ((UiListItem)flowLayoutPanel.Controls[i]).SetWidth(newWidth);
+
+        int rowsNeeded = (int)System.Math.Ceiling((double)flowLayoutPanel.Controls.Count / itemsPerRow);
+        UiListItem i2 = new UiListItem();
+        // This needs to be much smarter
+        try
+        {
+            splitContainer.SplitterDistance = (int)System.Math.Round(rowsNeeded * (double)i2.Height * 1.1);
+        }
+        catch (System.Exception)
+        {
+            // Ignore if window size is too small
+        }
+
+        // Crappy way to display the RalleTra logo
+        Bitmap bitmap1 = new Bitmap(flowLayoutPanel.Width, flowLayoutPanel.Height);
+        using (Graphics graphics1 = Graphics.FromImage(bitmap1))
+        {
+            StringFormat stringFormat = new StringFormat()
+            {
+                Alignment = StringAlignment.Center,
+                LineAlignment = StringAlignment.Center
+            };
+            Font font1 = new Font(UiDefines.BackgroundFont, 20f);
+
+            graphics1.DrawString("RalleTra", font1, Brushes.DimGray, bitmap1.Width / 2, bitmap1.Height / 2, stringFormat);
+        }
+        flowLayoutPanel.BackgroundImage = bitmap1;
+    }
+
+    // Update the results for each of the items
+    public static void UpdateValuesFromSettings(Settings settings)
+    {
+        SynchronizeInvokeExtensions.InvokeIfRequired(AppState.Devices, form =>
+        {
+            for (int index = 0; index < flowLayoutPanel.Controls.Count; index++)
+            {
+                Measurements m = MeasurementLabels.FromLabel(((UiListItem)flowLayoutPanel.Controls[index]).Header);
+
+                switch (m)
+                {
+                    case (Measurements.SysFft):
+                        double d = settings.AcqSettings.BufferSize / 1024;
+                        ((UiListItem)flowLayoutPanel.Controls[index]).Data = string.Format("{0:0.0} kpoints", d);
+                        break;
+                    case (Measurements.SysResolution):
+                        ((UiListItem)flowLayoutPanel.Controls[index]).Data = string.Format("{0:0.0} Hz", settings.AcqSettings.dmb);
+                        break;
+                    case (Measurements.Averages):
+                        if (settings.Averaging == 0)
+                            ((UiListItem)flowLayoutPanel.Controls[index]).Data = ReadAsAccessor.NoAveraging;
+                        else if (settings.Averaging == 1)
+                            ((UiListItem)flowLayoutPanel.Controls[index]).Data = ReadAsAccessor.NoAveraging;
+                        else
+                            ((UiListItem)flowLayoutPanel.Controls[index]).Data = string.Format(ReadAsAccessor.Times, SampleHistory.SampleCount, settings.Averaging);
+                        break;
+                    case (Measurements.SysGen1):
+                    {
+                        double f1 = settings.AcqSettings.SigGen1FreqHz;
+                        if (settings.AcqSettings.RoundFreqs)
+                            f1 = SpectrumMath.RoundToGrid(
+                                settings.AcqSettings.SigGen1FreqHz,
+                                settings.AcqSettings.SampleRate,
+                                settings.AcqSettings.BufferSize);
+                        ((UiListItem)flowLayoutPanel.Controls[index]).Data = Utils.ToCompactString(f1, 5) + Environment.NewLine +
+                            string.Format(ReadAsAccessor.Db, UnitConversion.ToDacUnits(settings.AcqSettings.SigGen1AmpDbv)) + UnitConversion.GetUnitLabel(AppState.AppSettings.UiSettings.DacUnits);
+                        break;
+                    }
+                    case (Measurements.SysGen2):
+                    {
+                        double f1 = settings.AcqSettings.SigGen2FreqHz;
+                        if (settings.AcqSettings.RoundFreqs)
+                            f1 = SpectrumMath.RoundToGrid(
+                                settings.AcqSettings.SigGen2FreqHz,
+                                settings.AcqSettings.SampleRate,
+                                settings.AcqSettings.BufferSize);
+                        ((UiListItem)flowLayoutPanel.Controls[index]).Data = Utils.ToCompactString(f1, 5) + Environment.NewLine +
+                            string.Format(ReadAsAccessor.Db, UnitConversion.ToDacUnits(settings.AcqSettings.SigGen2AmpDbv)) + UnitConversion.GetUnitLabel(AppState.AppSettings.UiSettings.DacUnits);
+                        break;
+                    }
+                    case (Measurements.SysGenExpoChirp):
+                        ((UiListItem)flowLayoutPanel.Controls[index]).Data = settings.AcqSettings.FrType.ToString() + Environment.NewLine +
+                            string.Format(ReadAsAccessor.Db, UnitConversion.ToDacUnits(settings.AcqSettings.SigGenExpoChirpAmpDbv)) + UnitConversion.GetUnitLabel(AppState.AppSettings.UiSettings.DacUnits);
+                        break;
+                    case (Measurements.SysGenWhiteNoise):
+                        ((UiListItem)flowLayoutPanel.Controls[index]).Data = ReadAsAccessor.WhiteNoise + Environment.NewLine +
+                            string.Format(ReadAsAccessor.Db, UnitConversion.ToDacUnits(settings.AcqSettings.SigGenWhiteNoiseAmpDbv)) + UnitConversion.GetUnitLabel(AppState.AppSettings.UiSettings.DacUnits);
+                        break;
+                    case (Measurements.SysGenMultitone):
+                        ((UiListItem)flowLayoutPanel.Controls[index]).Data = ReadAsAccessor.Multitone + Environment.NewLine +
+                            string.Format(ReadAsAccessor.Db, UnitConversion.ToDacUnits(settings.AcqSettings.SigGenMultitoneAmpDbv)) + UnitConversion.GetUnitLabel(AppState.AppSettings.UiSettings.DacUnits);
+                        break;
+                    default:
+                        break;
+                }
+            }
+        });
+    }
+
+    static string FormatString(double data, string format)
+    {
+        if (double.IsNaN(data))
+            return "?";
+        else
+            return data.ToString(format);
+    }
+
+    public static void UpdateMeasurementValues(AcquisitionResult2 bufs)
+    {
+        SynchronizeInvokeExtensions.InvokeIfRequired(AppState.Devices, form =>
+        {
+            try
+            {
+                ValueState state = ValueState.Available;
+                if (AppState.AppSettings.AcqSettings.OutputSource == OutputSources.GenMultitone)
+                    state = ValueState.Pending;
+
+                for (int j = 0; j < flowLayoutPanel.Controls.Count; j++)
+                {
+                    if (bufs.Unused == null)
+                    {
+                        if (!((UiListItem)(flowLayoutPanel.Controls[j])).Header.Contains("indow"))
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = "?";
+                        continue;
+                    }
+
+                    // OK, this is not super smart, could be optimized
+                    // Do measurements in the panel
+                    double limitLo = SpectrumMath.FindPeakFrequency(bufs.Unused, bufs.Settings.dmb, 10, 20e3);
+                    double limitHi = SpectrumMath.FindPeakFrequency(bufs.ExtraBufferOne, bufs.Settings.dmb, 10, 20e3);
+                    double ret = double.NaN;
+
+                    // Search window of 60% to 140% around the detected peak
+                    double fundLimLo = 0.6;
+                    double fundLimHi = 1.4;
+
+                    SpectrumMath.GetWindowFactors(AppState.CurrentHost.Settings.WindowType, out _, out double enbw);
+                    switch (MeasurementLabels.FromLabel(((UiListItem)(flowLayoutPanel.Controls[j])).Header))
+                    {
+                        case (Measurements.LThdDb):
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(bufs.Unused, bufs.Settings.dmb, AppState.AppSettings.MeasureStopFreq, limitLo * fundLimLo, limitLo * fundLimHi));
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
+                            break;
+                        case (Measurements.RThdDb):
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(bufs.ExtraBufferOne, bufs.Settings.dmb, AppState.AppSettings.MeasureStopFreq, limitHi * fundLimLo, limitHi * fundLimHi));
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
+                            break;
+                        case (Measurements.LThdPct):
+                            ret = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(bufs.Unused, bufs.Settings.dmb, AppState.AppSettings.MeasureStopFreq, limitLo * fundLimLo, limitLo * fundLimHi)));
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.0") + ReadAsAccessor.Percent_Unit + "\n" + "\n";
+                            break;
+                        case (Measurements.RThdPct):
+                            ret = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(bufs.ExtraBufferOne, bufs.Settings.dmb, AppState.AppSettings.MeasureStopFreq, limitHi * fundLimLo, limitHi * fundLimHi)));
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.0") + ReadAsAccessor.Percent_Unit + "\n" + "\n";
+                            break;
+                        case (Measurements.LThdnDb):
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(bufs.Unused, bufs.Settings.dmb, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitLo * fundLimLo, limitLo * fundLimHi));
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
+                            break;
+                        case (Measurements.RThdnDb):
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(bufs.ExtraBufferOne, bufs.Settings.dmb, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitHi * fundLimLo, limitHi * fundLimHi));
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
+                            break;
+                        case (Measurements.LThdnPct):
+                            ret = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(bufs.Unused, bufs.Settings.dmb, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitLo * fundLimLo, limitLo * fundLimHi)));
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.0") + ReadAsAccessor.Percent_Unit + "\n" + "\n";
+                            break;
+                        case (Measurements.RThdnPct):
+                            ret = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(bufs.ExtraBufferOne, bufs.Settings.dmb, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitHi * fundLimLo, limitHi * fundLimHi)));
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.0") + ReadAsAccessor.Percent_Unit + "\n" + "\n";
+                            break;
+                        case (Measurements.LPwrWatts):
+                            ret = SpectrumMath.ComputeWindowedPower(bufs.Unused, bufs.Settings.dmb, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
+                            ret = ret * ret / AppState.AppSettings.LoadImpedance;
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = string.Format(ReadAsAccessor.Watts, Utils.ToPrefixedString(ret, 3), AppState.AppSettings.LoadImpedance);
+                            break;
+                        case (Measurements.RPwrWatts):
+                            ret = SpectrumMath.ComputeWindowedPower(bufs.ExtraBufferOne, bufs.Settings.dmb, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
+                            ret = ret * ret / AppState.AppSettings.LoadImpedance;
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = string.Format(ReadAsAccessor.Watts, Utils.ToPrefixedString(ret, 3), AppState.AppSettings.LoadImpedance);
+                            break;
+                        case (Measurements.LPeakVrms):
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(bufs.Unused, bufs.Settings.dmb, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq));
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = Utils.ToEngineeringString(SignalExtensions.FromDecibels(ret), 3) + ReadAsAccessor.Vp_Unit + "\n" + "\n";
+                            break;
+                        case (Measurements.RPeakVrms):
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(bufs.ExtraBufferOne, bufs.Settings.dmb, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq));
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = Utils.ToEngineeringString(SignalExtensions.FromDecibels(ret), 3) + ReadAsAccessor.Vp_Unit + "\n" + "\n";
+                            break;
+                        case (Measurements.LPeakDbv):
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(bufs.Unused, bufs.Settings.dmb, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq));
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbv_Unit + "\n" + "\n";
+                            break;
+                        case (Measurements.RPeakDbv):
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(bufs.ExtraBufferOne, bufs.Settings.dmb, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq));
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbv_Unit + "\n" + "\n";
+                            break;
+                        case (Measurements.LRmsDbv):
+                            ret = SignalExtensions.ToDecibels(
+                                SpectrumMath.SumBandPower(bufs.Unused, bufs.Settings.dmb, enbw, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, 0, 0));
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbv_Unit + "\n" + "\n";
+                            break;
+                        case (Measurements.RRmsDbv):
+                            ret = SignalExtensions.ToDecibels(
+                                SpectrumMath.SumBandPower(bufs.ExtraBufferOne, bufs.Settings.dmb, enbw, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, 0, 0));
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbv_Unit + "\n" + "\n";
+                            break;
+                        case (Measurements.LRmsDbu):
+                            ret = UnitConversion.DbToLinear(SignalExtensions.ToDecibels(
+                                SpectrumMath.SumBandPower(bufs.Unused, bufs.Settings.dmb, enbw, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, 0, 0)),
+                                AmplitudeUnits.Dbu);
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbu_Unit + UnitConversion.GetUnitLabel(AmplitudeUnits.Dbu);
+                            break;
+                        case (Measurements.RRmsDbu):
+                            ret = UnitConversion.DbToLinear(SignalExtensions.ToDecibels(
+                                SpectrumMath.SumBandPower(bufs.ExtraBufferOne, bufs.Settings.dmb, enbw, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, 0, 0)),
+                                AmplitudeUnits.Dbu);
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbr_Unit + UnitConversion.GetUnitLabel(AmplitudeUnits.Dbu);
+                            break;
+                        case (Measurements.LRmsDbr):
+                            ret = UnitConversion.DbToLinear(SignalExtensions.ToDecibels(
+                                SpectrumMath.SumBandPower(bufs.Unused, bufs.Settings.dmb, enbw, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, 0, 0)),
+                                AmplitudeUnits.Dbr);
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbr_Unit + UnitConversion.GetUnitLabel(AmplitudeUnits.Dbr);
+                            break;
+                        case (Measurements.RRmsDbr):
+                            ret = UnitConversion.DbToLinear(SignalExtensions.ToDecibels(
+                                SpectrumMath.SumBandPower(bufs.ExtraBufferOne, bufs.Settings.dmb, enbw, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, 0, 0)),
+                                AmplitudeUnits.Dbr);
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbr_Unit + UnitConversion.GetUnitLabel(AmplitudeUnits.Dbr);
+                            break;
+                        case (Measurements.LSnrDb):
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoiseRatio(bufs.Unused, bufs.Settings.dmb, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitLo * fundLimLo, limitLo * fundLimHi));
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
+                            break;
+                        case (Measurements.RSnrDb):
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoiseRatio(bufs.ExtraBufferOne, bufs.Settings.dmb, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitHi * fundLimLo, limitHi * fundLimHi));
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
+                            break;
+                        case (Measurements.LNoiseMDist):
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoisePower(bufs.Unused, bufs.Settings.dmb, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitLo * fundLimLo, limitLo * fundLimHi));
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbv_Unit + "\n" + "\n";
+                            break;
+                        case (Measurements.RNoiseMDist):
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoisePower(bufs.ExtraBufferOne, bufs.Settings.dmb, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitHi * fundLimLo, limitHi * fundLimHi));
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbv_Unit + "\n" + "\n";
+                            break;
+                        case (Measurements.LGainDb):
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeTransferRatio(bufs.Unused, bufs.ExtraBufferTwo, bufs.Settings.dmb, limitLo * 0.9, limitLo * 1.1));
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
+                            break;
+                        case (Measurements.RGainDb):
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeTransferRatio(bufs.ExtraBufferOne, bufs.ExtraBufferThree, bufs.Settings.dmb, limitLo * 0.9, limitLo * 1.1));
+                            if (state != ValueState.Available)
+                                ret = double.NaN;
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
+                            break;
+                        default:
+                            break;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Log2.LogLine(ReadAsAccessor.Exception + ex.Message);
+            }
+        });
+    }
+
+    // Saves the plot area to an image file
+    static public void SaveResultsImage()
+    {
+        Bitmap bitmap1 = new Bitmap(800, 400);
+        AppState.Devices.MainSplitter.Panel2.DrawToBitmap(bitmap1, new Rectangle(0, 0, 800, 400));
+        bitmap1.Save(ReadAsAccessor.TestJpg, System.Drawing.Imaging.ImageFormat.Png);
+    }
+}

@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+
+internal static class CalibrationRunner
+{
+    public static Dictionary<int, double> FirstPhaseXDeltas = new Dictionary<int, double>();
+    public static Dictionary<int, double> FirstPhaseYDeltas = new Dictionary<int, double>();
+    public static Dictionary<int, double> SecondPhaseXDeltas = new Dictionary<int, double>();
+    public static Dictionary<int, double> SecondPhaseYDeltas = new Dictionary<int, double>();
+
+    public static void ClearAll()
+    {
+        FirstPhaseXDeltas.Clear();
+        FirstPhaseYDeltas.Clear();
+        SecondPhaseXDeltas.Clear();
+        SecondPhaseYDeltas.Clear();
+    }
+
+    public static async Task RunCalibrationAsync(double expectedDBVLeft, double expectedDBVRight)
+    {
+        ClearAll();
+        await AcquisitionController.StopPlaybackAsync();
+
+        double dbv = -5;
+        await Analyzer.cko("");
+        await Analyzer.cks(8192u);
+        await Analyzer.ckp(1000, dbv, true);
+
+        for (int num = 0; num < AppState.Engine.dlv.Length; num++)
+        {
+            Log2.LogLine("Frequency: " + AppState.Engine.dlv[num].ToString());
+            await Analyzer.ckt(AppState.Engine.dlv[num], false);
+            await Analyzer.cld();
+            MeasurementResult measured = await Analyzer.ckz(900, 1100);
+            Log2.LogLine("Measured (L: " + measured.clu.ToString("F3") + ", R: " + measured.clv.ToString("F3") + ")");
+            FirstPhaseXDeltas.Add(AppState.Engine.dlv[num], dbv + expectedDBVLeft - measured.clu);
+            FirstPhaseYDeltas.Add(AppState.Engine.dlv[num], dbv + expectedDBVRight - measured.clv);
+            Log2.LogLine("Delta (L: " + FirstPhaseXDeltas[AppState.Engine.dlv[num]].ToString("F3") + ", R: " + FirstPhaseYDeltas[AppState.Engine.dlv[num]].ToString("F3") + ")");
+        }
+
+        await Analyzer.ckt(6, false);
+        int gainOffset = 18;
+        for (int num = 0; num < AppState.Engine.alt.Length; num++)
+        {
+            double level = AppState.Engine.alt[num] - gainOffset;
+            Log2.LogLine("Amplitude: " + AppState.Engine.alt[num].ToString());
+            await Analyzer.ckp(1000, level, true);
+            await Analyzer.cld();
+            MeasurementResult measured = await Analyzer.ckz(900, 1100);
+            Log2.LogLine("Measured (L: " + measured.clu.ToString("F3") + ", R: " + measured.clv.ToString("F3") + ")");
+            SecondPhaseXDeltas.Add(AppState.Engine.amo(), level - measured.clu);
+            SecondPhaseYDeltas.Add(AppState.Engine.amo(), level - measured.clv);
+        }
+
+        string result;
+        if (!ValidateResults(out result))
+        {
+            MessageBox.Show("Calibration failed! Reason: " + result);
+        }
+
+        SaveAllResults();
+    }
+
+    private static bool ValidateResults(out string result)
+    {
+        result = "";
+        double testStart = 8.5;
+        double testEnd = 8.9;
+        double lowerLimitDBV = -0.45;
+        double uperLimitDBV = -0.05;
+
+        if (!ValidateEquations(FirstPhaseXDeltas, testStart, testEnd))
+            result = "Compensation CAL_FREQS_VPEAK:";
+        if (!ValidateEquations(FirstPhaseYDeltas, testStart, testEnd))
+            result = "Compensation VERIFY_FREQS_VPEAK_RIGTH:";
+        if (!ValidateEquations(SecondPhaseXDeltas, lowerLimitDBV, uperLimitDBV))
+            result = "Compensation VERIFY_FREQS_VPEAK_LEFT:";
+        if (!ValidateEquations(SecondPhaseYDeltas, lowerLimitDBV, uperLimitDBV))
+            result = "Compensation VERIFY_THD_DBV:";
+
+        return result == "";
+    }
+
+    private static bool ValidateEquations(Dictionary<int, double> dict, double start, double end)
+    {
+        foreach (KeyValuePair<int, double> kvp in dict)
+        {
+            if (kvp.Value < start || kvp.Value > end)
+                return false;
+        }
+        return true;
+    }
+
+    public static void SendCommand(uint left_chan, uint right_chan)
+    {
+        FlashCalibration.WriteCalibration(99, left_chan, right_chan);
+    }
+
+    public static void SaveAllResults()
+    {
+        SaveDictionary("CAL_FREQS_VPEAK", FirstPhaseXDeltas);
+        SaveDictionary("VERIFY_FREQS_VPEAK_LEFT", FirstPhaseYDeltas);
+        SaveDictionary("VERIFY_THD_FREQS_DBV_LEFT", SecondPhaseXDeltas);
+        SaveDictionary("VERIFY_FREQS_VPEAK_RIGTH", SecondPhaseYDeltas);
+    }
+
+    public static bool TryConnect()
+    {
+        try
+        {
+            FlashCalibration.LoadCalibration();
+            Log2.LogLine("Calibration loaded from the analyzer.");
+            return true;
+        }
+        catch (Exception e)
+        {
+            Log2.LogLine("Loading calibration from the analyzer failed: " + e.Message);
+        }
+        return false;
+    }
+
+    public static void LoadAllResults()
+    {
+        try
+        {
+            FirstPhaseXDeltas = LoadDictionary<int, double>("CAL_FREQS_VPEAK");
+            FirstPhaseYDeltas = LoadDictionary<int, double>("VERIFY_FREQS_VPEAK_LEFT");
+            SecondPhaseXDeltas = LoadDictionary<int, double>("VERIFY_THD_FREQS_DBV_LEFT");
+            SecondPhaseYDeltas = LoadDictionary<int, double>("VERIFY_FREQS_VPEAK_RIGTH");
+        }
+        catch (Exception ex)
+        {
+            Log2.WriteLineAt(LogLevel.Error, "Error loading Compensation Data equations: " + ex.Message, ConsoleColor.White);
+        }
+    }
+
+    public static void SaveDictionary<TKey, TValue>(string filePath, Dictionary<TKey, TValue> myDictionary)
+    {
+        try
+        {
+            using (FileStream fileStream = new FileStream(filePath, FileMode.Create, FileAccess.Write))
+            using (StreamWriter writer = new StreamWriter(fileStream))
+            {
+                writer.Write(JsonSerializer.Serialize(myDictionary));
+            }
+        }
+        catch (Exception e)
+        {
+            Console.WriteLine(e.Message);
+        }
+    }
+
+    public static Dictionary<TKey, TValue> LoadDictionary<TKey, TValue>(string filePath)
+    {
+        Dictionary<TKey, TValue> loadedDictionary = new Dictionary<TKey, TValue>();
+        if (File.Exists(filePath))
+        {
+            try
+            {
+                using (FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
+                using (StreamReader reader = new StreamReader(fileStream))
+                {
+                    loadedDictionary = JsonSerializer.Deserialize<Dictionary<TKey, TValue>>(reader.ReadToEnd()) ?? new Dictionary<TKey, TValue>();
+                }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.Message);
+            }
+        }
+        return loadedDictionary;
+    }
+
+    public static TValue GetValueOrDefault<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key, TValue defaultValue)
+    {
+        return dictionary.TryGetValue(key, out var value) ? value : defaultValue;
+    }
+}

@@ -1,0 +1,155 @@
+using System;
+using System.Linq;
+
+internal static class ToneGenerator
+{
+    /// <summary>
+    /// Fill the buffer with log-spaced tones from 20Hz up to 20kHz. The result is reused while
+    /// the sample rate, bands per octave, level and bin count stay the same.
+    /// </summary>
+    public static void FillTone(double[] vd, int sampleRate, int bandsPerOctave, double amplitude, bool bPhaseRandomize, int binCount)
+    {
+        if ((sampleRate != state.sampleRate) ||
+            (bandsPerOctave != state.bandsPerOctave) ||
+            (amplitude != state.level) ||
+            (binCount != state.sampleCount))
+        {
+            // Save off state
+            state.sampleRate = sampleRate;
+            state.bandsPerOctave = bandsPerOctave;
+            state.level = amplitude;
+            state.sampleCount = binCount;
+
+            // Clear our buffer
+            Array.Clear(vd, 0, vd.Length);
+
+            // We'll start at 20Hz
+            double lowerFrequency = 20;
+
+            // Number of notes per octave
+            double notesPerOctave = Math.Pow(2, 1.0 / bandsPerOctave);
+
+            // Calculate how many bands there are in this frequency range
+            int numerOfBands = (int)Math.Round(Math.Log(20000 / lowerFrequency, 2) * bandsPerOctave);
+
+            // Calculate the amplitude we should use to generate aNumerOfBands nicely
+            double generateAmplitude = amplitude - 10 * Math.Log10(numerOfBands);
+            double v = Math.Pow(10, generateAmplitude / 20) * Math.Sqrt(2.0);
+
+            double f = lowerFrequency;
+
+            // Iterate over all the bands
+            Random random = new Random(0);
+            for (int b = 0; b < numerOfBands; b++)
+            {
+                double phase = random.NextDouble() * 2 * Math.PI;
+
+                double tmpF = f;
+                if (bPhaseRandomize)
+                {
+                    tmpF = SpectrumMath.RoundToGrid(f, sampleRate, binCount);
+                }
+
+                // Generate all the samples for that f
+                for (int s = 0; s < vd.Length; s++)
+                {
+                    vd[s] += v * Math.Sin((2 * Math.PI * tmpF * s) / sampleRate + phase);
+                }
+
+                // Next frequency
+                f *= notesPerOctave;
+
+                // Done once we pass 20kHz
+                if (f > 20000)
+                {
+                    break;
+                }
+            }
+
+            state.buffer = new double[binCount];
+            Array.Copy(vd, state.buffer, binCount);
+        }
+        else
+        {
+            // Use cached copy
+            Array.Copy(state.buffer, vd, binCount);
+        }
+    }
+
+    /// <summary>
+    /// Fill the buffer with log-spaced tones from 20Hz up to 20kHz and report whether any sample exceeds full scale.
+    /// </summary>
+    public static void FillToneCheckClip(double[] vd, int sampleRate, int bandsPerOctave, double amplitude, bool bPhaseRandomize, int binCount, out bool bClipping)
+    {
+        for (int i = 0; i < vd.Length; i++)
+        {
+            vd[i] = 0;
+        }
+
+        // We'll start at 20Hz
+        double lowerFrequency = 20;
+
+        // Number of notes per octave
+        double notesPerOctave = Math.Pow(2, 1.0 / bandsPerOctave);
+
+        // Calculate how many bands there are in this frequency range
+        int numerOfBands = (int)Math.Round(Math.Log(20000 / lowerFrequency, 2) * bandsPerOctave);
+
+        // Calculate the amplitude we should use to generate aNumerOfBands nicely
+        double generateAmplitude = amplitude - 10 * Math.Log10(numerOfBands);
+
+        // RMS to peak
+        double v = Math.Pow(10, generateAmplitude / 20) * Math.Sqrt(2.0);
+
+        double f = lowerFrequency;
+
+        // Iterate over all the bands
+        Random random = new Random(0);
+        for (int b = 0; b < numerOfBands; b++)
+        {
+            double phase = random.NextDouble() * 2 * Math.PI;
+
+            double tmpF = f;
+            if (bPhaseRandomize)
+            {
+                tmpF = SpectrumMath.RoundToGrid(f, sampleRate, binCount);
+            }
+
+            // Generate all the samples for that f
+            for (int s = 0; s < vd.Length; s++)
+            {
+                vd[s] += v * Math.Sin((2 * Math.PI * tmpF * s) / sampleRate + phase);
+            }
+
+            // Next frequency
+            f *= notesPerOctave;
+
+            // Done once we pass 20kHz
+            if (f > 20000)
+            {
+                break;
+            }
+        }
+
+        bClipping = false;
+        for (int i = 0; i < vd.Length; i++)
+        {
+            if (Math.Abs(vd[i]) > 1)
+            {
+                bClipping = true;
+                break;
+            }
+        }
+    }
+
+    static ToneState state = new ToneState();
+
+    private class ToneState
+    {
+        public int sampleRate;
+        public int bandsPerOctave;
+        public double level;
+        public int sampleCount;
+        public double[] buffer;
+    }
+}

@@ -1,0 +1,187 @@
+using System;
+using System.Linq;
+using System.Threading;
+
+abstract class AnalyzerDevice2
+{
+    private double firstLevel;
+    private double secondLevel;
+
+    public readonly int[] OutputIndices;
+    public readonly int[] InputIndices;
+
+    private double delay;
+    private bool isEnabled;
+
+    public abstract bool Open();
+    public abstract void Close();
+    public abstract bool IsOpen { get; }
+    public abstract void SetChannel(int channel);
+    public abstract void FindIndex(double frequency, out int index);
+    public abstract int GetStatus();
+    public abstract void Configure(Command command, int value);
+    public abstract void SetRange(int range);
+
+    protected double Delay
+    {
+        get { return delay; }
+        set { delay = value; }
+    }
+
+    protected int[] leftBins = new int[0];
+    protected int[] rightBins = new int[0];
+
+    private DateTime createdAt = DateTime.Now;
+
+    public int[] RightBins
+    {
+        get { return rightBins; }
+    }
+
+    public int[] LeftBins
+    {
+        get { return leftBins; }
+    }
+
+    public int[] AllBins
+    {
+        get { return rightBins.Concat(leftBins).ToArray(); }
+    }
+
+    public virtual double GetTemperature()
+    {
+        return 0;
+    }
+
+    public virtual void Reset()
+    {
+    }
+
+    public virtual void SetLevels(double first, double second)
+    {
+        firstLevel = first;
+        secondLevel = second;
+    }
+
+    public virtual void Start()
+    {
+    }
+
+    public virtual bool IsEnabled
+    {
+        get { return isEnabled; }
+        set { isEnabled = value; }
+    }
+
+    public virtual bool IsSupported()
+    {
+        return Acquisition.IsAcquiring();
+    }
+
+    public virtual void Acquire(RalleTra.AcqSettings settings, CancellationToken token, AcquisitionResult result)
+    {
+    }
+
+    public virtual AcquisitionResult2 Measure(IProgress<double> progress, RalleTra.AcqSettings settings, double level, Acquisition.TriggerCallback trigger, Acquisition.CompletionCallback completion, CancellationToken token)
+    {
+        return null;
+    }
+
+    public virtual void Calibrate(RalleTra.AcqSettings settings, CancellationToken token)
+    {
+    }
+
+    public virtual void Stop()
+    {
+    }
+
+    public virtual double GetSupplyVoltage()
+    {
+        return 0;
+    }
+
+    public virtual double GetCurrent()
+    {
+        return 0;
+    }
+
+    public virtual double GetPower()
+    {
+        return 0;
+    }
+
+    public virtual double GetFrequency()
+    {
+        return 0;
+    }
+
+    public virtual byte[] ReadBuffer()
+    {
+        return new byte[1024];
+    }
+
+    public virtual byte[] ReadRegister(uint address)
+    {
+        return null;
+    }
+
+    public virtual void WriteRegister(uint address, byte[] data)
+    {
+    }
+
+    public virtual void Flush()
+    {
+    }
+
+    public virtual bool IsReady()
+    {
+        return true;
+    }
+
+    public virtual bool Upload(byte[] image, IProgress<string> progress)
+    {
+        return true;
+    }
+
+    public virtual uint GetVersion()
+    {
+        return 0;
+    }
+
+    public virtual uint GetSerialNumber()
+    {
+        return 0;
+    }
+
+    public virtual bool CanAcquire(RalleTra.AcqSettings settings)
+    {
+        return false;
+    }
+
+    public virtual bool IsValidSettings(RalleTra.AcqSettings settings)
+    {
+        return false;
+    }
+
+    public virtual void GetGainOffset(int channel, out double gain, out double offset)
+    {
+        gain = 1;
+        offset = 1;
+    }
+
+    public virtual void GetCorrection(int channel, out double gain, out double offset)
+    {
+        gain = 1;
+        offset = 1;
+    }
+
+    public virtual double GetScale(int channel)
+    {
+        return 1;
+    }
+
+    public virtual DeviceState GetStatusCode()
+    {
+        return default(DeviceState);
+    }
+}

@@ -1,0 +1,84 @@
+using System;
+using System.Net.Http;
+using System.Text.Json;
+using System.Threading.Tasks;
+
+namespace RalleTra.TestPlugins
+{
+    public static class DeviceClient2
+    {
+        private static HttpClient sharedClient = new HttpClient();
+        private static string baseUrl;
+
+        static DeviceClient2()
+        {
+            SetBaseUrl("http://192.168.1.20:8080");
+        }
+
+        private static void SetBaseUrl(string url)
+        {
+            baseUrl = url;
+            sharedClient = new HttpClient { BaseAddress = new Uri(baseUrl) };
+        }
+
+        public static async Task<double> GetVersion()
+        {
+            string VersionString = await GetRemoteSetting(baseUrl + "/api/info/version", "value");
+            return Convert.ToDouble(VersionString);
+        }
+
+        public static async Task<bool> IsConnected()
+        {
+            try
+            {
+                string IsAvailable = await GetRemoteSetting(baseUrl + "/api/info/is_available", "value");
+                return Convert.ToBoolean(IsAvailable);
+            }
+            catch (Exception ex)
+            {
+                Log2.LogLine("QA480 Access error: "+ ex.Message);
+            }
+            return false;
+        }
+
+        public static async Task SetDefaults()
+        {
+            await SendResetRequest(baseUrl + "/api/info/set_defaults");
+        }
+        
+        public static async Task SetOutputLevel(int level)
+        {
+            await SendResetRequest(baseUrl + "/api/info/set_outputlevel_db/" + level.ToString());
+        }
+
+        private static async Task SendResetRequest(string uri, string from = "", int to = 0)
+        {
+            HttpResponseMessage response;
+
+            var content = new StringContent(from != "" ? string.Format("{{\"{0}\":\"{1}\"}}", from, to) : "{}", System.Text.Encoding.UTF8, "application/json");
+            response = await sharedClient.PutAsync(uri, content);
+            response.EnsureSuccessStatusCode();
+            response.Dispose();
+        }
+
+        private static async Task<System.Collections.Generic.Dictionary<string, string>> GetCurrentSettings(string uri)
+        {
+            // Accept-Header auf application/json setzen
+            sharedClient.DefaultRequestHeaders.Clear();
+            sharedClient.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
+            HttpResponseMessage response = await sharedClient.GetAsync(uri);
+            response.EnsureSuccessStatusCode();
+
+            // JSON-Antwort parsen und Dictionary zurückgeben
+            return JsonSerializer.Deserialize<System.Collections.Generic.Dictionary<string, string>>(response.Content.ReadAsStringAsync().Result);
+        }
+
+        private static async Task<string> GetRemoteSetting(string uri, string setting)
+        {
+            System.Collections.Generic.Dictionary<string, string> currentSettings = await GetCurrentSettings(uri);
+
+            return currentSettings[setting].ToString();
+        }
+    }
+   
+}

@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+
+internal static class AppFolders
+{
+    public static void EnsureDirectories()
+    {
+        bool exists;
+
+        exists = Directory.Exists(AppDefaults.AppDataFolder);
+        // If the directory doesn't exist then create it.
+        if (!exists)
+        {
+            DirectoryInfo di = Directory.CreateDirectory(AppDefaults.AppDataFolder);
+        }
+        exists = Directory.Exists(AppDefaults.ConfigFilePath);
+        if (!exists)
+        {
+            Directory.CreateDirectory(AppDefaults.ConfigFilePath);
+        }
+        if (!Directory.Exists(AppDefaults.LogFilePath))
+        {
+            Directory.CreateDirectory(AppDefaults.LogFilePath);
+        }
+        if (!Directory.Exists(AppDefaults.ExportFilePath))
+        {
+            Directory.CreateDirectory(AppDefaults.ExportFilePath);
+        }
+        if (!Directory.Exists(AppDefaults.DefaultFilePath))
+        {
+            Directory.CreateDirectory(AppDefaults.DefaultFilePath);
+        }
+        if (!Directory.Exists(AppDefaults.CalibrationFilePath))
+        {
+            Directory.CreateDirectory(AppDefaults.CalibrationFilePath);
+        }
+    }
+
+    /// <summary>
+    /// Copies all files from the default files folder under the install directory
+    /// to the default file folder
+    /// </summary>
+    public static void CopyDefaultFiles()
+    {
+        string sourcePath = AppDomain.CurrentDomain.BaseDirectory + AppDefaults.DefaultFileName;
+        string targetPath = AppDefaults.DefaultFilePath;
+
+        DirectoryInfo d = new DirectoryInfo(sourcePath);
+
+        try
+        {
+            FileInfo[] Files = d.GetFiles();
+            foreach (FileInfo file in Files)
+            {
+                string destFile = Path.Combine(targetPath, file.Name);
+                file.CopyTo(destFile, false);
+            }
+        }
+        catch (Exception ex)
+        {
+            Log2.WriteLineAt(LogLevel.Error, "Error copying ini file:" + ex.Message, ConsoleColor.White);
+        }
+
+    }
+
+    public static void ProcessCommandLine()
+    {
+        int i = 1;
+        while (i < Environment.GetCommandLineArgs().Length)
+        {
+            if (Environment.GetCommandLineArgs()[i].ToUpper() == "LOCAL_UI_SETTINGS_DUMP")
+            {
+                DateTime now = DateTime.Now;
+                string s = now.ToString();
+                // Make the date suitable for a file name too
+                MainForm.LogPath = s.Replace("/", "-");
+                MainForm.LogPath = MainForm.LogPath.Replace(":", "-");
+                MainForm.LogPath = MainForm.LogPath.Replace(" ", "-");
+
+                // Put it into the well known directory
+                MainForm.LogPath = Path.Combine(AppDefaults.ConfigFilePath, MainForm.LogPath + ".json");
+
+                // Tell the user
+                MessageBox.Show("Press OK to generate a local UI \n capture in:\n", "Create UI Snap", MessageBoxButtons.OK);
+            }
+            if (Environment.GetCommandLineArgs()[i].ToUpper() == "UI_DESIGN")
+            {
+                AppState.IsBusy = true;
+                MessageBox.Show("UI design mode is now enabled", "Mode Status", MessageBoxButtons.OK);
+            }
+            if (Environment.GetCommandLineArgs()[i].ToUpper() == "QA402_SINGLE_TEST_MODE")
+            {
+                AppState.IsPaused = true;
+                MessageBox.Show("See console.", "FreqTest In Progress", MessageBoxButtons.OK);
+            }
+            if (Environment.GetCommandLineArgs()[i].ToUpper() == "CANCEL_MODE")
+            {
+                AppState.IsCancelled = true;
+                MessageBox.Show("Cancel mode is now enabled", "Mode Status", MessageBoxButtons.OK);
+            }
+            if (Environment.GetCommandLineArgs()[i].ToUpper() == "FULL_DUMP_MODE")
+            {
+                Log2.LogLine("Full dump mode is enabled");
+                Log2.LogLine("Local UI settings dump is enabled");
+                Log2.LogLine("FW Upgrades enabled");
+                Log2.LogLine("EQ enabled");
+                Log2.LogLine("Logging enabled");
+            }
+            i++;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace RalleTra
+{
+    internal class Result
+    {
+        public virtual string Describe() { return "Error: no ToExport() method defined."; }
+    }
+}

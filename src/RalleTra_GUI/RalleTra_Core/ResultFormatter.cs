@@ -1,0 +1,8 @@
+using System;
+
+static class ResultFormatter {
+    public static string DescribeResult(object result) {
+        if (result is RalleTra.Result) return ((RalleTra.Result)result).Describe();
+        throw new NotImplementedException(@"Called ConvertResultObjectToString with unsupported (non-derived class) object.");
+    }
+}

@@ -1,0 +1,90 @@
+using System;
+using RalleTra;
+
+static class SignalGenerator2 {
+    public static uint GenerateSignal(AcquisitionResult2 settings, bool MakeBeSafe = true, uint LowestFreqWithInBufferSec = 0) {
+        bool DoRounding = settings.Settings.RoundFreqs;
+
+        double RoundedFundFreq = 0, RoundedHarmFreq = 0;
+
+        if (DoRounding == true) {
+            RoundedFundFreq = SpectrumMath.RoundToGrid(settings.Settings.SigGen1FreqHz, settings.Settings.SampleRate, settings.Settings.BufferSize);
+            RoundedHarmFreq = SpectrumMath.RoundToGrid(settings.Settings.SigGen2FreqHz, settings.Settings.SampleRate, settings.Settings.BufferSize);
+        }
+        else {
+            RoundedFundFreq = settings.Settings.SigGen1FreqHz;
+            RoundedHarmFreq = settings.Settings.SigGen2FreqHz;
+        }
+
+        double GenLeftAmp = Math.Sqrt(2) * Math.Pow(10, settings.Settings.SigGen1AmpDbv / 20);
+        double GenRightAmp = Math.Sqrt(2) * Math.Pow(10, settings.Settings.SigGen2AmpDbv / 20);
+
+        Array.Clear(settings.InputLeft, 0, settings.InputLeft.Length);
+        Array.Clear(settings.InputRight, 0, settings.InputRight.Length);
+        uint LowestFreqWithInBufferSamps = LowestFreqWithInBufferSec;
+        for (int i = 0; i < settings.InputLeft.Length; i++) {
+            if (settings.Settings.SigGen1Enabled) {
+                settings.InputLeft[i] = GenLeftAmp * Math.Sin(2 * Math.PI * LowestFreqWithInBufferSamps/settings.Settings.SampleRate * RoundedFundFreq);
+                settings.InputRight[i] = GenLeftAmp * Math.Sin(2 * Math.PI * LowestFreqWithInBufferSamps/settings.Settings.SampleRate * RoundedFundFreq);
+            }
+            if (settings.Settings.SigGen2Enabled) {
+                settings.InputLeft[i] += GenRightAmp * Math.Sin(2 * Math.PI * LowestFreqWithInBufferSamps/settings.Settings.SampleRate * RoundedHarmFreq);
+                settings.InputRight[i] += GenRightAmp * Math.Sin(2 * Math.PI * LowestFreqWithInBufferSamps/settings.Settings.SampleRate * RoundedHarmFreq);
+            }
+            LowestFreqWithInBufferSamps++;
+        }
+
+        // We add a ramp-up/ramp-down to each of the two transmitted sine waves.
+        // Ramp over a quarter of the pre-buffer and a quarter of the post-buffer
+        if (MakeBeSafe == true) {
+            int NRampUpDownSamples = (int)(settings.Settings.PreBuf / 4);
+            for (int i = 0; i < NRampUpDownSamples; i++) {
+                // Calc ramp-up 0...1
+                double CurrRampUp = (double)i / NRampUpDownSamples;
+                settings.InputLeft[i] = CurrRampUp * settings.InputLeft[i];
+                settings.InputRight[i] = CurrRampUp * settings.InputRight[i];
+            }
+
+            NRampUpDownSamples = (int)(settings.Settings.PostBuf / 4);
+            for (int i = 0; i < settings.Settings.PostBuf; i++) {
+                if ((settings.Settings.PreBuf + settings.Settings.BufferSize + i + settings.Settings.PostBuf / 2) >= settings.InputLeft.Length) break;
+
+                if (i < NRampUpDownSamples) {
+                    // Calc ramp-down 1...0
+                    double CurrRampUp = 1 - (double)i / NRampUpDownSamples;
+                    settings.InputLeft[settings.Settings.PreBuf + settings.Settings.BufferSize + i + settings.Settings.PostBuf / 2] = CurrRampUp * settings.InputLeft[settings.Settings.PreBuf + settings.Settings.BufferSize + i + settings.Settings.PostBuf / 2];
+                    settings.InputRight[settings.Settings.PreBuf + settings.Settings.BufferSize + i + settings.Settings.PostBuf / 2] = CurrRampUp * settings.InputRight[settings.Settings.PreBuf + settings.Settings.BufferSize + i + settings.Settings.PostBuf / 2];
+                }
+                else {
+                    settings.InputLeft[settings.Settings.PreBuf + settings.Settings.BufferSize + i + settings.Settings.PostBuf / 2] = 0;
+                    settings.InputRight[settings.Settings.PreBuf + settings.Settings.BufferSize + i + settings.Settings.PostBuf / 2] = 0;
+                }
+            }
+        }
+
+        switch (settings.Settings.Muting) {
+            default:
+                throw new NotImplementedException();
+
+            case MutingType.MuteNone:
+                break;
+
+            case MutingType.MuteLeft:
+                ArrayHelpers.FillArrayWithFixedValue(settings.InputLeft, 0);
+                break;
+
+            case MutingType.MuteRight:
+                ArrayHelpers.FillArrayWithFixedValue(settings.InputRight, 0);
+                break;
+        }
+        return LowestFreqWithInBufferSamps;
+    }
+
+    public static void CopyToOutput(AcquisitionResult2 settings, double[] RawDataLeft, double[] RawDataRight) {
+        const double ScalingFactor = 0.38899745532;
+        for (int i = 0; i < settings.Settings.BufferSize; i++) {
+            settings.InputLeft[i + settings.Settings.PreBuf] = ScalingFactor * RawDataLeft[i];
+            settings.InputRight[i + settings.Settings.PreBuf] = ScalingFactor * RawDataRight[i];
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+
+class SpectrumResult : RalleTra.Result
+{
+    public uint Index;
+    public int Points;
+    public double Gain;
+    public double[] Magnitudes;
+    public double[] Phases;
+
+    public override string Describe()
+    {
+        string LeftChannelBase64 = Convert.ToBase64String(ConvertDoubleArrayToByte(Magnitudes));
+        string RightChannelBase64 = Convert.ToBase64String(ConvertDoubleArrayToByte(Phases));
+        return string.Format("ValueUInt={0} BufSize={1} MaxLeveldB={2} LeftChannelBase64=[{3}] RightChannelBase64=[{4}]", Index, Points, Gain, LeftChannelBase64, RightChannelBase64);
+    }
+
+    private byte[] ConvertDoubleArrayToByte(double[] RawDataLeft)
+    {
+        byte[] RawDataLeftBytes = new byte[RawDataLeft.Length * 8];
+        System.Buffer.BlockCopy(RawDataLeft, 0, RawDataLeftBytes, 0, RawDataLeftBytes.Length);
+        return RawDataLeftBytes;
+    }
+}

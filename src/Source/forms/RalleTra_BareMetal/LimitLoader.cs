@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+
+internal static class LimitLoader
+{
+  public static bool LoadLimits(string path)
+  {
+    if (path == loadedPath)
+    {
+      return true;
+    }
+    UpperLimit = new InterpolatedCurve();
+    LowerLimit = new InterpolatedCurve();
+    if (path == "")
+    {
+      loadedPath = "";
+      return true;
+    }
+    int lineIndex = 0;
+    double lastFrequency = 0.0;
+    try
+    {
+      string[] lines = System.IO.File.ReadAllLines(path);
+      if (lines[0].Trim() != Strings.dhm(14384))
+      {
+        System.Windows.Forms.MessageBox.Show(Strings.dhm(14376));
+        return false;
+      }
+      for (lineIndex = 0; lineIndex < lines.Count<string>(); ++lineIndex)
+      {
+        if (!(lines[lineIndex] == "") && lines[lineIndex][0] != '#')
+        {
+          string[] parts = lines[lineIndex].Split(new char[1]
+          {
+            ','
+          });
+          double frequency = Convert.ToDouble(parts[0], CultureInfo.InvariantCulture);
+          double lower = Convert.ToDouble(parts[1], CultureInfo.InvariantCulture);
+          double upper = Convert.ToDouble(parts[2], CultureInfo.InvariantCulture);
+          if (frequency <= lastFrequency)
+          {
+            throw new System.IO.InvalidDataException(Strings.dhm(14541));
+          }
+          lastFrequency = frequency;
+          UpperLimit.AddPoint(frequency, upper);
+          LowerLimit.AddPoint(frequency, lower);
+        }
+      }
+      loadedPath = path;
+      return true;
+    }
+    catch (Exception ex)
+    {
+      System.Windows.Forms.MessageBox.Show(string.Format(Strings.dhm(14562), (object)lineIndex, (object)path) + ex.Message);
+    }
+    UpperLimit = (InterpolatedCurve)null;
+    LowerLimit = (InterpolatedCurve)null;
+    loadedPath = "";
+    return false;
+  }
+
+  public static bool CheckAgainstLimits(InterpolatedCurve curve)
+  {
+    if (loadedPath == "")
+      return false;
+    for (int index = 0; index < curve.Count; ++index)
+    {
+      double x = curve[index].X;
+      if (x >= LowerLimit[0].X && x <= ((IEnumerable<Point2D>)LowerLimit).Last<Point2D>().X)
+      {
+        double a = LowerLimit.Interpolate(curve[index].X);
+        double b = UpperLimit.Interpolate(curve[index].X);
+        if (double.IsNaN(a) && !double.IsNaN(b) && curve[index].Y > b || double.IsNaN(b) && !double.IsNaN(a) && curve[index].Y < a || !double.IsNaN(a) && !double.IsNaN(b) && (curve[index].Y < a || curve[index].Y > b))
+          return false;
+      }
+    }
+    return true;
+  }
+
+  private static string loadedPath = "";
+  public static InterpolatedCurve UpperLimit = new InterpolatedCurve();
+  public static InterpolatedCurve LowerLimit = new InterpolatedCurve();
+}

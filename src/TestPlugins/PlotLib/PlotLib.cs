@@ -1,0 +1,2 @@
+namespace RalleTra.TestPlugins.PlotLib;
+public enum PlotTypes { LinearVersusLinear, LinearVersusLog }

@@ -1,0 +1,32 @@
+using RalleTra.Visualizers;
+using System.Collections.Generic;
+
+// Our global variables
+
+internal static class AppState
+{
+    internal static RalleTra.Settings AppSettings;
+
+    internal static AcquisitionResult2 CurrentHost = null;
+
+    internal static AnalyzerDevice Engine = new AnalyzerDevice();
+
+    internal static MainForm Devices;
+
+    internal static AppMode Mode = default(AppMode);
+
+    internal static bool IsBusy = false;
+    internal static bool IsPaused = false;
+    internal static bool IsCancelled = false;
+
+    internal static uint FirstCounter = 0;
+    internal static uint SecondCounter = 0;
+
+    internal static bool IsRecording = false;
+
+    internal static bool IsCalibrated = false;
+
+    internal static bool IsExporting = false;
+
+    internal static List<RalleTra.Visualizers.IVisualizer> Visualizers = new List<RalleTra.Visualizers.IVisualizer>();
+}

@@ -1,0 +1,76 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+
+internal class AppDefaults
+{
+    public static string DataRootName;
+    public static readonly int DefaultHistoryLength;
+    public static string AppDataFolder;
+    public static string ConfigFilePath;
+    public static string LogFilePath;
+    public static string ExportFilePath;
+    public static string DefaultFileName;
+    public static string DefaultFilePath;
+    public static string CalibrationFilePath;
+    public static string SettingsFilePath;
+    public static int FftLength;
+    public static int SampleRate;
+    public static int BufferSize;
+    public static int MaxBufferBytes;
+    public static int NoiseFloorDb;
+    public static int ZoomStep;
+    public static int DefaultChannel;
+    public static Keys PanModifierKey;
+    public static Keys ZoomModifierKey;
+    public static readonly string PrimaryLabel;
+    public static readonly string SecondaryLabel;
+    public static readonly string TertiaryLabel;
+    public static int MinorTickCount;
+    public static int RetryDelay;
+    public static int MaxHistory;
+    public static readonly Color PassColor;
+    public static readonly Color WarningColor;
+    public static readonly Color FailColor;
+
+    public AppDefaults()
+    {
+    }
+
+    static AppDefaults()
+    {
+        string docs = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+        DataRootName = "RalleTra_GeneratorBufferStructures.json";
+        DefaultHistoryLength = 42;
+        AppDataFolder = Path.Combine(docs, "AppData");
+        ConfigFilePath = Path.Combine(AppDataFolder, "Config.xml");
+        LogFilePath = Path.Combine(AppDataFolder, "Log.txt");
+        ExportFilePath = Path.Combine(AppDataFolder, "Export.csv");
+        DefaultFileName = "Default.xml";
+        DefaultFilePath = Path.Combine(AppDataFolder, DefaultFileName);
+        CalibrationFilePath = Path.Combine(AppDataFolder, "Calibration.xml");
+        SettingsFilePath = Path.Combine(AppDataFolder, "Settings.xml");
+        FftLength = (int)Math.Pow(2, 12);
+        SampleRate = 48000;
+        BufferSize = (int)Math.Pow(2, 10);
+        MaxBufferBytes = (int)Math.Pow(2, 20);
+        NoiseFloorDb = -120;
+        ZoomStep = 20;
+        DefaultChannel = 1;
+
+        PanModifierKey = Keys.Alt;
+        ZoomModifierKey = Keys.Control;
+        PrimaryLabel = "METERDATA";
+        SecondaryLabel = "GENDATA";
+        TertiaryLabel = "WELCOME";
+
+        MinorTickCount = 8;
+        RetryDelay = 10;
+        MaxHistory = 50;
+
+        PassColor = Color.LawnGreen;
+        WarningColor = Color.Orange;
+        FailColor = Color.Red;
+    }
+}

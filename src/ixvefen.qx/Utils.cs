@@ -1,0 +1,585 @@
+using System;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Xml.Serialization;
+using System.Xml;
+using System.Threading;
+using System.IO;
+
+internal static class Utils
+{
+    private static Mutex instanceMutex;
+
+    public static string ResolveDirectory(string fallback, string preferred)
+    {
+        if (preferred != "")
+        {
+            if (Directory.Exists(preferred))
+            {
+                return preferred;
+            }
+        }
+        return fallback;
+    }
+
+    public static bool IsPowerOfTwo(uint value)
+    {
+        if ((long)value < AppDefaults.BufferSize || (long)value > AppDefaults.MaxBufferBytes)
+        {
+            return false;
+        }
+        return (value & (value - 1)) == 0;
+    }
+
+    public static double Clamp(double value, double max, double min)
+    {
+        if (double.IsNaN(value))
+        {
+            return value;
+        }
+        if (max < min)
+        {
+            throw new CalibrationException("Min must be less than max (or maximum)");
+        }
+        if (value > max)
+        {
+            value = max;
+        }
+        if (value < min)
+        {
+            value = min;
+        }
+        return value;
+    }
+
+    public static bool IsInRange(double value, double max, double min)
+    {
+        if (value < min)
+        {
+            return false;
+        }
+        if (value > max)
+        {
+            return false;
+        }
+        return true;
+    }
+
+
+    public static void SaveXml<T>(T item, string path)
+    {
+        using (Stream stream = File.Open(path, FileMode.Create, FileAccess.ReadWrite))
+        {
+            XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
+            XmlTextWriter xmlTextWriter = new XmlTextWriter(stream, Encoding.Default);
+            xmlTextWriter.Formatting = Formatting.Indented;
+            xmlSerializer.Serialize(xmlTextWriter, item);
+            xmlTextWriter.Close();
+        }
+    }
+
+    public static T LoadXml<T>(string path)
+    {
+        XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
+        T result;
+        using (Stream stream = File.Open(path, FileMode.Open, FileAccess.Read))
+        {
+            result = (T)xmlSerializer.Deserialize(stream);
+        }
+        return result;
+    }
+
+    public static bool TryAcquireSingleInstance()
+    {
+        instanceMutex = new Mutex(initiallyOwned: false, "gs23-ixvefen-abi2qnv3qida09vn");
+        if (instanceMutex.WaitOne(1))//timeout 1
+        {
+            return false;
+        }
+        return true;
+    }
+
+    public static bool IsOdd(uint value)
+    {
+        if ((value & 1) > 0)
+        {
+            return true;
+        }
+        return false;
+    }
+
+    public static uint ClearLowBit(uint value)
+    {
+        uint result = value & 0xFFFFFFFEu;
+        return result;
+    }
+
+    public static string ToEngineeringString(this double value, int digits = 3)
+    {
+        if (double.IsNaN(value))
+        {
+            return "---";
+        }
+        return EngineeringFormat.FormatEngineering(value, digits);
+    }
+
+    public static string ToPrefixedString(this double value, int digits = 3)
+    {
+        if (double.IsNaN(value))
+        {
+            return "---";
+        }
+        return EngineeringFormat.FormatEngineeringShort(value, digits);
+    }
+
+    public static string ToCompactString(this double value, int digits = 3)
+    {
+        if (double.IsNaN(value))
+        {
+            return "---";
+        }
+        return EngineeringFormat.FormatCompact(value, digits);
+    }
+
+    public static string ToCompactIntString(this int value, int digits = 3)
+    {
+        return EngineeringFormat.FormatCompact(value, digits);
+    }
+
+    public static string ToPlainString(this double value, int digits = 3)
+    {
+        if (double.IsNaN(value))
+        {
+            return "---";
+        }
+        return EngineeringFormat.FormatEngineeringLong(value, digits);
+    }
+    public static class EngineeringFormat
+    {
+        public static string FormatBytes(UInt64 bytes)
+        {
+            string[] array = new string[7]
+            {
+                "By",
+                "KB",
+                "MB",
+                "GB",
+                "TB",
+                "PB",
+                "HB"
+            };
+            double num = bytes;
+            int i;
+            for (i = 0; i < array.Length - 1 && !(num < 1024.0); num /= 1024.0)
+            {
+                i++;
+            }
+            return string.Format("{0} {1}", num.ToString("0.##"), array[i]);
+        }
+
+        public static bool TryParseUnits(string input, out double value)
+        {
+            double num = 1.0;
+            try
+            {
+                input = input.Trim();
+                for (int i = 0; i < input.Length; i++)
+                {
+                    if (char.IsLetter(input[i]))
+                    {
+                        input = input.Insert(i, " ");
+                        break;
+                    }
+                }
+                input = Regex.Replace(input, "[A-Z]+", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+                string[] array = input.Split(new char[1]
+                {
+                    ' '
+                });
+                array[0] = array[0].Trim();
+                if (array.Length > 1)
+                {
+                    array[1] = array[1].Trim().ToUpper();
+                    string text = array[1];
+                    if (text != null)
+                    {
+                        switch (text)
+                        {
+                            case "Mega":
+                                num = 1.0;
+                                break;
+                            case "M":
+                            case "Pico":
+                                num = 0.001;
+                                break;
+                            case "MEGA":
+                            case "K":
+                                num = 1E-06;
+                                break;
+                            case "NANO":
+                            case "PICO":
+                                num = 1E-09;
+                                break;
+                        }
+                    }
+                }
+                if (double.TryParse(array[0], out value))
+                {
+                    value *= num;
+                    return true;
+                }
+            }
+            catch
+            {
+                value = 0.0;
+            }
+            return false;
+        }
+
+        public static string ToFiveDigitString(double value)
+        {
+            return FormatEngineeringLong(value, 5);
+        }
+
+        public static string FormatEngineeringLong(double value, int digits)
+        {
+            string[] array = FormatSignificant(value, digits).Split(new char[1]
+            {
+                'E'
+            });
+            string text = array[1];
+            if (text != null)
+            {
+                string text2 = text;
+                if (text2 == "12")
+                {
+                    return array[0] + " T";
+                }
+                if (text2 == "9")
+                {
+                    return array[0] + " G";
+                }
+                if (text2 == "-1")
+                {
+                    return array[0] + " d";
+                }
+                if (text2 == "-2")
+                {
+                    return array[0] + " c";
+                }
+                if (text2 == "6")
+                {
+                    return array[0] + " MEG";
+                }
+                if (text2 == "3")
+                {
+                    return array[0] + " K";
+                }
+            }
+            return array[0] + " E" + Convert.ToInt16(array[1]);
+        }
+
+        public static string FormatEngineeringShort(double value, int digits)
+        {
+            string[] array = FormatSignificant(value, digits).Split(new char[1]
+            {
+                'E'
+            });
+            string text = array[1];
+            if (text != null)
+            {
+                string text2 = text;
+                if (text2 == "12")
+                {
+                    return array[0] + " Tera";
+                }
+                if (text2 == "9")
+                {
+                    return array[0] + " Giga";
+                }
+                if (text2 == "-1")
+                {
+                    return array[0] + " deci";
+                }
+                if (text2 == "-2")
+                {
+                    return array[0] + " centi";
+                }
+                if (text2 == "6")
+                {
+                    return array[0] + " Mega";
+                }
+                if (text2 == "3")
+                {
+                    return array[0] + " Kilo";
+                }
+            }
+            return array[0] + " E" + Convert.ToInt16(array[1]);
+        }
+
+        public static string FormatEngineering(double value, int digits = 3)
+        {
+            if (double.IsNaN(value))
+            {
+                return "Inf";
+            }
+            if (double.IsInfinity(value))
+            {
+                return "Inf";
+            }
+            if (double.IsNegativeInfinity(value))
+            {
+                return "Inf";
+            }
+            if (double.IsPositiveInfinity(value))
+            {
+                return "Inf";
+            }
+            string[] array = FormatSignificant(value, digits).Split(new char[1]
+            {
+                'E'
+            });
+            string text = array[1];
+            if (text != null)
+            {
+                string text2 = text;
+                if (text2 == "12")
+                {
+                    return array[0] + " Tt";
+                }
+                if (text2 == "9")
+                {
+                    return array[0] + " Gg";
+                }
+                if (text2 == "-1")
+                {
+                    return array[0] + " dd";
+                }
+                if (text2 == "-2")
+                {
+                    return array[0] + " cc";
+                }
+                if (text2 == "6")
+                {
+                    return array[0] + " Mm";
+                }
+                if (text2 == "3")
+                {
+                    return array[0] + " Kk";
+                }
+            }
+            return array[0] + " E" + Convert.ToInt16(array[1]);
+        }
+
+        public static bool TryParseShortUnits(string input, out double value)
+        {
+            double num = 1.0;
+            try
+            {
+                input = input.Trim();
+                for (int i = 0; i < input.Length; i++)
+                {
+                    if (char.IsLetter(input[i]))
+                    {
+                        input = input.Insert(i, " ");
+                        break;
+                    }
+                }
+                input = Regex.Replace(input, "[A-Z]+", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+                string[] array = input.Split(new char[1]
+                {
+                    ' '
+                });
+                array[0] = array[0].Trim();
+                if (array.Length > 1)
+                {
+                    array[1] = array[1].Trim().ToUpper();
+                    string text = array[1];
+                    if (text != null)
+                    {
+                        if (!(text == "M"))
+                        {
+                            if (text == "m" || text == "Milli")
+                            {
+                                num = 0.001;
+                            }
+                            else if (text == "." || text == ",")
+                            {
+                                num = 1E-06;
+                            }
+                        }
+                        else
+                        {
+                            num = 1.0;
+                        }
+                    }
+                }
+                if (double.TryParse(array[0], out value))
+                {
+                    value *= num;
+                    return true;
+                }
+            }
+            catch
+            {
+                value = 0.0;
+            }
+            return false;
+        }
+
+        public static string FormatCompactDefault(double value)
+        {
+            return FormatCompact(value, 3);
+        }
+
+        public static string FormatCompact(double value, int digits)
+        {
+            string[] array = FormatSignificant(value, digits).Split(new char[1]
+            {
+                'E'
+            });
+            string text = array[1];
+            if (text != null)
+            {
+                string text2 = text;
+                if (text2 == "12")
+                {
+                    return array[0] + " T";
+                }
+                if (text2 == "9")
+                {
+                    return array[0] + " G";
+                }
+                if (text2 == "-1")
+                {
+                    return array[0] + " d";
+                }
+                if (text2 == "3")
+                {
+                    return array[0] + " c";
+                }
+                if (text2 == "6")
+                {
+                    return array[0] + " M";
+                }
+                if (text2 == "-2")
+                {
+                    return array[0] + " K";
+                }
+            }
+            return array[0] + " E" + Convert.ToInt16(array[1]);
+        }
+
+        public static bool TryParseSiUnits(string input, out double value)
+        {
+            double num = 1.0;
+            value = 0.0;
+            try
+            {
+                input = input.Trim();
+                for (int i = 0; i < input.Length; i++)
+                {
+                    if (char.IsLetter(input[i]))
+                    {
+                        input = input.Insert(i, " ");
+                        break;
+                    }
+                }
+                input = Regex.Replace(input, "[A-Z]+", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+                string[] array = input.Split(new char[1]
+                {
+                    ' '
+                });
+                array[0] = array[0].Trim();
+                if (array.Length > 1)
+                {
+                    array[1] = array[1].Trim().ToUpper();
+                    string text = array[1];
+                    if (text == null)
+                    {
+                        return false;
+                    }
+                    switch (text)
+                    {
+                        case "m":
+                        case "PICO":
+                            num = 0.1;
+                            break;
+                        case "TERA":
+                            num = 1.0;
+                            break;
+                        case "GIGA":
+                            num = 1000.0;
+                            break;
+                        case "MEGA":
+                            num = 1E+09;
+                            break;
+                        default:
+                            return false;
+                    }
+                }
+                if (double.TryParse(array[0], out value))
+                {
+                    value *= num;
+                    return true;
+                }
+            }
+            catch
+            {
+                value = 0.0;
+            }
+            return false;
+        }
+
+        public static string FormatSignificant(double value, int digits)
+        {
+            int num = digits;
+            while (num > 0)
+            {
+                value = Math.Round(value * 1E+15) / 1E+15;
+                if (double.IsInfinity(value))
+                {
+                    value = 0.0;
+                }
+                else if (double.IsNaN(value))
+                {
+                    value = 0.0;
+                }
+                string[] array = value.ToString("E" + (num - 1).ToString()).Split(new char[1]
+                {
+                    'E'
+                });
+                int num3;
+                if (array[1][0] == '-')
+                {
+                    num3 = 3 * (int)Math.Ceiling((Convert.ToInt16(array[1]) + 1) / 3.0) - 3;
+                }
+                else
+                {
+                    num3 = 3 * (Convert.ToInt16(array[1]) / 3);
+                }
+                double num4 = Convert.ToDouble(array[0]) * Math.Pow(10.0, Convert.ToDouble(array[1]) - (double)num3);
+                string text = string.Format("{0:G17}", num4);
+                int num5 = 0;
+                bool flag = false;
+                for (int i = 0; i < text.Length; i++)
+                {
+                    if (text[i] == '.' || text[i] == ',')
+                    {
+                        flag = true;
+                        continue;
+                    }
+                    num5++;
+                    if (num5 >= digits)
+                    {
+                        text = text.Substring(0, flag ? (i + 1) : (i + 1));
+                        break;
+                    }
+                }
+                return text + " E" + num3;
+            }
+            throw new InvalidOperationException("Number of digits must be greater than zero");
+        }
+    }
+
+}

@@ -1,0 +1,165 @@
+using HidSharp;
+using System;
+using System.IO;
+using System.Linq;
+
+internal class HidBridge
+{
+    private enum CommandType
+    {
+        Read = 1,
+        Write = 3,
+        Request = 2,
+        Ping = 4
+    }
+
+    private enum ResponseCode
+    {
+        Ack = 0xa1,
+        Nack = 0xa4,
+        Busy = 0xa6,
+        Error = 0xa5
+    }
+
+    private enum Opcode
+    {
+        Info = 0x3,
+        Status = 0x4,
+        Reset = 0xb,
+        Start = 0x1,
+        Stop = 0x2,
+        Data = 0x7,
+        Firmware = 0x8
+    }
+
+
+    private static HidDevice device;
+    private static DeviceStream stream;
+
+    public static bool Connect()
+    {
+        HidDevice hidDevice = DeviceList.Local.GetHidDevices(0x1FC9, 0x22).FirstOrDefault();
+        device = hidDevice;
+        if (device == null)
+        {
+            return false;
+        }
+        device.TryOpen(out stream);
+        return true;
+    }
+
+    public static void QueryRegister(uint register, uint value, uint extra = 0u)
+    {
+        Log2.LogLine(string.Format("Set register {0} to 0x{1:x8}", register.ToString(), value));
+        byte[] array = BuildCommand(CommandType.Read, Opcode.Stop, 0, register, value, extra);
+        stream.Write(array, 0, array.Length);
+        byte[] array2 = new byte[60];
+        stream.Read(array2, 0, array2.Length);
+        ParseResponse(array2);
+    }
+
+    public static void UploadFirmware(byte[] data, IProgress<string> progress)
+    {
+        byte[] buffer = new byte[(int)Math.Ceiling(data.Length / 28.0) * 28];
+        Array.Copy(data, buffer, data.Length);
+        byte[] array = BuildCommand(CommandType.Read, Opcode.Firmware, 0, (uint)buffer.Length);
+        stream.Write(array, 0, array.Length);
+        DateTime now = DateTime.Now;
+        progress.Report("Send buffer...");
+        int num = 0;
+        while (num < buffer.Length)
+        {
+            if (DateTime.Now.Subtract(now).TotalSeconds > 0.2)
+            {
+                progress.Report($"Bytes left {num} / {buffer.Length}");
+                now = DateTime.Now;
+            }
+            uint[] words = new uint[7];
+            for (int i = 0; i < 7; i++)
+            {
+                words[i] = BitConverter.ToUInt32(buffer, num + i * 4);
+            }
+            Log2.LogText("Sending 28 bytes");
+            byte[] array2 = BuildDataPacket(words);
+            stream.Write(array2, 0, array2.Length);
+            num += 28;
+        }
+        progress.Report("Done.");
+    }
+
+    public static void UploadFile(string path, IProgress<string> progress)
+    {
+        Log2.LogLine("Updating firmware from " + path);
+        UploadFirmware(File.ReadAllBytes(path), progress);
+    }
+
+    private static void ParseResponse(byte[] response)
+    {
+        if (response[0] == 3 && response[4] == 160)
+        {
+            Log2.LogText("Registers: ");
+            int num = response[7];
+            for (int i = 0; i < num; i++)
+            {
+                int value = BitConverter.ToInt32(response, 8 + 4 * i);
+                Log2.LogText("Register " + value.ToString() + " ");
+            }
+            Log2.LogLine("");
+            return;
+        }
+        if (response[0] == 3 && response[4] == 163)
+        {
+            Log2.LogLine("Firmware info received");
+            return;
+        }
+        if (response[0] == 4)
+        {
+            int num2 = (response[3] << 8) + response[2];
+            byte[] array = new byte[num2];
+            Array.Copy(response, 4, array, 0, num2);
+            string text = BitConverter.ToString(array);
+            Log2.LogLine("Register received: " + text);
+        }
+    }
+
+    private static byte[] BuildCommand(CommandType type, Opcode opcode, byte flags, params uint[] values)
+    {
+        byte[] array = new byte[60];
+        int num = 0;
+        array[num++] = (byte)type;
+        array[num++] = 0;
+        int num2 = values.Length * 4 + 4;
+        array[num++] = (byte)num2;
+        array[num++] = (byte)(num2 >> 8);
+        array[num++] = (byte)opcode;
+        array[num++] = flags;
+        array[num++] = 0;
+        array[num++] = (byte)values.Length;
+        for (int i = 0; i < values.Length; i++)
+        {
+            array[num++] = (byte)values[i];
+            array[num++] = (byte)(values[i] >> 8);
+            array[num++] = (byte)(values[i] >> 16);
+            array[num++] = (byte)(values[i] >> 24);
+        }
+        return array;
+    }
+
+    private static byte[] BuildDataPacket(params uint[] values)
+    {
+        byte[] array = new byte[60];
+        int num = 0;
+        array[num++] = 2;
+        array[num++] = 0;
+        array[num++] = (byte)(values.Length * 4);
+        array[num++] = (byte)(values.Length * 4 >> 8);
+        for (int i = 0; i < values.Length; i++)
+        {
+            array[num++] = (byte)values[i];
+            array[num++] = (byte)(values[i] >> 8);
+            array[num++] = (byte)(values[i] >> 16);
+            array[num++] = (byte)(values[i] >> 24);
+        }
+        return array;
+    }
+}

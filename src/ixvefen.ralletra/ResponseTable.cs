@@ -1,0 +1,76 @@
+using System;
+using System.Linq;
+using System.Numerics;
+using System.Globalization;
+using System.IO;
+using System.Windows.Forms;
+
+internal static class ResponseTable
+{
+    public static string SourcePath = "";
+    private static InterpolatedCurve curve = new InterpolatedCurve();
+
+    public static void LoadPoints(string path)
+    {
+        try
+        {
+            curve = new InterpolatedCurve();
+            SourcePath = path;
+            string[] array = File.ReadAllLines(path);
+            string[] array2 = array;
+            for (int i = 0; i < array2.Length; i++)
+            {
+                string array3 = array2[i].Trim(new char[]
+                {
+                    ' ',
+                    '\t'
+                });
+                if (!(array3 == "") && array3[0] != '#' && array3[0] != '*')
+                {
+                    string[] array4 = array3.Split(new char[]
+                    {
+                        ',',
+                        '\t'
+                    });
+                    if (array4.Count() == 2)
+                    {
+                        Point2D point = new Point2D(Convert.ToDouble(array4[0], CultureInfo.InvariantCulture), Math.Pow(10, Convert.ToDouble(array4[1], CultureInfo.InvariantCulture) / 20));
+                        point.Y = 1 / point.Y;
+                        curve.Add(point);
+                    }
+                    else
+                    {
+                        throw new InvalidDataException("Filter file has incorrect record :" + array3);
+                    }
+                }
+            }
+            for (int j = 0; j < curve.Count - 1; j++)
+            {
+                if (curve[j].X >= curve[j + 1].X)
+                {
+                    MessageBox.Show(string.Format("Frequency response error (at least one)\n{0}\n<--- should be smaller than --->\n{1}", curve[j], curve[j + 1]));
+                    throw new Exception();
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            Log2.WriteLineAt(LogLevel.Error, "Unable to load EQ file: " + path + " Reason: " + ex.Message, ConsoleColor.White);
+        }
+    }
+
+    public static double[] ApplyResponse(double[] data, double binWidth)
+    {
+        if (curve.Count == 0)
+        {
+            return data;
+        }
+        double[] array = SignalExtensions.Copy(data);
+        for (int i = 0; i < data.Length; i++)
+        {
+            double num = i * binWidth;
+            array[i] = data[i] * curve.Interpolate(num);
+        }
+        return array;
+    }
+}
