@@ -1,5 +1,5 @@
 using System;
-using static RalleTra;
+using RalleTra;
 
 internal static class UnitConversion
 {

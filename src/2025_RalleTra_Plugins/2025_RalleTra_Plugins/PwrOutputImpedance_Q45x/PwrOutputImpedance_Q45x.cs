@@ -17,6 +17,8 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
 {
     public class PwrOutputImpedance_Q45x : ITestClass
     {
+        private Settings settings;
+
         #region Public Methods
 
         public PwrOutputImpedance_Q45x()

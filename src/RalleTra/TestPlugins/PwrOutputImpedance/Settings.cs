@@ -2,7 +2,7 @@ using AutobuildUi;
 using RalleTra.TestPlugins;
 using System;
 
-namespace RalleTra.TestPlugins.PwrOutputImpedance
+namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
 {
     public class Settings
     {
