@@ -45,7 +45,7 @@ internal class FrequencyLevelDialog : DlgOptionBase
     bool CheckRalletraIsConnected()
     {
         //  Check if we are connected
-        if (AppState.CurrentHost.CalibrationData == null)
+        if (!UsbConnection.IsConnected)
         {
             lbStatus.Text = "Need to be connected to measure level";
             lbStatus.Visible = true;
@@ -56,7 +56,7 @@ internal class FrequencyLevelDialog : DlgOptionBase
         }
 
         //  At least one channel must be enabled
-        if (!ControlPanelBuilder.IsButtonOn(ButtonId.LeftChannel) && !ControlPanelBuilder.IsButtonOn(ButtonId.RightChannel))
+        if (!ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisDbr) && !ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisV_pm_1))
         {
             lbStatus.Text = Strings.Get(17366);
             lbStatus.Visible = true;
@@ -90,7 +90,7 @@ internal class FrequencyLevelDialog : DlgOptionBase
         }
 
         //  Left and Right
-        if (ControlPanelBuilder.IsButtonOn(ButtonId.LeftChannel) && ControlPanelBuilder.IsButtonOn(ButtonId.RightChannel))
+        if (ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisDbr) && ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisV_pm_1))
         {
             MessageBox.Show("Using the left channel; use only for testing with loop attached.",
                 Strings.Get(16463), MessageBoxButtons.OK);
@@ -98,13 +98,13 @@ internal class FrequencyLevelDialog : DlgOptionBase
             MeasuredLevel = result.LeftLevel;
         }
         //  Left
-        else if (ControlPanelBuilder.IsButtonOn(ButtonId.LeftChannel))
+        else if (ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisDbr))
         {
             var result = await Analyzer.MeasureLevelAsync(AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
             MeasuredLevel = result.LeftLevel;
         }
         //  Right
-        else if (ControlPanelBuilder.IsButtonOn(ButtonId.RightChannel))
+        else if (ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisV_pm_1))
         {
             var result = await Analyzer.MeasureLevelAsync(AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
             MeasuredLevel = result.RightLevel;
@@ -125,26 +125,26 @@ internal class FrequencyLevelDialog : DlgOptionBase
             return;
         }
 
-        if (AppState.CurrentHost.CalibrationData == null)
+        if (!UsbConnection.IsConnected)
         {
             return;
         }
 
         //  Left and Right
-        if (ControlPanelBuilder.IsButtonOn(ButtonId.LeftChannel) && ControlPanelBuilder.IsButtonOn(ButtonId.RightChannel))
+        if (ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisDbr) && ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisV_pm_1))
         {
             MessageBox.Show(Strings.Get(16500), Strings.Get(16463), MessageBoxButtons.OK);
             var result = await Analyzer.MeasureLevelAsync(950.0, 1050.0);
             MeasuredLevel = result.LeftLevel;
         }
         //  Left
-        else if (ControlPanelBuilder.IsButtonOn(ButtonId.LeftChannel))
+        else if (ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisDbr))
         {
             var result = await Analyzer.MeasureLevelAsync(950.0, 1050.0);
             MeasuredLevel = result.LeftLevel;
         }
         //  Right
-        else if (ControlPanelBuilder.IsButtonOn(ButtonId.RightChannel))
+        else if (ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisV_pm_1))
         {
             var result = await Analyzer.MeasureLevelAsync(950.0, 1050.0);
             MeasuredLevel = result.RightLevel;
@@ -195,6 +195,7 @@ internal class FrequencyLevelDialog : DlgOptionBase
                 AppState.AppSettings.DbrAltTitle = tbDbrAltTitle.Text.Trim();
             }
             DataIsValid = true;
+            DialogResult = DialogResult.OK;
             Close();
         }
         else

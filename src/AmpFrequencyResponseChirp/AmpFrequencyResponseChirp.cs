@@ -135,8 +135,8 @@ namespace RalleTra.TestPlugins.AmpFrequencyResponseChirp
                 refLevel = 0;
             else
                 refLevel = -mSettings.OutputLevel;
-            var l = ArrayHelpers.ToPointPairList(ArrayHelpers.AddConstant(SignalExtensions.ToDecibelSpectrum(mResult.Left), refLevel), mResult.BinSize);
-            var r = ArrayHelpers.ToPointPairList(ArrayHelpers.AddConstant(SignalExtensions.ToDecibelSpectrum(mResult.Right), refLevel), mResult.BinSize);
+            var l = GraphView.MakePPL(ArrayHelpers.AddConstant(SignalExtensions.ToDecibelSpectrum(mResult.Left), refLevel), mResult.BinSize);
+            var r = GraphView.MakePPL(ArrayHelpers.AddConstant(SignalExtensions.ToDecibelSpectrum(mResult.Right), refLevel), mResult.BinSize);
 
             // Trace1
             graph.AddY1Trace($"{this.mSettings.SeriesName} Left", l, Color.Blue, 2, false);

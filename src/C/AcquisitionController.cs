@@ -71,7 +71,7 @@ internal static class AcquisitionController
             Progress<string> progress = new Progress<string>(message => StatusBarUi.SetAcqStats(message));
             captureTask = Task.Run(() =>
             {
-                AppState.CurrentHost = AppState.Engine.Acquire(progress, AppState.AppSettings.AcqSettings, acquisitionCts.Token, left, right);
+                AppState.CurrentHost = AppState.Engine.RunAcquisition(progress, AppState.AppSettings.AcqSettings, acquisitionCts.Token, left, right);
                 ProcessCapture(progress);
             });
         });
@@ -114,7 +114,7 @@ internal static class AcquisitionController
             {
                 do
                 {
-                    AppState.CurrentHost = AppState.Engine.Acquire(progress, AppState.AppSettings.AcqSettings, acquisitionCts.Token, left, right);
+                    AppState.CurrentHost = AppState.Engine.RunAcquisition(progress, AppState.AppSettings.AcqSettings, acquisitionCts.Token, left, right);
                     ProcessCapture(progress);
                 }
                 while (repeating);
@@ -150,7 +150,7 @@ internal static class AcquisitionController
     public static void Stop()
     {
         repeating = false;
-        ControlPanelBuilder.SetButtonOn(ButtonId.Run, false);
+        ControlPanelBuilder.SetButtonOn(ButtonId.SetAcquisitionMode, false);
         if (acquisitionTask == null)
         {
             return;
@@ -186,7 +186,7 @@ internal static class AcquisitionController
         {
             try
             {
-                AppState.Engine.Play(AppState.AppSettings.AcqSettings, playbackCts.Token, options);
+                AppState.Engine.Acquire(AppState.AppSettings.AcqSettings, playbackCts.Token, options);
                 State = ConnectionState.Idle;
             }
             catch (OperationCanceledException)
@@ -201,12 +201,12 @@ internal static class AcquisitionController
     {
         playbackCts.Cancel();
         await playbackTask;
-        AppState.Engine.SetSampleRate(AppState.AppSettings.AcqSettings.SampleRate);
+        AppState.Engine.SetRange(AppState.AppSettings.AcqSettings.SampleRate);
         State = ConnectionState.Idle;
     }
     public static void RunSweep(Progress<double> progress, double level, Acquisition.TriggerCallback trigger, Acquisition.CompletionCallback completion, CancellationTokenSource cts)
     {
-        AppState.CurrentHost = AppState.Engine.Sweep(progress, AppState.AppSettings.AcqSettings, level, trigger, completion, cts.Token);
+        AppState.CurrentHost = AppState.Engine.Measure(progress, AppState.AppSettings.AcqSettings, level, trigger, completion, cts.Token);
     }
     public static void Idle()
     {
@@ -219,7 +219,7 @@ internal static class AcquisitionController
         {
             try
             {
-                AppState.Engine.Monitor(AppState.AppSettings.AcqSettings, monitorCts.Token);
+                AppState.Engine.Calibrate(AppState.AppSettings.AcqSettings, monitorCts.Token);
             }
             catch (OperationCanceledException)
             {
@@ -273,7 +273,7 @@ internal static class AcquisitionController
         if (AppState.AppSettings.UiSettings.IsFreqDisplay())
         {
             double offset = 0;
-            if (ControlPanelBuilder.IsButtonOn(ButtonId.Dbr))
+            if (ControlPanelBuilder.IsButtonOn(ButtonId.Axis_dB))
             {
                 offset = -AppState.AppSettings.OffsetDbr;
             }
@@ -293,11 +293,11 @@ internal static class AcquisitionController
         }
         if (AppState.AppSettings.UiSettings.DisplayLeft)
         {
-            graph.AddTrace(RalleTra.TraceType.LeftMag, System.Drawing.Color.Yellow, 1.0 / AppState.CurrentHost.Settings.SampleRate, AppState.AppSettings.UiSettings.TimeTraceSource == 0 ? AppState.CurrentHost.ResultLeft : AppState.CurrentHost.InputLeft, 2);
+            graph.AddTrace(RalleTra.TraceType.LeftMag, System.Drawing.Color.Yellow, 1.0 / AppState.CurrentHost.Settings.SampleRate, AppState.AppSettings.UiSettings.displayOptions == RalleTra.DisplayOptionsInputOutput.Input ? AppState.CurrentHost.ResultLeft : AppState.CurrentHost.InputLeft, 2);
         }
         if (AppState.AppSettings.UiSettings.DisplayRight)
         {
-            graph.AddTrace(RalleTra.TraceType.RightMag, System.Drawing.Color.Red, 1.0 / AppState.CurrentHost.Settings.SampleRate, AppState.AppSettings.UiSettings.TimeTraceSource == 0 ? AppState.CurrentHost.ResultRight : AppState.CurrentHost.InputRight, 2);
+            graph.AddTrace(RalleTra.TraceType.RightMag, System.Drawing.Color.Red, 1.0 / AppState.CurrentHost.Settings.SampleRate, AppState.AppSettings.UiSettings.displayOptions == RalleTra.DisplayOptionsInputOutput.Input ? AppState.CurrentHost.ResultRight : AppState.CurrentHost.InputRight, 2);
         }
     }
     public static void ProcessCapture(IProgress<string> progress)
@@ -352,7 +352,7 @@ internal static class AcquisitionController
             PlotResults();
             if (AppState.AppSettings.AcqSettings.OutputSource == RalleTra.OutputSources.ExpoChirp && AppState.AppSettings.FrDisplayMaskPassFail)
             {
-                graph.PlotTraces(AppState.AppSettings.FrMaskFile, ControlPanelBuilder.IsButtonOn(ButtonId.Dbv), ControlPanelBuilder.IsButtonOn(ButtonId.Dbfs));
+                graph.PlotTraces(AppState.AppSettings.FrMaskFile, ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisDbr), ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisV_pm_1));
             }
         }
         MarkerOverlay.ClearMarkers();
@@ -388,7 +388,7 @@ internal static class AcquisitionController
     }
     private static void UpdateIndicators()
     {
-        if (AppState.Engine.GetDeviceState() == DeviceState.Fault)
+        if (AppState.Engine.GetStatusCode() == DeviceState.Fault)
         {
             ReportLog.Add(IndicatorKind.DeviceFault);
         }
@@ -420,7 +420,7 @@ internal static class AcquisitionController
         {
             ReportLog.Remove(IndicatorKind.Cancelled);
         }
-        if (!ControlPanelBuilder.IsButtonOn(ButtonId.Dbv) && !ControlPanelBuilder.IsButtonOn(ButtonId.Dbfs))
+        if (!ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisDbr) && !ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisV_pm_1))
         {
             ReportLog.Add(IndicatorKind.NoUnits);
         }
@@ -428,7 +428,7 @@ internal static class AcquisitionController
         {
             ReportLog.Remove(IndicatorKind.NoUnits);
         }
-        if (ControlPanelBuilder.IsButtonOn(ButtonId.Averaging))
+        if (AppState.AppSettings.Averaging > 1)
         {
             ReportLog.Add(IndicatorKind.Averaging);
         }
@@ -438,19 +438,19 @@ internal static class AcquisitionController
         }
         if (AppState.AppSettings.AcqSettings.InputGainDB != 0)
         {
-            ReportLog.Add(IndicatorKind.InputGain);
+            ReportLog.Add(IndicatorKind.RALLETRA_INPUT_GAIN_DB_EQUAL);
         }
         else
         {
-            ReportLog.Remove(IndicatorKind.InputGain);
+            ReportLog.Remove(IndicatorKind.RALLETRA_INPUT_GAIN_DB_EQUAL);
         }
         if (AppState.AppSettings.AcqSettings.OutputGainDB != 0)
         {
-            ReportLog.Add(IndicatorKind.OutputGain);
+            ReportLog.Add(IndicatorKind.RALLETRA_OUTPUT_GAIN_DB_EQUAL);
         }
         else
         {
-            ReportLog.Remove(IndicatorKind.OutputGain);
+            ReportLog.Remove(IndicatorKind.RALLETRA_OUTPUT_GAIN_DB_EQUAL);
         }
         if (AppState.AppSettings.Weighting == RalleTra.WeightingType.AWeight)
         {
@@ -462,11 +462,11 @@ internal static class AcquisitionController
         }
         if (AppState.AppSettings.Weighting == RalleTra.WeightingType.User)
         {
-            ReportLog.Add(IndicatorKind.UserWeighting);
+            ReportLog.Add(IndicatorKind.WAV_FILE_LOADED);
         }
         else
         {
-            ReportLog.Remove(IndicatorKind.UserWeighting);
+            ReportLog.Remove(IndicatorKind.WAV_FILE_LOADED);
         }
         if (AppState.AppSettings.AcqSettings.OutputSource == RalleTra.OutputSources.ExpoChirp && AppState.AppSettings.FrUseRightChannelAsReference)
         {
@@ -506,27 +506,27 @@ internal static class AcquisitionController
     }
     private static void UpdateMeasurementButtons()
     {
-        ControlPanelBuilder.SetButtonOn(ButtonId.MeasureFirst, false);
-        ControlPanelBuilder.SetButtonOn(ButtonId.MeasureSecond, false);
-        ControlPanelBuilder.SetButtonOn(ButtonId.MeasureThird, false);
-        ControlPanelBuilder.SetButtonOn(ButtonId.MeasureFourth, false);
+        ControlPanelBuilder.SetButtonOn(ButtonId.RmsDbv, false);
+        ControlPanelBuilder.SetButtonOn(ButtonId.ThdDb, false);
+        ControlPanelBuilder.SetButtonOn(ButtonId.ThdnDb, false);
+        ControlPanelBuilder.SetButtonOn(ButtonId.SnrDb, false);
         foreach (RalleTra.Measurements measurement in AppState.AppSettings.MeasurementList)
         {
             if (MeasurementLabels.NameContainsFirstTerm(measurement))
             {
-                ControlPanelBuilder.SetButtonOn(ButtonId.MeasureFirst, true);
+                ControlPanelBuilder.SetButtonOn(ButtonId.RmsDbv, true);
             }
             if (MeasurementLabels.IsSecondTermOnly(measurement))
             {
-                ControlPanelBuilder.SetButtonOn(ButtonId.MeasureSecond, true);
+                ControlPanelBuilder.SetButtonOn(ButtonId.ThdDb, true);
             }
             if (MeasurementLabels.NameContainsExcludedTerm(measurement))
             {
-                ControlPanelBuilder.SetButtonOn(ButtonId.MeasureThird, true);
+                ControlPanelBuilder.SetButtonOn(ButtonId.ThdnDb, true);
             }
             if (MeasurementLabels.NameContainsThirdTerm(measurement))
             {
-                ControlPanelBuilder.SetButtonOn(ButtonId.MeasureFourth, true);
+                ControlPanelBuilder.SetButtonOn(ButtonId.SnrDb, true);
             }
         }
     }
@@ -537,7 +537,7 @@ internal static class AcquisitionController
     }
     public static async Task InitializeDeviceAsync(bool connected)
     {
-        ControlPanelBuilder.SetButtonOn(ButtonId.IdleTone, false);
+        ControlPanelBuilder.SetButtonOn(ButtonId.OctaveResolutionProgress, false);
         if (!connected)
         {
             StopAll();
@@ -548,8 +548,8 @@ internal static class AcquisitionController
         }
         try
         {
-            AppState.FirstCounter = AppState.Engine.ReadFirmwareVersion();
-            AppState.SecondCounter = AppState.Engine.ReadSerialNumber();
+            AppState.FirstCounter = AppState.Engine.GetVersion();
+            AppState.SecondCounter = AppState.Engine.GetSerialNumber();
             StatusBarUi.SetStatus(RalleTra.StatusStripEnum.FwVersion, Strings.Get(6034) + AppState.FirstCounter.ToString());
             if (!AppState.IsBusy)
             {
@@ -573,11 +573,11 @@ internal static class AcquisitionController
                 AppState.IsCalibrated = true;
                 try
                 {
-                    byte[] page = AppState.Engine.ReadCalibrationPage(0u);
+                    byte[] page = AppState.Engine.ReadRegister(0u);
                     string fileName = Path.Combine(AppDefaults.ExportFilePath, Strings.Get(5319) + AppState.SecondCounter.ToString(Strings.Get(5315)) + Strings.Get(5326) + page[510].ToString(Strings.Get(5320)) + page[511].ToString(Strings.Get(5320)) + Strings.Get(5323));
                     if (!File.Exists(fileName))
                     {
-                        File.WriteAllBytes(Path.Combine(AppDefaults.ExportFilePath, fileName), AppState.Engine.ReadCalibrationPage(0u));
+                        File.WriteAllBytes(Path.Combine(AppDefaults.ExportFilePath, fileName), AppState.Engine.ReadRegister(0u));
                     }
                 }
                 catch (Exception ex)
@@ -592,7 +592,7 @@ internal static class AcquisitionController
             StatusBarUi.SetStatus(RalleTra.StatusStripEnum.Calibration, Strings.Get(5150));
         }
         ControlPanelBuilder.SetRunControlsEnabled(true, AppState.IsCancelled);
-        SetMaxInput(AppState.Engine.InputLevels.Max(), true, true);
+        SetMaxInput(AppState.Engine.AllBins.Max(), true, true);
         ChangeSampleRate(AppState.AppSettings.AcqSettings.SampleRate);
         FinishAcquisition();
     }
@@ -625,9 +625,9 @@ internal static class AcquisitionController
                             bool result = false;
                             if (useLocal)
                             {
-                                result = AppState.Engine.PrepareFirmwareUpdate();
+                                result = AppState.Engine.IsReady();
                             }
-                            result = AppState.Engine.WriteFirmware(firmware, progress);
+                            result = AppState.Engine.Upload(firmware, progress);
                             Log2.LogLine(string.Format(Strings.Get(5294), result));
                         });
                         Log2.LogLine(Strings.Get(4720));
@@ -693,17 +693,17 @@ internal static class AcquisitionController
     public static void SetMaxInput(int maxInput, bool applyToDevice = true, bool updateButtons = true)
     {
         AppState.AppSettings.AcqSettings.MaxInput = maxInput;
-        if (AppState.Engine.AttenuatedInputLevels.Contains(maxInput))
+        if (AppState.Engine.RightBins.Contains(maxInput))
         {
-            ReportLog.Add(IndicatorKind.Attenuator);
+            ReportLog.Add(IndicatorKind.ATTENUATED);
         }
         else
         {
-            ReportLog.Remove(IndicatorKind.Attenuator);
+            ReportLog.Remove(IndicatorKind.ATTENUATED);
         }
         if (applyToDevice)
         {
-            AppState.Engine.SetMaxInput(maxInput);
+            AppState.Engine.SetChannel(maxInput);
         }
         if (updateButtons)
         {
@@ -713,14 +713,14 @@ internal static class AcquisitionController
     public static void ChangeSampleRate(int sampleRate)
     {
         playbackCts?.Cancel();
-        ControlPanelBuilder.SetButtonOn(ButtonId.IdleTone, false);
+        ControlPanelBuilder.SetButtonOn(ButtonId.OctaveResolutionProgress, false);
         AppState.AppSettings.IdleToneGeneration = false;
         playbackTask?.Wait(500);
         if (!AppState.Engine.SampleRates.Contains(sampleRate))
         {
             throw new CalibrationException(string.Format(Strings.Get(6003), sampleRate));
         }
-        AppState.Engine.SetSampleRate(sampleRate);
+        AppState.Engine.SetRange(sampleRate);
         ControlPanelBuilder.UpdateSampleRateButtons(sampleRate);
     }
     public static void ExportFrequencyPlot(double startFreq, double stopFreq)
@@ -737,7 +737,7 @@ internal static class AcquisitionController
         {
             return;
         }
-        if (ControlPanelBuilder.IsButtonOn(ButtonId.Dbv) && !ControlPanelBuilder.IsButtonOn(ButtonId.Dbfs))
+        if (ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisDbr) && !ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisV_pm_1))
         {
             MarkerTable.AddMarker(AppState.CurrentHost.Unused, AppState.CurrentHost.Settings.RateToBufferRatio, startFreq, stopFreq, Strings.Get(5893));
             return;
@@ -747,7 +747,7 @@ internal static class AcquisitionController
     public static async Task RestartDeviceAsync()
     {
         await InitializeDeviceAsync(false);
-        AppState.Engine.Reboot();
+        AppState.Engine.Flush();
         await Task.Delay(1000);
         await InitializeDeviceAsync(true);
     }
@@ -771,7 +771,7 @@ internal static class AcquisitionController
     }
     public static void SelectMeasurement(int index)
     {
-        AddMeasurement(RalleTra.Measurements.ThdPct, false);
+        AddMeasurement(RalleTra.Measurements.SysFft, false);
         ResultsPanel.UpdateValuesFromSettings(AppState.AppSettings);
         SampleHistory.ResetBuffers();
         graph.ClearCurves();
@@ -815,7 +815,7 @@ internal static class AcquisitionController
         Array.Copy(result.ResultRight, settings.PreBuf, right, 0, result.Settings.BufferSize);
         Array.Copy(result.InputLeft, settings.PreBuf, inputLeft, 0, result.Settings.BufferSize);
         Array.Copy(result.InputRight, settings.PreBuf, inputRight, 0, result.Settings.BufferSize);
-        if (result.Settings.OutputSource == RalleTra.OutputSources.ExpoChirp && result.Settings.FrType == RalleTra.ExpoChirpType.Legacy)
+        if (result.Settings.OutputSource == RalleTra.OutputSources.ExpoChirp && result.Settings.FrType == RalleTra.FreqResponseType.ExpoChirp)
         {
             double[] reference = AppState.AppSettings.FrUseRightChannelAsReference ? right : inputLeft;
             reference = SignalExtensions.ApplyWindow(reference, result.Settings.WindowType);

@@ -99,6 +99,42 @@ internal static class ReportLog
                     s.AppendLine(Utilities.txtGetString(StringMessages.DUT_IS_CONNECTED));
                     break;
 
+                case IndicatorKind.DeviceFault:
+                    s.AppendLine(Utilities.txtGetString(StringMessages.DEVICE_FAULT));
+                    break;
+
+                case IndicatorKind.LeftMuted:
+                    s.AppendLine(Utilities.txtGetString(StringMessages.LEFT_MUTED));
+                    break;
+
+                case IndicatorKind.RightMuted:
+                    s.AppendLine(Utilities.txtGetString(StringMessages.RIGHT_MUTED));
+                    break;
+
+                case IndicatorKind.Cancelled:
+                    s.AppendLine(Utilities.txtGetString(StringMessages.CANCELLED));
+                    break;
+
+                case IndicatorKind.NoUnits:
+                    s.AppendLine(Utilities.txtGetString(StringMessages.NO_UNITS));
+                    break;
+
+                case IndicatorKind.Averaging:
+                    s.AppendLine(string.Format(Utilities.txtGetString(StringMessages.AVERAGING), AppState.AppSettings.Averaging));
+                    break;
+
+                case IndicatorKind.AWeighting:
+                    s.AppendLine(Utilities.txtGetString(StringMessages.A_WEIGHTING));
+                    break;
+
+                case IndicatorKind.RightReference:
+                    s.AppendLine(Utilities.txtGetString(StringMessages.RIGHT_REFERENCE));
+                    break;
+
+                case IndicatorKind.ExpoChirp:
+                    s.AppendLine(Utilities.txtGetString(StringMessages.EXPO_CHIRP));
+                    break;
+
                 default:
                     throw new CalibrationException(Utilities.txtGetString(StringMessages.SWITCH_EXCEPTION));
             }

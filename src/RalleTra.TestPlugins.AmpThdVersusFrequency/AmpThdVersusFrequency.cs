@@ -115,7 +115,7 @@ namespace RalleTra.TestPlugins.AmpThdVersusFrequency
                         {
                             MeasurementSequence.Add(new SweepRecord()
                             {
-                                Gain = ArrayHelpers.DoubleToClosestOddInt(freq, 1, AppState.AppSettings.AcqSettings.SampleRate * 0.499),
+                                Gain = Utils.Clamp(freq, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1),
                                 Frequency = UnitConversion.LinearToDb(ampLevelDbv, settings.Units.Amplitude),
                                 Index = sequenceNum,
                                 Label = ampLevelDbv.ToString("0.0") // Series name is the amp level
@@ -129,7 +129,7 @@ namespace RalleTra.TestPlugins.AmpThdVersusFrequency
                         {
                             MeasurementSequence.Add(new SweepRecord()
                             {
-                                Gain = ArrayHelpers.DoubleToClosestOddInt(freq, 1, AppState.AppSettings.AcqSettings.SampleRate * 0.499),
+                                Gain = Utils.Clamp(freq, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1),
                                 Frequency = UnitConversion.LinearToDb(ampLevelDbv, settings.Units.Amplitude),
                                 Index = sequenceNum,
                                 Label = ampLevelDbv.ToString("0.0") // Series name is the amp level
@@ -165,7 +165,7 @@ namespace RalleTra.TestPlugins.AmpThdVersusFrequency
             if (settings.AutosetInputRange == true)
             {
                 // Need to ensure enough head room so set a high input level then autorange back down
-                await Analyzer.SetInputRange((int)Enumerable.Max(AppState.Engine.CompatibleInputRanges), true);
+                await Analyzer.SetInputRange((int)Enumerable.Max(AppState.Engine.AllBins), true);
 
                 // This will stop capturing, set voltage, start capturing
                 await Analyzer.SetOutput1Level(1000, MeasurementSequence[0].Frequency, true);

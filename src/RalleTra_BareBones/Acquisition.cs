@@ -123,10 +123,10 @@ internal static class Acquisition
             double txTargetAmplitude = MaxSignalAmpDbv(aq);
 
             int txRange;
-            AppState.Engine.SelectOutputRange(txTargetAmplitude, out txRange);
-            AppState.Engine.GetOutputCalibration(txRange, out var txTargetAmplitude_Left, out var txTargetAmplitude_Right);
-            txTargetAmplitude_Left *= AppState.Engine.GetOutputRangeScale(txRange);
-            txTargetAmplitude_Right *= AppState.Engine.GetOutputRangeScale(txRange);
+            AppState.Engine.FindIndex(txTargetAmplitude, out txRange);
+            AppState.Engine.GetGainOffset(txRange, out var txTargetAmplitude_Left, out var txTargetAmplitude_Right);
+            txTargetAmplitude_Left *= AppState.Engine.GetScale(txRange);
+            txTargetAmplitude_Right *= AppState.Engine.GetScale(txRange);
 
             bool generateExpoChirp = false;
 
@@ -140,7 +140,7 @@ internal static class Acquisition
             {
                 if (result.Settings.OutputSource == RalleTra.OutputSources.ExpoChirp)
                 {
-                    if (result.Settings.FrType != RalleTra.FrameType.SELF_DEFINED_LENGTH)
+                    if (result.Settings.FrType != RalleTra.FreqResponseType.SELF_DEFINED_LENGTH)
                     {
                         SignalGenerator.GenerateSweep(result, out double levelDbv, out generateExpoChirp);
                     }
@@ -190,7 +190,7 @@ internal static class Acquisition
             byte[] rxRaw = new byte[txRawData.Length];
             int numFullAddOnBuffers = txRawData.Length / 65536;
             int lastAddOnRemaining = txRawData.Length - numFullAddOnBuffers * 65536;
-            AppState.Engine.ApplyRanges();
+            AppState.Engine.Start();
             PrepareDevice();
             UsbConnection.ClearCommandQueues();
 
@@ -266,15 +266,15 @@ internal static class Acquisition
             Array.Copy(result.ResultRight, chop, result.ResultRight, 0, result.ResultRight.Length - chop);
 
             double left2 = Math.Pow(10.0, (aq.MaxInput + CalibrationRunner.GetValueOrDefault(CalibrationRunner.FirstPhaseXDeltas, aq.MaxInput, 0.0)) / 20.0);
-            result.ResultLeft = ArrayHelpers.Multiply(result.ResultLeft, left2);
+            result.ResultLeft = SignalExtensions.Scale(result.ResultLeft, left2);
 
             left2 = Math.Pow(10.0, (aq.MaxInput + CalibrationRunner.GetValueOrDefault(CalibrationRunner.FirstPhaseYDeltas, aq.MaxInput, 0.0)) / 20.0);
-            result.ResultRight = ArrayHelpers.Multiply(result.ResultRight, left2);
+            result.ResultRight = SignalExtensions.Scale(result.ResultRight, left2);
 
             if (!AppState.IsCancelled)
             {
-                result.ResultLeft = SignalExtensions.ClampMagnitude(result.ResultLeft, AppState.Engine.GetClipLevel());
-                result.ResultRight = SignalExtensions.ClampMagnitude(result.ResultRight, AppState.Engine.GetClipLevel());
+                result.ResultLeft = SignalExtensions.ClampMagnitude(result.ResultLeft, AppState.Engine.GetTemperature());
+                result.ResultRight = SignalExtensions.ClampMagnitude(result.ResultRight, AppState.Engine.GetTemperature());
             }
 
             double fincdb = SignalExtensions.FromDecibels(-aq.InputGainDB);
@@ -341,14 +341,14 @@ internal static class Acquisition
                 }
 
                 double left2 = Math.Pow(10.0, (aq.MaxInput + CalibrationRunner.GetValueOrDefault(CalibrationRunner.FirstPhaseXDeltas, aq.MaxInput, 0.0)) / 20.0);
-                left = ArrayHelpers.Multiply(left, left2);
+                left = SignalExtensions.Scale(left, left2);
                 left2 = Math.Pow(10.0, (aq.MaxInput + CalibrationRunner.GetValueOrDefault(CalibrationRunner.FirstPhaseYDeltas, aq.MaxInput, 0.0)) / 20.0);
-                right = ArrayHelpers.Multiply(right, left2);
+                right = SignalExtensions.Scale(right, left2);
 
                 if (!AppState.IsCancelled)
                 {
-                    left = SignalExtensions.ClampMagnitude(left, AppState.Engine.GetClipLevel());
-                    right = SignalExtensions.ClampMagnitude(right, AppState.Engine.GetClipLevel());
+                    left = SignalExtensions.ClampMagnitude(left, AppState.Engine.GetTemperature());
+                    right = SignalExtensions.ClampMagnitude(right, AppState.Engine.GetTemperature());
                 }
 
                 left = SignalExtensions.Scale(left, SignalExtensions.FromDecibels(-aq.InputGainDB));
@@ -436,10 +436,10 @@ internal static class Acquisition
             double txAmp = MaxSignalAmpDbv(aq);
             double txLeft, txRight;
             int txRangeOutput;
-            AppState.Engine.SelectOutputRange(txAmp, out txRangeOutput);
-            AppState.Engine.GetOutputCalibration(txRangeOutput, out txLeft, out txRight);
-            txLeft *= AppState.Engine.GetOutputRangeScale(txRangeOutput);
-            txRight *= AppState.Engine.GetOutputRangeScale(txRangeOutput);
+            AppState.Engine.FindIndex(txAmp, out txRangeOutput);
+            AppState.Engine.GetGainOffset(txRangeOutput, out txLeft, out txRight);
+            txLeft *= AppState.Engine.GetScale(txRangeOutput);
+            txRight *= AppState.Engine.GetScale(txRangeOutput);
             int numBuffersUsed = 2;
             StreamSlot[] buffers = new StreamSlot[numBuffersUsed];
 
@@ -450,7 +450,7 @@ internal static class Acquisition
                 buffers[i].Data.Settings = AppState.AppSettings.AcqSettings;
                 buffers[i].Data.InputLeft = new double[4096];
                 buffers[i].Data.InputRight = new double[buffers[i].Data.InputLeft.Length];
-                generatorCookie = SignalGenerator2.GenerateSignal(buffers[i].Data, feedMeasurement: false, generatorCookie);
+                generatorCookie = SignalGenerator2.GenerateSignal(buffers[i].Data, MakeBeSafe: false, generatorCookie);
 
                 if (AppState.Engine.IsOutputSwapped(aq))
                 {
@@ -462,7 +462,7 @@ internal static class Acquisition
                 }
             }
 
-            AppState.Engine.ApplyRanges();
+            AppState.Engine.Start();
             PrepareDevice();
             UsbConnection.ClearCommandQueues();
 
@@ -477,14 +477,14 @@ internal static class Acquisition
             while (!cancelToken.IsCancellationRequested)
             {
                 txAmp = MaxSignalAmpDbv(aq);
-                AppState.Engine.SelectOutputRange(txAmp, out txRangeOutput);
-                AppState.Engine.GetOutputCalibration(txRangeOutput, out txLeft, out txRight);
-                txLeft *= AppState.Engine.GetOutputRangeScale(txRangeOutput);
-                txRight *= AppState.Engine.GetOutputRangeScale(txRangeOutput);
+                AppState.Engine.FindIndex(txAmp, out txRangeOutput);
+                AppState.Engine.GetGainOffset(txRangeOutput, out txLeft, out txRight);
+                txLeft *= AppState.Engine.GetScale(txRangeOutput);
+                txRight *= AppState.Engine.GetScale(txRangeOutput);
 
                 UsbConnection.CompleteWrite();
 
-                generatorCookie = SignalGenerator2.GenerateSignal(buffers[buf].Data, feedMeasurement: false, generatorCookie);
+                generatorCookie = SignalGenerator2.GenerateSignal(buffers[buf].Data, MakeBeSafe: false, generatorCookie);
 
                 if (AppState.Engine.IsOutputSwapped(aq))
                 {
@@ -536,10 +536,10 @@ internal static class Acquisition
                 buffers[i].Data.InputRight = new double[4096];
 
                 Array.Copy(data.Values, bufferIndex, buffers[i].Data.InputLeft, 0, 4096);
-                buffers[i].Data.InputLeft = ArrayHelpers.Multiply(buffers[i].Data.InputLeft, data.SampleRate);
+                buffers[i].Data.InputLeft = SignalExtensions.Scale(buffers[i].Data.InputLeft, data.SampleRate);
 
                 Array.Copy(data.Frequencies, bufferIndex, buffers[i].Data.InputRight, 0, 4096);
-                buffers[i].Data.InputRight = ArrayHelpers.Multiply(buffers[i].Data.InputRight, data.SampleRate);
+                buffers[i].Data.InputRight = SignalExtensions.Scale(buffers[i].Data.InputRight, data.SampleRate);
 
                 bufferIndex += 4096;
 
@@ -628,11 +628,11 @@ internal static class Acquisition
 
             if (aq.SigGen1AmpDbv > 0.0)
             {
-                ReportLog.Add(IndicatorKind.HighOutputLevel);
+                ReportLog.Add(IndicatorKind.LEVEL_SETTING_TOO_HIGH);
             }
             else
             {
-                ReportLog.Remove(IndicatorKind.HighOutputLevel);
+                ReportLog.Remove(IndicatorKind.LEVEL_SETTING_TOO_HIGH);
             }
 
             for (int i = 0; i < numBuffersUsed; ++i)

@@ -30,30 +30,30 @@ internal static class CalibrationRunner
         await Analyzer.cks(8192u);
         await Analyzer.ckp(1000, dbv, true);
 
-        for (int num = 0; num < AppState.Engine.dlv.Length; num++)
+        for (int num = 0; num < AppState.Engine.AllBins.Length; num++)
         {
-            Log2.LogLine("Frequency: " + AppState.Engine.dlv[num].ToString());
-            await Analyzer.ckt(AppState.Engine.dlv[num], false);
+            Log2.LogLine("Frequency: " + AppState.Engine.AllBins[num].ToString());
+            await Analyzer.ckt(AppState.Engine.AllBins[num], false);
             await Analyzer.cld();
-            MeasurementResult measured = await Analyzer.ckz(900, 1100);
+            Analyzer.MeasurementResult measured = await Analyzer.ckz(900, 1100);
             Log2.LogLine("Measured (L: " + measured.clu.ToString("F3") + ", R: " + measured.clv.ToString("F3") + ")");
-            FirstPhaseXDeltas.Add(AppState.Engine.dlv[num], dbv + expectedDBVLeft - measured.clu);
-            FirstPhaseYDeltas.Add(AppState.Engine.dlv[num], dbv + expectedDBVRight - measured.clv);
-            Log2.LogLine("Delta (L: " + FirstPhaseXDeltas[AppState.Engine.dlv[num]].ToString("F3") + ", R: " + FirstPhaseYDeltas[AppState.Engine.dlv[num]].ToString("F3") + ")");
+            FirstPhaseXDeltas.Add(AppState.Engine.AllBins[num], dbv + expectedDBVLeft - measured.clu);
+            FirstPhaseYDeltas.Add(AppState.Engine.AllBins[num], dbv + expectedDBVRight - measured.clv);
+            Log2.LogLine("Delta (L: " + FirstPhaseXDeltas[AppState.Engine.AllBins[num]].ToString("F3") + ", R: " + FirstPhaseYDeltas[AppState.Engine.AllBins[num]].ToString("F3") + ")");
         }
 
         await Analyzer.ckt(6, false);
         int gainOffset = 18;
-        for (int num = 0; num < AppState.Engine.alt.Length; num++)
+        for (int num = 0; num < AppState.Engine.GainSteps.Length; num++)
         {
-            double level = AppState.Engine.alt[num] - gainOffset;
-            Log2.LogLine("Amplitude: " + AppState.Engine.alt[num].ToString());
+            double level = AppState.Engine.GainSteps[num] - gainOffset;
+            Log2.LogLine("Amplitude: " + AppState.Engine.GainSteps[num].ToString());
             await Analyzer.ckp(1000, level, true);
             await Analyzer.cld();
-            MeasurementResult measured = await Analyzer.ckz(900, 1100);
+            Analyzer.MeasurementResult measured = await Analyzer.ckz(900, 1100);
             Log2.LogLine("Measured (L: " + measured.clu.ToString("F3") + ", R: " + measured.clv.ToString("F3") + ")");
-            SecondPhaseXDeltas.Add(AppState.Engine.amo(), level - measured.clu);
-            SecondPhaseYDeltas.Add(AppState.Engine.amo(), level - measured.clv);
+            SecondPhaseXDeltas.Add(AppState.Engine.GetStatus(), level - measured.clu);
+            SecondPhaseYDeltas.Add(AppState.Engine.GetStatus(), level - measured.clv);
         }
 
         string result;

@@ -135,7 +135,7 @@ class GraphView
         m_PlotGraph.GraphPane.CurveList[curveIndex].Clear();
     }
 
-    private static PointPairList MakePPL(double[] data, double Delta)
+    internal static PointPairList MakePPL(double[] data, double Delta)
     {
         PointPairList output = new PointPairList();
         int i;
@@ -303,7 +303,7 @@ class GraphView
 
         for (int i = 0; i < MarkerTable.markers.Count; i++)
         {
-            var y = MarkerTable.markers[i].Height + ((m_PlotGraph.GraphPane.YAxis.Scale.Max - m_PlotGraph.GraphPane.YAxis.Scale.Min) / 30);
+            var y = MarkerTable.markers[i].Level + ((m_PlotGraph.GraphPane.YAxis.Scale.Max - m_PlotGraph.GraphPane.YAxis.Scale.Min) / 30);
             textObject = new TextObj(i.ToString(), MarkerTable.markers[i].Frequency, y, CoordType.AxisXYScale, AlignH.Center, AlignV.Bottom);
             textObject.FontSpec.Fill.Color = TextFillColors[(int)ColorTheme];
             textObject.FontSpec.Border.Color = TextFillColors[(int)ColorTheme];

@@ -12,7 +12,7 @@ public enum AmplitudeUnits {
 public enum DisplayOptionsInputOutput { Input, Output }
 public enum DisplayOptionsTimeFreq { Time, Freq }
 public enum EFundSelection { UseSG1, TrackPeak, UserDefined }
-public enum FreqResponseType { ExpoChirp }
+public enum FreqResponseType { ExpoChirp, SELF_DEFINED_LENGTH }
 public enum GraphColorType { LightOnDark, DarkOnLight }
 public enum GraphType { SpectrumAbsolute, SpectrumRelative, Time }
 public enum MutingType { MuteLeft, MuteRight, MuteNone }

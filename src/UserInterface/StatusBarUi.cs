@@ -18,7 +18,7 @@ static class StatusBarUi
     {
         AppState.Devices.StatusBar.ShowItemToolTips = true;
 
-        int count = Enum.GetValues(typeof(StatusStripEnum)).Cast<int>().Max();
+        int count = Enum.GetValues(typeof(StatusStripEnum)).Cast<int>().Max() + 1;
         for (int i = 0; i < count; i++)
         {
             ToolStripStatusLabel label = new ToolStripStatusLabel();

@@ -22,6 +22,8 @@ internal class AppDefaults
     public static int NoiseFloorDb;
     public static int ZoomStep;
     public static int DefaultChannel;
+    public static int DefaultExponent;
+    public static int AlternateExponent;
     public static Keys PanModifierKey;
     public static Keys ZoomModifierKey;
     public static readonly string PrimaryLabel;
@@ -58,6 +60,10 @@ internal class AppDefaults
         NoiseFloorDb = -120;
         ZoomStep = 20;
         DefaultChannel = 1;
+
+        // Octaves spanned by the expo chirp, which ends at fs/2 (192 kHz uses the alternate value)
+        DefaultExponent = 10;
+        AlternateExponent = 12;
 
         PanModifierKey = Keys.Alt;
         ZoomModifierKey = Keys.Control;

@@ -191,7 +191,7 @@ internal static class SignalExtensions {
                  - 0.388 * Math.Cos(3 * tensor * (i - 1))
                  + 0.032 * Math.Cos(4 * tensor * (i - 1)));
             }           
-        } else if (windowType == WindowTypes.Rectangular) { 
+        } else if (windowType == WindowTypes.Rectangle) { 
                 tempArray = a.Copy();
         }
         return tempArray;
@@ -268,11 +268,11 @@ internal static class SignalExtensions {
     }
 
     public static double[] AlignPeak(this double[] a) {
-        double[] temp = FftHelpers.ConvertRealToComplex(a);
+        double[] temp = a.ToComplexInterleaved();
         int shiftIndex = (temp.Copy().ToNormalizedMagnitudes().IndexOfMax());
 
         int shiftValue = 2 - 2 * shiftIndex;
-        return FftHelpers.ConvertComplexToReal(temp.CircularShift(shiftValue));
+        return temp.CircularShift(shiftValue).GetRealParts();
     }
 
     public static double[] Scale(this double[] a, double gain) {

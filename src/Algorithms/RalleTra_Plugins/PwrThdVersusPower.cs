@@ -124,7 +124,7 @@ namespace RalleTra.TestPlugins.PwrThdVersusPower
             double offset = 0.0;
             if (settings.AutosetInputRange)
             {
-                await Analyzer.SetInputLevel(AppState.InputRanges.AvailableDbv.Max(), true);
+                await Analyzer.SetInputLevel(AppState.Engine.AllBins.Max(), true);
                 await Analyzer.SetOutput(1000, testPoints[0].OutputLevelDbv, true);
                 await Analyzer.AutoRange();
                 var noise = await Analyzer.GetNoiseLevelInRange(900, 1100);

@@ -13,9 +13,9 @@ internal partial class FileLoadForm : Form
         // Don't show the file name until we have selected something.
         labelFileName.Visible = false;
 
-        if (ResponseTable.LastFilePath != "")
+        if (ResponseTable.SourcePath != "")
         {
-            labelFileNameSelected.Text = ArrayHelpers.ShortenName(ResponseTable.LastFilePath, 50);
+            labelFileNameSelected.Text = ArrayHelpers.ShortenName(ResponseTable.SourcePath, 50);
         }
     }
 
@@ -24,7 +24,7 @@ internal partial class FileLoadForm : Form
         OpenFileDialog ofd = new OpenFileDialog
         {
             CheckFileExists = true,
-            InitialDirectory = AppDefaults.InitialDirectory,
+            InitialDirectory = AppDefaults.AppDataFolder,
             Filter = "Dat Files|*.dat||All Files|*.*"
         };
 

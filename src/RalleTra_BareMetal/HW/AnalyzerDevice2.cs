@@ -63,6 +63,11 @@ abstract class AnalyzerDevice2
         secondLevel = second;
     }
 
+    public double[] UserLevels
+    {
+        get { return new double[] { firstLevel, secondLevel }; }
+    }
+
     public virtual void Start()
     {
     }

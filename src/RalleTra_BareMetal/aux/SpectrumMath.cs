@@ -240,7 +240,7 @@ internal class SpectrumMath
         }
 
         int peakBin = FindPeakBin(spectrum, startBin, stopBin);
-        GetWindowFactors(AppState.CurrentHost.AcqSettings.WindowType, out double amplitudeCorrection, out double energyCorrection);
+        GetWindowFactors(AppState.CurrentHost.Settings.WindowType, out double amplitudeCorrection, out double energyCorrection);
         return SumBins(spectrum, 1, peakBin, peakBin, 0, 0);
     }
 
@@ -297,7 +297,7 @@ internal class SpectrumMath
         else
         {
             magnitude = SignalExtensions.HalfSpectrumScaled(SignalExtensions.ToMagnitudes(ratio));
-            magnitude = ArrayHelpers.Multiply(magnitude, 1 / Math.Sqrt(2) * Math.Pow(10, levelDbv / 20));
+            magnitude = SignalExtensions.Scale(magnitude, 1 / Math.Sqrt(2) * Math.Pow(10, levelDbv / 20));
             phase = SignalExtensions.HalfSpectrumScaled(SignalExtensions.ToPhases(ratio, false));
         }
     }

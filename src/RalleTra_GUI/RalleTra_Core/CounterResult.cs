@@ -4,6 +4,6 @@ class CounterResult : RalleTra.Result
 
     public override string Describe()
     {
-        return string.Format( "ValueUInt={0}", Value);
+        return string.Format("{{\"SessionId\":\"{0}\"}}", Value);
     }
 }

@@ -70,11 +70,11 @@ static class SignalGenerator2 {
                 break;
 
             case MutingType.MuteLeft:
-                ArrayHelpers.FillArrayWithFixedValue(settings.InputLeft, 0);
+                ArrayHelpers.Fill(settings.InputLeft, 0);
                 break;
 
             case MutingType.MuteRight:
-                ArrayHelpers.FillArrayWithFixedValue(settings.InputRight, 0);
+                ArrayHelpers.Fill(settings.InputRight, 0);
                 break;
         }
         return LowestFreqWithInBufferSamps;

@@ -12,7 +12,7 @@ class SpectrumResult : RalleTra.Result
     {
         string LeftChannelBase64 = Convert.ToBase64String(ConvertDoubleArrayToByte(Magnitudes));
         string RightChannelBase64 = Convert.ToBase64String(ConvertDoubleArrayToByte(Phases));
-        return string.Format("ValueUInt={0} BufSize={1} MaxLeveldB={2} LeftChannelBase64=[{3}] RightChannelBase64=[{4}]", Index, Points, Gain, LeftChannelBase64, RightChannelBase64);
+        return string.Format("{{\"SessionId\":\"{0}\", \"Dx\":\"{1}\", \"Left\":\"{2}\", \"Right\":\"{3}\"}}", Index, Gain, LeftChannelBase64, RightChannelBase64);
     }
 
     private byte[] ConvertDoubleArrayToByte(double[] RawDataLeft)

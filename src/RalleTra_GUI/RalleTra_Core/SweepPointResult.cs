@@ -6,6 +6,6 @@ class SweepPointResult : RalleTra.Result
 
     public override string Describe()
     {
-        return string.Format("ValueUInt={0}   sampleRate={1}    maxLevel={2}", Index, Frequency, Amplitude);
+        return string.Format("{{\"SessionId\":\"{0}\", \"Left\":\"{1}\", \"Right\":\"{2}\"}}", Index, Frequency, Amplitude);
     }
 }

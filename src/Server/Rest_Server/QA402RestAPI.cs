@@ -143,7 +143,7 @@ internal class HttpApiServer
                     }
                 }
 
-                string[] routeArguments = segments.Skip(argStart).Select(s => s.Replace(Strings.Get(64644), "")).ToArray();
+                string[] routeArguments = segments.Skip(argStart).Select(s => Uri.UnescapeDataString(s.Replace(Strings.Get(64644), ""))).ToArray();
 
                 object[] args = null;
                 if (routeArguments.Length != 0)
@@ -346,6 +346,12 @@ internal class HttpApiServer
                     break;
                 }
 
+            case "Off":
+                {
+                    AppState.AppSettings.AcqSettings.OutputSource = OutputSources.Off;
+                    break;
+                }
+
             default:
                 {
                     error = true;
@@ -370,7 +376,7 @@ internal class HttpApiServer
     [ApiRoute("PUT", "Settings/NoiseGen", "/{Amplitude}", "Set the amplitude of the noise generator. The amplitude specified will be the RMS noise in a 20 to 20 kHz measurement bandwidth. <H3>Arguments</H3><B>Amplitude</b> Specifies the generator amplitude in dBV. Valid values are >= -120 dBV and <= 0 dBV<H3>Example</H3><br><code>HTTP PUT localhost:9401/Settings/NoiseGen/-10</code><br><br>Sets the noise generator to -10 dBV. The noise generator must also be selected via the Settings/OutputSource/WhiteNoise")]
     public CounterResult SetNoiseGenAmplitude(double amplitude)
     {
-        double max = AppState.Engine.FullScaleLevels.Max() - AppDefaults.ZoomStep;
+        double max = AppState.Engine.GainSteps.Max() - AppDefaults.ZoomStep;
 
         if (amplitude < -120 || amplitude > 0)
         {
@@ -390,7 +396,7 @@ internal class HttpApiServer
     [ApiRoute("PUT", "Settings/ExpoChirpGen", "/{AmplitudeDbv}/{WindowSec}/{SmoothingDenominator}/{RightAsReference}", "Set the amplitude and other parameters of the ExpoChirp (sweep) generator. The ExpoChirp generator is used for making swept frequency response measurements. See the ExpoChirp context menu for more information.<H3>Arguments</H3><B>AmplitudeDbv</b> Specifies the generator amplitude in dBV. Valid values are >= -120 dBV and <= 18 dBV.<br><B>WindowSec</b> Specifies windows to be applied in seconds. A value of 0 indicates no windowing is applied. The maximum value is 0.01 (10 mS)<br><B>SmoothingDenominator</b> Specifies the smoothing denominator. For example, a value of 48 means a 1/48th octavge smooth filter will be applied. A value of 0 indicates no smothing is applied.<br><B>RightAsReference</b> If 'True' then the response of the left channel input is shown relative to the right channel input. For this to yield a useful result, the pre-DUT signals should be split and applied to the right channel, and the left channel will capture the post-DUT signal<br><H3>Example</H3><br><code>HTTP PUT localhost:9401/Settings/ExpoChirpGen/-10/0.0/24/false/false</code><br><br>Sets the ExpoChirp generator to sweep at a level of -10 dBV, without any windowing applied, 1/24th octave smoothing. The absolute level will be displayed. In order for these settings to be used, you must also set PUT /OutputSource and then perform an acquisition.")]
     public CounterResult SetExpoChirpGen(double amplitudeDbv, double windowSec, int smoothingDenominator, string rightAsReference)
     {
-        int max = AppState.Engine.FullScaleLevels.Max();
+        int max = AppState.Engine.GainSteps.Max();
 
         switch (amplitudeDbv)
         {
@@ -441,9 +447,9 @@ internal class HttpApiServer
             ReturnError("Frequency should be >= 0 and <= 96000");
         }
 
-        if(amplitude < -120 || amplitude > AppState.Engine.FullScaleLevels.Max())
+        if(amplitude < -120 || amplitude > AppState.Engine.GainSteps.Max())
         {
-            ReturnError(string.Format("Amplitude should be  >= -120 and <= {0}", AppState.Engine.FullScaleLevels.Max()));
+            ReturnError(string.Format("Amplitude should be  >= -120 and <= {0}", AppState.Engine.GainSteps.Max()));
         }
 
         if (isGen1)
@@ -473,7 +479,7 @@ internal class HttpApiServer
             ReturnError("Set to 'On' or 'Off'");
         }
 
-        ControlPanelBuilder.SetButtonOn(ButtonId.IdleTone, !ControlPanelBuilder.IsButtonOn(ButtonId.IdleTone));
+        ControlPanelBuilder.SetButtonOn(ButtonId.OctaveResolutionProgress, !ControlPanelBuilder.IsButtonOn(ButtonId.OctaveResolutionProgress));
 
         int idleToneAmp = (onOff == "On") ? 1 : 0;
         AcquisitionController.ToggleIdleTone(idleToneAmp != 0);
@@ -502,9 +508,9 @@ internal class HttpApiServer
             ReturnWarning("Cannot change ranges while AutoIrQuality is on");
         }
 
-        if (!AppState.Engine.InputLevels.Contains(maxInputLevel))
+        if (!AppState.Engine.AllBins.Contains(maxInputLevel))
         {
-            ReturnError("Value must be " + string.Join("dBV or ", AppState.Engine.InputLevels));
+            ReturnError("Value must be " + string.Join("dBV or ", AppState.Engine.AllBins));
         }
 
         AcquisitionController.SetMaxInput(maxInputLevel, true, true);
@@ -532,8 +538,8 @@ internal class HttpApiServer
             ReturnError("Noise computation minFreq must be >1");
         }
 
-        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoiseRatio(AppState.CurrentHost.Unused, AppState.CurrentHost.Settings.FftBinSize, minHz, maxHz, fundHz * .95, fundHz * 1.05));
-        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoiseRatio(AppState.CurrentHost.ExtraBufferOne, AppState.CurrentHost.Settings.FftBinSize, minHz, maxHz, fundHz * .95, fundHz * 1.05));
+        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoiseRatio(AppState.CurrentHost.Unused, AppState.CurrentHost.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05));
+        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoiseRatio(AppState.CurrentHost.ExtraBufferOne, AppState.CurrentHost.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05));
 
         return new SweepPointResult()
         {
@@ -547,8 +553,8 @@ internal class HttpApiServer
     [ApiRoute("GET", "ThdDb", "/{FundFreq}/{MaxFreq}", "Gets the THD of the prior acquisition, expressed in decibels.<br><br><H3>Arguments:</H3><B>FundFreq:</B> The frequency of the fundamental<br><B>MaxFreq:</B> The maximum frequency at which harmonics will be considered. This must be below the nyquist frequency (0.5 sample rate)<br><br><H3>Example</H3><code>GET ThdDb/1000/20000</code><br><br><H3>Sample returned by server</H3>{\"SessionId\":\"286930\", \"Left\":\"-101.929476869617\", \"Right\":\"-98.8973249362777\"}")]
     public SweepPointResult GetThdDb(double fundHz, double maxHz)
     {
-        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(AppState.CurrentHost.Unused, AppState.CurrentHost.Settings.FftBinSize, maxHz, fundHz * .95, fundHz * 1.05));
-        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(AppState.CurrentHost.ExtraBufferOne, AppState.CurrentHost.Settings.FftBinSize, maxHz, fundHz * .95, fundHz * 1.05));
+        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(AppState.CurrentHost.Unused, AppState.CurrentHost.Settings.RateToBufferRatio, maxHz, fundHz * .95, fundHz * 1.05));
+        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(AppState.CurrentHost.ExtraBufferOne, AppState.CurrentHost.Settings.RateToBufferRatio, maxHz, fundHz * .95, fundHz * 1.05));
 
         return new SweepPointResult()
         {
@@ -561,8 +567,8 @@ internal class HttpApiServer
     [ApiRoute("GET", "ThdPct", "/{FundFreq}/{MaxFreq}", "Gets the THD of the prior acquisition, expressed in percent (0 to 100).<H3>Arguments:</H3><B>FundFreq:</B> The frequency of the fundamental<br><B>MaxFreq:</B> The maximum frequency at which harmonics will be considered. This should be below the nyquist frequency (0.5 sample rate)<br><br><H3>Example:</H3><code>GET ThdPct/1000/20000</code><br><br><H3>Sample returned by server</H3>{\"SessionId\":\"286930\", \"Left\":\"0.001698239\", \"Right\":\"0.00153382\"}")]
     public SweepPointResult GetThdPct(double fundHz, double maxHz)
     {
-        double channelAResults = ArrayHelpers.DbToValue(SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(AppState.CurrentHost.Unused, AppState.CurrentHost.Settings.FftBinSize, maxHz, fundHz * .95, fundHz * 1.05)));
-        double channelBResults = ArrayHelpers.DbToValue(SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(AppState.CurrentHost.ExtraBufferOne, AppState.CurrentHost.Settings.FftBinSize, maxHz, fundHz * .95, fundHz * 1.05)));
+        double channelAResults = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(AppState.CurrentHost.Unused, AppState.CurrentHost.Settings.RateToBufferRatio, maxHz, fundHz * .95, fundHz * 1.05)));
+        double channelBResults = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(AppState.CurrentHost.ExtraBufferOne, AppState.CurrentHost.Settings.RateToBufferRatio, maxHz, fundHz * .95, fundHz * 1.05)));
 
         return new SweepPointResult()
         {
@@ -593,8 +599,8 @@ internal class HttpApiServer
             ReturnError("Maximum frequency must be <= Fs/2=0.5 sampleRate");
         }
 
-        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(AppState.CurrentHost.Unused, AppState.CurrentHost.Settings.FftBinSize, minHz, maxHz, fundHz * .95, fundHz * 1.05));
-        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(AppState.CurrentHost.ExtraBufferOne, AppState.CurrentHost.Settings.FftBinSize, minHz, maxHz, fundHz * .95, fundHz * 1.05));
+        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(AppState.CurrentHost.Unused, AppState.CurrentHost.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05));
+        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(AppState.CurrentHost.ExtraBufferOne, AppState.CurrentHost.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05));
 
         return new SweepPointResult()
         {
@@ -626,8 +632,8 @@ internal class HttpApiServer
             ReturnError("Maximum frequency must be <= Fs/2=0.5 sampleRate");
         }
 
-        double channelAResults = ArrayHelpers.DbToValue(SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(AppState.CurrentHost.Unused, AppState.CurrentHost.Settings.FftBinSize, minHz, maxHz, fundHz * .95, fundHz * 1.05)));
-        double channelBResults = ArrayHelpers.DbToValue(SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(AppState.CurrentHost.ExtraBufferOne, AppState.CurrentHost.Settings.FftBinSize, minHz, maxHz, fundHz * .95, fundHz * 1.05)));
+        double channelAResults = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(AppState.CurrentHost.Unused, AppState.CurrentHost.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05)));
+        double channelBResults = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(AppState.CurrentHost.ExtraBufferOne, AppState.CurrentHost.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05)));
 
         return new SweepPointResult()
         {
@@ -662,8 +668,8 @@ internal class HttpApiServer
 
         SpectrumMath.GetWindowFactors(AppState.CurrentHost.Settings.WindowType, out double _, out double winScaling);
 
-        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.SumBandPower(AppState.CurrentHost.Unused, host.Settings.FftBinSize, winScaling, min, max, 0, 0));
-        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.SumBandPower(AppState.CurrentHost.ExtraBufferOne, host.Settings.FftBinSize, winScaling, min, max, 0, 0));
+        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.SumBandPower(AppState.CurrentHost.Unused, host.Settings.RateToBufferRatio, winScaling, min, max, 0, 0));
+        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.SumBandPower(AppState.CurrentHost.ExtraBufferOne, host.Settings.RateToBufferRatio, winScaling, min, max, 0, 0));
 
         return new SweepPointResult()
         {
@@ -694,8 +700,8 @@ internal class HttpApiServer
             ReturnError("Maximum frequency must be <= Fs/2=0.5 sampleRate");
         }
 
-        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(AppState.CurrentHost.Unused, AppState.CurrentHost.Settings.FftBinSize, min, max));
-        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(AppState.CurrentHost.ExtraBufferOne, AppState.CurrentHost.Settings.FftBinSize, min, max));
+        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(AppState.CurrentHost.Unused, AppState.CurrentHost.Settings.RateToBufferRatio, min, max));
+        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(AppState.CurrentHost.ExtraBufferOne, AppState.CurrentHost.Settings.RateToBufferRatio, min, max));
 
         return new SweepPointResult()
         {
@@ -726,8 +732,8 @@ internal class HttpApiServer
             ReturnError("Maximum frequency must be <= Fs/2=0.5 sampleRate");
         }
 
-        double channelAResults = SpectrumMath.FindPeakFrequency(AppState.CurrentHost.Unused, AppState.CurrentHost.Settings.FftBinSize, min, max);
-        double channelBResults = SpectrumMath.FindPeakFrequency(AppState.CurrentHost.ExtraBufferOne, AppState.CurrentHost.Settings.FftBinSize, min, max);
+        double channelAResults = SpectrumMath.FindPeakFrequency(AppState.CurrentHost.Unused, AppState.CurrentHost.Settings.RateToBufferRatio, min, max);
+        double channelBResults = SpectrumMath.FindPeakFrequency(AppState.CurrentHost.ExtraBufferOne, AppState.CurrentHost.Settings.RateToBufferRatio, min, max);
 
         return new SweepPointResult()
         {
@@ -743,7 +749,7 @@ internal class HttpApiServer
         return new SpectrumResult()
         {
             Index = AppState.CurrentHost.RandomSeed,
-            Gain = AppState.CurrentHost.Settings.FftBinSize,
+            Gain = AppState.CurrentHost.Settings.RateToBufferRatio,
             Magnitudes = AppState.CurrentHost.Unused,
             Phases = AppState.CurrentHost.ExtraBufferOne,
             Points = AppState.CurrentHost.Settings.BufferSize
@@ -832,7 +838,7 @@ internal class HttpApiServer
             {
                 await AcquisitionController.StartAsync(left, right);
 
-                if (AppState.Engine.GetDeviceState() == DeviceState.BusyPostMeasure)
+                if (AppState.Engine.GetStatusCode() == DeviceState.BusyPostMeasure)
                 {
                     ReturnWarning("Must wait for prior acquisition to complete");
                 }
@@ -887,13 +893,13 @@ internal class HttpApiServer
 
     private bool IsAcquisitionBusy()
     {
-        return AcquisitionController.State == ConnectionState.Busy;
+        return AcquisitionController.State == ConnectionState.Acquiring;
     }
 
     [ApiRoute("GET", "AcquisitionBusy", "", "Returns 'true' while an acquisition is underway.")]
     public FlagResult GetAcquisitionBusy()
     {
-        if (AcquisitionController.State == ConnectionState.Busy)
+        if (AcquisitionController.State == ConnectionState.Acquiring)
         {
             return new FlagResult()
             {

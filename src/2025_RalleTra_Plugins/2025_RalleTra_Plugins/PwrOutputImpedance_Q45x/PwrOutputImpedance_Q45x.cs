@@ -116,11 +116,11 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
                     double stepFactor = Math.Pow(2, 1.0 / settings.PointsPerOctave);
                     for (double f = settings.StartFreqHz; f <= settings.StopFreqHz; f *= stepFactor)
                     {
-                        freqs.Add(new SweepResult() { Phase = ArrayHelpers.AdjustFrequency(f, 1, AppState.AppSettings.AcqSettings.SampleRate * 0.499), 
+                        freqs.Add(new SweepResult() { Phase = Utils.Clamp(f, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), 
                             Magnitude = UnitConversion.LinearToDb( settings.OutputLevel, settings.Units.Amplitude)});
                         steppedFreqs.Add(new SweepResult()
                         {
-                            Phase =  ArrayHelpers.AdjustFrequency(f, 1, AppState.AppSettings.AcqSettings.SampleRate * 0.499),
+                            Phase =  Utils.Clamp(f, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1),
                             Magnitude = UnitConversion.LinearToDb(settings.OutputLevel, settings.Units.Amplitude)
                         });
                     }
@@ -131,12 +131,12 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
                     {
                         freqs.Add(new SweepResult()
                         {
-                            Phase = ArrayHelpers.AdjustFrequency(f, 1, AppState.AppSettings.AcqSettings.SampleRate * 0.499),
+                            Phase = Utils.Clamp(f, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1),
                             Magnitude = UnitConversion.LinearToDb(settings.OutputLevel, settings.Units.Amplitude)
                         });
                         steppedFreqs.Add(new SweepResult()
                         {
-                            Phase = ArrayHelpers.AdjustFrequency(f, 1, AppState.AppSettings.AcqSettings.SampleRate * 0.499),
+                            Phase = Utils.Clamp(f, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1),
                             Magnitude = UnitConversion.LinearToDb(settings.OutputLevel, settings.Units.Amplitude)
                         });
                     }
@@ -144,13 +144,13 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
 
                 freqs.Add(new SweepResult()
                 {
-                    Phase = ArrayHelpers.AdjustFrequency(settings.StopFreqHz, 1, AppState.AppSettings.AcqSettings.SampleRate * 0.499),
+                    Phase = Utils.Clamp(settings.StopFreqHz, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1),
                     Magnitude = UnitConversion.LinearToDb(settings.OutputLevel, settings.Units.Amplitude)
                 }); ;
 
                 steppedFreqs.Add(new SweepResult()
                 {
-                    Phase = ArrayHelpers.AdjustFrequency(settings.StopFreqHz, 1, AppState.AppSettings.AcqSettings.SampleRate * 0.499),
+                    Phase = Utils.Clamp(settings.StopFreqHz, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1),
                     Magnitude = UnitConversion.LinearToDb(settings.OutputLevel, settings.Units.Amplitude)
                 }); ;
 
@@ -188,7 +188,7 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
                 await Analyzer.PlaySineTone(freqs[i].Phase, freqs[i].Magnitude, true);
                 await Analyzer.Pause();
 
-                var dB = await Analyzer.GetAnalyzerResultDb(1, ArrayHelpers.AdjustFrequency(95000, 1, AppState.AppSettings.AcqSettings.SampleRate * 0.499));
+                var dB = await Analyzer.GetAnalyzerResultDb(1, Utils.Clamp(95000, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1));
                 freqs[i].Impedance = dB;
             }
 
@@ -203,7 +203,7 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
                 await Analyzer.PlaySineTone(steppedFreqs[i].Phase, steppedFreqs[i].Magnitude, true);
                 await Analyzer.Pause();
 
-                var dB = await Analyzer.GetAnalyzerResultDb(1, ArrayHelpers.AdjustFrequency(95000, 1, AppState.AppSettings.AcqSettings.SampleRate * 0.499));
+                var dB = await Analyzer.GetAnalyzerResultDb(1, Utils.Clamp(95000, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1));
                 steppedFreqs[i].Impedance = dB;
             }
 

@@ -97,10 +97,10 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance
                 double freqFrom = set.StartFreqHz;
                 while (freqFrom <= set.StopFreqHz)
                 {
-                    FirstPass.Add(new CalibrationPoint { Level = ArrayHelpers.NormalizeToInteger(freqFrom,
-                        1, AppState.AppSettings.AcqSettings.SampleRate * 0.499), Frequency = UnitConversion.LinearToDb(set.OutputLevel, set.Units.Amplitude) });
-                    SecondPass.Add(new CalibrationPoint { Level = ArrayHelpers.NormalizeToInteger(freqFrom,
-                        1, AppState.AppSettings.AcqSettings.SampleRate * 0.499), Frequency = UnitConversion.LinearToDb(set.OutputLevel, set.Units.Amplitude) });
+                    FirstPass.Add(new CalibrationPoint { Level = Utils.Clamp(freqFrom,
+                        AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), Frequency = UnitConversion.LinearToDb(set.OutputLevel, set.Units.Amplitude) });
+                    SecondPass.Add(new CalibrationPoint { Level = Utils.Clamp(freqFrom,
+                        AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), Frequency = UnitConversion.LinearToDb(set.OutputLevel, set.Units.Amplitude) });
                     freqFrom *= multiplier;
                 }
             }
@@ -109,18 +109,18 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance
                 double freqFrom = set.StartFreqHz;
                 while (freqFrom < set.StopFreqHz)
                 {
-                    FirstPass.Add(new CalibrationPoint { Level = ArrayHelpers.NormalizeToInteger(freqFrom,
-                        1, AppState.AppSettings.AcqSettings.SampleRate * 0.499), Frequency = UnitConversion.LinearToDb(set.OutputLevel, set.Units.Amplitude) });
-                    SecondPass.Add(new CalibrationPoint { Level = ArrayHelpers.NormalizeToInteger(freqFrom,
-                        1, AppState.AppSettings.AcqSettings.SampleRate * 0.499), Frequency = UnitConversion.LinearToDb(set.OutputLevel, set.Units.Amplitude) });
+                    FirstPass.Add(new CalibrationPoint { Level = Utils.Clamp(freqFrom,
+                        AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), Frequency = UnitConversion.LinearToDb(set.OutputLevel, set.Units.Amplitude) });
+                    SecondPass.Add(new CalibrationPoint { Level = Utils.Clamp(freqFrom,
+                        AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), Frequency = UnitConversion.LinearToDb(set.OutputLevel, set.Units.Amplitude) });
                     freqFrom += set.HzPerStep;
                 }
             }
 
-            FirstPass.Add(new CalibrationPoint { Level = ArrayHelpers.NormalizeToInteger(set.StopFreqHz,
-                1, AppState.AppSettings.AcqSettings.SampleRate * 0.499), Frequency = UnitConversion.LinearToDb(set.OutputLevel, set.Units.Amplitude) });
-            SecondPass.Add(new CalibrationPoint { Level = ArrayHelpers.NormalizeToInteger(set.StopFreqHz,
-                1, AppState.AppSettings.AcqSettings.SampleRate * 0.499), Frequency = UnitConversion.LinearToDb(set.OutputLevel, set.Units.Amplitude) });
+            FirstPass.Add(new CalibrationPoint { Level = Utils.Clamp(set.StopFreqHz,
+                AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), Frequency = UnitConversion.LinearToDb(set.OutputLevel, set.Units.Amplitude) });
+            SecondPass.Add(new CalibrationPoint { Level = Utils.Clamp(set.StopFreqHz,
+                AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), Frequency = UnitConversion.LinearToDb(set.OutputLevel, set.Units.Amplitude) });
 
             return new TestResult { Successful = true };
 
@@ -144,7 +144,7 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance
                 await Analyzer.CaptureInto(FirstPass[i].Level, FirstPass[i].Frequency, true); //sets output level
 
                 await Analyzer.AnalyzeInto();
-                var t1 = await Analyzer.FindFloor(1, ArrayHelpers.NormalizeToInteger(95000, 1, AppState.AppSettings.AcqSettings.SampleRate * 0.499));
+                var t1 = await Analyzer.FindFloor(1, Utils.Clamp(95000, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1));
 
                 FirstPass[i].Result = t1;
             }
@@ -159,7 +159,7 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance
                 await Analyzer.CaptureInto(SecondPass[i].Level, SecondPass[i].Frequency, true); //sets output level
 
                 await Analyzer.AnalyzeInto();
-                var t1 = await Analyzer.FindFloor(1, ArrayHelpers.NormalizeToInteger(95000, 1, AppState.AppSettings.AcqSettings.SampleRate * 0.499));
+                var t1 = await Analyzer.FindFloor(1, Utils.Clamp(95000, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1));
 
                 SecondPass[i].Result = t1;
             }

@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using System.Drawing.Drawing2D;
 using System.Text;
 using ZedGraph;
+using RalleTra.TestPlugins.DataProcessing;
 
 
 namespace RalleTra.TestPlugins.PlotLib
@@ -15,7 +16,7 @@ namespace RalleTra.TestPlugins.PlotLib
     public class DlgGraph : Form
     {
 
-        public PlotTypes PlotType = PlotTypes.Normal;
+        public PlotTypes PlotType = PlotTypes.LinearVersusLinear;
 
         #region Forms Controls and math side adds
 
@@ -151,7 +152,7 @@ namespace RalleTra.TestPlugins.PlotLib
             switch (plotType)
             {
 
-                case PlotTypes.Normal:
+                case PlotTypes.LinearVersusLinear:
                     graph.GraphPane.XAxis.MajorGrid.IsVisible = graph.GraphPane.XAxis.MinorGrid.IsVisible = graph.GraphPane.YAxis.MajorGrid.IsVisible = true;
                     graph.GraphPane.YAxis.MinorTic.IsOpposite = false;
                     graph.GraphPane.YAxis.MajorTic.IsOpposite = false;

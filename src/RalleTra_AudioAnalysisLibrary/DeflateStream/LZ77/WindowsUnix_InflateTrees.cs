@@ -285,7 +285,7 @@ internal sealed class HuffmanTables
 
     internal static int[] RunLengthEncode(int[] lengths, int offset, int count)
     {
-        IntList codes = new IntList();
+        System.Collections.Generic.List<int> codes = new System.Collections.Generic.List<int>();
 
         for(int i = 0; i < count;)
         {

@@ -284,6 +284,25 @@ internal class AnalyzerDevice : AnalyzerDevice2
         }
     }
 
+    public bool AcquisitionAllowed
+    {
+        get
+        {
+            return !this.isLocked;
+        }
+    }
+
+    // Left is the first word of a frame in both directions
+    public bool IsOutputSwapped(AcqSettings settings)
+    {
+        return false;
+    }
+
+    public bool IsInputSwapped(AcqSettings settings)
+    {
+        return false;
+    }
+
     public override void Configure(Command command, int value)
     {
     }
@@ -388,7 +407,7 @@ internal class AnalyzerDevice : AnalyzerDevice2
         }
         for (int i = 0; i < pageSize / 4; i++)
         {
-            UsbConnection.WriteRegister(14, ArrayHelpers.ReadUInt32(data, i * 4));
+            UsbConnection.WriteRegister(14, BitConverter.ToUInt32(data, i * 4));
         }
     }
 

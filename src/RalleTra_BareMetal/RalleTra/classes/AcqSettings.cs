@@ -42,7 +42,7 @@ namespace RalleTra
             get { return _sampleRate; }
             set 
             { 
-                if(AppState.InputRanges.SampleRates.Contains(value) == false)
+                if(AppState.Engine.SampleRates.Contains(value) == false)
                 {
                     throw new CalibrationException(string.Format(Strings.ProvideValidSampling, value));
                 }
@@ -53,7 +53,7 @@ namespace RalleTra
         /// <summary>
         /// Maximum input value. All values are in dBV.
         /// </summary>
-        public int MaxInput = AppState.InputRanges.InputLevels.Max();
+        public int MaxInput = AppState.Engine.AllBins.Max();
 
         /// <summary>
         /// Window type to use for FFT operations.
@@ -130,7 +130,7 @@ namespace RalleTra
             get { return _sigGen1AmpDbv; }
             set
             {
-                value = Utils.Clamp(value, AppState.InputRanges.OutputLevels.Max(), -130);
+                value = Utils.Clamp(value, AppState.Engine.GainSteps.Max(), -130);
                 _sigGen1AmpDbv = value;
             }
         }

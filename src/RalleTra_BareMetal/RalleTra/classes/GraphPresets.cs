@@ -22,7 +22,7 @@ namespace RalleTra
         public void PopulateDefaults()
         {
             var graphPreset = new GraphPreset();
-            graphPreset.GraphDesc = RalleTra.GraphTypes.GraphDescriptions[(int)GraphType.Spectrum];
+            graphPreset.GraphDesc = RalleTra.GraphTypes.GraphDescriptions[(int)GraphType.SpectrumAbsolute];
             graphPreset.XMin = 20;
             graphPreset.XMax = 20000;
             graphPreset.YMin = -170;

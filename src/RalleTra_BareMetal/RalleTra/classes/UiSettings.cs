@@ -79,7 +79,7 @@ namespace RalleTra
         {
             switch (PresetIndex)
             {
-                case GraphType.Spectrum:
+                case GraphType.SpectrumAbsolute:
                 case GraphType.SpectrumRelative:
                     return true;
             }

@@ -186,7 +186,7 @@ internal static class MainMenuBuilder {
             stream.Read(data, 0, data.Length);
             Progress<string> progress = new Progress<string>(ReportFirmwareVersion);
             await Task.Run(() => {
-                bool uploaded = AppState.Engine.UploadFirmware(data, progress);
+                bool uploaded = AppState.Engine.Upload(data, progress);
                 Log2.LogLine(string.Format(Strings.Get(5294), uploaded));
             });
             Log2.LogLine(Strings.Get(4720));
@@ -203,7 +203,7 @@ internal static class MainMenuBuilder {
         Progress<string> progress = new Progress<string>(ReportFirmwareVersion);
         await Task.Run(() => {
             byte[] data = File.ReadAllBytes(dialog.FileName);
-            AppState.Engine.UploadFirmware(data, progress);
+            AppState.Engine.Upload(data, progress);
         });
     }
 
@@ -244,7 +244,7 @@ internal static class MainMenuBuilder {
     }
 
     private static void OnErasePage(object sender, EventArgs e) {
-        if (!AppState.Engine.IsConnected) {
+        if (!AppState.Engine.IsOpen) {
             return;
         }
         if (MessageBox.Show(Strings.Get(57399), Strings.Get(57547), MessageBoxButtons.YesNo) != DialogResult.Yes) {
@@ -252,11 +252,11 @@ internal static class MainMenuBuilder {
         }
         byte[] page = new byte[512];
         ArrayHelpers.Fill<byte>(page, 255);
-        AppState.Engine.WritePage(0u, page);
+        AppState.Engine.WriteRegister(0u, page);
     }
 
     private static async void OnCalibrate(object sender, EventArgs e) {
-        if (!AppState.Engine.IsConnected) {
+        if (!AppState.Engine.IsOpen) {
             MessageBox.Show(Strings.Get(60348));
             return;
         }
@@ -278,7 +278,7 @@ internal static class MainMenuBuilder {
     }
 
     private static async void OnRunPageChecks(object sender, EventArgs e) {
-        if (!AppState.Engine.IsConnected) {
+        if (!AppState.Engine.IsOpen) {
             MessageBox.Show(Strings.Get(60348));
             return;
         }
@@ -364,10 +364,10 @@ internal static class MainMenuBuilder {
             text.AppendLine(Strings.Get(60759));
             text.AppendLine(Strings.Get(60696));
             text.AppendLine(Strings.Get(14388));
-            text.AppendLine(Strings.Get(60885) + BitConverter.ToString(AppState.Engine.ReadPage(0u)).Replace(Strings.Get(64038), string.Empty));
-            text.AppendLine(Strings.Get(60927) + BitConverter.ToString(AppState.Engine.ReadPage(1u)).Replace(Strings.Get(64038), string.Empty));
-            text.AppendLine(Strings.Get(60823) + BitConverter.ToString(AppState.Engine.ReadPage(2u)).Replace(Strings.Get(64038), string.Empty));
-            text.AppendLine(Strings.Get(60815) + BitConverter.ToString(AppState.Engine.ReadPage(3u)).Replace(Strings.Get(64038), string.Empty));
+            text.AppendLine(Strings.Get(60885) + BitConverter.ToString(AppState.Engine.ReadRegister(0u)).Replace(Strings.Get(64038), string.Empty));
+            text.AppendLine(Strings.Get(60927) + BitConverter.ToString(AppState.Engine.ReadRegister(1u)).Replace(Strings.Get(64038), string.Empty));
+            text.AppendLine(Strings.Get(60823) + BitConverter.ToString(AppState.Engine.ReadRegister(2u)).Replace(Strings.Get(64038), string.Empty));
+            text.AppendLine(Strings.Get(60815) + BitConverter.ToString(AppState.Engine.ReadRegister(3u)).Replace(Strings.Get(64038), string.Empty));
             dialog.SetText(text.ToString());
             dialog.ShowDialog();
         } catch (Exception) {
@@ -384,7 +384,7 @@ internal static class MainMenuBuilder {
 
     private static void OnShowDeviceDump(object sender, EventArgs e) {
         DataViewForm form = new DataViewForm();
-        byte[] data = AppState.Engine.ReadAll();
+        byte[] data = AppState.Engine.ReadBuffer();
         form.ShowBytes(data);
         form.Show();
     }

@@ -158,8 +158,8 @@ namespace RalleTra.Visualizers
                 _form.SetCellText(2, i, chunksR.Min().ToString("F6") + "");
 
                 // Get the standard deviation of all Max values
-                WowFlutterMath.ComputeMeanAndStdDev(chunksL.ToList(), out _, out double rmsDistortionL);
-                WowFlutterMath.ComputeMeanAndStdDev(chunksR.ToList(), out _, out double rmsDistortionR);
+                SeriesStatistics.ComputeMeanAndStdDev(chunksL.ToList(), out _, out double rmsDistortionL);
+                SeriesStatistics.ComputeMeanAndStdDev(chunksR.ToList(), out _, out double rmsDistortionR);
                 var sqrt2 = Math.Sqrt(2);
                 double rmsAbsDistortionL = rmsDistortionL * 2 / sqrt2;
                 double rmsAbsDistortionR = rmsDistortionR * 2 / sqrt2;

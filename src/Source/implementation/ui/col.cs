@@ -610,7 +610,7 @@ internal static class ControlPanelBuilder
         int spacing = button_width + 10;
 
         // Setup the sample rate buttons
-        for (int i = 0; i < AppState.InputRanges.dlu.Length; i++)
+        for (int i = 0; i < AppState.Engine.LeftBins.Length; i++)
         {
             var Q = new QAControls.QAButton();
             Q.Size = new System.Drawing.Size(button_width, 30);
@@ -618,8 +618,8 @@ internal static class ControlPanelBuilder
                 posSamp.X + spacing * i,
                 posSamp.Y
             );
-            Q.TextWhenOn = AppState.InputRanges.dlu[i].ToString();
-            Q.TextWhenOff = AppState.InputRanges.dlu[i].ToString();
+            Q.TextWhenOn = AppState.Engine.LeftBins[i].ToString();
+            Q.TextWhenOff = AppState.Engine.LeftBins[i].ToString();
             Q.GroupName = Strings.dhm(11353);
             Q.AllowAllOff = false;
 
@@ -627,12 +627,12 @@ internal static class ControlPanelBuilder
 
             c.Controls.Add(Q);
 
-            sampleRateButtons.Add(AppState.InputRanges.dlu[i], Q);
+            sampleRateButtons.Add(AppState.Engine.LeftBins[i], Q);
         }
 
         var pos = new System.Drawing.Point(40, 863);
 
-        for (int i = 0; i < AppState.InputRanges.dlt.Length; i++)
+        for (int i = 0; i < AppState.Engine.RightBins.Length; i++)
         {
             var Q = new QAControls.QAButton();
             Q.Size = new System.Drawing.Size(button_width, 30);
@@ -640,8 +640,8 @@ internal static class ControlPanelBuilder
                 pos.X + spacing * i,
                 pos.Y
             );
-            Q.TextWhenOn = AppState.InputRanges.dlt[i].ToString();
-            Q.TextWhenOff = AppState.InputRanges.dlt[i].ToString();
+            Q.TextWhenOn = AppState.Engine.RightBins[i].ToString();
+            Q.TextWhenOff = AppState.Engine.RightBins[i].ToString();
             Q.GroupName = Strings.dhm(11353);
             Q.AllowAllOff = false;
 
@@ -649,7 +649,7 @@ internal static class ControlPanelBuilder
 
             c.Controls.Add(Q);
 
-            sampleRateButtons.Add(AppState.InputRanges.dlt[i], Q);
+            sampleRateButtons.Add(AppState.Engine.RightBins[i], Q);
         }
     }
 
@@ -1556,12 +1556,12 @@ internal static class ControlPanelBuilder
         )
         {
             // Start the tone only when playback is not already running
-            if (AcquisitionController.State == ConnectionState.Off && AppState.AppSettings.IdleToneGeneration)
+            if (AcquisitionController.State == ConnectionState.Idle && AppState.AppSettings.IdleToneGeneration)
             {
                 AcquisitionController.StartPlayback(null);
             }
         }
-        else if (AcquisitionController.State == ConnectionState.Sine)
+        else if (AcquisitionController.State == ConnectionState.Generating)
         {
             AcquisitionController.StopPlaybackAsync();
         }
@@ -1603,7 +1603,7 @@ internal static class ControlPanelBuilder
                         AppState.AppSettings.AcqSettings.SigGen1AmpDbv += coarse;
                         AppState.AppSettings.AcqSettings.SigGen1AmpDbv = Utils.Clamp(
                             AppState.AppSettings.AcqSettings.SigGen1AmpDbv,
-                            AppState.InputRanges.alt.Max(),
+                            AppState.Engine.GainSteps.Max(),
                             AppDefaults.NoiseFloorDb
                         );
                         AcquisitionController.AddMeasurement(
@@ -1616,7 +1616,7 @@ internal static class ControlPanelBuilder
                         AppState.AppSettings.AcqSettings.SigGenMultitoneAmpDbv += coarse;
                         AppState.AppSettings.AcqSettings.SigGenMultitoneAmpDbv = Utils.Clamp(
                             AppState.AppSettings.AcqSettings.SigGenMultitoneAmpDbv,
-                            AppState.InputRanges.alt.Max(),
+                            AppState.Engine.GainSteps.Max(),
                             AppDefaults.NoiseFloorDb
                         );
                         AcquisitionController.AddMeasurement(
@@ -1629,7 +1629,7 @@ internal static class ControlPanelBuilder
                         AppState.AppSettings.AcqSettings.SigGenWhiteNoiseAmpDbv += coarse;
                         AppState.AppSettings.AcqSettings.SigGenWhiteNoiseAmpDbv = Utils.Clamp(
                             AppState.AppSettings.AcqSettings.SigGenWhiteNoiseAmpDbv,
-                            AppState.InputRanges.alt.Max() - AppDefaults.ZoomStep,
+                            AppState.Engine.GainSteps.Max() - AppDefaults.ZoomStep,
                             AppDefaults.NoiseFloorDb
                         );
                         AcquisitionController.AddMeasurement(
@@ -1642,7 +1642,7 @@ internal static class ControlPanelBuilder
                         AppState.AppSettings.AcqSettings.SigGenExpoChirpAmpDbv += coarse;
                         AppState.AppSettings.AcqSettings.SigGenExpoChirpAmpDbv = Utils.Clamp(
                             AppState.AppSettings.AcqSettings.SigGenExpoChirpAmpDbv,
-                            AppState.InputRanges.alt.Max(),
+                            AppState.Engine.GainSteps.Max(),
                             AppDefaults.NoiseFloorDb
                         );
                         AcquisitionController.AddMeasurement(
@@ -1703,7 +1703,7 @@ internal static class ControlPanelBuilder
                 AppState.AppSettings.AcqSettings.SigGen2AmpDbv += coarse;
                 AppState.AppSettings.AcqSettings.SigGen2AmpDbv = Utils.Clamp(
                     AppState.AppSettings.AcqSettings.SigGen2AmpDbv,
-                    AppState.InputRanges.alt.Max(),
+                    AppState.Engine.GainSteps.Max(),
                     AppDefaults.NoiseFloorDb
                 );
                 AcquisitionController.AddMeasurement(
@@ -1875,7 +1875,7 @@ internal static class ControlPanelBuilder
                         kvp.Value.Enabled = enable;
                     }
                     else if (
-                        AppState.InputRanges.dlt.Contains(
+                        AppState.Engine.RightBins.Contains(
                             System.Convert.ToInt32(kvp.Value.TextWhenOn)
                         )
                     )

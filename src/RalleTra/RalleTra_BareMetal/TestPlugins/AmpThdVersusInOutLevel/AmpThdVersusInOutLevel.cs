@@ -118,7 +118,7 @@ namespace RalleTra.TestPlugins.AmpThdVersusInOutLevel
                 // irrespective of the level of the signal that the user will request for measurement. 
                 // We then proceed to perform a measurement, and subsequently adjust the input level
                 // to its appropriate range to perform the first measurement and reduce noise.
-                await Analyzer.SetInputRange(Enumerable.Max(AppState.InputRanges.Values), true);
+                await Analyzer.SetInputRange(Enumerable.Max(AppState.Engine.AllBins), true);
                 await Analyzer.SetGenerator(1000, _testPoints[0].OutputLevelDbv, true);
                 await Analyzer.DoAcquisition();
 

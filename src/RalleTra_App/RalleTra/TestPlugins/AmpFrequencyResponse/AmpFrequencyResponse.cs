@@ -145,7 +145,7 @@ namespace RalleTra.TestPlugins.AmpFrequencyResponse
                         var freq = _mySettings.StartFreqHz;
                         while (freq <= _mySettings.StopFreqHz)
                         {
-                            measurements.Add(new SweepPoint { freqHz = ArrayHelpers.Clamp(freq, 1, AppState.AppSettings.AcqSettings.SampleRate * 0.499), inVolt = UnitConversion.LinearToDb(voltsDbv, _mySettings.Units.Amplitude) });
+                            measurements.Add(new SweepPoint { FrequencyHz = Utils.Clamp(freq, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), LevelDbv = UnitConversion.LinearToDb(voltsDbv, _mySettings.Units.Amplitude) });
 
                             freq *= mult;
                         }
@@ -154,11 +154,11 @@ namespace RalleTra.TestPlugins.AmpFrequencyResponse
                     {
                         for (double freq = _mySettings.StartFreqHz; freq < _mySettings.StopFreqHz; freq += _mySettings.HzPerStep)
                         {
-                            measurements.Add(new SweepPoint { freqHz = ArrayHelpers.Clamp(freq, 1, AppState.AppSettings.AcqSettings.SampleRate * 0.499), inVolt = UnitConversion.LinearToDb(voltsDbv, _mySettings.Units.Amplitude) });
+                            measurements.Add(new SweepPoint { FrequencyHz = Utils.Clamp(freq, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), LevelDbv = UnitConversion.LinearToDb(voltsDbv, _mySettings.Units.Amplitude) });
                         }
                     }
 
-                    measurements.Add(new SweepPoint { freqHz = ArrayHelpers.Clamp(_mySettings.StopFreqHz, 1, AppState.AppSettings.AcqSettings.SampleRate * 0.499), inVolt = UnitConversion.LinearToDb(voltsDbv, _mySettings.Units.Amplitude) });
+                    measurements.Add(new SweepPoint { FrequencyHz = Utils.Clamp(_mySettings.StopFreqHz, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), LevelDbv = UnitConversion.LinearToDb(voltsDbv, _mySettings.Units.Amplitude) });
                     voltsDbv += _mySettings.IncLevel;
                 }
             }
@@ -182,11 +182,11 @@ namespace RalleTra.TestPlugins.AmpFrequencyResponse
                 statusUpdateCallback?.Invoke(String.Format("Measuring {0}/{1}", freqCnt + 1, measurements.Count));
 
                 // Make the measurement
-                await Analyzer.SetGenerator(measurements[freqCnt].freqHz, measurements[freqCnt].inVolt, true);
+                await Analyzer.SetGenerator(measurements[freqCnt].FrequencyHz, measurements[freqCnt].LevelDbv, true);
                 await Analyzer.DoAcquisition();
-                var results = await Analyzer.ComputeRms(1.0, ArrayHelpers.Clamp(95000, 1, AppState.AppSettings.AcqSettings.SampleRate * 0.499));
+                var results = await Analyzer.ComputeRms(1.0, Utils.Clamp(95000, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1));
 
-                measurements[freqCnt].measResult = results;
+                measurements[freqCnt].Measurement = results;
             }
 
             // What's going on
@@ -206,8 +206,8 @@ namespace RalleTra.TestPlugins.AmpFrequencyResponse
             for (int freqCnt = 0; freqCnt < measurements.Count; freqCnt++)
             {
                 // Add this point
-                plotsLeft.Add(new PointPair(measurements[freqCnt].freqHz, measurements[freqCnt].measResult.leftVolt2 - (_mySettings.PlotAsGain ? measurements[freqCnt].inVolt : 0)));
-                plotsRight.Add(new PointPair(measurements[freqCnt].freqHz, measurements[freqCnt].measResult.rightVolt2 - (_mySettings.PlotAsGain ? measurements[freqCnt].inVolt : 0)));
+                plotsLeft.Add(new PointPair(measurements[freqCnt].FrequencyHz, measurements[freqCnt].Measurement.Left - (_mySettings.PlotAsGain ? measurements[freqCnt].LevelDbv : 0)));
+                plotsRight.Add(new PointPair(measurements[freqCnt].FrequencyHz, measurements[freqCnt].Measurement.Right - (_mySettings.PlotAsGain ? measurements[freqCnt].LevelDbv : 0)));
             }
 
             graph.AddY1Trace(_mySettings.SeriesName + " Left Ch", plotsLeft, Color.Blue, 2, false);
