@@ -10,7 +10,8 @@ out=tests/RalleTra.Tests/bin/Debug/net48
 wrap=()
 [ -n "${DISPLAY:-}" ] || wrap=(xvfb-run -a -s "-screen 0 1600x1200x24")
 set +e
-"${wrap[@]}" mono "$runner" "$out/RalleTra.Tests.dll" -noshadow -noappdomain "$@" | tee /tmp/ralletra-tests.log
+# a fresh home: the program keeps its settings and data folders under the user's documents
+HOME=$(mktemp -d) "${wrap[@]}" mono "$runner" "$out/RalleTra.Tests.dll" -noshadow -noappdomain "$@" | tee /tmp/ralletra-tests.log
 rc=${PIPESTATUS[0]}
 set -e
 summary=$(grep -E "Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+, Skipped: [0-9]+" /tmp/ralletra-tests.log | tail -1)

@@ -13,7 +13,9 @@
 //   from the ADC 150 frames later (the latency the program chops off), scaled by the output range R and the
 //   input range M: ADC = clip(DAC * 10^((R - M) / 20)), plus the ADC's own noise. Streams run at the sample
 //   rate; a stop completes the outstanding transfers with 0 bytes.
-// - Flash: 8 pages of 512 bytes, blank (0xFF) at power-up, kept for the life of the process.
+// - Like a real unit, its DAC plays DacGainDb above and its ADC reads AdcGainDb above the nominal ranges;
+//   flash page 0 holds, from the factory, the calibration (Utils/Firmware.cs format) that corrects them.
+// - Flash: 8 pages of 512 bytes, blank (0xFF) at power-up but for page 0, kept for the life of the process.
 
 using System;
 using System.Collections.Generic;
@@ -29,7 +31,6 @@ namespace LibUsbDotNet.Main
     {
         internal const int VendorId = 0x16C0;
         internal const int ProductId = 0x4E37;
-        internal static readonly AnalyzerEmulator Instance = new AnalyzerEmulator();
 
         // The unit's own identity: the firmware version the program expects (AppDefaults.DefaultHistoryLength),
         // the hardware and firmware ids its About box marks as the expected ones, a serial number and its supply.
@@ -44,10 +45,14 @@ namespace LibUsbDotNet.Main
         private const int LatencyFrames = 150;
         private const uint FlashUnlockKey = 0xBADFACE8;
         private static readonly int[] OutputRangesDbv = { -12, -2, 8, 18 };
+        private const double DacGainDb = 0.25;
+        private const double AdcGainDb = 0.33;
 
         // ADC noise (RMS, relative to full scale): about -118 dBV on the 0 dBV input range
         private static readonly double NoiseRms = Math.Pow(10, -118 / 20.0) / Math.Sqrt(2) * int.MaxValue;
         private static readonly double Hysteresis = int.MaxValue * 0.001;
+        // after the static fields above: the constructor uses them
+        internal static readonly AnalyzerEmulator Instance = new AnalyzerEmulator();
 
         private readonly object sync = new object();
         private readonly uint[] registers = new uint[128];
@@ -84,10 +89,51 @@ namespace LibUsbDotNet.Main
                     flash[i][j] = 0xFF;
                 }
             }
+            flash[0] = FactoryCalibration();
             Thread pump = new Thread(Run);
             pump.IsBackground = true;
             pump.Name = "AnalyzerEmulator";
             pump.Start();
+        }
+
+        /// <summary>
+        /// Page 0 as the factory writes it: header, ADC deltas (the ADC full scale reads as half the range's
+        /// peak: 20 log10(2 sqrt 2) dB, less the ADC's gain error) and DAC deltas per range, left and right,
+        /// barker codes, CRC-16 (polynomial 0x8005) big-endian in the last two bytes
+        /// </summary>
+        private static byte[] FactoryCalibration()
+        {
+            byte[] page = new byte[PageSize];
+            uint[] header = { 0, HardwareId, 0, 0xDEAD0023, 8, 4 };
+            for (int i = 0; i < header.Length; i++)
+            {
+                BitConverter.GetBytes(header[i]).CopyTo(page, 4 * i);
+            }
+            int offset = 4 * header.Length;
+            for (int level = 0; level <= 42 + OutputRangesDbv.Length * 6; level += 6)
+            {
+                bool adc = level <= 42;
+                short rangeDbv = (short)(adc ? level : OutputRangesDbv[(level - 48) / 6]);
+                float delta = (float)(adc ? 20 * Math.Log10(2 * Math.Sqrt(2)) - AdcGainDb : -DacGainDb);
+                for (int channel = 0; channel < 2; channel++, offset += 6)
+                {
+                    BitConverter.GetBytes(rangeDbv).CopyTo(page, offset);
+                    BitConverter.GetBytes(delta).CopyTo(page, offset + 2);
+                }
+            }
+            BitConverter.GetBytes(0xDEAD0011).CopyTo(page, offset);
+            int crc = 0;
+            for (int i = 0; i < PageSize - 2; i++)
+            {
+                crc ^= page[i] << 8;
+                for (int bit = 0; bit < 8; bit++)
+                {
+                    crc = (crc & 0x8000) != 0 ? (crc << 1) ^ 0x8005 : crc << 1;
+                }
+            }
+            page[PageSize - 2] = (byte)(crc >> 8);
+            page[PageSize - 1] = (byte)crc;
+            return page;
         }
 
         /// <summary>
@@ -482,8 +528,8 @@ namespace LibUsbDotNet.Main
             bool capturing = (streamMode & 6) != 0;
             List<UsbTransfer> dac = Pending((byte)WriteEndpointID.Ep02);
             List<UsbTransfer> adc = Pending((byte)ReadEndpointID.Ep02);
-            double gain = Math.Pow(10, (OutputRangesDbv[outputRange] - 6 * inputRange) / 20.0);
-            double voltsToAdc = int.MaxValue / (Math.Sqrt(2) * Math.Pow(10, 6 * inputRange / 20.0));
+            double gain = Math.Pow(10, (OutputRangesDbv[outputRange] + DacGainDb + AdcGainDb - 6 * inputRange) / 20.0);
+            double voltsToAdc = int.MaxValue / (Math.Sqrt(2) * Math.Pow(10, (6 * inputRange - AdcGainDb) / 20.0));
             int done = 0;
             for (; done < frames; done++)
             {
