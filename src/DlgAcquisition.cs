@@ -79,12 +79,13 @@ namespace RalleTra
                     lblWsePlayback.Visible = true;
 
                     Progress<int> progress = new Progress<int>(percentage => prgPlayBar.Value = percentage);
+                    bool loaded = false;
 
                     await Task.Run(() =>
                     {
                         try
                         {
-                            Playback.LoadFile(dlg.FileName, progress);
+                            loaded = Playback.LoadFile(dlg.FileName, progress);
                         }
                         catch (Exception ex)
                         {
@@ -94,7 +95,7 @@ namespace RalleTra
 
                     prgPlayBar.Value = 100;
                     lblWsePlayback.Text = Strings.ssRecordDone;
-                    btnStartPlayback.Enabled = true;
+                    btnStartPlayback.Enabled = loaded;
                 }
             }
         }

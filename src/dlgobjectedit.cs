@@ -504,7 +504,7 @@ namespace AutobuildUi
         }
         private void OnFormClosing(object sender, FormClosingEventArgs e)
         {
-            if (!abandoned)
+            if (!abandoned && DialogResult != DialogResult.Cancel)
             {
                 if (fieldPanel.ValidateAndApply())
                 {

@@ -9,6 +9,7 @@ internal static class MarkerOverlay
 
     public static void AddMarker(double rangeStart, double rangeEnd, System.Drawing.Color? color = null)
     {
+        titleItems.Add(new HighlightRange() { RangeStart = rangeStart, RangeEnd = rangeEnd, HighlightColor = color ?? GraphView.HighlightColors[0] });
     }
 
     /// <summary>

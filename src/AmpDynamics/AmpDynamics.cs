@@ -171,7 +171,7 @@ namespace RalleTra.TestPlugins.AmpDynamics
             var lmax = Enumerable.Max(new double[] { mSettings.Level1Db, mSettings.Level2Db, mSettings.Level3Db });
             for (int i = 0; i < AppState.AppSettings.AcqSettings.BufferSize; i++)
             {
-                mMine.SineSignal[i] = Math.Pow(10, lmax / 20) * Math.Sqrt(2) * Math.Sin(2 * Math.PI * mSettings.Frequency * i / AppState.AppSettings.AcqSettings.BufferSize); // required Vpeak
+                mMine.SineSignal[i] = Math.Pow(10, lmax / 20) * Math.Sqrt(2) * Math.Sin(2 * Math.PI * mSettings.Frequency * i / AppState.AppSettings.AcqSettings.SampleRate); // required Vpeak
                 mMine.SineSignalCopy[i] = mMine.SineSignal[i];
             }
 

@@ -131,10 +131,10 @@ namespace RalleTra.TestPlugins.AmpFrequencyResponseChirp
                 return;
 
             double refLevel;
-            if (mSettings.PlotAsGain)
+            if (!mSettings.PlotAsGain)
                 refLevel = 0;
             else
-                refLevel = -mSettings.OutputLevel;
+                refLevel = -UnitConversion.LinearToDb(mSettings.OutputLevel, mSettings.Units.Amplitude);
             var l = GraphView.MakePPL(ArrayHelpers.AddConstant(SignalExtensions.ToDecibelSpectrum(mResult.Left), refLevel), mResult.BinSize);
             var r = GraphView.MakePPL(ArrayHelpers.AddConstant(SignalExtensions.ToDecibelSpectrum(mResult.Right), refLevel), mResult.BinSize);
 

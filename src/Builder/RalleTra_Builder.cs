@@ -35,7 +35,7 @@ internal static class TestRunner
 
         try
         {
-            var QATestClass = (ITestClass)Assembly.GetExecutingAssembly().CreateInstance("RalleTra.Test_" + screenName + "" + screenName);
+            var QATestClass = (ITestClass)Assembly.GetExecutingAssembly().CreateInstance("RalleTra.TestPlugins." + screenName + "." + screenName);
 
             var ready = await QATestClass.IsReady();
             if (ready.Successful == true)

@@ -59,6 +59,10 @@ internal static class AcquisitionController
     public static async Task StartAsync(double[] left = null, double[] right = null)
     {
         Task captureTask = null;
+        if (State == ConnectionState.Generating)
+        {
+            StopPlaybackAsync().Wait();
+        }
         if (State != ConnectionState.Idle)
         {
             throw new CalibrationException(Strings.Get(5675));
@@ -77,6 +81,10 @@ internal static class AcquisitionController
         });
         await captureTask;
         State = ConnectionState.Idle;
+        if (AppState.AppSettings.IdleToneGeneration)
+        {
+            StartPlayback(null);
+        }
     }
     public static async Task StopAsync()
     {
@@ -114,6 +122,7 @@ internal static class AcquisitionController
             {
                 do
                 {
+                    acquisitionCts.Token.ThrowIfCancellationRequested();
                     AppState.CurrentHost = AppState.Engine.RunAcquisition(progress, AppState.AppSettings.AcqSettings, acquisitionCts.Token, left, right);
                     ProcessCapture(progress);
                 }
@@ -187,7 +196,6 @@ internal static class AcquisitionController
             try
             {
                 AppState.Engine.Acquire(AppState.AppSettings.AcqSettings, playbackCts.Token, options);
-                State = ConnectionState.Idle;
             }
             catch (OperationCanceledException)
             {
@@ -195,18 +203,30 @@ internal static class AcquisitionController
             catch (Exception)
             {
             }
+            finally
+            {
+                State = ConnectionState.Idle;
+            }
         });
     }
     public static async Task StopPlaybackAsync()
     {
         playbackCts.Cancel();
-        await playbackTask;
+        await (playbackTask ?? Task.CompletedTask);
         AppState.Engine.SetRange(AppState.AppSettings.AcqSettings.SampleRate);
         State = ConnectionState.Idle;
     }
     public static void RunSweep(Progress<double> progress, double level, Acquisition.TriggerCallback trigger, Acquisition.CompletionCallback completion, CancellationTokenSource cts)
     {
+        if (State == ConnectionState.Generating)
+        {
+            StopPlaybackAsync().Wait();
+        }
         AppState.CurrentHost = AppState.Engine.Measure(progress, AppState.AppSettings.AcqSettings, level, trigger, completion, cts.Token);
+        if (AppState.AppSettings.IdleToneGeneration)
+        {
+            StartPlayback(null);
+        }
     }
     public static void Idle()
     {
@@ -232,7 +252,7 @@ internal static class AcquisitionController
     public static async Task StopMonitorAsync()
     {
         monitorCts.Cancel();
-        await monitorTask;
+        await (monitorTask ?? Task.CompletedTask);
     }
     public static void StopAll()
     {
@@ -302,6 +322,12 @@ internal static class AcquisitionController
     }
     public static void ProcessCapture(IProgress<string> progress)
     {
+        // The graph and the tiles are the window's: a capture made on a worker is shown from the UI thread
+        if (AppState.Devices.InvokeRequired)
+        {
+            RalleTra.SynchronizeInvokeExtensions.InvokeIfRequired<MainForm>(AppState.Devices, form => ProcessCapture(progress));
+            return;
+        }
         if (AppState.CurrentHost == null)
         {
             return;
@@ -657,6 +683,7 @@ internal static class AcquisitionController
         if (UsbConnection.IsConnected)
         {
             SetMaxInput(AppState.AppSettings.AcqSettings.MaxInput, true, true);
+            ChangeSampleRate(AppState.AppSettings.AcqSettings.SampleRate);
         }
         ResultsPanel.UpdateValuesFromSettings(AppState.AppSettings);
         graph.ClearCurves();
@@ -841,7 +868,7 @@ internal static class AcquisitionController
             result.ExtraBufferOne = SignalExtensions.ApplyUnitaryScale(SignalExtensions.HalfSpectrumScaled(FftHelpers.Fft(SignalExtensions.ToComplexInterleaved(SignalExtensions.ApplyWindow(right, result.Settings.WindowType)))));
             Averaging.AccumulateAverage(ref result.Unused, ref result.ExtraBufferOne);
             result.Unused = SignalExtensions.SquareRoot(SignalExtensions.ToMagnitudes(result.Unused));
-            result.ExtraBufferOne = SignalExtensions.SquareRoot(SignalExtensions.ToMagnitudes(result.ExtraBufferOne));
+            result.ExtraBufferOne = SignalExtensions.ToMagnitudes(result.ExtraBufferOne);
             result.Unused = SignalExtensions.Scale(result.Unused, amplitudeCorrection);
             result.ExtraBufferOne = SignalExtensions.Scale(result.ExtraBufferOne, amplitudeCorrection);
         }

@@ -46,9 +46,9 @@ internal class SignalGenDialog : DlgOptionBase
         Mode = gen;
 
         List<ComboItem> oneOversItems = new List<ComboItem>();
-        oneOversItems.Add(new ComboItem { Text = "Third octaves", Value = 12 });
+        oneOversItems.Add(new ComboItem { Text = "Third octaves", Value = 3 });
         oneOversItems.Add(new ComboItem { Text = "Sixth octaves", Value = 6 });
-        oneOversItems.Add(new ComboItem { Text = "Twelth octaves", Value = 3 });
+        oneOversItems.Add(new ComboItem { Text = "Twelth octaves", Value = 12 });
         oneOversItems.Add(new ComboItem { Text = "Three bands per octaves", Value = 2 });
         oneOversItems.Add(new ComboItem { Text = "Six bands per octaves", Value = 1 });
 
@@ -85,7 +85,7 @@ internal class SignalGenDialog : DlgOptionBase
         comboBoxMutingType.SelectedIndex = comboBoxMutingType.Items.IndexOf(AppState.AppSettings.AcqSettings.Muting.ToString());
     }
 
-    bool m_ok = false;
+    bool m_ok = true;
 
     private void buttonOk_Click(object sender, EventArgs e)
     {

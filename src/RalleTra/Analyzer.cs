@@ -252,6 +252,9 @@ public static class Analyzer
     /// </summary>
     public static async Task QaGenerate2(double[] left, double[] right)
     {
+        // The DAC range follows the output level: set the generator to the peak of the buffers
+        await SetGenerator(1000, 20 * Math.Log10(left.Concat(right).Max(v => Math.Abs(v)) / Math.Sqrt(2)), true);
+
         var body = new Dictionary<string, string>
         {
             { "First", Convert.ToBase64String(GetBytes(left)) },

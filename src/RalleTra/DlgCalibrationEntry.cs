@@ -59,7 +59,7 @@ namespace RalleTra
             }
             if (!Double.TryParse(RightTb.Text, out RightDbv))
             {
-                label4.Text = "L is not a number.";
+                label4.Text = "R is not a number.";
                 label4.Visible = true;
                 return;
             }
@@ -190,7 +190,7 @@ namespace RalleTra
             label3.Name = "label3";
             label3.Size = new System.Drawing.Size(245, 34);
             label3.TabIndex = 6;
-            label3.Text = "Enter the measured output level (in dBV) at the 1.5 V test point.";
+            label3.Text = "Enter the measured output level (in V) at the 1.5 V test point.";
             // 
             // label4
             // 

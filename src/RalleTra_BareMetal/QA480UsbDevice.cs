@@ -12,7 +12,7 @@ namespace RalleTra.TestPlugins
 
         static DeviceClient2()
         {
-            SetBaseUrl("http://192.168.1.20:8080");
+            SetBaseUrl(Properties.Settings.Default.Qa480BaseUrl);
         }
 
         private static void SetBaseUrl(string url)

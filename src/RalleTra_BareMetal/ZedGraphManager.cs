@@ -226,7 +226,7 @@ class GraphView
     public void AddHighlightBox(double x1, double y1, Color color)
     {
         BoxObj box = new BoxObj(x1, 0.005, y1 - x1, 0.99, color, color);
-        box.Location.CoordinateFrame = CoordType.XChartFractionY2Scale;
+        box.Location.CoordinateFrame = CoordType.XScaleYChartFraction;
         box.IsClippedToChartRect = true;
 
         m_PlotGraph.GraphPane.GraphObjList.Add(box);

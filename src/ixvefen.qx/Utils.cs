@@ -456,7 +456,7 @@ internal static class Utils
                 }
                 if (text2 == "3")
                 {
-                    return array[0] + " c";
+                    return array[0] + " K";
                 }
                 if (text2 == "6")
                 {
@@ -464,7 +464,7 @@ internal static class Utils
                 }
                 if (text2 == "-2")
                 {
-                    return array[0] + " K";
+                    return array[0] + " c";
                 }
             }
             return array[0] + " E" + Convert.ToInt16(array[1]);
@@ -485,7 +485,7 @@ internal static class Utils
                         break;
                     }
                 }
-                input = Regex.Replace(input, "[A-Z]+", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+                input = Regex.Replace(input, "\\s+", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
                 string[] array = input.Split(new char[1]
                 {
                     ' '
@@ -501,21 +501,31 @@ internal static class Utils
                     }
                     switch (text)
                     {
-                        case "m":
-                        case "PICO":
+                        case "C":
+                            num = 0.01;
+                            break;
+                        case "D":
                             num = 0.1;
                             break;
-                        case "TERA":
-                            num = 1.0;
-                            break;
-                        case "GIGA":
+                        case "K":
                             num = 1000.0;
                             break;
-                        case "MEGA":
+                        case "M":
+                            num = 1E+06;
+                            break;
+                        case "G":
                             num = 1E+09;
                             break;
+                        case "T":
+                            num = 1E+12;
+                            break;
                         default:
-                            return false;
+                            if (!text.StartsWith("E") || !int.TryParse(text.Substring(1), out int exponent))
+                            {
+                                return false;
+                            }
+                            num = Math.Pow(10.0, exponent);
+                            break;
                     }
                 }
                 if (double.TryParse(array[0], out value))

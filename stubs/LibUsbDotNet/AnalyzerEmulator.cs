@@ -138,7 +138,7 @@ namespace LibUsbDotNet.Main
 
         /// <summary>
         /// Test hook: an outside signal (volts at the left and right inputs, same length) that the ADC adds,
-        /// sample by sample, to the next frames it captures.
+        /// sample by sample, to the next frames it converts, until the stream stops.
         /// </summary>
         public static void FeedInput(double[] leftVolts, double[] rightVolts)
         {
@@ -452,6 +452,11 @@ namespace LibUsbDotNet.Main
             {
                 CancelPending((byte)WriteEndpointID.Ep02);
                 CancelPending((byte)ReadEndpointID.Ep02);
+                // the outside signal lasts as long as the stream it was fed into
+                if (streamMode != 0)
+                {
+                    external.Clear();
+                }
             }
             else if ((mode & 6) != 0)
             {
@@ -547,31 +552,32 @@ namespace LibUsbDotNet.Main
                     right = BitConverter.ToInt32(output.Buffer, output.Offset + output.Transferred + 4);
                     Advance(dac, output);
                 }
+                // the frame played LatencyFrames ago reaches the ADC now; the ADC and its frequency counter
+                // (register 22) run in every stream mode, the host gets the samples only when capturing
+                int heardLeft = latency[2 * latencyIndex];
+                int heardRight = latency[2 * latencyIndex + 1];
+                latency[2 * latencyIndex] = left;
+                latency[2 * latencyIndex + 1] = right;
+                latencyIndex = (latencyIndex + 1) % LatencyFrames;
+                double externalLeft = external.Count > 0 ? external.Dequeue() : 0;
+                double externalRight = external.Count > 0 ? external.Dequeue() : 0;
+                int adcLeft = Convert(heardLeft * gain + externalLeft * voltsToAdc);
+                int adcRight = Convert(heardRight * gain + externalRight * voltsToAdc);
                 if (input != null)
                 {
-                    // the frame played LatencyFrames ago reaches the ADC now
-                    int heardLeft = latency[2 * latencyIndex];
-                    int heardRight = latency[2 * latencyIndex + 1];
-                    latency[2 * latencyIndex] = left;
-                    latency[2 * latencyIndex + 1] = right;
-                    latencyIndex = (latencyIndex + 1) % LatencyFrames;
-                    double externalLeft = external.Count > 0 ? external.Dequeue() : 0;
-                    double externalRight = external.Count > 0 ? external.Dequeue() : 0;
-                    int adcLeft = Convert(heardLeft * gain + externalLeft * voltsToAdc);
-                    int adcRight = Convert(heardRight * gain + externalRight * voltsToAdc);
                     Array.Copy(BitConverter.GetBytes(adcLeft), 0, input.Buffer, input.Offset + input.Transferred, 4);
                     Array.Copy(BitConverter.GetBytes(adcRight), 0, input.Buffer, input.Offset + input.Transferred + 4, 4);
                     Advance(adc, input);
-                    countedFrames++;
-                    if (adcLeft < -Hysteresis)
-                    {
-                        armed = true;
-                    }
-                    else if (armed && adcLeft > Hysteresis)
-                    {
-                        armed = false;
-                        crossings++;
-                    }
+                }
+                countedFrames++;
+                if (adcLeft < -Hysteresis)
+                {
+                    armed = true;
+                }
+                else if (armed && adcLeft > Hysteresis)
+                {
+                    armed = false;
+                    crossings++;
                 }
             }
             return done;

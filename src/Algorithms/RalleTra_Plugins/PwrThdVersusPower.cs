@@ -215,7 +215,7 @@ namespace RalleTra.TestPlugins.PwrThdVersusPower
             var ptLevel = new PointPairList();
             var rptLevel = new PointPairList();
 
-            foreach (TestPoint pt in testPoints)
+            foreach (TestPoint pt in testPoints.TakeWhile(p => p.primaryMeasurement != null)) // cut off at an early abort
             {
                 ptLevel.Add(new PointPair(pt.secondaryMeasurement.Left, pt.primaryMeasurement.Left));
                 rptLevel.Add(new PointPair(pt.secondaryMeasurement.Right, pt.primaryMeasurement.Right));

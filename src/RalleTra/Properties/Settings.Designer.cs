@@ -11,5 +11,13 @@ namespace RalleTra.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:9480")]
+        public string Qa480BaseUrl {
+            get {
+                return ((string)(this["Qa480BaseUrl"]));
+            }
+        }
     }
 }

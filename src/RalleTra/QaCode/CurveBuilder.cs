@@ -31,7 +31,7 @@ internal class CurveBuilder
         position += tailLength;
         var curve = new double[length];
         double maxLevel = -1000;
-        for (int i = 0; i < segments.Count - 1; i++)
+        for (int i = 0; i < segments.Count; i++)
         {
             if (segments[i].ThirdValue > maxLevel)
             {

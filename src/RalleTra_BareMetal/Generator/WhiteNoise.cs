@@ -66,13 +66,13 @@ internal static class ToneGenerator
                 }
             }
 
-            state.buffer = new double[binCount];
-            Array.Copy(vd, state.buffer, binCount);
+            state.buffer = new double[vd.Length];
+            Array.Copy(vd, state.buffer, vd.Length);
         }
         else
         {
             // Use cached copy
-            Array.Copy(state.buffer, vd, binCount);
+            Array.Copy(state.buffer, vd, vd.Length);
         }
     }
 

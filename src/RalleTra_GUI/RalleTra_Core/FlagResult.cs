@@ -5,6 +5,6 @@ class FlagResult : RalleTra.Result
 
     public override string Describe()
     {
-        return string.Format("ValueUInt={0}   ValueBool={1}", Value, Flag);
+        return string.Format("{{\"SessionId\":\"{0}\", \"Value\":\"{1}\"}}", Value, Flag ? "true" : "false");
     }
 }

@@ -5,6 +5,6 @@ class IntPairResult : RalleTra.Result
 
     public override string Describe()
     {
-        return string.Format("ValueUInt={0}   ValueBool={1}", Index, Offset);
+        return string.Format("{{\"SessionId\":\"{0}\", \"Value\":\"{1}\"}}", Index, Offset);
     }
 }

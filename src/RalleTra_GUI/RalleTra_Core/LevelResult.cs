@@ -5,6 +5,6 @@ class LevelResult : RalleTra.Result
 
     public override string Describe()
     {
-        return string.Format("ValueUInt={0}   ValueBool={1}", Index, Level);
+        return string.Format("{{\"SessionId\":\"{0}\", \"Value\":\"{1}\"}}", Index, Level);
     }
 }

@@ -15,13 +15,13 @@ using RalleTra;
 #pragma warning disable CA1822
 internal class HttpApiServer
 {
-    SemaphoreSlim semaphoreSlim = new SemaphoreSlim(1);
+    static SemaphoreSlim semaphoreSlim = new SemaphoreSlim(1);
     private string bodyString = "";
 
     /// <summary>
     /// Holds the last time the API was called
     /// </summary>
-    public DateTime apiLastAccess = DateTime.MinValue;
+    public static DateTime apiLastAccess = DateTime.MinValue;
 
     // This stores an error message that is returned back to the REST client
     private string errorMessage = "";
@@ -68,14 +68,19 @@ internal class HttpApiServer
             Log2.WriteLineAt(LogLevel.Debug, "Starting API Server on port=" + port.ToString(), ConsoleColor.White);
 
             listener.Start();
+            StatusBarUi.SetRemoteState("REST " + ls);
             while (true)
             {
-                ThreadPool.QueueUserWorkItem(HandleRequest, listener.GetContext());
+                ThreadPool.QueueUserWorkItem(new HttpApiServer().HandleRequest, listener.GetContext());
             }
         }
         catch (Exception ex)
         {
             Log2.WriteLineAt(LogLevel.Error, "API Server exiting. Exception=" + ex.Message + Environment.NewLine + "Inner=", ConsoleColor.Red);
+            if (AppState.Devices.IsHandleCreated)
+            {
+                StatusBarUi.SetStatusItem(StatusStripEnum.Remote, "REST port " + port + ": " + ex.Message, AppDefaults.WarningColor, ApiDocumentation.PortReservationDoc);
+            }
         }
     }
 
@@ -91,6 +96,7 @@ internal class HttpApiServer
 
         try
         {
+            StatusBarUi.SetRemoteState(string.Format("REST {0:HH:mm:ss}", apiLastAccess));
             string httpMethod = context.Request.HttpMethod;
             Log2.WriteLineAt(LogLevel.Debug, string.Format(Strings.Get(65487), httpMethod, context.Request.Url.ToString()), ConsoleColor.White);
 
@@ -190,7 +196,7 @@ internal class HttpApiServer
             context.Response.StatusCode = 400;
             if (ex.InnerException != null)
             {
-                context.Response.StatusDescription = context.Response.StatusDescription + Strings.Get(64714) + (ex.InnerException.Message ?? "") + Strings.Get(14446);
+                context.Response.StatusDescription = context.Response.StatusDescription + Strings.Get(64714) + (ex.InnerException.Message ?? "").Replace('\r', ' ').Replace('\n', ' ') + Strings.Get(14446);
             }
             Log2.WriteLineAt(LogLevel.Debug, context.Response.StatusDescription, ConsoleColor.Red);
         }
@@ -212,7 +218,7 @@ internal class HttpApiServer
             "<h1>RalleTra Rest API<h1>" + "\r\n" +
             "<p> The RalleTra has a built-in REST interface. HTTP commands in GET, PUT and POST are dispatched to the RalleTra interface instead of a Web server. This help panel below gives you an idea of what commands are available. You can learn the basics via \"Help/Connecting to the UI\". For more info on the protocol, see <a href = \"https://en.wikipedia.org/wiki/REST\">Wikipedia</a></p>" + "\r\n" +
             "<p><b>PUT</b> commands are used to set acquisition settings and to issue other commands that are immediately completed and don't return any kind of data." + "\r\n" +
-            "<p><b>POST</b> commands can also set settings, load WAV, etc. But in addition to that, POST also initiates an acquisition. When you POST to /Acquisition, the RalleTra interface will not return until the acquisition is completed. That means POST operations can take a while to return. If that's not what you want, use POST /AcquisitionAsync. That will return immediately, and allow you to use the GET Acquisition/Busy to determine if an acquisition is in progress or not." + "\r\n" +
+            "<p><b>POST</b> commands can also set settings, load WAV, etc. But in addition to that, POST also initiates an acquisition. When you POST to /Acquisition, the RalleTra interface will not return until the acquisition is completed. That means POST operations can take a while to return. If that's not what you want, use POST /AcquisitionAsync. That will return immediately, and allow you to use the GET AcquisitionBusy to determine if an acquisition is in progress or not." + "\r\n" +
             "<p><b>GET</b> commands are used to return the values of the last acquisition. Note that GET is lightweight and will not initiate an acquisition. If you issue GET before an acquisition has been completed, you will receive undefined commands. So it's recommended that you use POST Acquisition or POST AcquisitionAsync prior to making GET data requests." + "\r\n" +
             "<table id =\"QaApi\"  border='5' cellspacing='5' cellpadding='5'  style=\"padding:5px; width:100%; align:left\" >" + "\r\n" +
             "<thead>" + "\r\n" +
@@ -235,7 +241,7 @@ internal class HttpApiServer
 
             @"<tr>
                 <td>{0}</td>
-                <td><a href = ""api/{1}/{2}"">{1}/{2}</a></td>
+                <td><a href = ""/{1}{2}"">{1}{2}</a></td>
                 <td>{3}</td>
                 </tr>", apiAttr.HttpMethod, apiAttr.Route, apiAttr.RouteTemplate, apiAttr.Description
             ));
@@ -273,7 +279,7 @@ internal class HttpApiServer
     {
         LevelResult x = new LevelResult();
         x.Index = AppState.CurrentHost.RandomSeed;
-        x.Level = Convert.ToDouble(AppDefaults.DataRootName);
+        x.Level = Convert.ToDouble(typeof(HttpApiServer).Assembly.GetName().Version.ToString(2), System.Globalization.CultureInfo.InvariantCulture);
         return x;
     }
 
@@ -299,9 +305,19 @@ internal class HttpApiServer
     {
         string totalFilename = Path.Combine(AppDefaults.AppDataFolder, filename);
 
-        if (!File.Exists(totalFilename) || !AcquisitionController.LoadSettings(totalFilename))
+        if (!File.Exists(totalFilename) || !AppState.Devices.InvokeIfRequired(form => AcquisitionController.LoadSettings(totalFilename)))
         {
             ReturnError("File '" + totalFilename + "' not found");
+        }
+        else
+        {
+            // Onto the device and the panel, as File > Load Settings does
+            AppState.Devices.InvokeIfRequired(form =>
+            {
+                AcquisitionController.SetMaxInput(AppState.AppSettings.AcqSettings.MaxInput, true, true);
+                AcquisitionController.ChangeSampleRate(AppState.AppSettings.AcqSettings.SampleRate);
+                ControlPanelBuilder.LoadSettingsToUi(AppState.AppSettings);
+            });
         }
 
         Log2.WriteLineAt(LogLevel.Info, "=== Session RESET  ===", ConsoleColor.Green);
@@ -452,12 +468,12 @@ internal class HttpApiServer
             ReturnError(string.Format("Amplitude should be  >= -120 and <= {0}", AppState.Engine.GainSteps.Max()));
         }
 
-        if (isGen1)
+        if (isGen1 && errorMessage == "")
         {
             AppState.AppSettings.AcqSettings.SigGen1Enabled = (onOff == "On") ? true : false;
             AppState.AppSettings.AcqSettings.SigGen1FreqHz = frequency;
             AppState.AppSettings.AcqSettings.SigGen1AmpDbv = amplitude;
-        } else if (isGen2)
+        } else if (isGen2 && errorMessage == "")
         {
             AppState.AppSettings.AcqSettings.SigGen2Enabled = (onOff == "On") ? true : false;
             AppState.AppSettings.AcqSettings.SigGen2FreqHz = frequency;
@@ -479,7 +495,7 @@ internal class HttpApiServer
             ReturnError("Set to 'On' or 'Off'");
         }
 
-        ControlPanelBuilder.SetButtonOn(ButtonId.OctaveResolutionProgress, !ControlPanelBuilder.IsButtonOn(ButtonId.OctaveResolutionProgress));
+        ControlPanelBuilder.SetButtonOn(ButtonId.OctaveResolutionProgress, onOff == "On");
 
         int idleToneAmp = (onOff == "On") ? 1 : 0;
         AcquisitionController.ToggleIdleTone(idleToneAmp != 0);
@@ -512,8 +528,10 @@ internal class HttpApiServer
         {
             ReturnError("Value must be " + string.Join("dBV or ", AppState.Engine.AllBins));
         }
-
-        AcquisitionController.SetMaxInput(maxInputLevel, true, true);
+        else
+        {
+            AppState.Devices.InvokeIfRequired(form => AcquisitionController.SetMaxInput(maxInputLevel, true, true));
+        }
 
         return new CounterResult()
         {
@@ -796,7 +814,7 @@ internal class HttpApiServer
             AppState.AppSettings.UiSettings.YMin = min;
         }
 
-        AcquisitionController.FinishAcquisition();
+        AppState.Devices.InvokeIfRequired(form => AcquisitionController.FinishAcquisition());
 
         return new CounterResult()
         {
@@ -855,7 +873,7 @@ internal class HttpApiServer
         }
     }
 
-    [ApiRoute("POST", "AcquisitionAsync", "", "Starts a new acquisition and returns immediately. You must use GET Acquisition/Busy to determine if the acquisition has finished or not. A body, if present, is always ignored.")]
+    [ApiRoute("POST", "AcquisitionAsync", "", "Starts a new acquisition and returns immediately. You must use GET AcquisitionBusy to determine if the acquisition has finished or not. A body, if present, is always ignored.")]
     public async Task<CounterResult> StartAcquisitionAsync()
     {
         if (semaphoreSlim.CurrentCount <= 0)
@@ -916,7 +934,7 @@ internal class HttpApiServer
     }
 
     [ApiRoute("POST", "AuditionStart", "/{outputFullScale}/{fileName}/{volume}/{repeat}", "Initiates playback of the specified WAV file. The WAV file must be at the system sample rate.<H3>Arguments:</H3><B>outputFullScale:</B> Specifies the maximum output range of the DAC relay (+18 dBV, +8, -2 or -12) <br><B>fileName:</B> Loads WAV from a specified URL-encoded file name.<br><B>volume:</B> A value from 0..1.0.<br><B>repeat:</B> True or False. If True, the WAV will be looped until stopped via AuditionStop<br><H3>Example:</H3><code>POST /AuditionStart/-2/myfile.wav/0.9/false</code><br><br>")]
-    public CounterResult StartAudition(string fileName, int maxDbv, double volume, bool repeat)
+    public CounterResult StartAudition(int maxDbv, string fileName, double volume, bool repeat)
     {
         string totalFilename = Path.Combine(AppDefaults.AppDataFolder, fileName);
 

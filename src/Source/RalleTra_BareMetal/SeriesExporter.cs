@@ -41,7 +41,7 @@ internal static class SeriesExporter
     sb.AppendLine(Strings.dhm(15695) + (currentMeasure.Settings.BufferSize / 2).ToString());
     sb.AppendLine(Strings.dhm(15740) + currentMeasure.Settings.SampleRate.ToString());
     sb.AppendLine(Strings.dhm(15724));
-    double samplesPerFrea = (double)AppState.AppSettings.AcqSettings.SampleRate / (double)AppState.AppSettings.AcqSettings.BufferSize;
+    double samplesPerFrea = (double)currentMeasure.Settings.SampleRate / (double)currentMeasure.Settings.BufferSize;
     sb.AppendLine((currentMeasure.Settings.BufferSize / 2).ToString());
     for (int i = 0; i < currentMeasure.Unused.Length; i++)
     {
@@ -308,7 +308,7 @@ internal static class SeriesExporter
     var rnd = new Random();
 
     int f1 = 20 * samplingRate / 48000;
-    double[] noisy_l = new double[lenSec + f1 * AppState.AppSettings.AcqSettings.PreBuf];
+    double[] noisy_l = new double[lenSec + (samplingRate / 48000 + f1) * AppState.AppSettings.AcqSettings.PreBuf];
     double[] noisy_r = new double[noisy_l.Length];
 
     double ampLin = Math.Pow(10.0, (amplitude / 20.0)) * Math.Sqrt(2);

@@ -133,7 +133,7 @@ namespace RalleTra.TestPlugins.PlotLib
             Text += "  " + rnd.Next(1000).ToString();//second part of title
 
             //if the folder is not present then it is made.
-            if (!Directory.Exists(AppPaths.SettingsFile)) { Directory.CreateDirectory(AppPaths.SettingsFile); }
+            if (!Directory.Exists(AppPaths.DataFolder)) { Directory.CreateDirectory(AppPaths.DataFolder); }
 
             StartPosition = FormStartPosition.CenterParent;
 
@@ -748,7 +748,7 @@ namespace RalleTra.TestPlugins.PlotLib
                 return;
             LineItem item = (LineItem)graph.GraphPane.CurveList[chosenCurveComboBox.SelectedIndex];
             SaveFileDialog saveFileDialog1 = new SaveFileDialog();
-            saveFileDialog1.InitialDirectory = AppPaths.SettingsFile;
+            saveFileDialog1.InitialDirectory = AppPaths.DataFolder;
             saveFileDialog1.Filter = "CSV File|*.csv";
             saveFileDialog1.Title = "Save as CSV File";
             if (saveFileDialog1.ShowDialog() == DialogResult.OK)
@@ -765,7 +765,7 @@ namespace RalleTra.TestPlugins.PlotLib
         private void importToolStripMenuItem_Click(object sender, EventArgs e)
         {
             OpenFileDialog openFileDialog1 = new OpenFileDialog();
-            openFileDialog1.InitialDirectory = AppPaths.SettingsFile;
+            openFileDialog1.InitialDirectory = AppPaths.DataFolder;
             openFileDialog1.Filter = "CSV File|*.csv";
             openFileDialog1.Title = "Find CSV File";
             openFileDialog1.Multiselect = true;

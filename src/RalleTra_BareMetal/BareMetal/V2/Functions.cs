@@ -322,6 +322,7 @@ internal class AnalyzerDevice : AnalyzerDevice2
         if (result != null)
         {
             this.SetGain(result.Channel);
+            this.gainSetting = this.lastGain = result.Channel;
             Acquisition.StreamFromBuffer(settings, token, result);
         }
         else

@@ -40,7 +40,7 @@ namespace RalleTra
         /// <summary>
         /// How to show input, ouput, or both on the same graph
         /// </summary>
-        internal DisplayOptionsInputOutput displayOptions;
+        public DisplayOptionsInputOutput displayOptions;
 
         public double XMin
         {

@@ -164,8 +164,7 @@ internal static class MainMenuBuilder {
         OpenFileDialog dialog = new OpenFileDialog();
         AcquisitionResult2 result = null;
         dialog.Filter = Strings.Get(57457);
-        if (dialog.ShowDialog() == DialogResult.OK) {
-            SeriesExporter.LoadWaveFile(dialog.FileName, ref result);
+        if (dialog.ShowDialog() == DialogResult.OK && SeriesExporter.LoadWaveFile(dialog.FileName, ref result)) {
             AppState.CurrentHost = result;
             AcquisitionController.ProcessSpectra(null, AppState.AppSettings.AcqSettings, result);
             AcquisitionController.ProcessCapture(null);
@@ -233,8 +232,13 @@ internal static class MainMenuBuilder {
         dialog.InitialDirectory = AppDefaults.AppDataFolder;
         dialog.CheckFileExists = true;
         dialog.Filter = Strings.Get(57448);
-        if (dialog.ShowDialog() == DialogResult.OK) {
-            AcquisitionController.LoadSettings(dialog.FileName);
+        if (dialog.ShowDialog() == DialogResult.OK && AcquisitionController.LoadSettings(dialog.FileName)) {
+            if (UsbConnection.IsConnected) {
+                AcquisitionController.SetMaxInput(AppState.AppSettings.AcqSettings.MaxInput, true, true);
+                AcquisitionController.ChangeSampleRate(AppState.AppSettings.AcqSettings.SampleRate);
+            }
+            ControlPanelBuilder.LoadSettingsToUi(AppState.AppSettings);
+            AcquisitionController.FinishAcquisition();
         }
     }
 
@@ -344,7 +348,7 @@ internal static class MainMenuBuilder {
             DlgHelp dialog = new DlgHelp(false);
             StringBuilder text = new StringBuilder();
             text.AppendLine(Strings.Get(60628));
-            text.AppendLine(Strings.Get(60617) + AppDefaults.DataRootName);
+            text.AppendLine(Strings.Get(60617) + Assembly.GetExecutingAssembly().GetName().Version.ToString(2));
             string version = Strings.Get(14388);
             if (UsbConnection.IsConnected) {
                 uint rawVersion = UsbConnection.ReadRegister(16);

@@ -1191,8 +1191,12 @@ internal static class ControlPanelBuilder
                 throw new CalibrationException(Strings.dhm(11726));
         }
 
-        AcquisitionController.ProcessSpectra(null, AppState.AppSettings.AcqSettings, AppState.CurrentHost);
-        AcquisitionController.ProcessCapture(null);
+        // Before the first capture there is nothing to process again
+        if (AppState.CurrentHost != null && AppState.CurrentHost.ResultLeft != null)
+        {
+            AcquisitionController.ProcessSpectra(null, AppState.AppSettings.AcqSettings, AppState.CurrentHost);
+            AcquisitionController.ProcessCapture(null);
+        }
         AcquisitionController.FinishAcquisition();
     }
 
@@ -1695,7 +1699,7 @@ internal static class ControlPanelBuilder
                 break;
 
             case RollerId.Output2Level:
-                coarse = AppState.AppSettings.AcqSettings.SigGen1AmpInc * adder;
+                coarse = AppState.AppSettings.AcqSettings.SigGen2AmpIncDb * adder;
                 if (e.Increase == false)
                     coarse = -coarse;
                 if (AppState.AppSettings.AcqSettings.OutputSource != RalleTra.OutputSources.Sine)
@@ -1719,8 +1723,8 @@ internal static class ControlPanelBuilder
                     AppState.AppSettings.AcqSettings.SigGen2FreqHz += e.Increase ? coarse : -coarse;
                     AppState.AppSettings.AcqSettings.SigGen2FreqHz = Utils.Clamp(
                         AppState.AppSettings.AcqSettings.SigGen2FreqHz,
-                        AppDefaults.DefaultChannel,
-                        AppState.AppSettings.AcqSettings.SampleRate
+                        AppState.AppSettings.AcqSettings.SampleRate / 2,
+                        AppDefaults.DefaultChannel
                     );
                 }
                 else
@@ -1739,7 +1743,7 @@ internal static class ControlPanelBuilder
                         AppState.AppSettings.AcqSettings.SigGen2FreqHz = d2;
                         AppState.AppSettings.AcqSettings.SigGen2FreqHz = Utils.Clamp(
                             AppState.AppSettings.AcqSettings.SigGen2FreqHz,
-                            AppState.AppSettings.AcqSettings.SampleRate,
+                            AppState.AppSettings.AcqSettings.SampleRate / 2,
                             AppDefaults.DefaultChannel
                         );
                         AcquisitionController.AddMeasurement(
@@ -2074,7 +2078,7 @@ internal static class ControlPanelBuilder
                 throw new CalibrationException(Strings.dhm(10983));
         }
 
-        if (s.UiSettings.GetActivePreset().XScaleType == RalleTra.ScaleType.Linear)
+        if (s.UiSettings.IsFreqDisplay() && s.UiSettings.GetActivePreset().XScaleType == RalleTra.ScaleType.Linear)
         {
             buttons[ButtonId.AxisLinear].SetState(true);
             AppState.AppSettings.UiSettings.GetActivePreset().XMax = AppState.AppSettings.LinStopFreq;

@@ -104,6 +104,7 @@ namespace RalleTra.TestPlugins.AmpThdVersusInOutLevel_Qa480
                 {
                     try
                     {
+                        Directory.CreateDirectory(Path.GetDirectoryName(settingsFile));
                         Utils.SaveXml<Settings>(m_TestSettings, settingsFile);
                     }
                     catch (Exception ex)
@@ -153,6 +154,7 @@ namespace RalleTra.TestPlugins.AmpThdVersusInOutLevel_Qa480
 
                 // Set the QA480 Input Range
                 int targetInputLevelDbv = (int)Math.Round(m_ListOfTestPoints[i].OutputLevelDbv + m_TestSettings.InputLevelAdder);
+                m_ListOfTestPoints[i].InputLevelDbv = targetInputLevelDbv;
                 
                 // Autoset range?
                 if (m_TestSettings.AutosetInputRange)

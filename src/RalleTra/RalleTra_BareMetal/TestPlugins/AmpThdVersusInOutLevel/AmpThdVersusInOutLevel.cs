@@ -147,6 +147,7 @@ namespace RalleTra.TestPlugins.AmpThdVersusInOutLevel
 
                 // measure the level around the test frequency
                 var post = await Analyzer.MeasureBandLevel(0.90 * _settings.TestFrequency, 1.10 * _settings.TestFrequency);
+                _testPoints[iLevel].InputLevelDbv = (await Analyzer.MeasureLevel(0.90 * _settings.TestFrequency, 1.10 * _settings.TestFrequency)).LeftDb;
 
                 // measure the distortion 
                 Analyzer.MeasurementResult res;

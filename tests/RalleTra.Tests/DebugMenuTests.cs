@@ -1,0 +1,233 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace RalleTra.Tests
+{
+    /// <summary>
+    /// The hidden Data and Debug menus (Ctrl+Shift+D): crash dump, dumps, test buttons, engine reset, firmware
+    /// upload, flash page erase, calibration and page checks, run from the main window with the analyzer stand-in
+    /// </summary>
+    [Collection("MainWindow")]
+    public class DebugMenuTests : IDisposable
+    {
+        private const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
+        private readonly MainWindowFixture window;
+        private readonly Settings saved = AppState.AppSettings;
+
+        public DebugMenuTests(MainWindowFixture window)
+        {
+            this.window = window;
+        }
+
+        public void Dispose()
+        {
+            window.Ui(() =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f is DataViewForm || f is DlgTestButtons).ToList())
+                {
+                    form.Close();
+                }
+                MainMenuBuilder.dataMenu.Visible = false;
+                MainMenuBuilder.debugMenu.Visible = false;
+                AppState.AppSettings = saved;
+                AcquisitionController.SetMaxInput(saved.AcqSettings.MaxInput, true, true);
+                ControlPanelBuilder.LoadSettingsToUi(AppState.AppSettings);
+                AcquisitionController.FinishAcquisition();
+            });
+        }
+
+        [Fact]
+        public void TestErrorAfterTheKeyChordIsWrittenToACoredumpByTheCrashHandler()
+        {
+            Exception error = Assert.ThrowsAny<Exception>(() => Press(MainMenuBuilder.dataMenu, 58666));
+            Assert.True(window.Ui(() => MainMenuBuilder.dataMenu.Visible && MainMenuBuilder.debugMenu.Visible));
+            error = error is TargetInvocationException ? error.InnerException : error;
+            string[] before = Directory.GetFiles(AppDefaults.LogFilePath, "Coredump.*");
+
+            // the handler Program.Main installs for the UI thread; Yes keeps the program running
+            MethodInfo handler = typeof(Program).GetMethod("Application_ThreadException", Hidden);
+            List<string> asked = Dialogs(() => handler.Invoke(null, new object[] { null, new ThreadExceptionEventArgs(error) }), f => f.DialogResult = DialogResult.Yes, s => true);
+
+            Assert.Contains("NonFatalApplicationErrorSave", asked);
+            string dump = Directory.GetFiles(AppDefaults.LogFilePath, "Coredump.*").Except(before).Single();
+            Assert.Contains(Strings.Get(60399), File.ReadAllText(dump));
+        }
+
+        [Fact]
+        public void DumpFileAndDeviceDumpShowTheirBytesAndDecodedLog()
+        {
+            // a log with one note (index 1, "LEFT") and one ADC channel event on it, 100 ticks in
+            byte[] log = new byte[] { 30, 0, 1, 0, 0, 0, 0, 0, 0xEF, 0xBE, 0xAD, 0xDE, 4, 0, 0, 0, 1, 0, 8, 0,
+                1, 0, (byte)'L', (byte)'E', (byte)'F', (byte)'T', 0, 0, 0, 0, 100, 0x80, 0x01, 0x10 };
+            File.WriteAllBytes(Strings.Get(60022), log);
+            try
+            {
+                Press(MainMenuBuilder.dataMenu, 58842);
+            }
+            finally
+            {
+                File.Delete(Strings.Get(60022));
+            }
+            Press(MainMenuBuilder.dataMenu, 58878);
+
+            DataViewForm[] views = window.Ui(() => Application.OpenForms.OfType<DataViewForm>().ToArray());
+            Assert.Equal(2, views.Length);
+            Assert.StartsWith("00000000  1E 00 01 00 00 00 00 00 EF BE AD DE", Shown(views[0], "textBoxBytes"));
+            Assert.Contains("ADC-> Channel 1 -> LEFT", Shown(views[0], "richTextBoxLog"));
+            Assert.Contains("EF BE AD DE", Shown(views[1], "textBoxBytes"));
+            Assert.Contains("Total Records in Log: 0", Shown(views[1], "richTextBoxLog"));
+        }
+
+        [Fact]
+        public void TestButtonsListWhatTheirButtonsRaise()
+        {
+            Press(MainMenuBuilder.dataMenu, 58769);
+            string listed = window.Ui(() =>
+            {
+                DlgTestButtons form = Application.OpenForms.OfType<DlgTestButtons>().Single();
+                Control toggle = form.Controls.Find("Toggle", false).Single();
+                MouseEventArgs at = new MouseEventArgs(MouseButtons.Left, 1, toggle.Width / 2, toggle.Height / 4, 0);
+                typeof(Control).GetMethod("OnMouseDown", Hidden).Invoke(toggle, new object[] { at });
+                typeof(Control).GetMethod("OnMouseUp", Hidden).Invoke(toggle, new object[] { at });
+                return string.Join("|", ((ListBox)form.Controls.Find("listBoxEvents", false).Single()).Items.Cast<string>());
+            });
+            Assert.Equal("Toggle pressed, On = True", listed);
+        }
+
+        [Fact]
+        public void ResetEngineEchoesThroughTheDevice()
+        {
+            UsbConnection.WriteRegister(0, 0);
+            Press(MainMenuBuilder.dataMenu, 58756);
+            Assert.Equal(0x12345678u, UsbConnection.ReadRegister(0));
+            Assert.True(AppState.Engine.IsOpen);
+        }
+
+        [Fact]
+        public void EmbeddedFirmwareUploadReportsItsFailureWithNoBootloaderAttached()
+        {
+            string log = Path.Combine(AppDefaults.LogFilePath, "Log.txt");
+            int before = LogLines(log).Count(l => l == Strings.Get(4720));
+            Press(MainMenuBuilder.dataMenu, 57932);
+            Assert.True(SpinWait.SpinUntil(() => LogLines(log).Count(l => l == Strings.Get(4720)) > before, TimeSpan.FromSeconds(30)));
+            Assert.Equal(string.Format(Strings.Get(5294), false), LogLines(log).Last(l => l.StartsWith("Firmware upload result")));
+        }
+
+        [Fact]
+        public void ErasedPageZeroIsRewrittenByCalibrateWithWhatTheLoopbackMeasures()
+        {
+            byte[] factory = AppState.Engine.ReadRegister(0u);
+            string[] files = { "CAL_FREQS_VPEAK", "VERIFY_FREQS_VPEAK_LEFT", "VERIFY_THD_FREQS_DBV_LEFT", "VERIFY_FREQS_VPEAK_RIGTH" };
+            string[] written = files.Where(f => !File.Exists(f)).ToArray();
+            try
+            {
+                Dialogs(() => Press(MainMenuBuilder.debugMenu, 57860), f => f.DialogResult = DialogResult.Yes, s => true);
+                Assert.All(AppState.Engine.ReadRegister(0u), b => Assert.Equal(0xFF, b));
+                Assert.False(CalibrationRunner.TryConnect());
+
+                // this unit plays its 0 dBV tone 0.25 dB hot: 1.0292 V measured at the test point
+                List<string> shown = Dialogs(() => Press(MainMenuBuilder.debugMenu, 57905), f =>
+                {
+                    if (f is DlgCalibrationEntry entry)
+                    {
+                        entry.LeftTb.Text = entry.RightTb.Text = "1.0292";
+                        ((Button)entry.Controls.Find("buttonOK", false).Single()).PerformClick();
+                        ((Button)entry.Controls.Find("button1", false).Single()).PerformClick();
+                    }
+                    else
+                    {
+                        f.DialogResult = DialogResult.OK;
+                    }
+                }, s => s.Contains(Strings.Get(59477)));
+
+                Assert.DoesNotContain(shown, s => s.StartsWith("Calibration failed"));
+                Assert.True(CalibrationRunner.TryConnect());
+                Assert.All(CalibrationRunner.FirstPhaseXDeltas.Values.Concat(CalibrationRunner.FirstPhaseYDeltas.Values), d => Assert.InRange(d, 8.65, 8.75));
+                Assert.All(CalibrationRunner.SecondPhaseXDeltas.Values.Concat(CalibrationRunner.SecondPhaseYDeltas.Values), d => Assert.InRange(d, -0.27, -0.23));
+            }
+            finally
+            {
+                AppState.Engine.WriteRegister(0u, factory);
+                CalibrationRunner.TryConnect();
+                Array.ForEach(written, File.Delete);
+            }
+        }
+
+        [Fact]
+        public void PageChecksEndInTheirMessageAndAppendTheirLog()
+        {
+            string log = Path.Combine(AppDefaults.ExportFilePath, Strings.Get(14786));
+            int before = File.Exists(log) ? File.ReadAllLines(log).Length : 0;
+            List<string> shown = Dialogs(() => Press(MainMenuBuilder.debugMenu, 57874), f => f.DialogResult = DialogResult.OK,
+                s => s.Contains(Strings.Get(59466)) || s.Contains(Strings.Get(59513)));
+
+            string[] lines = File.ReadAllLines(log).Skip(before).ToArray();
+            Assert.Equal(17, lines.Length);
+            Assert.EndsWith(Strings.Get(14843), lines[0]);
+            Assert.EndsWith(Strings.Get(14780), lines[1]);
+            // levels on every input range read right through the calibrated loopback
+            Assert.All(lines.Skip(2).Take(7), l => Assert.EndsWith(": PASS", l));
+            Assert.Contains(lines.Any(l => l.EndsWith(": FAIL")) ? Strings.Get(59513) : Strings.Get(59466), shown);
+        }
+
+        /// <summary>
+        /// Clicks the menu item with the given text as the user does, after the key chord that shows the menu
+        /// </summary>
+        private void Press(ToolStripMenuItem menu, int text)
+        {
+            window.Ui(() =>
+            {
+                typeof(Control).GetMethod("OnKeyDown", Hidden).Invoke(window.Form, new object[] { new KeyEventArgs(Keys.Control | Keys.Shift | Keys.D) });
+                menu.DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == Strings.Get(text)).PerformClick();
+            });
+        }
+
+        /// <summary>
+        /// Runs open on the UI thread and answers each modal form it opens once it shows; returns the texts the
+        /// message boxes showed, once done holds for them
+        /// </summary>
+        private List<string> Dialogs(Action open, Action<Form> answer, Func<List<string>, bool> done)
+        {
+            List<string> shown = new List<string>();
+            HashSet<Form> answered = new HashSet<Form>();
+            System.Windows.Forms.Timer timer = null;
+            window.Ui(() =>
+            {
+                timer = new System.Windows.Forms.Timer { Interval = 100 };
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && answered.Add(f)).ToList())
+                    {
+                        shown.AddRange(form.GetType().GetFields(Hidden).Where(f => f.FieldType == typeof(string)).Select(f => (string)f.GetValue(form)).Where(t => t != null));
+                        answer(form);
+                    }
+                };
+                timer.Start();
+                open();
+            });
+            bool finished = SpinWait.SpinUntil(() => window.Ui(() => done(shown) && !Application.OpenForms.Cast<Form>().Any(f => f.Modal && f.Visible)), TimeSpan.FromSeconds(180));
+            window.Ui(() => timer.Dispose());
+            Assert.True(finished, "the dialogs did not end");
+            return shown;
+        }
+
+        private string Shown(Form form, string name)
+        {
+            return window.Ui(() => form.Controls.Find(name, true).Single().Text);
+        }
+
+        private static string[] LogLines(string path)
+        {
+            using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                return reader.ReadToEnd().Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+            }
+        }
+    }
+}
