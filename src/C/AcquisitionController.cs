@@ -845,8 +845,6 @@ internal static class AcquisitionController
         if (result.Settings.OutputSource == RalleTra.OutputSources.ExpoChirp && result.Settings.FrType == RalleTra.FreqResponseType.ExpoChirp)
         {
             double[] reference = AppState.AppSettings.FrUseRightChannelAsReference ? right : inputLeft;
-            reference = SignalExtensions.ApplyWindow(reference, result.Settings.WindowType);
-            left = SignalExtensions.ApplyWindow(left, result.Settings.WindowType);
             if (progress != null)
             {
                 progress.Report(Strings.Get(6087));
@@ -854,7 +852,6 @@ internal static class AcquisitionController
             double[] phase;
             SpectrumMath.ComputeCorrectionFilter(result.Settings.SigGenExpoChirpAmpDbv, result.Settings.SampleRate, result.Settings.FrWindowSec, reference, left, out result.Unused, out phase);
             result.Unused = SignalMath.SmoothSpectrum(result.Unused, 1.0 / AppState.AppSettings.FrSmoothingOctavesDenominator, result.Settings.SampleRate, result.Settings.RateToBufferRatio);
-            right = SignalExtensions.ApplyWindow(right, result.Settings.WindowType);
             SpectrumMath.ComputeCorrectionFilter(result.Settings.SigGenExpoChirpAmpDbv, result.Settings.SampleRate, result.Settings.FrWindowSec, reference, right, out result.ExtraBufferOne, out phase);
             result.ExtraBufferOne = SignalMath.SmoothSpectrum(result.ExtraBufferOne, 1.0 / AppState.AppSettings.FrSmoothingOctavesDenominator, result.Settings.SampleRate, result.Settings.RateToBufferRatio);
             if (progress != null)

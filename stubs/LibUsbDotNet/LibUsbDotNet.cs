@@ -165,20 +165,20 @@ namespace LibUsbDotNet
     }
 
     /// <summary>
-    /// Host to device endpoint.
+    /// An endpoint of the device; its transfers are handed to the device.
     /// </summary>
-    public class UsbEndpointWriter : IDisposable
+    public abstract class UsbEndpointBase : IDisposable
     {
         private readonly AnalyzerEmulator device;
         private readonly byte endpoint;
 
-        internal UsbEndpointWriter(AnalyzerEmulator device, byte endpoint)
+        internal UsbEndpointBase(AnalyzerEmulator device, byte endpoint)
         {
             this.device = device;
             this.endpoint = endpoint;
         }
 
-        public ErrorCode Write(byte[] buffer, int timeout, out int transferLength)
+        protected ErrorCode Transfer(byte[] buffer, int timeout, out int transferLength)
         {
             UsbTransfer transfer;
             SubmitAsyncTransfer(buffer, 0, buffer.Length, timeout, out transfer);
@@ -198,35 +198,32 @@ namespace LibUsbDotNet
     }
 
     /// <summary>
+    /// Host to device endpoint.
+    /// </summary>
+    public class UsbEndpointWriter : UsbEndpointBase
+    {
+        internal UsbEndpointWriter(AnalyzerEmulator device, byte endpoint) : base(device, endpoint)
+        {
+        }
+
+        public ErrorCode Write(byte[] buffer, int timeout, out int transferLength)
+        {
+            return Transfer(buffer, timeout, out transferLength);
+        }
+    }
+
+    /// <summary>
     /// Device to host endpoint.
     /// </summary>
-    public class UsbEndpointReader : IDisposable
+    public class UsbEndpointReader : UsbEndpointBase
     {
-        private readonly AnalyzerEmulator device;
-        private readonly byte endpoint;
-
-        internal UsbEndpointReader(AnalyzerEmulator device, byte endpoint)
+        internal UsbEndpointReader(AnalyzerEmulator device, byte endpoint) : base(device, endpoint)
         {
-            this.device = device;
-            this.endpoint = endpoint;
         }
 
         public ErrorCode Read(byte[] buffer, int timeout, out int transferLength)
         {
-            UsbTransfer transfer;
-            SubmitAsyncTransfer(buffer, 0, buffer.Length, timeout, out transfer);
-            return transfer.Wait(out transferLength);
-        }
-
-        public ErrorCode SubmitAsyncTransfer(byte[] buffer, int offset, int length, int timeout, out UsbTransfer transfer)
-        {
-            transfer = new UsbTransfer(device, endpoint, buffer, offset, length, timeout);
-            device.Submit(transfer);
-            return ErrorCode.None;
-        }
-
-        public void Dispose()
-        {
+            return Transfer(buffer, timeout, out transferLength);
         }
     }
 }

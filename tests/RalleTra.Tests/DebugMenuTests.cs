@@ -195,24 +195,16 @@ namespace RalleTra.Tests
         private List<string> Dialogs(Action open, Action<Form> answer, Func<List<string>, bool> done)
         {
             List<string> shown = new List<string>();
-            HashSet<Form> answered = new HashSet<Form>();
-            System.Windows.Forms.Timer timer = null;
-            window.Ui(() =>
+            bool finished;
+            using (new Answering(window, form =>
             {
-                timer = new System.Windows.Forms.Timer { Interval = 100 };
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && answered.Add(f)).ToList())
-                    {
-                        shown.AddRange(form.GetType().GetFields(Hidden).Where(f => f.FieldType == typeof(string)).Select(f => (string)f.GetValue(form)).Where(t => t != null));
-                        answer(form);
-                    }
-                };
-                timer.Start();
-                open();
-            });
-            bool finished = SpinWait.SpinUntil(() => window.Ui(() => done(shown) && !Application.OpenForms.Cast<Form>().Any(f => f.Modal && f.Visible)), TimeSpan.FromSeconds(180));
-            window.Ui(() => timer.Dispose());
+                shown.AddRange(form.GetType().GetFields(Hidden).Where(f => f.FieldType == typeof(string)).Select(f => (string)f.GetValue(form)).Where(t => t != null));
+                answer(form);
+            }))
+            {
+                window.Ui(open);
+                finished = SpinWait.SpinUntil(() => window.Ui(() => done(shown) && !Application.OpenForms.Cast<Form>().Any(f => f.Modal && f.Visible)), TimeSpan.FromSeconds(180));
+            }
             Assert.True(finished, "the dialogs did not end");
             return shown;
         }

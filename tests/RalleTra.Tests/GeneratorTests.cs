@@ -138,14 +138,15 @@ namespace RalleTra.Tests
         {
             Assert.True(InDialog<FrequencyResponseDialog>(() => Press(Button(ButtonId.GeneratorExpoChirpEnable), true), d =>
             {
-                Cell(d, 0).Text = "-6";
+                Cell(d, 0).Text = "-30";
                 Cell(d, 2).Text = "6";
                 Click(d, "OK");
             }));
-            Assert.Equal(-6, AppState.AppSettings.AcqSettings.SigGenExpoChirpAmpDbv);
+            Assert.Equal(-30, AppState.AppSettings.AcqSettings.SigGenExpoChirpAmpDbv);
             Assert.Equal(6, AppState.AppSettings.FrSmoothingOctavesDenominator);
 
-            AppState.AppSettings.AcqSettings.BufferSize = 65536;
+            // a low level: where the reference's spectrum is weak, the noise shows
+            AppState.AppSettings.AcqSettings.BufferSize = 32768;
             Switch(ButtonId.GeneratorExpoChirpEnable, true);
             Acquire();
 

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -59,10 +62,74 @@ namespace RalleTra.Tests
             Form.Invoke(a);
         }
 
+        /// <summary>
+        /// The controls inside c, at any depth
+        /// </summary>
+        public static IEnumerable<Control> All(Control c)
+        {
+            return c.Controls.Cast<Control>().SelectMany(k => new[] { k }.Concat(All(k)));
+        }
+
         public void Dispose()
         {
             Ui(() => Form.Close());
             uiThread.Join(TimeSpan.FromSeconds(20));
+        }
+    }
+
+    /// <summary>
+    /// Until disposed, each modal dialog that opens is handed to answer on the UI thread (a timer, as the
+    /// dialogs block the thread that opened them). Message box texts are collected in Messages.
+    /// </summary>
+    public sealed class Answering : IDisposable
+    {
+        public readonly List<string> Messages = new List<string>();
+        public Exception Error;
+        private readonly MainWindowFixture window;
+        private readonly System.Windows.Forms.Timer timer;
+
+        public Answering(MainWindowFixture window, Action<Form> answer)
+        {
+            this.window = window;
+            HashSet<Form> seen = new HashSet<Form>();
+            timer = window.Ui(() => new System.Windows.Forms.Timer { Interval = 100 });
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && seen.Add(f)).ToList())
+                {
+                    try
+                    {
+                        string message = MessageText(dialog);
+                        if (message != null)
+                        {
+                            Messages.Add(message);
+                        }
+                        answer(dialog);
+                    }
+                    catch (Exception ex)
+                    {
+                        // (closed, so that the test fails instead of hanging)
+                        Error = ex;
+                        dialog.BeginInvoke(new Action(dialog.Close));
+                    }
+                }
+            };
+            window.Ui(() => timer.Start());
+        }
+
+        /// <summary>
+        /// The text of a message box (Mono's message box draws its text itself); null for other dialogs
+        /// </summary>
+        public static string MessageText(Form dialog)
+        {
+            return dialog.GetType().DeclaringType == typeof(MessageBox)
+                ? (string)dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog) : null;
+        }
+
+        public void Dispose()
+        {
+            window.Ui(() => timer.Dispose());
+            Assert.Null(Error);
         }
     }
 

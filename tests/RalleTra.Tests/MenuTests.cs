@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using static RalleTra.Tests.MainWindowFixture;
 
 namespace RalleTra.Tests
 {
@@ -38,11 +39,6 @@ namespace RalleTra.Tests
             Directory.Delete(dir, true);
         }
 
-        private static IEnumerable<Control> All(Control c)
-        {
-            return c.Controls.Cast<Control>().SelectMany(k => new[] { k }.Concat(All(k)));
-        }
-
         /// <summary>
         /// Clicks the menu item (path of string ids) and answers the dialogs it opens in turn: a file dialog gets
         /// the next answer as file name, a dialog of the program has the next answer run on it if that is an
@@ -52,58 +48,50 @@ namespace RalleTra.Tests
         {
             List<string> shown = new List<string>();
             Queue<object> queue = new Queue<object>(answers);
-            HashSet<Form> seen = new HashSet<Form>();
             Exception error = null;
             ManualResetEventSlim done = new ManualResetEventSlim();
-            window.Form.BeginInvoke(new Action(() =>
+            using (new Answering(window, dialog =>
             {
-                System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
-                timer.Tick += (s, e) =>
+                // (a file dialog is a form of its own)
+                shown.Add(Answering.MessageText(dialog) ?? string.Join("\n", All(dialog).Select(c => c.Text)));
+                IButtonControl button = (IButtonControl)dialog.AcceptButton ?? All(dialog).OfType<Button>().First();
+                if (dialog.GetType().DeclaringType == typeof(CommonDialog))
                 {
-                    foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && seen.Add(f)).ToList())
+                    string file = queue.Count > 0 ? queue.Dequeue() as string : null;
+                    if (file != null)
                     {
-                        // (Mono's message box draws its text, a file dialog is a form of its own)
-                        Type kind = dialog.GetType().DeclaringType;
-                        shown.Add(kind == typeof(MessageBox) ? (string)kind.GetNestedType("MessageBoxForm", BindingFlags.NonPublic)
-                            .GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)
-                            : string.Join("\n", All(dialog).Select(c => c.Text)));
-                        IButtonControl button = (IButtonControl)dialog.AcceptButton ?? All(dialog).OfType<Button>().First();
-                        if (kind == typeof(CommonDialog))
-                        {
-                            string file = queue.Count > 0 ? queue.Dequeue() as string : null;
-                            if (file != null)
-                            {
-                                All(dialog).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
-                            }
-                            button = All(dialog).OfType<Button>().First(b => file == null ? b.Text == "Cancel" : b.Text == "Save" || b.Text == "Open");
-                        }
-                        else if (queue.Count > 0 && queue.Peek() is Action<Form>)
-                        {
-                            ((Action<Form>)queue.Dequeue())(dialog);
-                        }
-                        dialog.BeginInvoke(new Action(button.PerformClick));
+                        All(dialog).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
                     }
-                };
-                timer.Start();
-                try
+                    button = All(dialog).OfType<Button>().First(b => file == null ? b.Text == "Cancel" : b.Text == "Save" || b.Text == "Open");
+                }
+                else if (queue.Count > 0 && queue.Peek() is Action<Form>)
                 {
-                    ToolStripItemCollection items = window.Form.MainMenuStrip.Items;
-                    ToolStripMenuItem item = null;
-                    foreach (int id in path)
+                    ((Action<Form>)queue.Dequeue())(dialog);
+                }
+                dialog.BeginInvoke(new Action(button.PerformClick));
+            }))
+            {
+                window.Form.BeginInvoke(new Action(() =>
+                {
+                    try
                     {
-                        item = items.OfType<ToolStripMenuItem>().First(i => i.Text == Strings.Get(id));
-                        items = item.DropDownItems;
+                        ToolStripItemCollection items = window.Form.MainMenuStrip.Items;
+                        ToolStripMenuItem item = null;
+                        foreach (int id in path)
+                        {
+                            item = items.OfType<ToolStripMenuItem>().First(i => i.Text == Strings.Get(id));
+                            items = item.DropDownItems;
+                        }
+                        item.PerformClick();
                     }
-                    item.PerformClick();
-                }
-                catch (Exception ex)
-                {
-                    error = ex;
-                }
-                timer.Dispose();
-                done.Set();
-            }));
-            Assert.True(done.Wait(TimeSpan.FromSeconds(60)), "the menu item did not return");
+                    catch (Exception ex)
+                    {
+                        error = ex;
+                    }
+                    done.Set();
+                }));
+                Assert.True(done.Wait(TimeSpan.FromSeconds(60)), "the menu item did not return");
+            }
             Assert.Null(error);
             return shown;
         }

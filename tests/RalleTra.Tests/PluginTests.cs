@@ -12,6 +12,7 @@ using RalleTra.TestPlugins.DataProcessing;
 using RalleTra.TestPlugins.PlotLib;
 using Xunit;
 using ZedGraph;
+using static RalleTra.Tests.MainWindowFixture;
 
 namespace RalleTra.Tests
 {
@@ -48,58 +49,6 @@ namespace RalleTra.Tests
                 AcquisitionController.FinishAcquisition();
             });
             Directory.Delete(dir, true);
-        }
-
-        private static IEnumerable<Control> All(Control c)
-        {
-            return c.Controls.Cast<Control>().SelectMany(k => new[] { k }.Concat(All(k)));
-        }
-
-        /// <summary>
-        /// Until disposed, each modal dialog that opens is handed to answer on the UI thread (a timer, as the
-        /// dialogs block the thread that opened them). Message box texts are collected in Messages.
-        /// </summary>
-        private sealed class Answering : IDisposable
-        {
-            public readonly List<string> Messages = new List<string>();
-            public Exception Error;
-            private readonly MainWindowFixture window;
-            private readonly System.Windows.Forms.Timer timer;
-
-            public Answering(MainWindowFixture window, Action<Form> answer)
-            {
-                this.window = window;
-                HashSet<Form> seen = new HashSet<Form>();
-                timer = window.Ui(() => new System.Windows.Forms.Timer { Interval = 100 });
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && seen.Add(f)).ToList())
-                    {
-                        try
-                        {
-                            // (Mono's message box draws its text itself)
-                            if (dialog.GetType().DeclaringType == typeof(MessageBox))
-                            {
-                                Messages.Add((string)dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog));
-                            }
-                            answer(dialog);
-                        }
-                        catch (Exception ex)
-                        {
-                            // (closed, so that the test fails instead of hanging)
-                            Error = ex;
-                            dialog.BeginInvoke(new Action(dialog.Close));
-                        }
-                    }
-                };
-                window.Ui(() => timer.Start());
-            }
-
-            public void Dispose()
-            {
-                window.Ui(() => timer.Dispose());
-                Assert.Null(Error);
-            }
         }
 
         /// <summary>
