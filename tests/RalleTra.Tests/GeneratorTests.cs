@@ -438,12 +438,7 @@ namespace RalleTra.Tests
 
         private static void Click(Form form, string nameOrText)
         {
-            form.Controls.Find(nameOrText, true).Concat(AllControls(form).Where(c => c.Text == nameOrText)).OfType<System.Windows.Forms.Button>().First().PerformClick();
-        }
-
-        private static IEnumerable<Control> AllControls(Control parent)
-        {
-            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(AllControls(c)));
+            form.Controls.Find(nameOrText, true).Concat(MainWindowFixture.All(form).Where(c => c.Text == nameOrText)).OfType<System.Windows.Forms.Button>().First().PerformClick();
         }
 
         /// <summary>
