@@ -248,6 +248,7 @@ namespace RalleTra.Tests
             int width = window.Ui(() => window.Form.Width);
             try
             {
+                Acquire();
                 Click(new[] { File, 59293 }, Path.Combine(dir, "a.jpg"));
                 Click(new[] { File, 59293 }, Path.Combine(dir, "b"));
                 using (Image jpg = Image.FromFile(Path.Combine(dir, "a.jpg")), png = Image.FromFile(Path.Combine(dir, "b.png")))
@@ -256,6 +257,13 @@ namespace RalleTra.Tests
                     Assert.Equal(ImageFormat.Png, png.RawFormat);
                     Assert.Equal(window.Ui(() => new Size(ResultsPanel.GetRightPanel().Width,
                         ResultsPanel.GetLeftPanel().Height + ResultsPanel.GetRightPanel().Height)), png.Size);
+                    // the graph and the tiles are painted, not only the panels' background
+                    HashSet<int> colours = new HashSet<int>();
+                    for (int x = 0; x < png.Width; x++)
+                        for (int y = 0; y < png.Height; y++)
+                            colours.Add(((Bitmap)png).GetPixel(x, y).ToArgb());
+                    Assert.Contains(Color.Yellow.ToArgb(), colours);
+                    Assert.True(colours.Count > 10);
                 }
                 Click(new[] { 60404, 58590, 58615 });
                 Assert.Equal(640 + 435, window.Ui(() => window.Form.Width));

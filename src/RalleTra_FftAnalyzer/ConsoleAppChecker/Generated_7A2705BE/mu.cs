@@ -89,15 +89,34 @@ internal static class MainMenuBuilder {
         Panel leftPanel = ResultsPanel.GetLeftPanel();
         Bitmap leftImage = new Bitmap(leftPanel.ClientSize.Width, leftPanel.ClientSize.Height);
         leftPanel.DrawToBitmap(leftImage, leftPanel.ClientRectangle);
+        DrawChildren(leftPanel, leftImage);
         Panel rightPanel = ResultsPanel.GetRightPanel();
         Bitmap rightImage = new Bitmap(rightPanel.ClientSize.Width, rightPanel.ClientSize.Height);
         rightPanel.DrawToBitmap(rightImage, rightPanel.ClientRectangle);
+        DrawChildren(rightPanel, rightImage);
         Bitmap result = new Bitmap(leftImage.Width, leftImage.Height + rightImage.Height);
         using (Graphics graphics = Graphics.FromImage(result)) {
             graphics.DrawImage(leftImage, 0, 0);
             graphics.DrawImage(rightImage, 0, leftImage.Height);
         }
         return result;
+    }
+
+    // Mono's DrawToBitmap paints the control alone: each visible child is painted at its place, with its own children
+    private static void DrawChildren(Control parent, Bitmap image) {
+        using (Graphics graphics = Graphics.FromImage(image)) {
+            for (int i = parent.Controls.Count - 1; i >= 0; i--) {
+                Control child = parent.Controls[i];
+                if (!child.Visible || child.Width == 0 || child.Height == 0) {
+                    continue;
+                }
+                using (Bitmap childImage = new Bitmap(child.Width, child.Height)) {
+                    child.DrawToBitmap(childImage, new Rectangle(0, 0, child.Width, child.Height));
+                    DrawChildren(child, childImage);
+                    graphics.DrawImage(childImage, child.Left, child.Top);
+                }
+            }
+        }
     }
 
     private static void OnSaveTimeSeries(object sender, EventArgs e) {
