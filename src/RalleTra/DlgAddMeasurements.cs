@@ -33,6 +33,7 @@ namespace RalleTra
         private TextBox tbGraphTitle;
         private Button btClearTitle;
         private Timer showChangesTimer = new Timer();
+        private Dictionary<string, bool> boxStates = new Dictionary<string, bool>();
         string DefaultMessage = "Add a maximum of 4 lines." + Environment.NewLine + "Lines will not wrap." + Environment.NewLine + "Lines will be truncated" + Environment.NewLine + "to 80 characters.";
 
         public DlgAddMeasurements()
@@ -70,6 +71,10 @@ namespace RalleTra
 
         void PopulateSelections(string filter)
         {
+            // Keep the state of the boxes shown so far; the new boxes take it back.
+            foreach (CheckBox box in tableLayoutPanel1.Controls.Cast<CheckBox>().Concat(flowLayoutPanel1.Controls.Cast<CheckBox>()))
+                boxStates[box.Text] = box.Checked;
+
             // Clear the lists of controls.
             flowLayoutPanel1.Controls.Clear();
             tableLayoutPanel1.Controls.Clear();
@@ -95,6 +100,7 @@ namespace RalleTra
                 string candidate = MeasurementLabels.GetLabelAt(i);
                 if (!candidate.ToUpper().Contains(filter.ToUpper()))
                     continue;
+                boxStates.TryGetValue(candidate, out bool ticked);
 
                 // AutoSize works for every entry.
                 tableLayoutPanel1.RowStyles.Add(new RowStyle(SizeType.AutoSize));
@@ -103,16 +109,16 @@ namespace RalleTra
                 {
                     case 'L':
                         {
-                            tableLayoutPanel1.Controls.Add(new CheckBox() { Text = candidate }, 0, RowCount++);
+                            tableLayoutPanel1.Controls.Add(new CheckBox() { Text = candidate, Checked = ticked }, 0, RowCount++);
                             break;
                         }
                     case 'R':
                         {
-                            tableLayoutPanel1.Controls.Add(new CheckBox() { Text = candidate }, 2, RightColCount++);
+                            tableLayoutPanel1.Controls.Add(new CheckBox() { Text = candidate, Checked = ticked }, 2, RightColCount++);
                             break;
                         }
                     default:
-                        flowLayoutPanel1.Controls.Add(new CheckBox() { Text = candidate });
+                        flowLayoutPanel1.Controls.Add(new CheckBox() { Text = candidate, Checked = ticked });
                         break;
                 }
             }
@@ -216,7 +222,7 @@ namespace RalleTra
         }
 
         /// <summary>
-        /// Uncheck all left-channel measurement checkboxes.
+        /// Check all left-channel measurement checkboxes.
         /// </summary>
         private void ButtonSelectDistortionAll(object sender, EventArgs e)
         {
@@ -224,12 +230,12 @@ namespace RalleTra
             {
                 CheckBox box = tableLayoutPanel1.Controls[i] as CheckBox;
                 if (box.Text[0] == 'L')
-                    box.Checked = false;
+                    box.Checked = true;
             }
         }
 
         /// <summary>
-        /// Uncheck all right-channel measurement checkboxes.
+        /// Check all right-channel measurement checkboxes.
         /// </summary>
         private void ButtonSelectResponseAll(object sender, EventArgs e)
         {
@@ -237,7 +243,7 @@ namespace RalleTra
             {
                 CheckBox box = tableLayoutPanel1.Controls[i] as CheckBox;
                 if (box.Text[0] == 'R')
-                    box.Checked = false;
+                    box.Checked = true;
             }
         }
 
@@ -343,9 +349,9 @@ namespace RalleTra
             btOK.Name = "btOK";
             btOK.Size = new System.Drawing.Size(93, 23);
             btOK.TabIndex = 2;
-            btOK.Text = "Select Response";
+            btOK.Text = "OK";
             btOK.UseVisualStyleBackColor = true;
-            btOK.Click += ButtonClearAll;
+            btOK.Click += ButtonOK_Click;
             // 
             // btSelectAll
             // 
@@ -375,7 +381,7 @@ namespace RalleTra
             btSelectResponseAll.TabIndex = 5;
             btSelectResponseAll.Text = "All";
             btSelectResponseAll.UseVisualStyleBackColor = true;
-            btSelectResponseAll.Click += ButtonOK_Click;
+            btSelectResponseAll.Click += ButtonSelectResponseAll;
             // 
             // btClear
             // 

@@ -270,6 +270,44 @@ namespace RalleTra.Tests
         }
 
         [Fact]
+        public void MeasurementChoiceButtonsTickTheirColumnsASearchKeepsTheTicksAndOkSavesThem()
+        {
+            Control area = window.Ui(() => ((Control)Get(typeof(ResultsPanel), "flowLayoutPanel")));
+            Action open = () => typeof(Control).GetMethod("OnClick", Hidden).Invoke(area, new object[] { EventArgs.Empty });
+            Func<Form, IEnumerable<CheckBox>> boxes = d => ((Control)Get(typeof(DlgAddMeasurements), "tableLayoutPanel1", d)).Controls.OfType<CheckBox>();
+            bool stayed = false, ticked = false, saved = false;
+            WithDialog<DlgAddMeasurements>(open, dialog =>
+            {
+                // "All" (bottom row) ticks the right column and stays open, "Select Distortion All" ticks the left one
+                Press(dialog, "btSelectResponseAll");
+                stayed = dialog.DialogResult == DialogResult.None;
+                Press(dialog, "btSelectAll");
+                ticked = boxes(dialog).All(b => b.Checked);
+                dialog.DialogResult = DialogResult.Cancel;
+            });
+            Assert.True(stayed);
+            Assert.True(ticked);
+
+            WithDialog<DlgAddMeasurements>(open, dialog =>
+            {
+                boxes(dialog).First(b => b.Text == "L SNR (dB)").Checked = true;
+                MethodInfo tick = typeof(DlgAddMeasurements).GetMethod("ShowChangesTimer_Tick", Hidden);
+                foreach (string search in new[] { "THD", "" })
+                {
+                    SetText(dialog, "tbSearch", search);
+                    tick.Invoke(dialog, new object[] { null, EventArgs.Empty });
+                }
+                Press(dialog, "btOK");
+                saved = dialog.DialogResult == DialogResult.OK;
+                if (!saved)
+                    dialog.DialogResult = DialogResult.Cancel;
+            });
+            Assert.True(saved);
+            Assert.Contains("L SNR (dB)", Tiles.Keys);
+            window.Ui(() => AcquisitionController.RemoveMeasurement(Measurements.LSnrDb));
+        }
+
+        [Fact]
         public void ViewChannelAndInputOutputButtonsChooseTheTraces()
         {
             Gen1(1000, 0);
@@ -335,6 +373,14 @@ namespace RalleTra.Tests
             Acquire();
             Assert.Contains("PASS", GraphText);
             Assert.Equal(4, window.Ui(() => Pane.CurveList.Count));
+            AppState.AppSettings.FrMaskFile = Path.Combine(dir, "narrow.txt");
+            window.Ui(() => AcquisitionController.ProcessCapture(null));
+            Assert.Contains("FAIL", GraphText);
+            // A file of another kind is refused; the mask chosen again is read again
+            File.WriteAllText(Path.Combine(dir, "other.txt"), "# Other\n20,-200,200\n20000,-200,200\n");
+            AppState.AppSettings.FrMaskFile = Path.Combine(dir, "other.txt");
+            using (new Answering(window, d => d.DialogResult = DialogResult.OK))
+                window.Ui(() => AcquisitionController.ProcessCapture(null));
             AppState.AppSettings.FrMaskFile = Path.Combine(dir, "narrow.txt");
             window.Ui(() => AcquisitionController.ProcessCapture(null));
             Assert.Contains("FAIL", GraphText);

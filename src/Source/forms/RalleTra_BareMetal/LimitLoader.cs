@@ -26,6 +26,7 @@ internal static class LimitLoader
       if (lines[0].Trim() != Strings.dhm(14384))
       {
         System.Windows.Forms.MessageBox.Show(Strings.dhm(14376));
+        loadedPath = "";
         return false;
       }
       for (lineIndex = 0; lineIndex < lines.Count<string>(); ++lineIndex)
@@ -63,7 +64,7 @@ internal static class LimitLoader
 
   public static bool CheckAgainstLimits(InterpolatedCurve curve)
   {
-    if (loadedPath == "")
+    if (loadedPath == "" || LowerLimit.Count == 0)
       return false;
     for (int index = 0; index < curve.Count; ++index)
     {
