@@ -302,7 +302,7 @@ namespace RalleTra.Tests
             Assert.Equal(2, curves.Count);
             foreach (CurveItem curve in curves)
             {
-                AssertPoints(curve, new double[] { 1000, 2000, 2000 }, new double[] { 0, 0, 0 }, 0.05);
+                AssertPoints(curve, new double[] { 1000, 2000 }, new double[] { 0, 0 }, 0.05);
             }
         }
 
@@ -496,6 +496,7 @@ namespace RalleTra.Tests
             Assert.Equal(new[] { "t1", "t2" }, Curves(graph).Select(c => c.Label.Text));
             Menu(graph, new[] { "Graph", "Delete All Graphs" }, null);
             Assert.Empty(Curves(graph));
+            Assert.False(window.Ui(() => graph.MainMenuStrip.Items.OfType<ToolStripMenuItem>().First(i => i.Text == "Extra").DropDownItems[0].Enabled));
         }
 
         [Fact]
@@ -517,9 +518,23 @@ namespace RalleTra.Tests
                 Assert.InRange(curves[5].Points[i].Y, curves[2].Points[i].Y - 3, curves[2].Points[i].Y - 0.5);
             }
 
-            // The band window's Reset takes the bands off again
+            // A span beside the data leaves the bands empty; the band window's Reset takes them off again
+            window.Ui(() =>
+            {
+                Form bands = Application.OpenForms.OfType<SettingsForm>().Single();
+                All(bands).OfType<TextBox>().ElementAt(4).Text = "5000";
+                All(bands).OfType<Button>().First(b => b.Text == "Apply").PerformClick();
+            });
+            Assert.Empty(Curves(graph)[5].Points);
             window.Ui(() => All(Application.OpenForms.OfType<SettingsForm>().Single()).OfType<Button>().First(b => b.Text == "Reset").PerformClick());
             Assert.Equal(4, Curves(graph).Count);
+
+            // A shorter trace is averaged over the points all traces have
+            window.Ui(() => graph.AddY1Trace("short", new PointPairList { { 100, 0 }, { 200, 0 } }, Color.Red, 1, false));
+            Menu(graph, new[] { "Extra", "Average Trace" }, Answer(null));
+            Assert.Equal(2, Curves(graph)[5].Points.Count);
+            Menu(graph, new[] { "Extra", "Auto Level Control" }, Answer(null));
+            Assert.Equal(8, Curves(graph).Count);
         }
 
         [Fact]

@@ -28,7 +28,7 @@ internal static class SeriesStatistics
         lower = new PointPairList();
         List<double> values = new List<double>();
 
-        for (int pointIndex = 0; pointIndex < curves[0].Points.Count; pointIndex++)
+        for (int pointIndex = 0; pointIndex < curves.Min(c => c.Points.Count); pointIndex++)
         {
             double x = curves[0].Points[pointIndex].X;
             values.Clear();
@@ -125,7 +125,7 @@ internal static class SeriesStatistics
             return;
         }
 
-        for (int pointIndex = 0; pointIndex < curves[0].Points.Count; pointIndex++)
+        for (int pointIndex = 0; pointIndex < curves.Min(c => c.Points.Count); pointIndex++)
         {
             double max = double.MinValue;
             double min = double.MaxValue;
@@ -161,14 +161,15 @@ internal static class SeriesStatistics
         if (windowSize <= 1)
             return;
 
-        if ((windowSize & 1) > 0)
+        if ((windowSize & 1) == 0)
             windowSize = windowSize + 1;
 
+        double[] original = points.Select(p => p.Y).ToArray();
         for (int center = windowSize / 2; center < points.Count - windowSize / 2; center++)
         {
             double sum = 0d;
-            for (int offset = -windowSize / 2; offset < windowSize / 2; offset++)
-                sum += points[center + offset].Y;
+            for (int offset = -windowSize / 2; offset <= windowSize / 2; offset++)
+                sum += original[center + offset];
 
             points[center].Y = sum / windowSize;
         }

@@ -95,7 +95,7 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance
             {
                 var multiplier = Math.Pow(2, 1.0 / set.PointsPerOctave);
                 double freqFrom = set.StartFreqHz;
-                while (freqFrom <= set.StopFreqHz)
+                while (freqFrom < set.StopFreqHz)
                 {
                     FirstPass.Add(new CalibrationPoint { Level = Utils.Clamp(freqFrom,
                         AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), Frequency = UnitConversion.LinearToDb(set.OutputLevel, set.Units.Amplitude) });

@@ -463,6 +463,7 @@ namespace RalleTra.TestPlugins.PlotLib
             {
                 chosenCurveComboBox.DataSource = null;
                 chosenCurveComboBox.Items.Clear();
+                updateColorVisibilityOfMenus();
                 return;
             }
             else
@@ -902,7 +903,7 @@ namespace RalleTra.TestPlugins.PlotLib
             PointPairList originalTrace = (PointPairList)graph.GraphPane.CurveList[0].Points;//get the original dataset acting as reference
             PointPairList averagedTrace = new PointPairList();//intitalize the avegrage trace container
 
-            for (int i = 0; i < originalTrace.Count; i++)//subsequent lines will average together their equivelent points
+            for (int i = 0; i < graph.GraphPane.CurveList.Min(c => c.Points.Count); i++)//subsequent lines will average together their equivelent points
             {
                 double y_avg_tracking = 0;
                 for (int j = 0; j < graph.GraphPane.CurveList.Count; j++)
@@ -975,13 +976,13 @@ namespace RalleTra.TestPlugins.PlotLib
             SeriesStatistics.CapToLowerOffset(lowerBand, lowerEnvelope, settingsForm.settings.MinValue);
 
             //trim to the frequency span
-            while (upperBand[0].X < settingsForm.settings.StartFrequency)
+            while (upperBand.Count > 0 && upperBand[0].X < settingsForm.settings.StartFrequency)
                 upperBand.RemoveAt(0);
-            while (lowerBand[0].X < settingsForm.settings.StartFrequency)
+            while (lowerBand.Count > 0 && lowerBand[0].X < settingsForm.settings.StartFrequency)
                 lowerBand.RemoveAt(0);
-            while (upperBand.Last().X > settingsForm.settings.StopFrequency)
+            while (upperBand.Count > 0 && upperBand.Last().X > settingsForm.settings.StopFrequency)
                 upperBand.RemoveAt(upperBand.Count() - 1);
-            while (lowerBand.Last().X > settingsForm.settings.StopFrequency)
+            while (lowerBand.Count > 0 && lowerBand.Last().X > settingsForm.settings.StopFrequency)
                 lowerBand.RemoveAt(lowerBand.Count() - 1);
 
             AddY1Trace("Upper Limit", upperBand, Color.Black, 1, false);
