@@ -114,6 +114,7 @@ namespace RalleTra.TestPlugins.AmpFrequencyResponseChirp
 
             // third stop the generation
             await Analyzer.QaGenerateStop();
+            ct.ThrowIfCancellationRequested();
 
             mResult = await Analyzer.QaGetAcqResult();
 

@@ -165,6 +165,27 @@ namespace RalleTra.Tests
         }
 
         [Fact]
+        public void FrequencySeriesAndPeakReportAreOfTheMeasurementGiven()
+        {
+            Acquire();
+            AcquisitionResult2 measured = AppState.CurrentHost;
+            window.Ui(() => AppState.AppSettings.AcqSettings.BufferSize /= 2);
+            Acquire();
+            string file = Path.Combine(dir, "f.csv");
+            using (new Answering(window, d =>
+            {
+                All(d).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+                d.BeginInvoke(new Action(All(d).OfType<Button>().First(b => b.Text == "Save").PerformClick));
+            }))
+                window.Ui(() => SeriesExporter.SaveFrequencySeries(measured));
+            Assert.Equal(measured.Unused.Length, System.IO.File.ReadAllLines(file).Count(l => !l.StartsWith("#") && l.Contains(',')));
+
+            // A fundamental of 2 kHz has its eighth and ninth harmonics above the report's 15 kHz
+            window.Ui(() => SeriesExporter.ExportPeakReport(measured, 2000, Path.Combine(dir, "peaks.txt")));
+            Assert.True(System.IO.File.Exists(Path.Combine(dir, "peaks.txt")));
+        }
+
+        [Fact]
         public void ExportedTimeSeriesReimportsToTheSameSpectrum()
         {
             Acquire();
@@ -173,7 +194,12 @@ namespace RalleTra.Tests
             string file = Path.Combine(dir, "t.csv");
             Click(new[] { File, Export, 59303 }, file);
 
+            // (the file keeps its own FFT size; the live one stays as the user set it)
+            int fftSize = AppState.AppSettings.AcqSettings.BufferSize;
+            window.Ui(() => AppState.AppSettings.AcqSettings.BufferSize = fftSize / 2);
             Click(new[] { File, Import, 58419 }, file);
+            Assert.Equal(fftSize / 2, AppState.AppSettings.AcqSettings.BufferSize);
+            Assert.Equal(fftSize, AppState.CurrentHost.Settings.BufferSize);
             Assert.NotSame(measured, AppState.CurrentHost);
             Assert.Equal(spectrum.Length, AppState.CurrentHost.Unused.Length);
             for (int i = 0; i < spectrum.Length; i++)

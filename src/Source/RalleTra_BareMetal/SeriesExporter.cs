@@ -29,7 +29,7 @@ internal static class SeriesExporter
       MessageBox.Show(Strings.dhm(15512), Strings.dhm(15548));
       return;
     }
-    if (currentMeasure.ExtraBufferOne == null || currentMeasure.ExtraBufferOne.Length != AppState.CurrentHost.Unused.Length)
+    if (currentMeasure.ExtraBufferOne == null || currentMeasure.ExtraBufferOne.Length != currentMeasure.Unused.Length)
     {
       MessageBox.Show(Strings.dhm(15512), Strings.dhm(15548));
       return;
@@ -46,8 +46,8 @@ internal static class SeriesExporter
     for (int i = 0; i < currentMeasure.Unused.Length; i++)
     {
       double frea = i * samplesPerFrea;
-      double dbC1 = 20.0 * Math.Log10(AppState.CurrentHost.Unused[i]);
-      double dbC2 = 20.0 * Math.Log10(AppState.CurrentHost.ExtraBufferOne[i]);
+      double dbC1 = 20.0 * Math.Log10(currentMeasure.Unused[i]);
+      double dbC2 = 20.0 * Math.Log10(currentMeasure.ExtraBufferOne[i]);
       sb.AppendLine(string.Format(Strings.dhm(15668), NumberFormatting.FormatNumber(frea, Strings.dhm(17418)), NumberFormatting.FormatNumber(dbC1, Strings.dhm(17279)), NumberFormatting.FormatNumber(dbC2, Strings.dhm(17279))));
     }
     try
@@ -133,7 +133,7 @@ internal static class SeriesExporter
       var aV2Data = new List<double>();
       var bV2Data = new List<double>();
       currentImport = new AcquisitionResult2();
-      currentImport.Settings = AppState.AppSettings.AcqSettings;
+      currentImport.Settings = AppState.AppSettings.AcqSettings.CloneIt();
       var header = new CounterSet();
       for (int k = 0; k < currentImport.Settings.PreBuf; k++)
       {
@@ -247,6 +247,10 @@ internal static class SeriesExporter
       if (sd_h < 2)
       {
         sd_h = 2;
+      }
+      if (h2Idx + sd_h >= data.Count)
+      {
+        break;
       }
 
       sbT.AppendLine(string.Format(Strings.dhm(15122), h, NumberFormatting.FormatNumber(hFr, Strings.dhm(17279)), NumberFormatting.FormatNumber(data[(int)Math.Round(hFr / samplesPerFrea)].Y, Strings.dhm(17279))));
