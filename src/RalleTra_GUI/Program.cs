@@ -47,7 +47,7 @@ static class Program {
         int NRetriesToFindUSBDeviceFound = 10;
 		for (int i = 0; i < NRetriesToFindUSBDeviceFound; i++)
 		{
-			if (Utils.TryAcquireSingleInstance() == false)
+			if (Utils.TryAcquireSingleInstance())
 				return true;
 			System.Threading.Thread.Sleep(250);
 		}

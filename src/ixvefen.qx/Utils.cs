@@ -94,9 +94,9 @@ internal static class Utils
         instanceMutex = new Mutex(initiallyOwned: false, "gs23-ixvefen-abi2qnv3qida09vn");
         if (instanceMutex.WaitOne(1))//timeout 1
         {
-            return false;
+            return true;
         }
-        return true;
+        return false;
     }
 
     public static bool IsOdd(uint value)

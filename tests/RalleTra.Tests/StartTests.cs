@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -26,6 +28,33 @@ namespace RalleTra.Tests
 
             string help = MainWindowFixture.Http.GetStringAsync(MainWindowFixture.Server).Result;
             Assert.Contains("Status/Version", help);
+        }
+
+        [Fact]
+        public void TheSingleInstanceCheckLetsTheFirstStartAndRefusesASecondWhileTheFirstRuns()
+        {
+            object[] args = { null };
+            bool first = false, second = true;
+            ManualResetEventSlim held = new ManualResetEventSlim(), done = new ManualResetEventSlim();
+            Thread start = new Thread(() =>
+            {
+                first = (bool)typeof(MainForm).Assembly.GetType("Program").GetMethod("CheckFullNeedsMetBeforeRun", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
+                Mutex mutex = (Mutex)typeof(Utils).GetField("instanceMutex", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                held.Set();
+                done.Wait();
+                if (first)
+                    mutex.ReleaseMutex();
+            });
+            start.Start();
+            held.Wait();
+            Thread other = new Thread(() => second = Utils.TryAcquireSingleInstance());
+            other.Start();
+            other.Join();
+            done.Set();
+            start.Join();
+            Assert.True(first);
+            Assert.Equal("", args[0]);
+            Assert.False(second);
         }
     }
 }
