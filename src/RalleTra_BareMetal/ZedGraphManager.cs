@@ -428,16 +428,16 @@ class GraphView
         menuStrip.Items.Clear();
 
         ToolStripMenuItem newMenu = new ToolStripMenuItem(
-            "Set Generator",
+            "Clear Markers",
             null,
-            new System.EventHandler(Set_Gen),
+            new System.EventHandler(Clear_Markers),
             Keys.None
         );
 
         menuStrip.Items.Add(newMenu);
     }
 
-    private void Set_Gen(object sender, EventArgs e)
+    private void Clear_Markers(object sender, EventArgs e)
     {
         MarkerTable.Clear();
     }

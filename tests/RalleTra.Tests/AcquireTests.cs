@@ -255,6 +255,28 @@ namespace RalleTra.Tests
         }
 
         [Fact]
+        public void GainTilesMeasureEachChannelAroundItsOwnPeak()
+        {
+            Click(Button(ButtonId.GainDb));
+            AcqSettings acq = AppState.AppSettings.AcqSettings.CloneIt();
+            Func<double, double, double[]> tone = (hz, v) =>
+            {
+                double[] s = Enumerable.Repeat(1e-6, acq.BufferSize / 2).ToArray();
+                s[(int)(hz / acq.RateToBufferRatio)] = v;
+                return s;
+            };
+            // Left: 1 kHz out as it went in; right: 3 kHz out at twice what went in
+            AcquisitionResult2 bufs = new AcquisitionResult2
+            {
+                Settings = acq, Unused = tone(1000, 1), ExtraBufferTwo = tone(1000, 1), ExtraBufferOne = tone(3000, 2), ExtraBufferThree = tone(3000, 1)
+            };
+            window.Ui(() => ResultsPanel.UpdateMeasurementValues(bufs));
+            Assert.Equal(0, Value(Tiles["L Gain (dB)"]), 1);
+            Assert.Equal(6.0, Value(Tiles["R Gain (dB)"]), 1);
+            Click(Button(ButtonId.GainDb));
+        }
+
+        [Fact]
         public void AClickOnTheEmptyTileAreaOpensTheMeasurementChoice()
         {
             Control area = window.Ui(() => ((Control)Get(typeof(ResultsPanel), "flowLayoutPanel")));
@@ -312,7 +334,9 @@ namespace RalleTra.Tests
             Assert.Contains("996.1", GraphText);
 
             Click(chart, x, y, MouseButtons.Right);
-            window.Ui(() => ((ContextMenuStrip)Get(typeof(ZedGraphControl), "_menu", chart)).Items[0].PerformClick());
+            ToolStripItem item = window.Ui(() => ((ContextMenuStrip)Get(typeof(ZedGraphControl), "_menu", chart)).Items[0]);
+            Assert.Equal("Clear Markers", item.Text);
+            window.Ui(() => item.PerformClick());
             Assert.Equal(0, MarkerTable.MarkerCount);
             Click(Button(ButtonId.WindowYAxisV_pm_1));
             Gen1Off();

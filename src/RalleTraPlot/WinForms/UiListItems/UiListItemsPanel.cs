@@ -341,7 +341,7 @@ internal static class ResultsPanel
                                 AmplitudeUnits.Dbu);
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbr_Unit + UnitConversion.GetUnitLabel(AmplitudeUnits.Dbu);
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbu_Unit + UnitConversion.GetUnitLabel(AmplitudeUnits.Dbu);
                             break;
                         case (Measurements.LRmsDbr):
                             ret = UnitConversion.DbToLinear(SignalExtensions.ToDecibels(
@@ -390,7 +390,7 @@ internal static class ResultsPanel
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RGainDb):
-                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeTransferRatio(bufs.ExtraBufferOne, bufs.ExtraBufferThree, bufs.Settings.RateToBufferRatio, limitLo * 0.9, limitLo * 1.1));
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeTransferRatio(bufs.ExtraBufferOne, bufs.ExtraBufferThree, bufs.Settings.RateToBufferRatio, limitHi * 0.9, limitHi * 1.1));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
