@@ -89,8 +89,11 @@ namespace RalleTra.Tests
             acq.SigGen2FreqIncUseHz = true;
             acq.SigGen2FreqInc = 1000;
             acq.SigGen2FreqHz = 23500;
+            AppState.AppSettings.MeasurementList.Remove(Measurements.SysGen2);
 
-            window.Ui(() => { Press(Roller(RollerId.Output2Level)); Press(Roller(RollerId.Output2Freq)); });
+            window.Ui(() => Press(Roller(RollerId.Output2Freq)));
+            Assert.Contains(Measurements.SysGen2, AppState.AppSettings.MeasurementList);
+            window.Ui(() => Press(Roller(RollerId.Output2Level)));
             Assert.Equal(-17, acq.SigGen2AmpDbv);
             Assert.Equal(24000, acq.SigGen2FreqHz);
 

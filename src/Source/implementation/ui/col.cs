@@ -1726,6 +1726,10 @@ internal static class ControlPanelBuilder
                         AppState.AppSettings.AcqSettings.SampleRate / 2,
                         AppDefaults.DefaultChannel
                     );
+                    AcquisitionController.AddMeasurement(
+                        RalleTra.Measurements.SysGen2,
+                        false
+                    );
                 }
                 else
                 {
@@ -1838,13 +1842,13 @@ internal static class ControlPanelBuilder
                 switch (sampleRate)
                 {
                     case 48000:
-                        buttons[ButtonId.OctaveResolutionWhole].Enabled = true;
+                        buttons[ButtonId.OctaveResolutionWhole].SetState(true);
                         break;
                     case 96000:
-                        buttons[ButtonId.OctaveResolutionThird].Enabled = true;
+                        buttons[ButtonId.OctaveResolutionThird].SetState(true);
                         break;
                     case 192000:
-                        buttons[ButtonId.OctaveResolutionSixth].Enabled = true;
+                        buttons[ButtonId.OctaveResolutionSixth].SetState(true);
                         break;
                     default:
                         throw new CalibrationException(string.Format(Strings.dhm(10929), sampleRate));
