@@ -54,7 +54,8 @@ internal static class AppFolders
             foreach (FileInfo file in Files)
             {
                 string destFile = Path.Combine(targetPath, file.Name);
-                file.CopyTo(destFile, false);
+                if (!File.Exists(destFile))
+                    file.CopyTo(destFile, false);
             }
         }
         catch (Exception ex)

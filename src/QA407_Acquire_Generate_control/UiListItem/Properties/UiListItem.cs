@@ -92,11 +92,13 @@ namespace RalleTra
                 labelData.Text = value;
 
                 // Pick a font size that fits the label
-                var bmp = new Bitmap(labelData.Width, labelData.Height);
+                using (var bmp = new Bitmap(labelData.Width, labelData.Height))
                 using (var g = Graphics.FromImage(bmp))
                 {
                     var fittedFont = GetAdjustedFont(g, labelData.Text, m_DataFont, bmp.Width, bmp.Height, 30, 8, true);
+                    var oldFont = labelData.Font;
                     labelData.Font = fittedFont;
+                    oldFont.Dispose();
                 }
             }
         }
@@ -159,6 +161,8 @@ namespace RalleTra
 
             for (int adjustedSize = maxFontSize; adjustedSize >= minFontSize; adjustedSize--)
             {
+                if (testFont != null)
+                    testFont.Dispose(); // the last size did not fit
                 testFont = new Font(originalFont.Name, adjustedSize, originalFont.Style);
 
                 SizeF adjustedSizeNew = g.MeasureString(graphicString, testFont);

@@ -99,6 +99,8 @@ internal static class MainMenuBuilder {
             graphics.DrawImage(leftImage, 0, 0);
             graphics.DrawImage(rightImage, 0, leftImage.Height);
         }
+        leftImage.Dispose();
+        rightImage.Dispose();
         return result;
     }
 
