@@ -5,20 +5,22 @@ internal static class ToneGenerator
 {
     /// <summary>
     /// Fill the buffer with log-spaced tones from 20Hz up to 20kHz. The result is reused while
-    /// the sample rate, bands per octave, level and bin count stay the same.
+    /// the sample rate, bands per octave, level, bin count and grid rounding stay the same.
     /// </summary>
     public static void FillTone(double[] vd, int sampleRate, int bandsPerOctave, double amplitude, bool bPhaseRandomize, int binCount)
     {
         if ((sampleRate != state.sampleRate) ||
             (bandsPerOctave != state.bandsPerOctave) ||
             (amplitude != state.level) ||
-            (binCount != state.sampleCount))
+            (binCount != state.sampleCount) ||
+            (bPhaseRandomize != state.roundToGrid))
         {
             // Save off state
             state.sampleRate = sampleRate;
             state.bandsPerOctave = bandsPerOctave;
             state.level = amplitude;
             state.sampleCount = binCount;
+            state.roundToGrid = bPhaseRandomize;
 
             // Clear our buffer
             Array.Clear(vd, 0, vd.Length);
@@ -150,6 +152,7 @@ internal static class ToneGenerator
         public int bandsPerOctave;
         public double level;
         public int sampleCount;
+        public bool roundToGrid;
         public double[] buffer;
     }
 }

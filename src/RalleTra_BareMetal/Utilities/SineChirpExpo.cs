@@ -65,7 +65,7 @@ internal static class SignalGenerator
         var c = phi * t / Math.Log(psi / phi);
         for (var i = 0; i < t; i++)
         {
-            var phase = c * Math.Exp(i / t * Math.Log(psi / phi)) - 1;
+            var phase = c * (Math.Exp(i / t * Math.Log(psi / phi)) - 1);
             var value = amplitude * Math.Sin(phase);
             left[i + preBuf] = value;
             right[i + preBuf] = value;
@@ -93,7 +93,7 @@ internal static class SignalGenerator
         for (var i = 0; i < bufferSize; i++)
         {
             var frequency = fmin + i * step;
-            var phase = 2 * Math.PI * frequency * i / sampleRate;
+            var phase = 2 * Math.PI * (fmin + frequency) / 2 * i / sampleRate;
             var value = amplitude * Math.Sin(phase);
             left[i + preBuf] = value;
             right[i + preBuf] = value;

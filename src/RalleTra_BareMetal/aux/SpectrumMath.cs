@@ -291,8 +291,9 @@ internal class SpectrumMath
             double[] windowed = SignalExtensions.ApplyHalfWindow(centered, centered.Length / 2 - preSamples, centered.Length / 2 + postSamples);
 
             double[] spectrum = FftHelpers.Fft(SignalExtensions.Copy(windowed));
-            magnitude = SignalExtensions.HalfSpectrumScaled(SignalExtensions.ToNormalizedMagnitudes(SignalExtensions.HalfSpectrumScaled(spectrum)));
-            phase = SignalExtensions.HalfSpectrumScaled(SignalExtensions.ToPhases(SignalExtensions.Copy(windowed), false));
+            magnitude = SignalExtensions.HalfSpectrumScaled(SignalExtensions.ToMagnitudes(spectrum));
+            magnitude = SignalExtensions.Scale(magnitude, 1 / Math.Sqrt(2) * Math.Pow(10, levelDbv / 20));
+            phase = SignalExtensions.HalfSpectrumScaled(SignalExtensions.ToPhases(spectrum, false));
         }
         else
         {
