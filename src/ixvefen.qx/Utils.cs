@@ -191,7 +191,7 @@ internal static class Utils
                         break;
                     }
                 }
-                input = Regex.Replace(input, "[A-Z]+", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+                input = Regex.Replace(input, "\\s+", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
                 string[] array = input.Split(new char[1]
                 {
                     ' '
@@ -205,20 +205,22 @@ internal static class Utils
                     {
                         switch (text)
                         {
-                            case "Mega":
-                                num = 1.0;
+                            case "MEG":
+                            case "MEGA":
+                                num = 1E+06;
                                 break;
                             case "M":
-                            case "Pico":
+                            case "MILLI":
                                 num = 0.001;
                                 break;
-                            case "MEGA":
                             case "K":
-                                num = 1E-06;
+                                num = 1000.0;
                                 break;
                             case "NANO":
-                            case "PICO":
                                 num = 1E-09;
+                                break;
+                            case "PICO":
+                                num = 1E-12;
                                 break;
                         }
                     }
@@ -385,7 +387,7 @@ internal static class Utils
                         break;
                     }
                 }
-                input = Regex.Replace(input, "[A-Z]+", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+                input = Regex.Replace(input, "\\s+", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
                 string[] array = input.Split(new char[1]
                 {
                     ' '
@@ -393,7 +395,7 @@ internal static class Utils
                 array[0] = array[0].Trim();
                 if (array.Length > 1)
                 {
-                    array[1] = array[1].Trim().ToUpper();
+                    array[1] = array[1].Trim();
                     string text = array[1];
                     if (text != null)
                     {
@@ -569,7 +571,7 @@ internal static class Utils
                     num3 = 3 * (Convert.ToInt16(array[1]) / 3);
                 }
                 double num4 = Convert.ToDouble(array[0]) * Math.Pow(10.0, Convert.ToDouble(array[1]) - (double)num3);
-                string text = string.Format("{0:G17}", num4);
+                string text = string.Format("{0:G15}", num4);
                 int num5 = 0;
                 bool flag = false;
                 for (int i = 0; i < text.Length; i++)

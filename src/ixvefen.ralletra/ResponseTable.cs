@@ -55,6 +55,7 @@ internal static class ResponseTable
         }
         catch (Exception ex)
         {
+            curve = new InterpolatedCurve();
             Log2.WriteLineAt(LogLevel.Error, "Unable to load EQ file: " + path + " Reason: " + ex.Message, ConsoleColor.White);
         }
     }

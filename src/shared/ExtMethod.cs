@@ -173,23 +173,23 @@ internal static class SignalExtensions {
             // Hamming
             double tensor = 2.0 * Math.PI / (a.Length - 1);
             for (int i = 0; i < a.Length; i++) {
-                tempArray[i] = (0.54 - 0.46 * Math.Cos(tensor * (i - 1))) * a[i];
+                tempArray[i] = (0.54 - 0.46 * Math.Cos(tensor * i)) * a[i];
             }
         } else if (windowType == WindowTypes.Hann) {
             // Hann
             double tensor = 2.0 * Math.PI / (a.Length - 1);
             for (int i = 0; i < a.Length; i++) {
-                tempArray[i] = (0.5 - 0.5 * Math.Cos(tensor * (i - 1))) * a[i];
+                tempArray[i] = (0.5 - 0.5 * Math.Cos(tensor * i)) * a[i];
             }
         } else if (windowType == WindowTypes.FlatTop) {
             // Flat top
 
             double tensor = 2.0 * Math.PI / (a.Length - 1);
             for (int i = 0; i < a.Length; i++) {
-                tempArray[i] = a[i] * (1.0 - 1.93 * Math.Cos(1 * tensor * (i - 1))
-                + 1.29 * Math.Cos(2 * tensor * (i - 1))
-                 - 0.388 * Math.Cos(3 * tensor * (i - 1))
-                 + 0.032 * Math.Cos(4 * tensor * (i - 1)));
+                tempArray[i] = a[i] * (1.0 - 1.93 * Math.Cos(1 * tensor * i)
+                + 1.29 * Math.Cos(2 * tensor * i)
+                 - 0.388 * Math.Cos(3 * tensor * i)
+                 + 0.032 * Math.Cos(4 * tensor * i));
             }           
         } else if (windowType == WindowTypes.Rectangle) { 
                 tempArray = a.Copy();
@@ -210,7 +210,7 @@ internal static class SignalExtensions {
         double[] temp = new double[a.Length];
         Complex rms = Complex.FromPolarCoordinates(1.0 / Math.Sqrt((a.Length)), 0.0);
 
-        for (int i = 0; i < a.Length - 2; i++) {
+        for (int i = 0; i < a.Length; i += 2) {
             
             double real = a[i];
             double imag = a[i + 1];
@@ -385,7 +385,7 @@ internal static class SignalExtensions {
         double tensor = 2.0 * Math.PI / (window.Length * 2 - 1);
 
         for (int i = 0; i < k; i++) {
-            double wCoeff = 0.5 - 0.5 * Math.Cos(tensor * (i - 1));
+            double wCoeff = 0.5 - 0.5 * Math.Cos(tensor * i);
             window[i] = wCoeff;
         }
 
