@@ -153,19 +153,19 @@ namespace RalleTra
 
             preventUpdate = true;
             numGen1Level.Enabled = false;
+            double level = Convert.ToDouble(numGen1Level.Value);
 
             await Task.Run(() =>
             {
                 try
                 {
-                    double level = Convert.ToDouble(numGen1Level.Value);
                     AcquisitionController.RunSweep(progress, level, OnSweepTrigger, OnSweepComplete, cancellationTokenSource);
                 }
                 catch (OperationCanceledException)
                 {
                     cancelled = true;
                 }
-            }, cancellationTokenSource.Token);
+            });
 
             if (!cancelled)
             {
@@ -175,6 +175,7 @@ namespace RalleTra
                     progBar.Value = 0;
                     lblStatus.Text = "";
                     lblNote.Text = "";
+                    numGen1Level.Enabled = true;
                 });
                 AcquisitionController.ProcessCapture(null);
             }

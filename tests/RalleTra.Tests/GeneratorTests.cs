@@ -310,6 +310,8 @@ namespace RalleTra.Tests
 
                 Until(() => AppState.CurrentHost != before && !Acquisition.IsAcquiring(), 10);
                 Assert.Equal(-6, Peak(900, 1100), 0);
+                // the level can be changed for the next measurement
+                Until(() => window.Ui(() => Field(dlg, "numGen1Level").Enabled), 5);
             }
             finally
             {
