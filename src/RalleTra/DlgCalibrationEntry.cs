@@ -270,7 +270,7 @@ namespace RalleTra
             // 
             AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             AutoScaleMode = AutoScaleMode.Font;
-            CancelButton = button1;
+            CancelButton = button2;
             ClientSize = new System.Drawing.Size(263, 292);
             ControlBox = false;
             Controls.Add(label7);

@@ -160,6 +160,37 @@ namespace RalleTra.Tests
         }
 
         [Fact]
+        public void EscapeOnTheCalibrationEntrysSecondStageCancels()
+        {
+            window.Ui(() =>
+            {
+                using (DlgCalibrationEntry entry = new DlgCalibrationEntry())
+                {
+                    entry.Show();
+                    ((Button)entry.Controls.Find("buttonOK", false).Single()).PerformClick();
+                    Escape(entry);
+                    Assert.Equal(DialogResult.Cancel, entry.DialogResult);
+                }
+            });
+        }
+
+        [Fact]
+        public void FileAddDialogBrowsesForAFileAndCancelsOnEscape()
+        {
+            FileLoadForm add = window.Ui(() => { FileLoadForm f = new FileLoadForm(); f.Show(); return f; });
+            try
+            {
+                Dialogs(() => ((Button)add.Controls.Find("buttonBrowse", false).Single()).PerformClick(), f => f.DialogResult = DialogResult.Cancel, s => true);
+                window.Ui(() => Escape(add));
+                Assert.Equal(DialogResult.Cancel, add.DialogResult);
+            }
+            finally
+            {
+                window.Ui(() => add.Dispose());
+            }
+        }
+
+        [Fact]
         public void PageChecksEndInTheirMessageAndAppendTheirLog()
         {
             string log = Path.Combine(AppDefaults.ExportFilePath, Strings.Get(14786));
@@ -207,6 +238,11 @@ namespace RalleTra.Tests
             }
             Assert.True(finished, "the dialogs did not end");
             return shown;
+        }
+
+        private static void Escape(Form form)
+        {
+            typeof(Form).GetMethod("ProcessDialogKey", Hidden).Invoke(form, new object[] { Keys.Escape });
         }
 
         private string Shown(Form form, string name)

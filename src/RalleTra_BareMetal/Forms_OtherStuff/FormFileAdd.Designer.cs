@@ -107,7 +107,7 @@ partial class FileLoadForm
         this.AcceptButton = this.buttonBrowse;
         this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
         this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-        this.CancelButton = this.buttonOK;
+        this.CancelButton = this.buttonCancel;
         this.ClientSize = new System.Drawing.Size(394, 417);
         this.ControlBox = false;
         this.Controls.Add(this.labelFileNameSelected);

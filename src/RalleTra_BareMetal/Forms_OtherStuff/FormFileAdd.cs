@@ -21,11 +21,11 @@ internal partial class FileLoadForm : Form
 
     void buttonBrowse_Click(object sender, EventArgs e)
     {
-        OpenFileDialog ofd = new OpenFileDialog
+        using OpenFileDialog ofd = new OpenFileDialog
         {
             CheckFileExists = true,
             InitialDirectory = AppDefaults.AppDataFolder,
-            Filter = "Dat Files|*.dat||All Files|*.*"
+            Filter = "Dat Files|*.dat|All Files|*.*"
         };
 
         if (ofd.ShowDialog() == DialogResult.OK)
