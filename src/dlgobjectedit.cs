@@ -413,7 +413,6 @@ class ObjectFieldPanel
                             allValid = false;
 
                         }
-                        panel.GetControlFromPosition(3, row).Text = "";
                     }
                     else if (fields[row].GetValue(target) is bool)
                     {

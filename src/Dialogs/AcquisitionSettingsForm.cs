@@ -37,7 +37,7 @@ internal class AcquisitionSettingsForm : Form
         List<ComboItem> sampleRates = new List<ComboItem>();
         foreach (int rate in AppState.Engine.SampleRates)
         {
-            sampleRates.Add(new ComboItem { Text = (rate / 1000).ToString() + " kHz", Value = rate });
+            sampleRates.Add(new ComboItem { Text = (rate / 1000.0).ToString() + " kHz", Value = rate });
         }
         SampleRateBox.DataSource = sampleRates;
         SampleRateBox.DisplayMember = "Text";

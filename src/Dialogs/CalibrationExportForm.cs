@@ -69,7 +69,7 @@ internal class CalibrationExportForm : Form
             return;
         }
 
-        SaveFileDialog dialog = new SaveFileDialog();
+        using SaveFileDialog dialog = new SaveFileDialog();
         dialog.InitialDirectory = AppDefaults.AppDataFolder;
         dialog.Filter = "Dat Files|*.dat|All Files|*.*";
         dialog.OverwritePrompt = true;

@@ -34,6 +34,13 @@ internal class InputDialog : DlgOptionBase
         bool ok = double.TryParse(textBoxUserFreq.Text, out freq)
             && freq > 0 && freq < AppState.AppSettings.AcqSettings.SampleRate / 2;
 
+        // The user frequency is only needed when it is the one selected
+        if (!ok && !radioButtonUser.Checked)
+        {
+            ok = true;
+            freq = AppState.AppSettings.UserFundFreq;
+        }
+
         if (ok)
         {
             AppState.AppSettings.UserFundFreq = freq;
@@ -59,6 +66,8 @@ internal class InputDialog : DlgOptionBase
     {
         if (!m_ok)
             e.Cancel = true;
+        // Refused once, after an invalid OK; the next close is the user's own
+        m_ok = true;
     }
 
     protected override void Dispose(bool disposing)
