@@ -284,22 +284,18 @@ public static class Analyzer
     {
         var dataContent = new StringContent("", Encoding.UTF8, "application/json");
 
-        HttpResponseMessage response = await httpClient.PutAsync(path, dataContent);
+        using HttpResponseMessage response = await httpClient.PutAsync(path, dataContent);
 
         response.EnsureSuccessStatusCode();
-
-        response.Dispose();
     }
 
     private static async Task AnalyzerPOST(string path, string json)
     {
         var dataContent = new StringContent(json, Encoding.UTF8, "application/json");
 
-        HttpResponseMessage response = await httpClient.PostAsync(path, dataContent);
+        using HttpResponseMessage response = await httpClient.PostAsync(path, dataContent);
 
         response.EnsureSuccessStatusCode();
-
-        response.Dispose();
     }
 
     private static async Task<Dictionary<string, string>> AnalyzerGET(string path)
@@ -307,7 +303,7 @@ public static class Analyzer
         httpClient.DefaultRequestHeaders.Clear();
         httpClient.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
 
-        HttpResponseMessage response = await httpClient.GetAsync(path);
+        using HttpResponseMessage response = await httpClient.GetAsync(path);
 
         response.EnsureSuccessStatusCode();
 

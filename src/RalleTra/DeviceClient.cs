@@ -29,7 +29,7 @@ namespace RalleTra.TestPlugins
         /// </summary>
         public static async Task<double> GetVersion()
         {
-            return Convert.ToDouble(await QA450GET(server + Strings.dhm(53622), Strings.dhm(22942)));
+            return Convert.ToDouble(await QA450GET(server + Strings.dhm(53622), Strings.dhm(22942)), System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -83,11 +83,9 @@ namespace RalleTra.TestPlugins
 
             var dataContent = new StringContent(json, Encoding.UTF8, Strings.dhm(64720));
 
-            HttpResponseMessage response = await httpClient.PutAsync(path, dataContent);
+            using HttpResponseMessage response = await httpClient.PutAsync(path, dataContent);
 
             response.EnsureSuccessStatusCode();
-
-            response.Dispose();
         }
 
         private static async Task<Dictionary<string, string>> QA450GET(string path)
@@ -95,7 +93,7 @@ namespace RalleTra.TestPlugins
             httpClient.DefaultRequestHeaders.Clear();
             httpClient.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue(Strings.dhm(64720)));
 
-            HttpResponseMessage response = await httpClient.GetAsync(path);
+            using HttpResponseMessage response = await httpClient.GetAsync(path);
 
             response.EnsureSuccessStatusCode();
 

@@ -24,7 +24,7 @@ namespace RalleTra.TestPlugins
         public static async Task<double> GetVersion()
         {
             string VersionString = await GetRemoteSetting(baseUrl + "/api/info/version", "value");
-            return Convert.ToDouble(VersionString);
+            return Convert.ToDouble(VersionString, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public static async Task<bool> IsConnected()
@@ -53,12 +53,9 @@ namespace RalleTra.TestPlugins
 
         private static async Task SendResetRequest(string uri, string from = "", int to = 0)
         {
-            HttpResponseMessage response;
-
             var content = new StringContent(from != "" ? string.Format("{{\"{0}\":\"{1}\"}}", from, to) : "{}", System.Text.Encoding.UTF8, "application/json");
-            response = await sharedClient.PutAsync(uri, content);
+            using HttpResponseMessage response = await sharedClient.PutAsync(uri, content);
             response.EnsureSuccessStatusCode();
-            response.Dispose();
         }
 
         private static async Task<System.Collections.Generic.Dictionary<string, string>> GetCurrentSettings(string uri)
@@ -66,7 +63,7 @@ namespace RalleTra.TestPlugins
             // Accept-Header auf application/json setzen
             sharedClient.DefaultRequestHeaders.Clear();
             sharedClient.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
-            HttpResponseMessage response = await sharedClient.GetAsync(uri);
+            using HttpResponseMessage response = await sharedClient.GetAsync(uri);
             response.EnsureSuccessStatusCode();
 
             // JSON-Antwort parsen und Dictionary zurückgeben

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -8,6 +9,7 @@ using System.Windows.Forms;
 using AutobuildUi;
 using QaServers;
 using RalleTra.TestPlugins.PlotLib;
+using RalleTra.TestPlugins;
 using Xunit;
 using ZedGraph;
 using Q45xSettings = RalleTra.TestPlugins.PwrOutputImpedance_Q45x.Settings;
@@ -126,6 +128,24 @@ namespace RalleTra.Tests
             Assert.Equal("GET /api/info/is_available -> 200", requests.ToString().Trim());
             Assert.False(ready.Successful);
             Assert.Equal(Strings.Get(403), ready.ErrorMessage);
+        }
+
+        // both boxes send their version with a decimal point, which reads the same on a machine whose culture
+        // writes a decimal comma
+        [Fact]
+        public void QaVersionsReadTheSameUnderADecimalCommaCulture()
+        {
+            CultureInfo saved = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal(1.31, DeviceClient.GetVersion().Result);
+                Assert.Equal(1.05, DeviceClient2.GetVersion().Result);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = saved;
+            }
         }
     }
 }
