@@ -79,8 +79,14 @@ internal static class AcquisitionController
                 ProcessCapture(progress);
             });
         });
-        await captureTask;
-        State = ConnectionState.Idle;
+        try
+        {
+            await captureTask;
+        }
+        finally
+        {
+            State = ConnectionState.Idle;
+        }
         if (AppState.AppSettings.IdleToneGeneration)
         {
             StartPlayback(null);
@@ -99,6 +105,7 @@ internal static class AcquisitionController
     public static async Task RunAcquisitionAsync(bool repeat = true, double[] left = null, double[] right = null)
     {
         bool cancelled = false;
+        bool failed = false;
         Averaging.ResetAverage();
         if (State == ConnectionState.Generating)
         {
@@ -134,6 +141,7 @@ internal static class AcquisitionController
             }
             catch (Exception)
             {
+                failed = true;
             }
         });
         await acquisitionTask;
@@ -141,7 +149,7 @@ internal static class AcquisitionController
         {
             StatusBarUi.SetAcqStats(Strings.Get(6036));
         }
-        else if (repeating)
+        else if (repeating || failed)
         {
             StatusBarUi.SetAcqStats(Strings.Get(18706));
         }
@@ -166,7 +174,11 @@ internal static class AcquisitionController
         }
         if (acquisitionTask.IsCompleted)
         {
-            State = ConnectionState.Idle;
+            // a finished acquisition leaves a running playback its state
+            if (State == ConnectionState.Acquiring)
+            {
+                State = ConnectionState.Idle;
+            }
             return;
         }
         acquisitionCts.Cancel();
@@ -646,18 +658,25 @@ internal static class AcquisitionController
                         byte[] firmware = new byte[stream.Length];
                         stream.Read(firmware, 0, firmware.Length);
                         Progress<string> progress = new Progress<string>(message => StatusBarUi.SetStatusItem(RalleTra.StatusStripEnum.FwVersion, message, AppDefaults.PassColor, ""));
-                        await Task.Run(() =>
+                        bool uploaded = await Task.Run(() =>
                         {
-                            bool result = false;
+                            bool result = true;
                             if (useLocal)
                             {
                                 result = AppState.Engine.IsReady();
                             }
-                            result = AppState.Engine.Upload(firmware, progress);
+                            if (result)
+                            {
+                                result = AppState.Engine.Upload(firmware, progress);
+                            }
                             Log2.LogLine(string.Format(Strings.Get(5294), result));
+                            return result;
                         });
                         Log2.LogLine(Strings.Get(4720));
-                        MessageBox.Show(Strings.Get(4712), Strings.Get(4646), MessageBoxButtons.OK);
+                        if (uploaded)
+                        {
+                            MessageBox.Show(Strings.Get(4712), Strings.Get(4646), MessageBoxButtons.OK);
+                        }
                     }
                 }
             }

@@ -116,7 +116,6 @@ internal static class Acquisition
             result.RandomSeed = NewCookie();
 
             int numBufSamp = aq.BufferSize + aq.PreBuf + aq.PostBuf;
-            result.Settings = aq;
             result.InputLeft = new double[numBufSamp];
             result.InputRight = new double[numBufSamp];
 
@@ -312,7 +311,6 @@ internal static class Acquisition
             int blocksCaptured = 0;
             double[] captureLeft = new double[65536 * (numBlocks + 2) / 8];
             double[] captureRight = new double[65536 * (numBlocks + 2) / 8];
-            result.Settings = aq;
             DateTime lastReport = DateTime.Now;
             bool triggered = false;
             int triggerIndex = 0;
@@ -535,13 +533,20 @@ internal static class Acquisition
                 buffers[i].Data.InputLeft = new double[4096];
                 buffers[i].Data.InputRight = new double[4096];
 
-                Array.Copy(data.Values, bufferIndex, buffers[i].Data.InputLeft, 0, 4096);
+                // a recording shorter than two blocks leaves the rest silent
+                int count = Math.Min(4096, data.Values.Length - bufferIndex);
+                Array.Copy(data.Values, bufferIndex, buffers[i].Data.InputLeft, 0, count);
                 buffers[i].Data.InputLeft = SignalExtensions.Scale(buffers[i].Data.InputLeft, data.SampleRate);
 
-                Array.Copy(data.Frequencies, bufferIndex, buffers[i].Data.InputRight, 0, 4096);
+                Array.Copy(data.Frequencies, bufferIndex, buffers[i].Data.InputRight, 0, count);
                 buffers[i].Data.InputRight = SignalExtensions.Scale(buffers[i].Data.InputRight, data.SampleRate);
 
                 bufferIndex += 4096;
+
+                if (data.IsValid && bufferIndex >= data.Values.Length)
+                { // loop
+                    bufferIndex = 0;
+                }
 
                 if (AppState.Engine.IsOutputSwapped(aq))
                 {
@@ -569,8 +574,12 @@ internal static class Acquisition
             {
                 UsbConnection.CompleteWrite();
 
-                Array.Copy(data.Values, bufferIndex, buffers[buf].Data.InputLeft, 0, 4096);
-                Array.Copy(data.Frequencies, bufferIndex, buffers[buf].Data.InputRight, 0, 4096);
+                // the last block of a recording that is no whole number of blocks ends in silence
+                int count = Math.Min(4096, data.Values.Length - bufferIndex);
+                Array.Clear(buffers[buf].Data.InputLeft, count, 4096 - count);
+                Array.Clear(buffers[buf].Data.InputRight, count, 4096 - count);
+                Array.Copy(data.Values, bufferIndex, buffers[buf].Data.InputLeft, 0, count);
+                Array.Copy(data.Frequencies, bufferIndex, buffers[buf].Data.InputRight, 0, count);
 
                 for (int j = 0; j < buffers[buf].Data.InputLeft.Length; ++j)
                 {

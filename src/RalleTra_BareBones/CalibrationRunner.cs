@@ -20,7 +20,7 @@ internal static class CalibrationRunner
         SecondPhaseYDeltas.Clear();
     }
 
-    public static async Task RunCalibrationAsync(double expectedDBVLeft, double expectedDBVRight)
+    public static async Task<bool> RunCalibrationAsync(double expectedDBVLeft, double expectedDBVRight)
     {
         ClearAll();
         await AcquisitionController.StopPlaybackAsync();
@@ -60,9 +60,11 @@ internal static class CalibrationRunner
         if (!ValidateResults(out result))
         {
             MessageBox.Show("Calibration failed! Reason: " + result);
+            return false;
         }
 
         SaveAllResults();
+        return true;
     }
 
     private static bool ValidateResults(out string result)

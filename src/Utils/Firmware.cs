@@ -184,6 +184,7 @@ internal static class FlashCalibration
         IntPtr ptr = Marshal.AllocHGlobal(size);
         Marshal.StructureToPtr(str, ptr, true);
         Marshal.Copy(ptr, buffer, 0, size);
+        Marshal.FreeHGlobal(ptr);
 
         return buffer;
     }
@@ -248,10 +249,17 @@ internal static class FlashCalibration
         var typeSize = Marshal.SizeOf(new T());
 
         IntPtr ptr = Marshal.AllocHGlobal(typeSize);
-        Marshal.Copy(bytes, 0, ptr, typeSize);
-        var valType = Marshal.PtrToStructure<T>(ptr);
+        try
+        {
+            Marshal.Copy(bytes, 0, ptr, typeSize);
+            var valType = Marshal.PtrToStructure<T>(ptr);
 
-        return valType;
+            return valType;
+        }
+        finally
+        {
+            Marshal.FreeHGlobal(ptr);
+        }
     }
 
     /// <summary>

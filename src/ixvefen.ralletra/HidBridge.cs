@@ -44,8 +44,7 @@ internal class HidBridge
         {
             return false;
         }
-        device.TryOpen(out stream);
-        return true;
+        return device.TryOpen(out stream);
     }
 
     public static void QueryRegister(uint register, uint value, uint extra = 0u)

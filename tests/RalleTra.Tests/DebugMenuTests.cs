@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -85,6 +86,26 @@ namespace RalleTra.Tests
         }
 
         [Fact]
+        public void LogDecodeEndsAtAnEventCutOffByTheEndOfTheLog()
+        {
+            // no notes; one ADC channel event, then an event word alone, or erased flash words
+            byte[] head = { 20, 0, 1, 0, 0, 0, 0, 0, 0xEF, 0xBE, 0xAD, 0xDE, 0, 0, 0, 0, 0, 0, 0, 0, 100, 0x80, 0x01, 0x10 };
+            foreach (byte[] tail in new[] { new byte[] { 100, 0x80 }, Enumerable.Repeat((byte)0xFF, 8).ToArray() })
+            {
+                byte[] log = head.Concat(tail).ToArray();
+                log[12] = (byte)(log.Length - 20);
+                string decoded = window.Ui(() =>
+                {
+                    RichTextBox box = new RichTextBox();
+                    LogDecoder.DecodeLog(box, "log", new[] { "" }, log);
+                    return box.Text;
+                });
+                Assert.Contains("ADC-> Channel 1", decoded);
+                Assert.Contains("Total Records in Log: 2", decoded);
+            }
+        }
+
+        [Fact]
         public void TestButtonsListWhatTheirButtonsRaise()
         {
             Press(MainMenuBuilder.dataMenu, 58769);
@@ -117,6 +138,54 @@ namespace RalleTra.Tests
             Press(MainMenuBuilder.dataMenu, 57932);
             Assert.True(SpinWait.SpinUntil(() => LogLines(log).Count(l => l == Strings.Get(4720)) > before, TimeSpan.FromSeconds(30)));
             Assert.Equal(string.Format(Strings.Get(5294), false), LogLines(log).Last(l => l.StartsWith("Firmware upload result")));
+        }
+
+        [Fact]
+        public void FirmwareCheckShowsNoSuccessWhenTheUploadFails()
+        {
+            Task check = null;
+            List<string> shown = Dialogs(() => check = AcquisitionController.CheckFirmwareAsync(41), f => f.DialogResult = DialogResult.Yes, s => check.IsCompleted);
+            Assert.Contains(Strings.Get(5382), shown);
+            Assert.DoesNotContain(Strings.Get(4712), shown);
+        }
+
+        [Fact]
+        public void ACalibrationThatFailsItsChecksKeepsTheCalibrationAndItsFiles()
+        {
+            byte[] factory = AppState.Engine.ReadRegister(0u);
+            string[] files = { "CAL_FREQS_VPEAK", "VERIFY_FREQS_VPEAK_LEFT", "VERIFY_THD_FREQS_DBV_LEFT", "VERIFY_FREQS_VPEAK_RIGTH" };
+            string[] kept = files.Select(f => File.Exists(f) ? File.ReadAllText(f) : null).ToArray();
+            Array.ForEach(files, f => File.WriteAllText(f, "{}"));
+            try
+            {
+                // 1.2 V entered where the unit plays 1.03 V
+                List<string> shown = Dialogs(() => Press(MainMenuBuilder.debugMenu, 57905), f =>
+                {
+                    if (f is DlgCalibrationEntry entry)
+                    {
+                        entry.LeftTb.Text = entry.RightTb.Text = "1.2";
+                        ((Button)entry.Controls.Find("buttonOK", false).Single()).PerformClick();
+                        ((Button)entry.Controls.Find("button1", false).Single()).PerformClick();
+                    }
+                    else
+                    {
+                        f.DialogResult = DialogResult.OK;
+                    }
+                }, s => s.Contains(Strings.Get(59477)));
+
+                Assert.Contains(shown, s => s.StartsWith("Calibration failed"));
+                Assert.Equal(factory, AppState.Engine.ReadRegister(0u));
+                Assert.All(files, f => Assert.Equal("{}", File.ReadAllText(f)));
+            }
+            finally
+            {
+                AppState.Engine.WriteRegister(0u, factory);
+                CalibrationRunner.TryConnect();
+                for (int i = 0; i < files.Length; i++)
+                {
+                    if (kept[i] == null) File.Delete(files[i]); else File.WriteAllText(files[i], kept[i]);
+                }
+            }
         }
 
         [Fact]

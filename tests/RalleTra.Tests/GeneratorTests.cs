@@ -175,6 +175,9 @@ namespace RalleTra.Tests
             Acquire();
             Assert.Equal(-10, Peak(1900, 2100), 1);
             Until(() => AcquisitionController.State == ConnectionState.Generating, 5);
+            // stopping the finished acquisition (as opening the acquisition dialog does) leaves the tone its state
+            window.Ui(() => AcquisitionController.Stop());
+            Assert.Equal(ConnectionState.Generating, AcquisitionController.State);
 
             Switch(ButtonId.Generator1Enable, false);
             Until(() => AcquisitionController.State == ConnectionState.Idle, 5);
@@ -247,10 +250,38 @@ namespace RalleTra.Tests
             Acquire();
             Assert.Equal(-10, Peak(900, 1100), 1);
 
-            // a file too short to stream leaves the output free
+            // a file shorter than two blocks plays as well, looped until stopped
             Assert.True(Playback.LoadFile(Wav("short", 5000), null));
-            Playback.Play(18, 1, false);
+            Playback.Play(18, 1, true);
+            Assert.InRange(DeviceFrequency(), 1470, 1530);
+            Playback.Stop();
             Until(() => AcquisitionController.State == ConnectionState.Idle, 5);
+        }
+
+        [Fact]
+        public void AnAcquisitionThatCannotHaveTheDeviceSaysSoAndLeavesTheAnalyzerIdle()
+        {
+            // a triggered capture that waits holds the device
+            DlgAcquisition dlg = window.Ui(() => { DlgAcquisition d = new DlgAcquisition(); d.Show(); return d; });
+            try
+            {
+                window.Ui(() => Click(dlg, "btnSave"));
+                Until(() => Acquisition.IsAcquiring(), 5);
+
+                Task run = window.Ui(() => AcquisitionController.RunAcquisitionAsync(false));
+                Assert.True(run.Wait(TimeSpan.FromSeconds(10)));
+                Until(() => window.Ui(() => window.Form.StatusBar.Items[(int)StatusStripEnum.AcqEngineStatus].Text) == Strings.Get(18706), 5);
+
+                // as REST starts it
+                Assert.ThrowsAny<Exception>(() => AcquisitionController.StartAsync().Wait());
+                Assert.Equal(ConnectionState.Idle, AcquisitionController.State);
+            }
+            finally
+            {
+                window.Ui(() => Click(dlg, "btnSave"));
+                Until(() => !Acquisition.IsAcquiring(), 5);
+                window.Ui(() => dlg.Close());
+            }
         }
 
         /// <summary>

@@ -63,6 +63,10 @@ internal static class LogDecoder
                 ralleTraLogEventWithOffset &= 0x0FFF;
 
                 offset += 2;
+                if (offset + 2 + (ralleTraLogDataEntryCount == 7 ? 0 : ralleTraLogDataEntryCount * 4) > ralleTraLogPayloadSize)
+                {
+                    break; // the last event is cut off at the end of the log
+                }
                 var ralleTraLogEvent = ReadUInt16(ralleTraLogBinary, offset);
                 ushort ralleTraLogEventNoteIndex = 0;
 
@@ -81,7 +85,7 @@ internal static class LogDecoder
                 switch (ralleTraLogDataEntryCount)
                 {
                     case 0x7: // find the payload date
-                        while (!ralleTraLogNoteFinish)
+                        while (!ralleTraLogNoteFinish && offset + 2 <= ralleTraLogPayloadSize)
                         {
                             var character = ReadUInt16(ralleTraLogBinary, offset);
                             offset += 2;

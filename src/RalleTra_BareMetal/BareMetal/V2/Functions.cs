@@ -117,7 +117,7 @@ internal class AnalyzerDevice : AnalyzerDevice2
         }
         this.lastChange = DateTime.Now;
         this.rangeSwitched = false;
-        if (channel < 18 && this.lastGain >= 18 || channel >= 18 && this.lastGain < 18)
+        if (channel < 18 && this.currentChannel >= 18 || channel >= 18 && this.currentChannel < 18)
         {
             this.rangeSwitched = true;
         }
@@ -175,7 +175,7 @@ internal class AnalyzerDevice : AnalyzerDevice2
     public override void GetCorrection(int channel, out double gain, out double offset)
     {
         gain = SignalExtensions.FromDecibels(CalibrationRunner.GetValueOrDefault<int, double>(CalibrationRunner.FirstPhaseXDeltas, channel, 0d));
-        offset = SignalExtensions.FromDecibels(CalibrationRunner.GetValueOrDefault<int, double>(CalibrationRunner.SecondPhaseYDeltas, channel, 0d));
+        offset = SignalExtensions.FromDecibels(CalibrationRunner.GetValueOrDefault<int, double>(CalibrationRunner.FirstPhaseYDeltas, channel, 0d));
     }
 
     public override double GetScale(int channel)

@@ -292,8 +292,10 @@ internal static class MainMenuBuilder {
         AppState.AppSettings.AcqSettings.SigGen1Enabled = true;
         AcquisitionController.StartPlayback(null);
         if (entry.ShowDialog() == DialogResult.OK) {
-            await CalibrationRunner.RunCalibrationAsync(SignalExtensions.ToDecibels(entry.LeftDbv), SignalExtensions.ToDecibels(entry.RightDbv));
-            CalibrationRunner.SendCommand(entry.HwRev, entry.BuildRev);
+            // a calibration that fails its checks keeps the one in the analyzer
+            if (await CalibrationRunner.RunCalibrationAsync(SignalExtensions.ToDecibels(entry.LeftDbv), SignalExtensions.ToDecibels(entry.RightDbv))) {
+                CalibrationRunner.SendCommand(entry.HwRev, entry.BuildRev);
+            }
             AcquisitionController.StopAll();
             MessageBox.Show(Strings.Get(59477));
         }
