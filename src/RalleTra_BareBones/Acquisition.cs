@@ -116,6 +116,7 @@ internal static class Acquisition
             result.RandomSeed = NewCookie();
 
             int numBufSamp = aq.BufferSize + aq.PreBuf + aq.PostBuf;
+            result.Settings = aq;
             result.InputLeft = new double[numBufSamp];
             result.InputRight = new double[numBufSamp];
 
@@ -311,6 +312,7 @@ internal static class Acquisition
             int blocksCaptured = 0;
             double[] captureLeft = new double[65536 * (numBlocks + 2) / 8];
             double[] captureRight = new double[65536 * (numBlocks + 2) / 8];
+            result.Settings = aq;
             DateTime lastReport = DateTime.Now;
             bool triggered = false;
             int triggerIndex = 0;
