@@ -159,19 +159,7 @@ namespace RalleTra.Tests
             try
             {
                 // 1.2 V entered where the unit plays 1.03 V
-                List<string> shown = Dialogs(() => Press(MainMenuBuilder.debugMenu, 57905), f =>
-                {
-                    if (f is DlgCalibrationEntry entry)
-                    {
-                        entry.LeftTb.Text = entry.RightTb.Text = "1.2";
-                        ((Button)entry.Controls.Find("buttonOK", false).Single()).PerformClick();
-                        ((Button)entry.Controls.Find("button1", false).Single()).PerformClick();
-                    }
-                    else
-                    {
-                        f.DialogResult = DialogResult.OK;
-                    }
-                }, s => s.Contains(Strings.Get(59477)));
+                List<string> shown = Calibrate("1.2");
 
                 Assert.Contains(shown, s => s.StartsWith("Calibration failed"));
                 Assert.Equal(factory, AppState.Engine.ReadRegister(0u));
@@ -201,19 +189,7 @@ namespace RalleTra.Tests
                 Assert.False(CalibrationRunner.TryConnect());
 
                 // this unit plays its 0 dBV tone 0.25 dB hot: 1.0292 V measured at the test point
-                List<string> shown = Dialogs(() => Press(MainMenuBuilder.debugMenu, 57905), f =>
-                {
-                    if (f is DlgCalibrationEntry entry)
-                    {
-                        entry.LeftTb.Text = entry.RightTb.Text = "1.0292";
-                        ((Button)entry.Controls.Find("buttonOK", false).Single()).PerformClick();
-                        ((Button)entry.Controls.Find("button1", false).Single()).PerformClick();
-                    }
-                    else
-                    {
-                        f.DialogResult = DialogResult.OK;
-                    }
-                }, s => s.Contains(Strings.Get(59477)));
+                List<string> shown = Calibrate("1.0292");
 
                 Assert.DoesNotContain(shown, s => s.StartsWith("Calibration failed"));
                 Assert.True(CalibrationRunner.TryConnect());
@@ -286,6 +262,26 @@ namespace RalleTra.Tests
                 typeof(Control).GetMethod("OnKeyDown", Hidden).Invoke(window.Form, new object[] { new KeyEventArgs(Keys.Control | Keys.Shift | Keys.D) });
                 menu.DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == Strings.Get(text)).PerformClick();
             });
+        }
+
+        /// <summary>
+        /// Debug > Calibrate with the volts entered for both channels: the messages shown until it ends
+        /// </summary>
+        private List<string> Calibrate(string volts)
+        {
+            return Dialogs(() => Press(MainMenuBuilder.debugMenu, 57905), f =>
+            {
+                if (f is DlgCalibrationEntry entry)
+                {
+                    entry.LeftTb.Text = entry.RightTb.Text = volts;
+                    ((Button)entry.Controls.Find("buttonOK", false).Single()).PerformClick();
+                    ((Button)entry.Controls.Find("button1", false).Single()).PerformClick();
+                }
+                else
+                {
+                    f.DialogResult = DialogResult.OK;
+                }
+            }, s => s.Contains(Strings.Get(59477)));
         }
 
         /// <summary>
