@@ -128,6 +128,8 @@ namespace RalleTra.Tests
         public void WhiteNoiseFillsTheBandAtItsLevel()
         {
             AppState.AppSettings.AcqSettings.SigGenWhiteNoiseAmpDbv = -20;
+            // enough bins in each band that the noise's own spread stays well inside the limits
+            AppState.AppSettings.AcqSettings.BufferSize = 32768;
             Switch(ButtonId.GeneratorWhiteNoiseEnable, true);
             Acquire();
 
