@@ -185,7 +185,8 @@ namespace RalleTra.Tests
             int start = Count;
             Click(Button(ButtonId.SetAcquisitionMode));
             WaitFor(() => Count >= start + 3);
-            Assert.Equal("Acquiring...", Status(StatusStripEnum.AcqEngineStatus));
+            // each capture of the run shows "Acquiring..." until it is processed, then "Done"
+            WaitFor(() => window.Form.StatusBar.Items[(int)StatusStripEnum.AcqEngineStatus].Text == "Acquiring...");
             PointPair peak = Peak();
             Assert.InRange(peak.X, 980, 1020);
             Assert.InRange(peak.Y, -0.5, 0.5);
