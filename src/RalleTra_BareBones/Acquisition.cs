@@ -543,7 +543,8 @@ internal static class Acquisition
                 Array.Copy(data.Frequencies, bufferIndex, buffers[i].Data.InputRight, 0, count);
                 buffers[i].Data.InputRight = SignalExtensions.Scale(buffers[i].Data.InputRight, data.SampleRate);
 
-                bufferIndex += 4096;
+                // played once, a recording shorter than one block leaves the second block silent
+                bufferIndex = Math.Min(bufferIndex + 4096, data.Values.Length);
 
                 if (data.IsValid && bufferIndex >= data.Values.Length)
                 { // loop
