@@ -1,6 +1,6 @@
 // Stand-in for the USB audio analyzer (VID 0x16C0 / PID 0x4E37) behind the LibUsbDotNet stand-in: no such
 // device is attached to these machines. What it does is worked out from what the project's code expects of
-// it (GenUsb.cs, Functions.cs, Acquisition.cs, Utils/Firmware.cs, FormFlashLogReader.cs):
+// it (UsbConnection.cs, AnalyzerDevice.cs, Acquisition.cs, Utils/Firmware.cs, LogDecoder.cs):
 // - EP01 OUT takes 5-byte register commands [register][value, big-endian]; register + 0x80 asks for a
 //   register, answered on EP01 IN as 4 bytes, big-endian.
 // - Registers: 0 echo; 5 input range (0..7 = 0..42 dBV full scale); 6 output range (0..3 = -12, -2, 8,

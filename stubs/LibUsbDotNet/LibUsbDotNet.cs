@@ -1,5 +1,5 @@
 // Stand-in for the LibUsbDotNet library (which no registry here serves), written from this project's
-// callers only (src/UserInterface/QAx_Controls/RALLETRA/GenUsb.cs, UsbConnection). It holds just the
+// callers only (src/Device/UsbConnection.cs, UsbConnection). It holds just the
 // members that UsbConnection calls. There is no USB bus behind it: OpenUsbDevice finds only the
 // emulated audio analyzer (AnalyzerEmulator.cs, VID 0x16C0 / PID 0x4E37), and every endpoint transfer
 // is handed to that device.
