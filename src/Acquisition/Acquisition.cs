@@ -513,7 +513,7 @@ internal static class Acquisition
         }
     }
 
-    public static void StreamFromBuffer(RalleTra.AcqSettings aq, CancellationToken cancelToken, AcquisitionResult data)
+    public static void StreamFromBuffer(RalleTra.AcqSettings aq, CancellationToken cancelToken, PlaybackData data)
     {
         if (measurementRunning) throw new InvalidOperationException(Strings.Get(29774));
 
@@ -536,17 +536,17 @@ internal static class Acquisition
                 buffers[i].Data.InputRight = new double[4096];
 
                 // a recording shorter than two blocks leaves the rest silent
-                int count = Math.Min(4096, data.Values.Length - bufferIndex);
-                Array.Copy(data.Values, bufferIndex, buffers[i].Data.InputLeft, 0, count);
-                buffers[i].Data.InputLeft = SignalExtensions.Scale(buffers[i].Data.InputLeft, data.SampleRate);
+                int count = Math.Min(4096, data.Left.Length - bufferIndex);
+                Array.Copy(data.Left, bufferIndex, buffers[i].Data.InputLeft, 0, count);
+                buffers[i].Data.InputLeft = SignalExtensions.Scale(buffers[i].Data.InputLeft, data.Volume);
 
-                Array.Copy(data.Frequencies, bufferIndex, buffers[i].Data.InputRight, 0, count);
-                buffers[i].Data.InputRight = SignalExtensions.Scale(buffers[i].Data.InputRight, data.SampleRate);
+                Array.Copy(data.Right, bufferIndex, buffers[i].Data.InputRight, 0, count);
+                buffers[i].Data.InputRight = SignalExtensions.Scale(buffers[i].Data.InputRight, data.Volume);
 
                 // played once, a recording shorter than one block leaves the second block silent
-                bufferIndex = Math.Min(bufferIndex + 4096, data.Values.Length);
+                bufferIndex = Math.Min(bufferIndex + 4096, data.Left.Length);
 
-                if (data.IsValid && bufferIndex >= data.Values.Length)
+                if (data.Repeat && bufferIndex >= data.Left.Length)
                 { // loop
                     bufferIndex = 0;
                 }
@@ -573,21 +573,21 @@ internal static class Acquisition
 
             int buf = 0;
 
-            while (!cancelToken.IsCancellationRequested && bufferIndex < data.Values.Length)
+            while (!cancelToken.IsCancellationRequested && bufferIndex < data.Left.Length)
             {
                 UsbConnection.CompleteWrite();
 
                 // the last block of a recording that is no whole number of blocks ends in silence
-                int count = Math.Min(4096, data.Values.Length - bufferIndex);
+                int count = Math.Min(4096, data.Left.Length - bufferIndex);
                 Array.Clear(buffers[buf].Data.InputLeft, count, 4096 - count);
                 Array.Clear(buffers[buf].Data.InputRight, count, 4096 - count);
-                Array.Copy(data.Values, bufferIndex, buffers[buf].Data.InputLeft, 0, count);
-                Array.Copy(data.Frequencies, bufferIndex, buffers[buf].Data.InputRight, 0, count);
+                Array.Copy(data.Left, bufferIndex, buffers[buf].Data.InputLeft, 0, count);
+                Array.Copy(data.Right, bufferIndex, buffers[buf].Data.InputRight, 0, count);
 
                 for (int j = 0; j < buffers[buf].Data.InputLeft.Length; ++j)
                 {
-                    buffers[buf].Data.InputLeft[j] = buffers[buf].Data.InputLeft[j] * data.SampleRate;
-                    buffers[buf].Data.InputRight[j] = buffers[buf].Data.InputRight[j] * data.SampleRate;
+                    buffers[buf].Data.InputLeft[j] = buffers[buf].Data.InputLeft[j] * data.Volume;
+                    buffers[buf].Data.InputRight[j] = buffers[buf].Data.InputRight[j] * data.Volume;
                 }
 
                 if (AppState.Engine.IsOutputSwapped(aq))
@@ -602,9 +602,9 @@ internal static class Acquisition
                 UsbConnection.QueueWrite(buffers[buf].Packed);
                 bufferIndex += 4096;
 
-                if (data.IsValid)
+                if (data.Repeat)
                 { // loop
-                    if (bufferIndex >= data.Values.Length)
+                    if (bufferIndex >= data.Left.Length)
                         bufferIndex = 0;
                 }
 

@@ -194,7 +194,7 @@ internal static class AcquisitionController
         averaging = false;
         Stop();
     }
-    public static void StartPlayback(AcquisitionResult options = null)
+    public static void StartPlayback(PlaybackData playback = null)
     {
         if (State != ConnectionState.Idle)
         {
@@ -207,7 +207,7 @@ internal static class AcquisitionController
         {
             try
             {
-                AppState.Engine.Acquire(AppState.AppSettings.AcqSettings, playbackCts.Token, options);
+                AppState.Engine.Acquire(AppState.AppSettings.AcqSettings, playbackCts.Token, playback);
             }
             catch (OperationCanceledException)
             {

@@ -8,7 +8,7 @@ internal static class Playback
 
     private static double[] rightSamples;
 
-    private static AcquisitionResult playbackData = new AcquisitionResult();
+    private static PlaybackData playbackData = new PlaybackData();
 
     public static bool LoadFile(string filename, IProgress<int> progress)
     {
@@ -25,28 +25,28 @@ internal static class Playback
     //
     // Summary:
     //     Start generating tx audio from the user's array.
-    public static void Play(int loopCount, double ampDbrA, bool smoothRamp)
+    public static void Play(int outputRangeDbv, double volume, bool repeat)
     {
         if (leftSamples == null || rightSamples == null)
         {
             throw new CalibrationException(Strings.Get(29319));
         }
 
-        playbackData = new AcquisitionResult
+        playbackData = new PlaybackData
         {
-            Values = leftSamples,
-            Frequencies = rightSamples,
-            Channel = loopCount,
-            SampleRate = ampDbrA,
-            IsValid = smoothRamp
+            Left = leftSamples,
+            Right = rightSamples,
+            OutputRangeDbv = outputRangeDbv,
+            Volume = volume,
+            Repeat = repeat
         };
 
         AcquisitionController.StartPlayback(playbackData);
     }
 
-    public static void SetGain(double ampDbrA)
+    public static void SetGain(double volume)
     {
-        playbackData.SampleRate = ampDbrA;
+        playbackData.Volume = volume;
     }
 
     public static void Stop()

@@ -317,13 +317,13 @@ internal class AnalyzerDevice : AnalyzerDevice2
         return Acquisition.AcquireSweep(progress, settings, value, trigger, completion, token);
     }
 
-    public override void Acquire(AcqSettings settings, CancellationToken token, AcquisitionResult result)
+    public override void Acquire(AcqSettings settings, CancellationToken token, PlaybackData playback)
     {
-        if (result != null)
+        if (playback != null)
         {
-            this.SetGain(result.Channel);
-            this.gainSetting = this.lastGain = result.Channel;
-            Acquisition.StreamFromBuffer(settings, token, result);
+            this.SetGain(playback.OutputRangeDbv);
+            this.gainSetting = this.lastGain = playback.OutputRangeDbv;
+            Acquisition.StreamFromBuffer(settings, token, playback);
         }
         else
         {

@@ -83,7 +83,7 @@ abstract class AnalyzerDevice2
         return Acquisition.IsAcquiring();
     }
 
-    public virtual void Acquire(RalleTra.AcqSettings settings, CancellationToken token, AcquisitionResult result)
+    public virtual void Acquire(RalleTra.AcqSettings settings, CancellationToken token, PlaybackData playback)
     {
     }
 

@@ -305,7 +305,7 @@ namespace RalleTra.Tests
             Until(() => AcquisitionController.State == ConnectionState.Generating);
             FieldInfo playing = typeof(Playback).GetField("playbackData", BindingFlags.NonPublic | BindingFlags.Static);
             Json(HttpMethod.Put, "AuditionVolume/0.25");
-            Assert.Equal(0.25, ((AcquisitionResult)playing.GetValue(null)).SampleRate);
+            Assert.Equal(0.25, ((PlaybackData)playing.GetValue(null)).Volume);
             Thread.Sleep(500);
             Assert.Equal(ConnectionState.Generating, AcquisitionController.State);
 

@@ -1,8 +1,0 @@
-class AcquisitionResult
-{
-    public double[] Values;
-    public double[] Frequencies;
-    public double SampleRate;
-    public int Channel;
-    public bool IsValid;
-}

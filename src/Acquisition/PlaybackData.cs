@@ -1,0 +1,8 @@
+class PlaybackData
+{
+    public double[] Left;
+    public double[] Right;
+    public double Volume;
+    public int OutputRangeDbv;
+    public bool Repeat;
+}
