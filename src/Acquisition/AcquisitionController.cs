@@ -300,8 +300,8 @@ internal static class AcquisitionController
     private static void PlotResults()
     {
         graph.ClearCurves();
-        double[] left = SignalExtensions.Copy(AppState.CurrentHost.Unused);
-        double[] right = SignalExtensions.Copy(AppState.CurrentHost.ExtraBufferOne);
+        double[] left = SignalExtensions.Copy(AppState.CurrentHost.SpectrumLeft);
+        double[] right = SignalExtensions.Copy(AppState.CurrentHost.SpectrumRight);
         if (AppState.AppSettings.UiSettings.IsFreqDisplay())
         {
             double offset = 0;
@@ -353,7 +353,7 @@ internal static class AcquisitionController
         graph.ClearTextObjects();
         graph.SetTitle(AppState.AppSettings.UiSettings.GraphTitle);
         UpdateIndicators();
-        if (AppState.CurrentHost.Unused != null && AppState.CurrentHost.ExtraBufferOne != null)
+        if (AppState.CurrentHost.SpectrumLeft != null && AppState.CurrentHost.SpectrumRight != null)
         {
             if (AppState.AppSettings.AcqSettings.OutputSource == RalleTra.OutputSources.Sine)
             {
@@ -369,20 +369,20 @@ internal static class AcquisitionController
             }
             if (MarkerTable.MarkerCount > 0)
             {
-                graph.AddPeakMarkers(MarkerTable.BuildReport(AppState.CurrentHost.Unused, AppState.CurrentHost.Settings.RateToBufferRatio));
+                graph.AddPeakMarkers(MarkerTable.BuildReport(AppState.CurrentHost.SpectrumLeft, AppState.CurrentHost.Settings.RateToBufferRatio));
             }
-            SampleHistory.PushSamples(AppState.CurrentHost.Unused, AppState.CurrentHost.ExtraBufferOne);
-            AppState.CurrentHost.Unused = SampleHistory.GetFirstAverage();
-            AppState.CurrentHost.ExtraBufferOne = SampleHistory.GetSecondAverage();
+            SampleHistory.PushSamples(AppState.CurrentHost.SpectrumLeft, AppState.CurrentHost.SpectrumRight);
+            AppState.CurrentHost.SpectrumLeft = SampleHistory.GetFirstAverage();
+            AppState.CurrentHost.SpectrumRight = SampleHistory.GetSecondAverage();
             switch (AppState.AppSettings.Weighting)
             {
                 case RalleTra.WeightingType.AWeight:
-                    AppState.CurrentHost.Unused = AWeightingCurve.ApplyWeighting(AppState.CurrentHost.Unused, AppState.AppSettings.AcqSettings.RateToBufferRatio);
-                    AppState.CurrentHost.ExtraBufferOne = AWeightingCurve.ApplyWeighting(AppState.CurrentHost.ExtraBufferOne, AppState.AppSettings.AcqSettings.RateToBufferRatio);
+                    AppState.CurrentHost.SpectrumLeft = AWeightingCurve.ApplyWeighting(AppState.CurrentHost.SpectrumLeft, AppState.AppSettings.AcqSettings.RateToBufferRatio);
+                    AppState.CurrentHost.SpectrumRight = AWeightingCurve.ApplyWeighting(AppState.CurrentHost.SpectrumRight, AppState.AppSettings.AcqSettings.RateToBufferRatio);
                     break;
                 case RalleTra.WeightingType.User:
-                    AppState.CurrentHost.Unused = ResponseTable.ApplyResponse(AppState.CurrentHost.Unused, AppState.AppSettings.AcqSettings.RateToBufferRatio);
-                    AppState.CurrentHost.ExtraBufferOne = ResponseTable.ApplyResponse(AppState.CurrentHost.ExtraBufferOne, AppState.AppSettings.AcqSettings.RateToBufferRatio);
+                    AppState.CurrentHost.SpectrumLeft = ResponseTable.ApplyResponse(AppState.CurrentHost.SpectrumLeft, AppState.AppSettings.AcqSettings.RateToBufferRatio);
+                    AppState.CurrentHost.SpectrumRight = ResponseTable.ApplyResponse(AppState.CurrentHost.SpectrumRight, AppState.AppSettings.AcqSettings.RateToBufferRatio);
                     break;
                 case RalleTra.WeightingType.None:
                     break;
@@ -411,7 +411,7 @@ internal static class AcquisitionController
                 AppState.AppSettings.FundFreq = AppState.AppSettings.AcqSettings.SigGen1FreqHz;
                 break;
             case RalleTra.EFundSelection.TrackPeak:
-                AppState.AppSettings.FundFreq = SpectrumMath.FindPeakFrequency(AppState.CurrentHost.Unused, AppState.AppSettings.AcqSettings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
+                AppState.AppSettings.FundFreq = SpectrumMath.FindPeakFrequency(AppState.CurrentHost.SpectrumLeft, AppState.AppSettings.AcqSettings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
                 break;
             case RalleTra.EFundSelection.UserDefined:
                 AppState.AppSettings.FundFreq = AppState.AppSettings.UserFundFreq;
@@ -785,7 +785,7 @@ internal static class AcquisitionController
         }
         if (ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisDbr) && !ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisV_pm_1))
         {
-            MarkerTable.AddMarker(AppState.CurrentHost.Unused, AppState.CurrentHost.Settings.RateToBufferRatio, startFreq, stopFreq, Strings.Get(5893));
+            MarkerTable.AddMarker(AppState.CurrentHost.SpectrumLeft, AppState.CurrentHost.Settings.RateToBufferRatio, startFreq, stopFreq, Strings.Get(5893));
             return;
         }
         MessageBox.Show(Strings.Get(5895));
@@ -869,10 +869,10 @@ internal static class AcquisitionController
                 progress.Report(Strings.Get(6087));
             }
             double[] phase;
-            SpectrumMath.ComputeCorrectionFilter(result.Settings.SigGenExpoChirpAmpDbv, result.Settings.SampleRate, result.Settings.FrWindowSec, reference, left, out result.Unused, out phase);
-            result.Unused = SignalMath.SmoothSpectrum(result.Unused, 1.0 / AppState.AppSettings.FrSmoothingOctavesDenominator, result.Settings.SampleRate, result.Settings.RateToBufferRatio);
-            SpectrumMath.ComputeCorrectionFilter(result.Settings.SigGenExpoChirpAmpDbv, result.Settings.SampleRate, result.Settings.FrWindowSec, reference, right, out result.ExtraBufferOne, out phase);
-            result.ExtraBufferOne = SignalMath.SmoothSpectrum(result.ExtraBufferOne, 1.0 / AppState.AppSettings.FrSmoothingOctavesDenominator, result.Settings.SampleRate, result.Settings.RateToBufferRatio);
+            SpectrumMath.ComputeCorrectionFilter(result.Settings.SigGenExpoChirpAmpDbv, result.Settings.SampleRate, result.Settings.FrWindowSec, reference, left, out result.SpectrumLeft, out phase);
+            result.SpectrumLeft = SignalMath.SmoothSpectrum(result.SpectrumLeft, 1.0 / AppState.AppSettings.FrSmoothingOctavesDenominator, result.Settings.SampleRate, result.Settings.RateToBufferRatio);
+            SpectrumMath.ComputeCorrectionFilter(result.Settings.SigGenExpoChirpAmpDbv, result.Settings.SampleRate, result.Settings.FrWindowSec, reference, right, out result.SpectrumRight, out phase);
+            result.SpectrumRight = SignalMath.SmoothSpectrum(result.SpectrumRight, 1.0 / AppState.AppSettings.FrSmoothingOctavesDenominator, result.Settings.SampleRate, result.Settings.RateToBufferRatio);
             if (progress != null)
             {
                 progress.Report(Strings.Get(29871));
@@ -880,25 +880,25 @@ internal static class AcquisitionController
         }
         else if (averaging)
         {
-            result.Unused = SignalExtensions.ApplyUnitaryScale(SignalExtensions.HalfSpectrumScaled(FftHelpers.Fft(SignalExtensions.ToComplexInterleaved(SignalExtensions.ApplyWindow(left, result.Settings.WindowType)))));
-            result.ExtraBufferOne = SignalExtensions.ApplyUnitaryScale(SignalExtensions.HalfSpectrumScaled(FftHelpers.Fft(SignalExtensions.ToComplexInterleaved(SignalExtensions.ApplyWindow(right, result.Settings.WindowType)))));
-            Averaging.AccumulateAverage(ref result.Unused, ref result.ExtraBufferOne);
-            result.Unused = SignalExtensions.SquareRoot(SignalExtensions.ToMagnitudes(result.Unused));
-            result.ExtraBufferOne = SignalExtensions.ToMagnitudes(result.ExtraBufferOne);
-            result.Unused = SignalExtensions.Scale(result.Unused, amplitudeCorrection);
-            result.ExtraBufferOne = SignalExtensions.Scale(result.ExtraBufferOne, amplitudeCorrection);
+            result.SpectrumLeft = SignalExtensions.ApplyUnitaryScale(SignalExtensions.HalfSpectrumScaled(FftHelpers.Fft(SignalExtensions.ToComplexInterleaved(SignalExtensions.ApplyWindow(left, result.Settings.WindowType)))));
+            result.SpectrumRight = SignalExtensions.ApplyUnitaryScale(SignalExtensions.HalfSpectrumScaled(FftHelpers.Fft(SignalExtensions.ToComplexInterleaved(SignalExtensions.ApplyWindow(right, result.Settings.WindowType)))));
+            Averaging.AccumulateAverage(ref result.SpectrumLeft, ref result.SpectrumRight);
+            result.SpectrumLeft = SignalExtensions.SquareRoot(SignalExtensions.ToMagnitudes(result.SpectrumLeft));
+            result.SpectrumRight = SignalExtensions.ToMagnitudes(result.SpectrumRight);
+            result.SpectrumLeft = SignalExtensions.Scale(result.SpectrumLeft, amplitudeCorrection);
+            result.SpectrumRight = SignalExtensions.Scale(result.SpectrumRight, amplitudeCorrection);
         }
         else
         {
-            result.Unused = SignalExtensions.ToNormalizedMagnitudes(SignalExtensions.HalfSpectrumScaled(FftHelpers.Fft(SignalExtensions.ToComplexInterleaved(SignalExtensions.ApplyWindow(left, result.Settings.WindowType)))));
-            result.Unused = SignalExtensions.Scale(result.Unused, amplitudeCorrection);
-            result.ExtraBufferOne = SignalExtensions.ToNormalizedMagnitudes(SignalExtensions.HalfSpectrumScaled(FftHelpers.Fft(SignalExtensions.ToComplexInterleaved(SignalExtensions.ApplyWindow(right, result.Settings.WindowType)))));
-            result.ExtraBufferOne = SignalExtensions.Scale(result.ExtraBufferOne, amplitudeCorrection);
+            result.SpectrumLeft = SignalExtensions.ToNormalizedMagnitudes(SignalExtensions.HalfSpectrumScaled(FftHelpers.Fft(SignalExtensions.ToComplexInterleaved(SignalExtensions.ApplyWindow(left, result.Settings.WindowType)))));
+            result.SpectrumLeft = SignalExtensions.Scale(result.SpectrumLeft, amplitudeCorrection);
+            result.SpectrumRight = SignalExtensions.ToNormalizedMagnitudes(SignalExtensions.HalfSpectrumScaled(FftHelpers.Fft(SignalExtensions.ToComplexInterleaved(SignalExtensions.ApplyWindow(right, result.Settings.WindowType)))));
+            result.SpectrumRight = SignalExtensions.Scale(result.SpectrumRight, amplitudeCorrection);
         }
-        result.ExtraBufferTwo = SignalExtensions.ToNormalizedMagnitudes(SignalExtensions.HalfSpectrumScaled(FftHelpers.Fft(SignalExtensions.ToComplexInterleaved(SignalExtensions.ApplyWindow(inputLeft, result.Settings.WindowType)))));
-        result.ExtraBufferTwo = SignalExtensions.Scale(result.ExtraBufferTwo, amplitudeCorrection);
-        result.ExtraBufferThree = SignalExtensions.ToNormalizedMagnitudes(SignalExtensions.HalfSpectrumScaled(FftHelpers.Fft(SignalExtensions.ToComplexInterleaved(SignalExtensions.ApplyWindow(inputRight, result.Settings.WindowType)))));
-        result.ExtraBufferThree = SignalExtensions.Scale(result.ExtraBufferThree, amplitudeCorrection);
+        result.InputSpectrumLeft = SignalExtensions.ToNormalizedMagnitudes(SignalExtensions.HalfSpectrumScaled(FftHelpers.Fft(SignalExtensions.ToComplexInterleaved(SignalExtensions.ApplyWindow(inputLeft, result.Settings.WindowType)))));
+        result.InputSpectrumLeft = SignalExtensions.Scale(result.InputSpectrumLeft, amplitudeCorrection);
+        result.InputSpectrumRight = SignalExtensions.ToNormalizedMagnitudes(SignalExtensions.HalfSpectrumScaled(FftHelpers.Fft(SignalExtensions.ToComplexInterleaved(SignalExtensions.ApplyWindow(inputRight, result.Settings.WindowType)))));
+        result.InputSpectrumRight = SignalExtensions.Scale(result.InputSpectrumRight, amplitudeCorrection);
     }
 
     static AcquisitionController()

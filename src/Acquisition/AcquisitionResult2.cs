@@ -32,13 +32,13 @@ internal class AcquisitionResult2
     /// </summary>
     public double[] ResultRight;
 
-    public double[] Unused;
+    public double[] SpectrumLeft;
 
-    public double[] ExtraBufferOne;
+    public double[] SpectrumRight;
 
-    public double[] ExtraBufferTwo;
+    public double[] InputSpectrumLeft;
 
-    public double[] ExtraBufferThree;
+    public double[] InputSpectrumRight;
 
     /// <summary>
     /// Encode the signal in the 32 bit signed format to send to the QA405

@@ -34,7 +34,7 @@ internal class CalibrationExportForm : Form
         InitializeComponent();
         this.measurement = measurement;
 
-        if (measurement == null || measurement.Unused == null || measurement.ExtraBufferOne == null)
+        if (measurement == null || measurement.SpectrumLeft == null || measurement.SpectrumRight == null)
         {
             labelMessage.Text = "No measurement to export";
             labelMessage.Visible = true;
@@ -56,7 +56,7 @@ internal class CalibrationExportForm : Form
 
     private void buttonSave_Click(object sender, EventArgs e)
     {
-        double[] spectrum = radioButtonLeft.Checked ? measurement.Unused : measurement.ExtraBufferOne;
+        double[] spectrum = radioButtonLeft.Checked ? measurement.SpectrumLeft : measurement.SpectrumRight;
         double binWidth = measurement.Settings.RateToBufferRatio;
         double start = (double)numericStart.Value;
         double stop = (double)numericStop.Value;

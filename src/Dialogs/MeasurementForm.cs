@@ -33,7 +33,7 @@ internal class MeasurementForm : Form
     private void buttonOk_Click(object sender, EventArgs e)
     {
         AcquisitionResult2 measurement = AppState.CurrentHost;
-        if (measurement == null || measurement.Unused == null)
+        if (measurement == null || measurement.SpectrumLeft == null)
         {
             labelMessage.Visible = true;
             return;
@@ -41,7 +41,7 @@ internal class MeasurementForm : Form
         SmoothingOrder = (int)numericSmoothing.Value;
         ReferenceLevel = (double)numericReference.Value;
 
-        double[] magnitude = SignalMath.SmoothSpectrum(measurement.Unused, 1.0 / SmoothingOrder, measurement.Settings.SampleRate, measurement.Settings.RateToBufferRatio);
+        double[] magnitude = SignalMath.SmoothSpectrum(measurement.SpectrumLeft, 1.0 / SmoothingOrder, measurement.Settings.SampleRate, measurement.Settings.RateToBufferRatio);
         double[] response = new double[magnitude.Length * 2];
         double scale = 1 / SignalExtensions.FromDecibels(ReferenceLevel) / Math.Sqrt(response.Length);
         for (int i = 0; i < magnitude.Length; i++)

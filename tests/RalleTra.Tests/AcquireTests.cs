@@ -269,7 +269,7 @@ namespace RalleTra.Tests
             // Left: 1 kHz out as it went in; right: 3 kHz out at twice what went in
             AcquisitionResult2 bufs = new AcquisitionResult2
             {
-                Settings = acq, Unused = tone(1000, 1), ExtraBufferTwo = tone(1000, 1), ExtraBufferOne = tone(3000, 2), ExtraBufferThree = tone(3000, 1)
+                Settings = acq, SpectrumLeft = tone(1000, 1), InputSpectrumLeft = tone(1000, 1), SpectrumRight = tone(3000, 2), InputSpectrumRight = tone(3000, 1)
             };
             window.Ui(() => ResultsPanel.UpdateMeasurementValues(bufs));
             Assert.Equal(0, Value(Tiles["L Gain (dB)"]), 1);

@@ -156,7 +156,7 @@ namespace RalleTra.Tests
             Acquire();
 
             double[] response = Enumerable.Range(0, 40).Select(i => 100 * Math.Pow(100, i / 40.0))
-                .Select(f => SignalExtensions.ToDecibels(AppState.CurrentHost.Unused[(int)Math.Round(f / AppState.CurrentHost.Settings.RateToBufferRatio)])).ToArray();
+                .Select(f => SignalExtensions.ToDecibels(AppState.CurrentHost.SpectrumLeft[(int)Math.Round(f / AppState.CurrentHost.Settings.RateToBufferRatio)])).ToArray();
             Assert.True(response.Max() - response.Min() < 0.5, string.Join(" ", response.Select(r => r.ToString("0.00"))));
         }
 
@@ -209,7 +209,7 @@ namespace RalleTra.Tests
                 Until(() => AppState.CurrentHost != first, 10);
                 Assert.Equal(ConnectionState.Acquiring, AcquisitionController.State);
                 Assert.Equal(-10, Peak(900, 1100), 1);
-                Assert.Equal(-10, SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(AppState.CurrentHost.ExtraBufferOne, AppState.CurrentHost.Settings.RateToBufferRatio, 900, 1100)), 1);
+                Assert.Equal(-10, SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(AppState.CurrentHost.SpectrumRight, AppState.CurrentHost.Settings.RateToBufferRatio, 900, 1100)), 1);
 
                 window.Ui(() => Click(dlg, "btnStopPlay"));
                 Until(() => AcquisitionController.State == ConnectionState.Idle, 10);
@@ -531,7 +531,7 @@ namespace RalleTra.Tests
         {
             Task run = window.Ui(() => AcquisitionController.RunAcquisitionAsync(false));
             Assert.True(run.Wait(TimeSpan.FromSeconds(30)), "the acquisition did not end");
-            Assert.NotNull(AppState.CurrentHost.Unused);
+            Assert.NotNull(AppState.CurrentHost.SpectrumLeft);
         }
 
         /// <summary>
@@ -548,14 +548,14 @@ namespace RalleTra.Tests
         private static double Peak(double startHz, double stopHz)
         {
             AcquisitionResult2 host = AppState.CurrentHost;
-            return SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(host.Unused, host.Settings.RateToBufferRatio, startHz, stopHz));
+            return SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(host.SpectrumLeft, host.Settings.RateToBufferRatio, startHz, stopHz));
         }
 
         private static double Rms(double startHz, double stopHz)
         {
             AcquisitionResult2 host = AppState.CurrentHost;
             SpectrumMath.GetWindowFactors(host.Settings.WindowType, out double _, out double scale);
-            return SignalExtensions.ToDecibels(SpectrumMath.SumBandPower(host.Unused, host.Settings.RateToBufferRatio, scale, startHz, stopHz, 0, 0));
+            return SignalExtensions.ToDecibels(SpectrumMath.SumBandPower(host.SpectrumLeft, host.Settings.RateToBufferRatio, scale, startHz, stopHz, 0, 0));
         }
 
         private static void Until(Func<bool> condition, double seconds)

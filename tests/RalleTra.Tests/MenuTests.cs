@@ -157,7 +157,7 @@ namespace RalleTra.Tests
             Click(new[] { File, Export, 59279 }, file);
             double[][] rows = System.IO.File.ReadAllLines(file).Where(l => !l.StartsWith("#") && l.Contains(','))
                 .Select(l => l.Split(',').Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray()).ToArray();
-            Assert.Equal(AppState.CurrentHost.Unused.Length, rows.Length);
+            Assert.Equal(AppState.CurrentHost.SpectrumLeft.Length, rows.Length);
             double[] peak = rows.OrderBy(r => r[1]).Last();
             Assert.InRange(peak[0], 985, 1015);
             Assert.InRange(peak[1], -0.5, 0.5);
@@ -178,7 +178,7 @@ namespace RalleTra.Tests
                 d.BeginInvoke(new Action(All(d).OfType<Button>().First(b => b.Text == "Save").PerformClick));
             }))
                 window.Ui(() => SeriesExporter.SaveFrequencySeries(measured));
-            Assert.Equal(measured.Unused.Length, System.IO.File.ReadAllLines(file).Count(l => !l.StartsWith("#") && l.Contains(',')));
+            Assert.Equal(measured.SpectrumLeft.Length, System.IO.File.ReadAllLines(file).Count(l => !l.StartsWith("#") && l.Contains(',')));
 
             // A fundamental of 2 kHz has its eighth and ninth harmonics above the report's 15 kHz
             window.Ui(() => SeriesExporter.ExportPeakReport(measured, 2000, Path.Combine(dir, "peaks.txt")));
@@ -190,7 +190,7 @@ namespace RalleTra.Tests
         {
             Acquire();
             AcquisitionResult2 measured = AppState.CurrentHost;
-            double[] spectrum = measured.Unused;
+            double[] spectrum = measured.SpectrumLeft;
             string file = Path.Combine(dir, "t.csv");
             Click(new[] { File, Export, 59303 }, file);
 
@@ -201,10 +201,10 @@ namespace RalleTra.Tests
             Assert.Equal(fftSize / 2, AppState.AppSettings.AcqSettings.BufferSize);
             Assert.Equal(fftSize, AppState.CurrentHost.Settings.BufferSize);
             Assert.NotSame(measured, AppState.CurrentHost);
-            Assert.Equal(spectrum.Length, AppState.CurrentHost.Unused.Length);
+            Assert.Equal(spectrum.Length, AppState.CurrentHost.SpectrumLeft.Length);
             for (int i = 0; i < spectrum.Length; i++)
             {
-                Assert.Equal(spectrum[i], AppState.CurrentHost.Unused[i], 4);
+                Assert.Equal(spectrum[i], AppState.CurrentHost.SpectrumLeft[i], 4);
             }
         }
 
@@ -231,7 +231,7 @@ namespace RalleTra.Tests
             Click(new[] { File, Import, 58414 }, file);
             AcquisitionResult2 loaded = AppState.CurrentHost;
             Assert.Equal(loaded.Settings.PreBuf + loaded.Settings.BufferSize + loaded.Settings.PostBuf, loaded.ResultLeft.Length);
-            int peak = Array.IndexOf(loaded.Unused, loaded.Unused.Max());
+            int peak = Array.IndexOf(loaded.SpectrumLeft, loaded.SpectrumLeft.Max());
             Assert.InRange(peak * loaded.Settings.RateToBufferRatio, 950, 1050);
         }
 

@@ -238,7 +238,7 @@ namespace RalleTra.Tests
             double dx = Convert.ToDouble(spectrum["Dx"]);
             Assert.Equal(48000.0 / 32768, dx, 1e-9);
             double[] left = Doubles(spectrum["Left"]);
-            Assert.Equal(AppState.CurrentHost.Unused.Length, left.Length);
+            Assert.Equal(AppState.CurrentHost.SpectrumLeft.Length, left.Length);
             Assert.Equal(1.0, left.Max(), 0.02);
             Assert.Equal(1000, Array.IndexOf(left, left.Max()) * dx, 2.0);
 

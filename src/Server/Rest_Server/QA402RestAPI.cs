@@ -556,8 +556,8 @@ internal class HttpApiServer
             ReturnError("Noise computation minFreq must be >1");
         }
 
-        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoiseRatio(AppState.CurrentHost.Unused, AppState.CurrentHost.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05));
-        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoiseRatio(AppState.CurrentHost.ExtraBufferOne, AppState.CurrentHost.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05));
+        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoiseRatio(AppState.CurrentHost.SpectrumLeft, AppState.CurrentHost.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05));
+        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoiseRatio(AppState.CurrentHost.SpectrumRight, AppState.CurrentHost.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05));
 
         return new SweepPointResult()
         {
@@ -571,8 +571,8 @@ internal class HttpApiServer
     [ApiRoute("GET", "ThdDb", "/{FundFreq}/{MaxFreq}", "Gets the THD of the prior acquisition, expressed in decibels.<br><br><H3>Arguments:</H3><B>FundFreq:</B> The frequency of the fundamental<br><B>MaxFreq:</B> The maximum frequency at which harmonics will be considered. This must be below the nyquist frequency (0.5 sample rate)<br><br><H3>Example</H3><code>GET ThdDb/1000/20000</code><br><br><H3>Sample returned by server</H3>{\"SessionId\":\"286930\", \"Left\":\"-101.929476869617\", \"Right\":\"-98.8973249362777\"}")]
     public SweepPointResult GetThdDb(double fundHz, double maxHz)
     {
-        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(AppState.CurrentHost.Unused, AppState.CurrentHost.Settings.RateToBufferRatio, maxHz, fundHz * .95, fundHz * 1.05));
-        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(AppState.CurrentHost.ExtraBufferOne, AppState.CurrentHost.Settings.RateToBufferRatio, maxHz, fundHz * .95, fundHz * 1.05));
+        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(AppState.CurrentHost.SpectrumLeft, AppState.CurrentHost.Settings.RateToBufferRatio, maxHz, fundHz * .95, fundHz * 1.05));
+        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(AppState.CurrentHost.SpectrumRight, AppState.CurrentHost.Settings.RateToBufferRatio, maxHz, fundHz * .95, fundHz * 1.05));
 
         return new SweepPointResult()
         {
@@ -585,8 +585,8 @@ internal class HttpApiServer
     [ApiRoute("GET", "ThdPct", "/{FundFreq}/{MaxFreq}", "Gets the THD of the prior acquisition, expressed in percent (0 to 100).<H3>Arguments:</H3><B>FundFreq:</B> The frequency of the fundamental<br><B>MaxFreq:</B> The maximum frequency at which harmonics will be considered. This should be below the nyquist frequency (0.5 sample rate)<br><br><H3>Example:</H3><code>GET ThdPct/1000/20000</code><br><br><H3>Sample returned by server</H3>{\"SessionId\":\"286930\", \"Left\":\"0.001698239\", \"Right\":\"0.00153382\"}")]
     public SweepPointResult GetThdPct(double fundHz, double maxHz)
     {
-        double channelAResults = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(AppState.CurrentHost.Unused, AppState.CurrentHost.Settings.RateToBufferRatio, maxHz, fundHz * .95, fundHz * 1.05)));
-        double channelBResults = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(AppState.CurrentHost.ExtraBufferOne, AppState.CurrentHost.Settings.RateToBufferRatio, maxHz, fundHz * .95, fundHz * 1.05)));
+        double channelAResults = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(AppState.CurrentHost.SpectrumLeft, AppState.CurrentHost.Settings.RateToBufferRatio, maxHz, fundHz * .95, fundHz * 1.05)));
+        double channelBResults = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(AppState.CurrentHost.SpectrumRight, AppState.CurrentHost.Settings.RateToBufferRatio, maxHz, fundHz * .95, fundHz * 1.05)));
 
         return new SweepPointResult()
         {
@@ -617,8 +617,8 @@ internal class HttpApiServer
             ReturnError("Maximum frequency must be <= Fs/2=0.5 sampleRate");
         }
 
-        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(AppState.CurrentHost.Unused, AppState.CurrentHost.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05));
-        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(AppState.CurrentHost.ExtraBufferOne, AppState.CurrentHost.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05));
+        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(AppState.CurrentHost.SpectrumLeft, AppState.CurrentHost.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05));
+        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(AppState.CurrentHost.SpectrumRight, AppState.CurrentHost.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05));
 
         return new SweepPointResult()
         {
@@ -650,8 +650,8 @@ internal class HttpApiServer
             ReturnError("Maximum frequency must be <= Fs/2=0.5 sampleRate");
         }
 
-        double channelAResults = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(AppState.CurrentHost.Unused, AppState.CurrentHost.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05)));
-        double channelBResults = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(AppState.CurrentHost.ExtraBufferOne, AppState.CurrentHost.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05)));
+        double channelAResults = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(AppState.CurrentHost.SpectrumLeft, AppState.CurrentHost.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05)));
+        double channelBResults = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(AppState.CurrentHost.SpectrumRight, AppState.CurrentHost.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05)));
 
         return new SweepPointResult()
         {
@@ -686,8 +686,8 @@ internal class HttpApiServer
 
         SpectrumMath.GetWindowFactors(AppState.CurrentHost.Settings.WindowType, out double _, out double winScaling);
 
-        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.SumBandPower(AppState.CurrentHost.Unused, host.Settings.RateToBufferRatio, winScaling, min, max, 0, 0));
-        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.SumBandPower(AppState.CurrentHost.ExtraBufferOne, host.Settings.RateToBufferRatio, winScaling, min, max, 0, 0));
+        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.SumBandPower(AppState.CurrentHost.SpectrumLeft, host.Settings.RateToBufferRatio, winScaling, min, max, 0, 0));
+        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.SumBandPower(AppState.CurrentHost.SpectrumRight, host.Settings.RateToBufferRatio, winScaling, min, max, 0, 0));
 
         return new SweepPointResult()
         {
@@ -718,8 +718,8 @@ internal class HttpApiServer
             ReturnError("Maximum frequency must be <= Fs/2=0.5 sampleRate");
         }
 
-        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(AppState.CurrentHost.Unused, AppState.CurrentHost.Settings.RateToBufferRatio, min, max));
-        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(AppState.CurrentHost.ExtraBufferOne, AppState.CurrentHost.Settings.RateToBufferRatio, min, max));
+        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(AppState.CurrentHost.SpectrumLeft, AppState.CurrentHost.Settings.RateToBufferRatio, min, max));
+        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(AppState.CurrentHost.SpectrumRight, AppState.CurrentHost.Settings.RateToBufferRatio, min, max));
 
         return new SweepPointResult()
         {
@@ -750,8 +750,8 @@ internal class HttpApiServer
             ReturnError("Maximum frequency must be <= Fs/2=0.5 sampleRate");
         }
 
-        double channelAResults = SpectrumMath.FindPeakFrequency(AppState.CurrentHost.Unused, AppState.CurrentHost.Settings.RateToBufferRatio, min, max);
-        double channelBResults = SpectrumMath.FindPeakFrequency(AppState.CurrentHost.ExtraBufferOne, AppState.CurrentHost.Settings.RateToBufferRatio, min, max);
+        double channelAResults = SpectrumMath.FindPeakFrequency(AppState.CurrentHost.SpectrumLeft, AppState.CurrentHost.Settings.RateToBufferRatio, min, max);
+        double channelBResults = SpectrumMath.FindPeakFrequency(AppState.CurrentHost.SpectrumRight, AppState.CurrentHost.Settings.RateToBufferRatio, min, max);
 
         return new SweepPointResult()
         {
@@ -768,8 +768,8 @@ internal class HttpApiServer
         {
             Index = AppState.CurrentHost.RandomSeed,
             Gain = AppState.CurrentHost.Settings.RateToBufferRatio,
-            Magnitudes = AppState.CurrentHost.Unused,
-            Phases = AppState.CurrentHost.ExtraBufferOne,
+            Magnitudes = AppState.CurrentHost.SpectrumLeft,
+            Phases = AppState.CurrentHost.SpectrumRight,
             Points = AppState.CurrentHost.Settings.BufferSize
         };
     }

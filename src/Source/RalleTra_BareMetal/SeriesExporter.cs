@@ -24,12 +24,12 @@ internal static class SeriesExporter
 
   public static void SaveFrequencySeries(AcquisitionResult2 currentMeasure)
   {
-    if (currentMeasure.Unused == null || currentMeasure.Unused.Length == 0)
+    if (currentMeasure.SpectrumLeft == null || currentMeasure.SpectrumLeft.Length == 0)
     {
       MessageBox.Show(Strings.dhm(15512), Strings.dhm(15548));
       return;
     }
-    if (currentMeasure.ExtraBufferOne == null || currentMeasure.ExtraBufferOne.Length != currentMeasure.Unused.Length)
+    if (currentMeasure.SpectrumRight == null || currentMeasure.SpectrumRight.Length != currentMeasure.SpectrumLeft.Length)
     {
       MessageBox.Show(Strings.dhm(15512), Strings.dhm(15548));
       return;
@@ -43,11 +43,11 @@ internal static class SeriesExporter
     sb.AppendLine(Strings.dhm(15724));
     double samplesPerFrea = (double)currentMeasure.Settings.SampleRate / (double)currentMeasure.Settings.BufferSize;
     sb.AppendLine((currentMeasure.Settings.BufferSize / 2).ToString());
-    for (int i = 0; i < currentMeasure.Unused.Length; i++)
+    for (int i = 0; i < currentMeasure.SpectrumLeft.Length; i++)
     {
       double frea = i * samplesPerFrea;
-      double dbC1 = 20.0 * Math.Log10(currentMeasure.Unused[i]);
-      double dbC2 = 20.0 * Math.Log10(currentMeasure.ExtraBufferOne[i]);
+      double dbC1 = 20.0 * Math.Log10(currentMeasure.SpectrumLeft[i]);
+      double dbC2 = 20.0 * Math.Log10(currentMeasure.SpectrumRight[i]);
       sb.AppendLine(string.Format(Strings.dhm(15668), NumberFormatting.FormatNumber(frea, Strings.dhm(17418)), NumberFormatting.FormatNumber(dbC1, Strings.dhm(17279)), NumberFormatting.FormatNumber(dbC2, Strings.dhm(17279))));
     }
     try
@@ -219,11 +219,11 @@ internal static class SeriesExporter
 
     double samplesPerFrea = (double)currentMeasure.Settings.SampleRate / (double)currentMeasure.Settings.BufferSize;
     int height2Idx = (int)Math.Round(heightHz / samplesPerFrea);
-    double max_dbFS = 20.0 * Math.Log10(currentMeasure.Unused[height2Idx / 50]);
-    for (int i = 0; i < currentMeasure.Unused.Length; i++)
+    double max_dbFS = 20.0 * Math.Log10(currentMeasure.SpectrumLeft[height2Idx / 50]);
+    for (int i = 0; i < currentMeasure.SpectrumLeft.Length; i++)
     {
       double f = samplesPerFrea * i;
-      double dbFS = 20.0 * Math.Log10(currentMeasure.Unused[i]);
+      double dbFS = 20.0 * Math.Log10(currentMeasure.SpectrumLeft[i]);
       if (f >= 15000)
       {
         break;

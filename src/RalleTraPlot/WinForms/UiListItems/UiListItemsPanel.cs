@@ -207,7 +207,7 @@ internal static class ResultsPanel
 
                 for (int j = 0; j < flowLayoutPanel.Controls.Count; j++)
                 {
-                    if (bufs.Unused == null)
+                    if (bufs.SpectrumLeft == null)
                     {
                         if (!((UiListItem)(flowLayoutPanel.Controls[j])).Header.Contains("indow"))
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = "?";
@@ -216,8 +216,8 @@ internal static class ResultsPanel
 
                     // OK, this is not super smart, could be optimized
                     // Do measurements in the panel
-                    double limitLo = SpectrumMath.FindPeakFrequency(bufs.Unused, bufs.Settings.RateToBufferRatio, 10, 20e3);
-                    double limitHi = SpectrumMath.FindPeakFrequency(bufs.ExtraBufferOne, bufs.Settings.RateToBufferRatio, 10, 20e3);
+                    double limitLo = SpectrumMath.FindPeakFrequency(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, 10, 20e3);
+                    double limitHi = SpectrumMath.FindPeakFrequency(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, 10, 20e3);
                     double ret = double.NaN;
 
                     // Search window of 60% to 140% around the detected peak
@@ -228,108 +228,108 @@ internal static class ResultsPanel
                     switch (MeasurementLabels.FromLabel(((UiListItem)(flowLayoutPanel.Controls[j])).Header))
                     {
                         case (Measurements.LThdDb):
-                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(bufs.Unused, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStopFreq, limitLo * fundLimLo, limitLo * fundLimHi));
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStopFreq, limitLo * fundLimLo, limitLo * fundLimHi));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RThdDb):
-                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(bufs.ExtraBufferOne, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStopFreq, limitHi * fundLimLo, limitHi * fundLimHi));
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStopFreq, limitHi * fundLimLo, limitHi * fundLimHi));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
                             break;
                         case (Measurements.LThdPct):
-                            ret = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(bufs.Unused, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStopFreq, limitLo * fundLimLo, limitLo * fundLimHi)));
+                            ret = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStopFreq, limitLo * fundLimLo, limitLo * fundLimHi)));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.0") + ReadAsAccessor.Percent_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RThdPct):
-                            ret = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(bufs.ExtraBufferOne, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStopFreq, limitHi * fundLimLo, limitHi * fundLimHi)));
+                            ret = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStopFreq, limitHi * fundLimLo, limitHi * fundLimHi)));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.0") + ReadAsAccessor.Percent_Unit + "\n" + "\n";
                             break;
                         case (Measurements.LThdnDb):
-                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(bufs.Unused, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitLo * fundLimLo, limitLo * fundLimHi));
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitLo * fundLimLo, limitLo * fundLimHi));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RThdnDb):
-                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(bufs.ExtraBufferOne, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitHi * fundLimLo, limitHi * fundLimHi));
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitHi * fundLimLo, limitHi * fundLimHi));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
                             break;
                         case (Measurements.LThdnPct):
-                            ret = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(bufs.Unused, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitLo * fundLimLo, limitLo * fundLimHi)));
+                            ret = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitLo * fundLimLo, limitLo * fundLimHi)));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.0") + ReadAsAccessor.Percent_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RThdnPct):
-                            ret = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(bufs.ExtraBufferOne, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitHi * fundLimLo, limitHi * fundLimHi)));
+                            ret = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitHi * fundLimLo, limitHi * fundLimHi)));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.0") + ReadAsAccessor.Percent_Unit + "\n" + "\n";
                             break;
                         case (Measurements.LPwrWatts):
-                            ret = SpectrumMath.ComputeWindowedPower(bufs.Unused, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
+                            ret = SpectrumMath.ComputeWindowedPower(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
                             ret = ret * ret / AppState.AppSettings.LoadImpedance;
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = string.Format(ReadAsAccessor.Watts, Utils.ToPrefixedString(ret, 3), AppState.AppSettings.LoadImpedance);
                             break;
                         case (Measurements.RPwrWatts):
-                            ret = SpectrumMath.ComputeWindowedPower(bufs.ExtraBufferOne, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
+                            ret = SpectrumMath.ComputeWindowedPower(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
                             ret = ret * ret / AppState.AppSettings.LoadImpedance;
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = string.Format(ReadAsAccessor.Watts, Utils.ToPrefixedString(ret, 3), AppState.AppSettings.LoadImpedance);
                             break;
                         case (Measurements.LPeakVrms):
-                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(bufs.Unused, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq));
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = Utils.ToEngineeringString(SignalExtensions.FromDecibels(ret), 3) + ReadAsAccessor.Vp_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RPeakVrms):
-                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(bufs.ExtraBufferOne, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq));
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = Utils.ToEngineeringString(SignalExtensions.FromDecibels(ret), 3) + ReadAsAccessor.Vp_Unit + "\n" + "\n";
                             break;
                         case (Measurements.LPeakDbv):
-                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(bufs.Unused, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq));
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbv_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RPeakDbv):
-                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(bufs.ExtraBufferOne, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq));
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbv_Unit + "\n" + "\n";
                             break;
                         case (Measurements.LRmsDbv):
                             ret = SignalExtensions.ToDecibels(
-                                SpectrumMath.SumBandPower(bufs.Unused, bufs.Settings.RateToBufferRatio, enbw, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, 0, 0));
+                                SpectrumMath.SumBandPower(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, enbw, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, 0, 0));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbv_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RRmsDbv):
                             ret = SignalExtensions.ToDecibels(
-                                SpectrumMath.SumBandPower(bufs.ExtraBufferOne, bufs.Settings.RateToBufferRatio, enbw, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, 0, 0));
+                                SpectrumMath.SumBandPower(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, enbw, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, 0, 0));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbv_Unit + "\n" + "\n";
                             break;
                         case (Measurements.LRmsDbu):
                             ret = UnitConversion.DbToLinear(SignalExtensions.ToDecibels(
-                                SpectrumMath.SumBandPower(bufs.Unused, bufs.Settings.RateToBufferRatio, enbw, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, 0, 0)),
+                                SpectrumMath.SumBandPower(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, enbw, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, 0, 0)),
                                 AmplitudeUnits.Dbu);
                             if (state != ValueState.Available)
                                 ret = double.NaN;
@@ -337,7 +337,7 @@ internal static class ResultsPanel
                             break;
                         case (Measurements.RRmsDbu):
                             ret = UnitConversion.DbToLinear(SignalExtensions.ToDecibels(
-                                SpectrumMath.SumBandPower(bufs.ExtraBufferOne, bufs.Settings.RateToBufferRatio, enbw, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, 0, 0)),
+                                SpectrumMath.SumBandPower(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, enbw, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, 0, 0)),
                                 AmplitudeUnits.Dbu);
                             if (state != ValueState.Available)
                                 ret = double.NaN;
@@ -345,7 +345,7 @@ internal static class ResultsPanel
                             break;
                         case (Measurements.LRmsDbr):
                             ret = UnitConversion.DbToLinear(SignalExtensions.ToDecibels(
-                                SpectrumMath.SumBandPower(bufs.Unused, bufs.Settings.RateToBufferRatio, enbw, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, 0, 0)),
+                                SpectrumMath.SumBandPower(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, enbw, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, 0, 0)),
                                 AmplitudeUnits.Dbr);
                             if (state != ValueState.Available)
                                 ret = double.NaN;
@@ -353,44 +353,44 @@ internal static class ResultsPanel
                             break;
                         case (Measurements.RRmsDbr):
                             ret = UnitConversion.DbToLinear(SignalExtensions.ToDecibels(
-                                SpectrumMath.SumBandPower(bufs.ExtraBufferOne, bufs.Settings.RateToBufferRatio, enbw, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, 0, 0)),
+                                SpectrumMath.SumBandPower(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, enbw, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, 0, 0)),
                                 AmplitudeUnits.Dbr);
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbr_Unit + UnitConversion.GetUnitLabel(AmplitudeUnits.Dbr);
                             break;
                         case (Measurements.LSnrDb):
-                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoiseRatio(bufs.Unused, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitLo * fundLimLo, limitLo * fundLimHi));
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoiseRatio(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitLo * fundLimLo, limitLo * fundLimHi));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RSnrDb):
-                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoiseRatio(bufs.ExtraBufferOne, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitHi * fundLimLo, limitHi * fundLimHi));
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoiseRatio(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitHi * fundLimLo, limitHi * fundLimHi));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
                             break;
                         case (Measurements.LNoiseMDist):
-                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoisePower(bufs.Unused, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitLo * fundLimLo, limitLo * fundLimHi));
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoisePower(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitLo * fundLimLo, limitLo * fundLimHi));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbv_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RNoiseMDist):
-                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoisePower(bufs.ExtraBufferOne, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitHi * fundLimLo, limitHi * fundLimHi));
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoisePower(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitHi * fundLimLo, limitHi * fundLimHi));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbv_Unit + "\n" + "\n";
                             break;
                         case (Measurements.LGainDb):
-                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeTransferRatio(bufs.Unused, bufs.ExtraBufferTwo, bufs.Settings.RateToBufferRatio, limitLo * 0.9, limitLo * 1.1));
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeTransferRatio(bufs.SpectrumLeft, bufs.InputSpectrumLeft, bufs.Settings.RateToBufferRatio, limitLo * 0.9, limitLo * 1.1));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RGainDb):
-                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeTransferRatio(bufs.ExtraBufferOne, bufs.ExtraBufferThree, bufs.Settings.RateToBufferRatio, limitHi * 0.9, limitHi * 1.1));
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeTransferRatio(bufs.SpectrumRight, bufs.InputSpectrumRight, bufs.Settings.RateToBufferRatio, limitHi * 0.9, limitHi * 1.1));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
