@@ -5,7 +5,7 @@ using System.Threading;
 using System.Windows.Forms;
 using RalleTra;
 
-internal class AnalyzerDevice : AnalyzerDevice2
+internal class AnalyzerDevice : AnalyzerDeviceBase
 {
     private bool rangeSwitched;
     private int gainSetting;

@@ -9,7 +9,7 @@ internal enum ConnectionState { Idle, Acquiring, Generating }
 // Device status; the default is a harmless state
 internal enum DeviceState { Active, Inactive, Fault, BusyPostMeasure }
 
-// Device configuration command (AnalyzerDevice2.Configure)
+// Device configuration command (AnalyzerDeviceBase.Configure)
 internal enum Command { }
 
 // Application mode; the default is not the factory mode

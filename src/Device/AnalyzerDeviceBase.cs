@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 
-abstract class AnalyzerDevice2
+abstract class AnalyzerDeviceBase
 {
     private double firstLevel;
     private double secondLevel;
