@@ -123,8 +123,8 @@ internal static class Acquisition
             double txTargetAmplitude = MaxSignalAmpDbv(aq);
 
             int txRange;
-            AppState.Engine.FindIndex(txTargetAmplitude, out txRange);
-            AppState.Engine.GetGainOffset(txRange, out var txTargetAmplitude_Left, out var txTargetAmplitude_Right);
+            AppState.Engine.SelectOutputRange(txTargetAmplitude, out txRange);
+            AppState.Engine.GetOutputCorrection(txRange, out var txTargetAmplitude_Left, out var txTargetAmplitude_Right);
             txTargetAmplitude_Left *= AppState.Engine.GetScale(txRange);
             txTargetAmplitude_Right *= AppState.Engine.GetScale(txRange);
 
@@ -273,8 +273,8 @@ internal static class Acquisition
 
             if (!AppState.IsCancelled)
             {
-                result.ResultLeft = SignalExtensions.ClampMagnitude(result.ResultLeft, AppState.Engine.GetTemperature());
-                result.ResultRight = SignalExtensions.ClampMagnitude(result.ResultRight, AppState.Engine.GetTemperature());
+                result.ResultLeft = SignalExtensions.ClampMagnitude(result.ResultLeft, AppState.Engine.GetClipLevel());
+                result.ResultRight = SignalExtensions.ClampMagnitude(result.ResultRight, AppState.Engine.GetClipLevel());
             }
 
             double fincdb = SignalExtensions.FromDecibels(-aq.InputGainDB);
@@ -347,8 +347,8 @@ internal static class Acquisition
 
                 if (!AppState.IsCancelled)
                 {
-                    left = SignalExtensions.ClampMagnitude(left, AppState.Engine.GetTemperature());
-                    right = SignalExtensions.ClampMagnitude(right, AppState.Engine.GetTemperature());
+                    left = SignalExtensions.ClampMagnitude(left, AppState.Engine.GetClipLevel());
+                    right = SignalExtensions.ClampMagnitude(right, AppState.Engine.GetClipLevel());
                 }
 
                 left = SignalExtensions.Scale(left, SignalExtensions.FromDecibels(-aq.InputGainDB));
@@ -436,8 +436,8 @@ internal static class Acquisition
             double txAmp = MaxSignalAmpDbv(aq);
             double txLeft, txRight;
             int txRangeOutput;
-            AppState.Engine.FindIndex(txAmp, out txRangeOutput);
-            AppState.Engine.GetGainOffset(txRangeOutput, out txLeft, out txRight);
+            AppState.Engine.SelectOutputRange(txAmp, out txRangeOutput);
+            AppState.Engine.GetOutputCorrection(txRangeOutput, out txLeft, out txRight);
             txLeft *= AppState.Engine.GetScale(txRangeOutput);
             txRight *= AppState.Engine.GetScale(txRangeOutput);
             int numBuffersUsed = 2;
@@ -477,8 +477,8 @@ internal static class Acquisition
             while (!cancelToken.IsCancellationRequested)
             {
                 txAmp = MaxSignalAmpDbv(aq);
-                AppState.Engine.FindIndex(txAmp, out txRangeOutput);
-                AppState.Engine.GetGainOffset(txRangeOutput, out txLeft, out txRight);
+                AppState.Engine.SelectOutputRange(txAmp, out txRangeOutput);
+                AppState.Engine.GetOutputCorrection(txRangeOutput, out txLeft, out txRight);
                 txLeft *= AppState.Engine.GetScale(txRangeOutput);
                 txRight *= AppState.Engine.GetScale(txRangeOutput);
 

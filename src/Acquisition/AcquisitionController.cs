@@ -207,7 +207,7 @@ internal static class AcquisitionController
         {
             try
             {
-                AppState.Engine.Acquire(AppState.AppSettings.AcqSettings, playbackCts.Token, playback);
+                AppState.Engine.Play(AppState.AppSettings.AcqSettings, playbackCts.Token, playback);
             }
             catch (OperationCanceledException)
             {
@@ -225,7 +225,7 @@ internal static class AcquisitionController
     {
         playbackCts.Cancel();
         await (playbackTask ?? Task.CompletedTask);
-        AppState.Engine.SetRange(AppState.AppSettings.AcqSettings.SampleRate);
+        AppState.Engine.SetSampleRate(AppState.AppSettings.AcqSettings.SampleRate);
         State = ConnectionState.Idle;
     }
     public static void RunSweep(Progress<double> progress, double level, Acquisition.TriggerCallback trigger, Acquisition.CompletionCallback completion, CancellationTokenSource cts)
@@ -234,7 +234,7 @@ internal static class AcquisitionController
         {
             StopPlaybackAsync().Wait();
         }
-        AppState.CurrentHost = AppState.Engine.Measure(progress, AppState.AppSettings.AcqSettings, level, trigger, completion, cts.Token);
+        AppState.CurrentHost = AppState.Engine.AcquireTriggered(progress, AppState.AppSettings.AcqSettings, level, trigger, completion, cts.Token);
         if (AppState.AppSettings.IdleToneGeneration)
         {
             StartPlayback(null);
@@ -251,7 +251,7 @@ internal static class AcquisitionController
         {
             try
             {
-                AppState.Engine.Calibrate(AppState.AppSettings.AcqSettings, monitorCts.Token);
+                AppState.Engine.StreamAux(AppState.AppSettings.AcqSettings, monitorCts.Token);
             }
             catch (OperationCanceledException)
             {
@@ -611,11 +611,11 @@ internal static class AcquisitionController
                 AppState.IsCalibrated = true;
                 try
                 {
-                    byte[] page = AppState.Engine.ReadRegister(0u);
+                    byte[] page = AppState.Engine.ReadFlashPage(0u);
                     string fileName = Path.Combine(AppDefaults.ExportFilePath, Strings.Get(5319) + AppState.SecondCounter.ToString(Strings.Get(5315)) + Strings.Get(5326) + page[510].ToString(Strings.Get(5320)) + page[511].ToString(Strings.Get(5320)) + Strings.Get(5323));
                     if (!File.Exists(fileName))
                     {
-                        File.WriteAllBytes(Path.Combine(AppDefaults.ExportFilePath, fileName), AppState.Engine.ReadRegister(0u));
+                        File.WriteAllBytes(Path.Combine(AppDefaults.ExportFilePath, fileName), AppState.Engine.ReadFlashPage(0u));
                     }
                 }
                 catch (Exception ex)
@@ -749,7 +749,7 @@ internal static class AcquisitionController
         }
         if (applyToDevice)
         {
-            AppState.Engine.SetChannel(maxInput);
+            AppState.Engine.SetInputRange(maxInput);
         }
         if (updateButtons)
         {
@@ -766,7 +766,7 @@ internal static class AcquisitionController
         {
             throw new CalibrationException(string.Format(Strings.Get(6003), sampleRate));
         }
-        AppState.Engine.SetRange(sampleRate);
+        AppState.Engine.SetSampleRate(sampleRate);
         ControlPanelBuilder.UpdateSampleRateButtons(sampleRate);
     }
     public static void ExportFrequencyPlot(double startFreq, double stopFreq)

@@ -56,7 +56,7 @@ internal class AnalyzerDevice : AnalyzerDeviceBase
         {
             try
             {
-                this.SetChannel(this.AllBins.Max());
+                this.SetInputRange(this.AllBins.Max());
             }
             catch
             {
@@ -99,18 +99,18 @@ internal class AnalyzerDevice : AnalyzerDeviceBase
         }
     }
 
-    public override double GetTemperature()
+    public override double GetClipLevel()
     {
         return Math.Pow(10d, 1.625) * Math.Sqrt(2d);
     }
 
-    public override void SetChannel(int channel)
+    public override void SetInputRange(int channel)
     {
         if (!this.AllBins.Contains(channel))
         {
             throw new CalibrationException(Strings.Get(16035));
         }
-        this.Delay = channel;
+        this.InputRange = channel;
         if (channel == this.currentChannel)
         {
             return;
@@ -166,16 +166,16 @@ internal class AnalyzerDevice : AnalyzerDeviceBase
         }
     }
 
-    public override void GetGainOffset(int channel, out double gain, out double offset)
+    public override void GetOutputCorrection(int channel, out double left, out double right)
     {
-        gain = SignalExtensions.FromDecibels(CalibrationRunner.GetValueOrDefault<int, double>(CalibrationRunner.SecondPhaseXDeltas, channel, 0d));
-        offset = SignalExtensions.FromDecibels(CalibrationRunner.GetValueOrDefault<int, double>(CalibrationRunner.SecondPhaseYDeltas, channel, 0d));
+        left = SignalExtensions.FromDecibels(CalibrationRunner.GetValueOrDefault<int, double>(CalibrationRunner.SecondPhaseXDeltas, channel, 0d));
+        right = SignalExtensions.FromDecibels(CalibrationRunner.GetValueOrDefault<int, double>(CalibrationRunner.SecondPhaseYDeltas, channel, 0d));
     }
 
-    public override void GetCorrection(int channel, out double gain, out double offset)
+    public override void GetInputCorrection(int channel, out double left, out double right)
     {
-        gain = SignalExtensions.FromDecibels(CalibrationRunner.GetValueOrDefault<int, double>(CalibrationRunner.FirstPhaseXDeltas, channel, 0d));
-        offset = SignalExtensions.FromDecibels(CalibrationRunner.GetValueOrDefault<int, double>(CalibrationRunner.FirstPhaseYDeltas, channel, 0d));
+        left = SignalExtensions.FromDecibels(CalibrationRunner.GetValueOrDefault<int, double>(CalibrationRunner.FirstPhaseXDeltas, channel, 0d));
+        right = SignalExtensions.FromDecibels(CalibrationRunner.GetValueOrDefault<int, double>(CalibrationRunner.FirstPhaseYDeltas, channel, 0d));
     }
 
     public override double GetScale(int channel)
@@ -183,7 +183,7 @@ internal class AnalyzerDevice : AnalyzerDeviceBase
         return SignalExtensions.FromDecibels(-channel - 3);
     }
 
-    public override void FindIndex(double level, out int gain)
+    public override void SelectOutputRange(double level, out int gain)
     {
         gain = (int)Math.Round(level) + 18;
         if (gain > this.GainSteps.Max())
@@ -228,12 +228,12 @@ internal class AnalyzerDevice : AnalyzerDeviceBase
         }
     }
 
-    public override int GetStatus()
+    public override int GetOutputRange()
     {
         return this.gainSetting;
     }
 
-    public override void SetRange(int sampleRate)
+    public override void SetSampleRate(int sampleRate)
     {
         if (!this.SampleRates.Contains(sampleRate))
         {
@@ -312,12 +312,12 @@ internal class AnalyzerDevice : AnalyzerDeviceBase
         return Acquisition.Acquire(progress, settings, token, left, right);
     }
 
-    public override AcquisitionResult2 Measure(IProgress<double> progress, AcqSettings settings, double value, Acquisition.TriggerCallback trigger, Acquisition.CompletionCallback completion, CancellationToken token)
+    public override AcquisitionResult2 AcquireTriggered(IProgress<double> progress, AcqSettings settings, double value, Acquisition.TriggerCallback trigger, Acquisition.CompletionCallback completion, CancellationToken token)
     {
         return Acquisition.AcquireSweep(progress, settings, value, trigger, completion, token);
     }
 
-    public override void Acquire(AcqSettings settings, CancellationToken token, PlaybackData playback)
+    public override void Play(AcqSettings settings, CancellationToken token, PlaybackData playback)
     {
         if (playback != null)
         {
@@ -331,7 +331,7 @@ internal class AnalyzerDevice : AnalyzerDeviceBase
         }
     }
 
-    public override void Calibrate(AcqSettings settings, CancellationToken token)
+    public override void StreamAux(AcqSettings settings, CancellationToken token)
     {
         Acquisition.RunContinuousStream(settings, token);
     }
@@ -356,7 +356,7 @@ internal class AnalyzerDevice : AnalyzerDeviceBase
         return UsbConnection.ReadRegister(22) / 10d;
     }
 
-    public override byte[] ReadBuffer()
+    public override byte[] ReadLog()
     {
         uint[] words = new uint[0];
         ushort length = 0;
@@ -379,7 +379,7 @@ internal class AnalyzerDevice : AnalyzerDeviceBase
         return data;
     }
 
-    public override byte[] ReadRegister(uint page)
+    public override byte[] ReadFlashPage(uint page)
     {
         int pageSize = 512;
         page = page & 7U;
@@ -393,7 +393,7 @@ internal class AnalyzerDevice : AnalyzerDeviceBase
         return data;
     }
 
-    public override void WriteRegister(uint page, byte[] data)
+    public override void WriteFlashPage(uint page, byte[] data)
     {
         int pageSize = 512;
         if (data.Length != pageSize)

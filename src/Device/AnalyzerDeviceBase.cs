@@ -10,22 +10,22 @@ abstract class AnalyzerDeviceBase
     public readonly int[] OutputIndices;
     public readonly int[] InputIndices;
 
-    private double delay;
+    private double inputRange;
     private bool isEnabled;
 
     public abstract bool Open();
     public abstract void Close();
     public abstract bool IsOpen { get; }
-    public abstract void SetChannel(int channel);
-    public abstract void FindIndex(double frequency, out int index);
-    public abstract int GetStatus();
+    public abstract void SetInputRange(int channel);
+    public abstract void SelectOutputRange(double level, out int gain);
+    public abstract int GetOutputRange();
     public abstract void Configure(Command command, int value);
-    public abstract void SetRange(int range);
+    public abstract void SetSampleRate(int sampleRate);
 
-    protected double Delay
+    protected double InputRange
     {
-        get { return delay; }
-        set { delay = value; }
+        get { return inputRange; }
+        set { inputRange = value; }
     }
 
     protected int[] leftBins = new int[0];
@@ -48,7 +48,7 @@ abstract class AnalyzerDeviceBase
         get { return rightBins.Concat(leftBins).ToArray(); }
     }
 
-    public virtual double GetTemperature()
+    public virtual double GetClipLevel()
     {
         return 0;
     }
@@ -78,21 +78,21 @@ abstract class AnalyzerDeviceBase
         set { isEnabled = value; }
     }
 
-    public virtual bool IsSupported()
+    public virtual bool IsAcquiring()
     {
         return Acquisition.IsAcquiring();
     }
 
-    public virtual void Acquire(RalleTra.AcqSettings settings, CancellationToken token, PlaybackData playback)
+    public virtual void Play(RalleTra.AcqSettings settings, CancellationToken token, PlaybackData playback)
     {
     }
 
-    public virtual AcquisitionResult2 Measure(IProgress<double> progress, RalleTra.AcqSettings settings, double level, Acquisition.TriggerCallback trigger, Acquisition.CompletionCallback completion, CancellationToken token)
+    public virtual AcquisitionResult2 AcquireTriggered(IProgress<double> progress, RalleTra.AcqSettings settings, double level, Acquisition.TriggerCallback trigger, Acquisition.CompletionCallback completion, CancellationToken token)
     {
         return null;
     }
 
-    public virtual void Calibrate(RalleTra.AcqSettings settings, CancellationToken token)
+    public virtual void StreamAux(RalleTra.AcqSettings settings, CancellationToken token)
     {
     }
 
@@ -120,17 +120,17 @@ abstract class AnalyzerDeviceBase
         return 0;
     }
 
-    public virtual byte[] ReadBuffer()
+    public virtual byte[] ReadLog()
     {
         return new byte[1024];
     }
 
-    public virtual byte[] ReadRegister(uint address)
+    public virtual byte[] ReadFlashPage(uint page)
     {
         return null;
     }
 
-    public virtual void WriteRegister(uint address, byte[] data)
+    public virtual void WriteFlashPage(uint page, byte[] data)
     {
     }
 
@@ -168,16 +168,16 @@ abstract class AnalyzerDeviceBase
         return false;
     }
 
-    public virtual void GetGainOffset(int channel, out double gain, out double offset)
+    public virtual void GetOutputCorrection(int channel, out double left, out double right)
     {
-        gain = 1;
-        offset = 1;
+        left = 1;
+        right = 1;
     }
 
-    public virtual void GetCorrection(int channel, out double gain, out double offset)
+    public virtual void GetInputCorrection(int channel, out double left, out double right)
     {
-        gain = 1;
-        offset = 1;
+        left = 1;
+        right = 1;
     }
 
     public virtual double GetScale(int channel)

@@ -52,8 +52,8 @@ internal static class CalibrationRunner
             await Analyzer.cld();
             Analyzer.MeasurementResult measured = await Analyzer.ckz(900, 1100);
             Log2.LogLine("Measured (L: " + measured.clu.ToString("F3") + ", R: " + measured.clv.ToString("F3") + ")");
-            SecondPhaseXDeltas.Add(AppState.Engine.GetStatus(), level - measured.clu);
-            SecondPhaseYDeltas.Add(AppState.Engine.GetStatus(), level - measured.clv);
+            SecondPhaseXDeltas.Add(AppState.Engine.GetOutputRange(), level - measured.clu);
+            SecondPhaseYDeltas.Add(AppState.Engine.GetOutputRange(), level - measured.clv);
         }
 
         string result;

@@ -8,7 +8,7 @@ internal static class FlashCalibration
     public static void LoadCalibration()
     {
         // Parse data
-        FirmwareLoadData(AppState.Engine.ReadRegister(0u),
+        FirmwareLoadData(AppState.Engine.ReadFlashPage(0u),
                             out CalibrationRunner.FirstPhaseXDeltas,
                             out CalibrationRunner.FirstPhaseYDeltas,
                             out CalibrationRunner.SecondPhaseXDeltas,
@@ -43,7 +43,7 @@ internal static class FlashCalibration
         paddedBuffer[0x1FF] = (byte)(crc & 0xFF);
 
         // Program
-        AppState.Engine.WriteRegister(0u, paddedBuffer);
+        AppState.Engine.WriteFlashPage(0u, paddedBuffer);
     }
 
     /// <summary>

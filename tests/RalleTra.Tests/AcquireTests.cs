@@ -571,7 +571,7 @@ namespace RalleTra.Tests
             int maxInput = AppState.AppSettings.AcqSettings.MaxInput;
             var picks = new[] { -40.0, -20, -10, 0, 10 }.Select(level =>
             {
-                AppState.Engine.FindIndex(level, out int range);
+                AppState.Engine.SelectOutputRange(level, out int range);
                 return range;
             });
             Assert.Equal(new[] { -12, -2, 8, 18, 18 }, picks);

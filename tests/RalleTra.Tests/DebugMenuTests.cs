@@ -152,7 +152,7 @@ namespace RalleTra.Tests
         [Fact]
         public void ACalibrationThatFailsItsChecksKeepsTheCalibrationAndItsFiles()
         {
-            byte[] factory = AppState.Engine.ReadRegister(0u);
+            byte[] factory = AppState.Engine.ReadFlashPage(0u);
             string[] files = { "CAL_FREQS_VPEAK", "VERIFY_FREQS_VPEAK_LEFT", "VERIFY_THD_FREQS_DBV_LEFT", "VERIFY_FREQS_VPEAK_RIGTH" };
             string[] kept = files.Select(f => File.Exists(f) ? File.ReadAllText(f) : null).ToArray();
             Array.ForEach(files, f => File.WriteAllText(f, "{}"));
@@ -162,12 +162,12 @@ namespace RalleTra.Tests
                 List<string> shown = Calibrate("1.2");
 
                 Assert.Contains(shown, s => s.StartsWith("Calibration failed"));
-                Assert.Equal(factory, AppState.Engine.ReadRegister(0u));
+                Assert.Equal(factory, AppState.Engine.ReadFlashPage(0u));
                 Assert.All(files, f => Assert.Equal("{}", File.ReadAllText(f)));
             }
             finally
             {
-                AppState.Engine.WriteRegister(0u, factory);
+                AppState.Engine.WriteFlashPage(0u, factory);
                 CalibrationRunner.TryConnect();
                 for (int i = 0; i < files.Length; i++)
                 {
@@ -179,13 +179,13 @@ namespace RalleTra.Tests
         [Fact]
         public void ErasedPageZeroIsRewrittenByCalibrateWithWhatTheLoopbackMeasures()
         {
-            byte[] factory = AppState.Engine.ReadRegister(0u);
+            byte[] factory = AppState.Engine.ReadFlashPage(0u);
             string[] files = { "CAL_FREQS_VPEAK", "VERIFY_FREQS_VPEAK_LEFT", "VERIFY_THD_FREQS_DBV_LEFT", "VERIFY_FREQS_VPEAK_RIGTH" };
             string[] written = files.Where(f => !File.Exists(f)).ToArray();
             try
             {
                 Dialogs(() => Press(MainMenuBuilder.debugMenu, 57860), f => f.DialogResult = DialogResult.Yes, s => true);
-                Assert.All(AppState.Engine.ReadRegister(0u), b => Assert.Equal(0xFF, b));
+                Assert.All(AppState.Engine.ReadFlashPage(0u), b => Assert.Equal(0xFF, b));
                 Assert.False(CalibrationRunner.TryConnect());
 
                 // this unit plays its 0 dBV tone 0.25 dB hot: 1.0292 V measured at the test point
@@ -198,7 +198,7 @@ namespace RalleTra.Tests
             }
             finally
             {
-                AppState.Engine.WriteRegister(0u, factory);
+                AppState.Engine.WriteFlashPage(0u, factory);
                 CalibrationRunner.TryConnect();
                 Array.ForEach(written, File.Delete);
             }

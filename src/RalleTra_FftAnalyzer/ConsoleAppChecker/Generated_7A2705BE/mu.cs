@@ -277,7 +277,7 @@ internal static class MainMenuBuilder {
         }
         byte[] page = new byte[512];
         ArrayHelpers.Fill<byte>(page, 255);
-        AppState.Engine.WriteRegister(0u, page);
+        AppState.Engine.WriteFlashPage(0u, page);
     }
 
     private static async void OnCalibrate(object sender, EventArgs e) {
@@ -391,10 +391,10 @@ internal static class MainMenuBuilder {
             text.AppendLine(Strings.Get(60759));
             text.AppendLine(Strings.Get(60696));
             text.AppendLine(Strings.Get(14388));
-            text.AppendLine(Strings.Get(60885) + BitConverter.ToString(AppState.Engine.ReadRegister(0u)).Replace(Strings.Get(64038), string.Empty));
-            text.AppendLine(Strings.Get(60927) + BitConverter.ToString(AppState.Engine.ReadRegister(1u)).Replace(Strings.Get(64038), string.Empty));
-            text.AppendLine(Strings.Get(60823) + BitConverter.ToString(AppState.Engine.ReadRegister(2u)).Replace(Strings.Get(64038), string.Empty));
-            text.AppendLine(Strings.Get(60815) + BitConverter.ToString(AppState.Engine.ReadRegister(3u)).Replace(Strings.Get(64038), string.Empty));
+            text.AppendLine(Strings.Get(60885) + BitConverter.ToString(AppState.Engine.ReadFlashPage(0u)).Replace(Strings.Get(64038), string.Empty));
+            text.AppendLine(Strings.Get(60927) + BitConverter.ToString(AppState.Engine.ReadFlashPage(1u)).Replace(Strings.Get(64038), string.Empty));
+            text.AppendLine(Strings.Get(60823) + BitConverter.ToString(AppState.Engine.ReadFlashPage(2u)).Replace(Strings.Get(64038), string.Empty));
+            text.AppendLine(Strings.Get(60815) + BitConverter.ToString(AppState.Engine.ReadFlashPage(3u)).Replace(Strings.Get(64038), string.Empty));
             dialog.SetText(text.ToString());
             dialog.ShowDialog();
         } catch (Exception) {
@@ -411,7 +411,7 @@ internal static class MainMenuBuilder {
 
     private static void OnShowDeviceDump(object sender, EventArgs e) {
         DataViewForm form = new DataViewForm();
-        byte[] data = AppState.Engine.ReadBuffer();
+        byte[] data = AppState.Engine.ReadLog();
         form.ShowBytes(data);
         form.Show();
     }
