@@ -43,7 +43,7 @@ namespace RalleTra
 
         private void DlgAcquisition_FormClosing(object sender, FormClosingEventArgs e)
         {
-            AcquisitionController.DisableIdleTone();
+            AcquisitionController.StopAveraging();
             Stop();
         }
 
@@ -51,14 +51,14 @@ namespace RalleTra
         {
             lblStatus.Text = Strings.ssOsrs40;
             numGen1Level.Enabled = false;
-            AcquisitionController.EnableIdleToneAsync();
+            AcquisitionController.StartAveragingAsync();
         }
 
         private void btnStopPlay_Click(object sender, EventArgs e)
         {
             lblStatus.Text = "";
             lblNote.Text = "";
-            AcquisitionController.DisableIdleTone();
+            AcquisitionController.StopAveraging();
         }
 
         private async void btnOpenWSE_Click(object sender, EventArgs e)

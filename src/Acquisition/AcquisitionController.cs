@@ -183,13 +183,13 @@ internal static class AcquisitionController
         }
         acquisitionCts.Cancel();
     }
-    public static async Task EnableIdleToneAsync()
+    public static async Task StartAveragingAsync()
     {
         ResetAcqCount();
         averaging = true;
         await RunAcquisitionAsync(true, null, null);
     }
-    public static void DisableIdleTone()
+    public static void StopAveraging()
     {
         averaging = false;
         Stop();
@@ -243,7 +243,7 @@ internal static class AcquisitionController
     public static void Idle()
     {
     }
-    public static void StartMonitor()
+    public static void StartAuxStream()
     {
         monitorCts.Dispose();
         monitorCts = new CancellationTokenSource();
@@ -261,7 +261,7 @@ internal static class AcquisitionController
             }
         });
     }
-    public static async Task StopMonitorAsync()
+    public static async Task StopAuxStreamAsync()
     {
         monitorCts.Cancel();
         await (monitorTask ?? Task.CompletedTask);
@@ -807,11 +807,11 @@ internal static class AcquisitionController
         MainMenuBuilder.EnableMenus();
         ControlPanelBuilder.StopRunState();
     }
-    public static void UnlockControls()
+    public static void DisableControls()
     {
         ControlPanelBuilder.SetPanelEnabled(false);
     }
-    public static void LockControls()
+    public static void EnableControls()
     {
         ControlPanelBuilder.SetPanelEnabled(true);
     }

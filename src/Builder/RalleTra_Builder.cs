@@ -40,7 +40,7 @@ internal static class TestRunner
             var ready = await QATestClass.IsReady();
             if (ready.Successful == true)
             {
-                AcquisitionController.UnlockControls();
+                AcquisitionController.DisableControls();
                 cts.Dispose();
                 cts = new CancellationTokenSource();
 
@@ -76,7 +76,7 @@ internal static class TestRunner
         finally
         {
             ActiveWindow?.Close();
-            AcquisitionController.LockControls();
+            AcquisitionController.EnableControls();
         }
     }
 }

@@ -1812,11 +1812,11 @@ internal static class ControlPanelBuilder
     {
         if (buttons[ButtonId.GenerateAuxillaryWire].On)
         {
-            AcquisitionController.StartMonitor();
+            AcquisitionController.StartAuxStream();
         }
         else
         {
-            await AcquisitionController.StopMonitorAsync();
+            await AcquisitionController.StopAuxStreamAsync();
         }
     }
 
