@@ -601,7 +601,7 @@ internal static class AcquisitionController
             {
                 StatusBarUi.SetStatus(RalleTra.StatusStripEnum.Calibration, Strings.Get(6021));
             }
-            else if (!CalibrationRunner.TryConnect())
+            else if (!CalibrationRunner.TryLoadCalibration())
             {
                 MessageBox.Show(Strings.Get(6065), Strings.Get(5228), MessageBoxButtons.OK);
                 StatusBarUi.SetStatusItem(RalleTra.StatusStripEnum.Calibration, Strings.Get(5150), AppDefaults.WarningColor, Strings.Get(5129));

@@ -110,7 +110,7 @@ internal static class CalibrationRunner
         SaveDictionary("VERIFY_FREQS_VPEAK_RIGTH", SecondPhaseYDeltas);
     }
 
-    public static bool TryConnect()
+    public static bool TryLoadCalibration()
     {
         try
         {

@@ -168,7 +168,7 @@ namespace RalleTra.Tests
             finally
             {
                 AppState.Engine.WriteFlashPage(0u, factory);
-                CalibrationRunner.TryConnect();
+                CalibrationRunner.TryLoadCalibration();
                 for (int i = 0; i < files.Length; i++)
                 {
                     if (kept[i] == null) File.Delete(files[i]); else File.WriteAllText(files[i], kept[i]);
@@ -186,20 +186,20 @@ namespace RalleTra.Tests
             {
                 Dialogs(() => Press(MainMenuBuilder.debugMenu, 57860), f => f.DialogResult = DialogResult.Yes, s => true);
                 Assert.All(AppState.Engine.ReadFlashPage(0u), b => Assert.Equal(0xFF, b));
-                Assert.False(CalibrationRunner.TryConnect());
+                Assert.False(CalibrationRunner.TryLoadCalibration());
 
                 // this unit plays its 0 dBV tone 0.25 dB hot: 1.0292 V measured at the test point
                 List<string> shown = Calibrate("1.0292");
 
                 Assert.DoesNotContain(shown, s => s.StartsWith("Calibration failed"));
-                Assert.True(CalibrationRunner.TryConnect());
+                Assert.True(CalibrationRunner.TryLoadCalibration());
                 Assert.All(CalibrationRunner.FirstPhaseXDeltas.Values.Concat(CalibrationRunner.FirstPhaseYDeltas.Values), d => Assert.InRange(d, 8.65, 8.75));
                 Assert.All(CalibrationRunner.SecondPhaseXDeltas.Values.Concat(CalibrationRunner.SecondPhaseYDeltas.Values), d => Assert.InRange(d, -0.27, -0.23));
             }
             finally
             {
                 AppState.Engine.WriteFlashPage(0u, factory);
-                CalibrationRunner.TryConnect();
+                CalibrationRunner.TryLoadCalibration();
                 Array.ForEach(written, File.Delete);
             }
         }
