@@ -102,7 +102,7 @@ partial class FileLoadForm
         this.labelFileNameSelected.TabIndex = 7;
         this.labelFileNameSelected.Text = "No File selected";
         // 
-        // FormGenListener
+        // FileLoadForm
         // 
         this.AcceptButton = this.buttonBrowse;
         this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
@@ -120,10 +120,10 @@ partial class FileLoadForm
         this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
         this.MaximizeBox = false;
         this.MinimizeBox = false;
-        this.Name = "FormGenListener";
+        this.Name = "FileLoadForm";
         this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
         this.Text = "RalleTra File add";
-        this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FormGenListener_FormClosing);
+        this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FileLoadForm_FormClosing);
         this.ResumeLayout(false);
         this.PerformLayout();
 

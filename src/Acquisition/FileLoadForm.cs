@@ -43,7 +43,7 @@ internal partial class FileLoadForm : Form
         }
     }
 
-    private void FormGenListener_FormClosing(object sender, FormClosingEventArgs e)
+    private void FileLoadForm_FormClosing(object sender, FormClosingEventArgs e)
     {
     }
 }
