@@ -422,9 +422,7 @@ internal class AnalyzerDevice : AnalyzerDeviceBase
     {
         try
         {
-            int ctrlreg = 0x0F;
-            uint data = 0xDEADBEEF;
-            UsbConnection.WriteRegister((byte)ctrlreg, data);
+            UsbConnection.WriteRegister(15, 0xDEADBEEF);
             UsbConnection.WriteRegister(15, 0xCAFEBABE);
             // Wait 1sec
             Thread.Sleep(1000);

@@ -38,8 +38,7 @@ internal class HidBridge
 
     public static bool Connect()
     {
-        HidDevice hidDevice = DeviceList.Local.GetHidDevices(0x1FC9, 0x22).FirstOrDefault();
-        device = hidDevice;
+        device = DeviceList.Local.GetHidDevices(0x1FC9, 0x22).FirstOrDefault();
         if (device == null)
         {
             return false;

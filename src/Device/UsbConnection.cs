@@ -72,8 +72,7 @@ static class UsbConnection
             // Find and open the usb device.
             m_usbFinder = new UsbDeviceFinder(vid, pid);
 
-            UsbDevice MyUsbDevice = UsbDevice.OpenUsbDevice(m_usbFinder);
-            m_device = MyUsbDevice;
+            m_device = UsbDevice.OpenUsbDevice(m_usbFinder);
             if (m_device == null) throw new CalibrationException("Device Not Found.");
 
             // If this is a "whole" usb device (libusb-win32, linux libusb-1.0)
