@@ -5,7 +5,7 @@ using System.Windows.Forms;
 internal static class LogDecoder
 {
     private static int _mTickCount = 0;
-    private static readonly Dictionary<int, string> MSampleRateDictionary = new Dictionary<int, string>();
+    private static readonly Dictionary<int, string> Notes = new Dictionary<int, string>();
 
     public static void DecodeLog(RichTextBox logFile, string logFileName, string[] filters, byte[] content)
     {
@@ -14,7 +14,7 @@ internal static class LogDecoder
         logFile.Clear();
         int localFilteredNoteCount = 0;
         _mTickCount = 0;
-        MSampleRateDictionary.Clear();
+        Notes.Clear();
         ElapsedTimer.ResetMarks();
 
         var ralleTraLogPayloadOffset = ReadUInt16(content, 0);
@@ -35,10 +35,10 @@ internal static class LogDecoder
         ProcessRalleTraLogPayload(ralleTraLogPayload, ralleTraLogRecordCount, ralleTraLogRecordSize);
         var ralleTraLogBinary = ReadBytes(content, ralleTraLogPayloadOffset, ralleTraLogPayloadSize);
         ralleTraLogBinary = ShiftContents(ralleTraLogBinary, ralleTraLogPayloadShift);
-        double m2A40XLogTimeBase = 1.5E+08;
+        double logClockHz = 1.5E+08;
         var sampleRate = 256;
         var cpuSpeed = 200;
-        var ralleTraLogTimeBase = 1.0 / m2A40XLogTimeBase * sampleRate;
+        var ralleTraLogTimeBase = 1.0 / logClockHz * sampleRate;
         var offset = 0;
         double ralleTraLogTime = 0;
         double ralleTraLogTimePrevious = 0;
@@ -421,14 +421,14 @@ internal static class LogDecoder
             var characterList = System.Text.Encoding.ASCII.GetString(content).TrimEnd('\x0');
 
             if (characterList == "") continue;
-            MSampleRateDictionary.Add(noteIndex & 4095, characterList);
+            Notes.Add(noteIndex & 4095, characterList);
         }
     }
 
     private static string GetNoteWithIndex(ushort index)
     {
         string value;
-        return MSampleRateDictionary.TryGetValue(index, out value) ? value : "No Note";
+        return Notes.TryGetValue(index, out value) ? value : "No Note";
     }
 
     private static void AppendLine(RichTextBox attachedControl, System.Drawing.Color color, string note)
