@@ -119,8 +119,8 @@ internal static class SampleHistory
     public static void ResetBuffers()
     {
         // Reset averagers
-        m_freqAvgr.Reset();
-        m_timeAvgr.Reset();
+        m_leftAvgr.Reset();
+        m_rightAvgr.Reset();
     }
 
     /// <summary>
@@ -134,9 +134,9 @@ internal static class SampleHistory
         if (newFFT == null) return;
         if (newSignal == null) return;
 
-        m_freqAvgr.Push(newFFT);
+        m_leftAvgr.Push(newFFT);
 
-        m_timeAvgr.Push(newSignal);
+        m_rightAvgr.Push(newSignal);
     }
 
     /// <summary>
@@ -150,8 +150,8 @@ internal static class SampleHistory
             // Remember new average count
             var newCount = value;
             m_avgCount = newCount;
-            m_freqAvgr.MaxCount = m_avgCount;
-            m_timeAvgr.MaxCount = m_avgCount;
+            m_leftAvgr.MaxCount = m_avgCount;
+            m_rightAvgr.MaxCount = m_avgCount;
         }
     }
 
@@ -160,7 +160,7 @@ internal static class SampleHistory
     /// </summary>
     public static int SampleCount
     {
-        get { return m_freqAvgr.Count; }
+        get { return m_leftAvgr.Count; }
     }
 
     /// <summary>
@@ -169,7 +169,7 @@ internal static class SampleHistory
     /// <returns>double[] with averaged data</returns>
     public static double[] GetFirstAverage()
     {
-        return m_freqAvgr.ComputeAverage();
+        return m_leftAvgr.ComputeAverage();
     }
 
     /// <summary>
@@ -178,13 +178,13 @@ internal static class SampleHistory
     /// <returns>double[] with averaged data</returns>
     public static double[] GetSecondAverage()
     {
-        return m_timeAvgr.ComputeAverage();
+        return m_rightAvgr.ComputeAverage();
     }
 
     /// <summary>
     /// Private variables to hold currently set data
     /// </summary>
-    static private SampleBuffer m_freqAvgr = new SampleBuffer();
-    static private SampleBuffer m_timeAvgr = new SampleBuffer();
+    static private SampleBuffer m_leftAvgr = new SampleBuffer();
+    static private SampleBuffer m_rightAvgr = new SampleBuffer();
     static private int m_avgCount;
 }
