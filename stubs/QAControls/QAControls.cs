@@ -1,5 +1,5 @@
 // Stand-in for the QAControls WinForms control library (which can't be had), written from this
-// project's callers only (src/Source/implementation/ui/col.cs, ControlPanelBuilder). It holds just
+// project's callers only (src/MainWindow/ControlPanelBuilder.cs). It holds just
 // the members the project calls: QAButton (latching / radio group / one-shot button with an option
 // indicator), QARoller (an up/down roller) and KnobTurnedEventArgs. Drawing is kept plain.
 

@@ -1,5 +1,5 @@
 // Stand-in for the ZedGraph charting library (which can't be had), written from this project's callers
-// only: the spectrum graph (GraphView in RalleTra_BareMetal/ZedGraphManager.cs), the plot window of the
+// only: the spectrum graph (GraphView in MainWindow/GraphView.cs), the plot window of the
 // test plug-ins (DlgGraph) and the plug-ins' Graph(), SeriesStatistics and the Wow & Flutter visualizer.
 // It is not the library itself and holds just the types and members the project calls. A GraphPane keeps
 // what the code sets, AxisChange() computes the auto scales from the data, and ZedGraphControl paints it
