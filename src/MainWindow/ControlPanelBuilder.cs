@@ -67,7 +67,7 @@ internal static class ControlPanelBuilder
         AddButton(
             c,
             ButtonId.WindowScrollWide,
-            pos.bdr(),
+            pos.Position(),
             size,
             OnGraphPresetChanged,
             Strings.dhm(8795),
@@ -78,7 +78,7 @@ internal static class ControlPanelBuilder
         AddButton(
             c,
             ButtonId.WindowScrollMedium,
-            pos.bdo(next_x).bdr(),
+            pos.MoveRight(next_x).Position(),
             size,
             OnGraphPresetChanged,
             Strings.dhm(8795),
@@ -89,7 +89,7 @@ internal static class ControlPanelBuilder
         AddButton(
             c,
             ButtonId.WindowScrollNarrow,
-            pos.bdo(next_x + spacing_x).bdr(),
+            pos.MoveRight(next_x + spacing_x).Position(),
             size,
             OnGraphPresetChanged,
             Strings.dhm(8741),
@@ -100,7 +100,7 @@ internal static class ControlPanelBuilder
         AddButton(
             c,
             ButtonId.WindowScrollVeryNarrow,
-            pos.bdo(next_x).bdr(),
+            pos.MoveRight(next_x).Position(),
             size,
             OnGraphPresetChanged,
             Strings.dhm(8741),
@@ -112,7 +112,7 @@ internal static class ControlPanelBuilder
         AddButton(
             c,
             ButtonId.WindowYAxisDbr,
-            pos.bdo(next_x + spacing_x).bdr(),
+            pos.MoveRight(next_x + spacing_x).Position(),
             size,
             OnGraphPresetChanged,
             "",
@@ -123,7 +123,7 @@ internal static class ControlPanelBuilder
         AddButton(
             c,
             ButtonId.WindowYAxisV_pm_1,
-            pos.bdo(next_x).bdr(),
+            pos.MoveRight(next_x).Position(),
             size,
             OnGraphPresetChanged,
             "",
@@ -147,7 +147,7 @@ internal static class ControlPanelBuilder
         var ButtonAuto = AddButton(
             c,
             ButtonId.AxisAuto,
-            pos.bdr(),
+            pos.Position(),
             size,
             OnScaleChanged,
             Strings.dhm(9035),
@@ -160,7 +160,7 @@ internal static class ControlPanelBuilder
         var ButtonRelative = AddButton(
             c,
             ButtonId.Axis_dB,
-            pos.bdo(next_x).bdr(),
+            pos.MoveRight(next_x).Position(),
             size,
             OnScaleChanged,
             Strings.dhm(9035),
@@ -170,12 +170,12 @@ internal static class ControlPanelBuilder
         ButtonRelative.OptionMenuIndicator = true;
         ButtonRelative.ButtonOptions += ShowRelativeLevelDialog;
 
-        pos = new LayoutCursor(28, 200).bdp(40);
+        pos = new LayoutCursor(28, 200).MoveDown(40);
 
         var btnLinAxis = AddButton(
             c,
             ButtonId.AxisLinear,
-            pos.bdr(),
+            pos.Position(),
             size,
             OnScaleChanged,
             Strings.dhm(9016),
@@ -188,7 +188,7 @@ internal static class ControlPanelBuilder
         var btnLogAxis = AddButton(
             c,
             ButtonId.AxisLog,
-            pos.bdo(next_x).bdr(),
+            pos.MoveRight(next_x).Position(),
             size,
             OnScaleChanged,
             Strings.dhm(9016),
@@ -203,13 +203,13 @@ internal static class ControlPanelBuilder
 
         size = new System.Drawing.Size(40, 50);
 
-        AddRoller(c, RollerId.Lower, pos.bdr(), size, OnYAxisKnobTurned, Strings.dhm(9208));
+        AddRoller(c, RollerId.Lower, pos.Position(), size, OnYAxisKnobTurned, Strings.dhm(9208));
 
         pos = new LayoutCursor(340, 200);
 
         size = new System.Drawing.Size(40, 50);
 
-        AddRoller(c, RollerId.Upper, pos.bdr(), size, OnYAxisKnobTurned, Strings.dhm(8298));
+        AddRoller(c, RollerId.Upper, pos.Position(), size, OnYAxisKnobTurned, Strings.dhm(8298));
 
         pos = new LayoutCursor(200, 205);
 
@@ -218,7 +218,7 @@ internal static class ControlPanelBuilder
         var wideRange = AddButton(
             c,
             ButtonId.MakeActive,
-            pos.bdr(),
+            pos.Position(),
             size,
             (x, y) =>
             {
@@ -231,12 +231,12 @@ internal static class ControlPanelBuilder
         );
         wideRange.OneShot = true;
         wideRange.Font = smallFont;
-        pos = pos.bdp(27);
+        pos = pos.MoveDown(27);
 
         var narrowRange = AddButton(
             c,
             ButtonId.LiveMode,
-            pos.bdr(),
+            pos.Position(),
             size,
             (x, y) =>
             {
@@ -259,25 +259,25 @@ internal static class ControlPanelBuilder
 
         var size = new System.Drawing.Size(roll_width, roll_height);
 
-        var roll1 = AddRoller(c, RollerId.InputLevel, pos.bdr(), size, OnAcquisitionKnobTurned, Strings.dhm(8374));
+        var roll1 = AddRoller(c, RollerId.InputLevel, pos.Position(), size, OnAcquisitionKnobTurned, Strings.dhm(8374));
         var roll2 = AddRoller(
             c,
             RollerId.Averaging,
-            ArrayHelpers.bdx(pos.bdr(), size.Width + 18),
+            ArrayHelpers.bdx(pos.Position(), size.Width + 18),
             size,
             OnAcquisitionKnobTurned,
             Strings.dhm(8639)
         );
 
-        pos = pos.bdo(110);
-        pos = pos.bdp(15);
+        pos = pos.MoveRight(110);
+        pos = pos.MoveDown(15);
 
         size = new System.Drawing.Size(45, 25);
 
         var wm = AddButton(
             c,
             ButtonId.WindowingMode,
-            pos.bdr(),
+            pos.Position(),
             size,
             (a, b) => SampleHistory.ResetBuffers(),
             "",
@@ -301,7 +301,7 @@ internal static class ControlPanelBuilder
         var ButtonMIC1 = AddButton(
             c,
             ButtonId.AdcModeLinear,
-            pos.bdr(),
+            pos.Position(),
             size,
             OnWeightingChanged,
             Strings.dhm(11980),
@@ -311,12 +311,12 @@ internal static class ControlPanelBuilder
         ButtonMIC1.SetState(true);
         ButtonMIC1.AllowAllOff = false;
 
-        pos = pos.bdo(next_x);
+        pos = pos.MoveRight(next_x);
 
         var ButtonMIC2 = AddButton(
             c,
             ButtonId.AdcModeA,
-            pos.bdr(),
+            pos.Position(),
             size,
             OnWeightingChanged,
             Strings.dhm(11980),
@@ -325,12 +325,12 @@ internal static class ControlPanelBuilder
         );
         ButtonMIC2.AllowAllOff = false;
 
-        pos = pos.bdp(35);
+        pos = pos.MoveDown(35);
 
         var ButtonUserEq = AddButton(
             c,
             ButtonId.AdcModeUserEq,
-            pos.bdr(),
+            pos.Position(),
             size,
             OnWeightingChanged,
             Strings.dhm(11980),
@@ -356,7 +356,7 @@ internal static class ControlPanelBuilder
         var Rect = AddButton(
             c,
             ButtonId.WindowFunctionRectangle,
-            pos.bdr(),
+            pos.Position(),
             size,
             OnWindowFunctionChanged,
             Strings.dhm(11945),
@@ -367,7 +367,7 @@ internal static class ControlPanelBuilder
         AddButton(
             c,
             ButtonId.WindowFunctionHann,
-            pos.bdo(next_x).bdr(),
+            pos.MoveRight(next_x).Position(),
             size,
             OnWindowFunctionChanged,
             Strings.dhm(11945),
@@ -377,7 +377,7 @@ internal static class ControlPanelBuilder
         AddButton(
             c,
             ButtonId.WindowFunctionBartlett,
-            pos.bdo(next_x).bdr(),
+            pos.MoveRight(next_x).Position(),
             size,
             OnWindowFunctionChanged,
             Strings.dhm(11945),
@@ -387,7 +387,7 @@ internal static class ControlPanelBuilder
         var Hamming = AddButton(
             c,
             ButtonId.WindowFunctionHamming,
-            pos.bdo(next_x).bdr(),
+            pos.MoveRight(next_x).Position(),
             size,
             OnWindowFunctionChanged,
             Strings.dhm(11945),
@@ -398,7 +398,7 @@ internal static class ControlPanelBuilder
         AddButton(
             c,
             ButtonId.WindowFunctionFlatTop,
-            pos.bdo(next_x).bdr(),
+            pos.MoveRight(next_x).Position(),
             size,
             OnWindowFunctionChanged,
             Strings.dhm(11945),
@@ -420,7 +420,7 @@ internal static class ControlPanelBuilder
         AddButton(
             c,
             ButtonId.GainDb,
-            pos.bdr(),
+            pos.Position(),
             size,
             OnMeasurementChanged,
             "",
@@ -430,7 +430,7 @@ internal static class ControlPanelBuilder
         var btnRmsDbv = AddButton(
             c,
             ButtonId.RmsDbv,
-            pos.bdo(next_x).bdr(),
+            pos.MoveRight(next_x).Position(),
             size,
             OnMeasurementChanged,
             "",
@@ -442,7 +442,7 @@ internal static class ControlPanelBuilder
         var btnThd = AddButton(
             c,
             ButtonId.ThdDb,
-            pos.bdo(next_x).bdr(),
+            pos.MoveRight(next_x).Position(),
             size,
             OnMeasurementChanged,
             "",
@@ -454,7 +454,7 @@ internal static class ControlPanelBuilder
         var btnThdn = AddButton(
             c,
             ButtonId.ThdnDb,
-            pos.bdo(next_x).bdr(),
+            pos.MoveRight(next_x).Position(),
             size,
             OnMeasurementChanged,
             "",
@@ -468,7 +468,7 @@ internal static class ControlPanelBuilder
         AddButton(
             c,
             ButtonId.SnrDb,
-            pos.bdo(next_x).bdr(),
+            pos.MoveRight(next_x).Position(),
             size,
             OnMeasurementChanged,
             "",
@@ -492,7 +492,7 @@ internal static class ControlPanelBuilder
         var ButtonSource1 = AddButton(
             c,
             ButtonId.Generator1Enable,
-            pos.bdr(),
+            pos.Position(),
             size1,
             OnGeneratorChanged,
             "",
@@ -507,7 +507,7 @@ internal static class ControlPanelBuilder
         var ButtonSource2 = AddButton(
             c,
             ButtonId.Generator2Enable,
-            pos.bdo(button_width + spacing_x).bdr(),
+            pos.MoveRight(button_width + spacing_x).Position(),
             size1,
             OnGeneratorChanged,
             "",
@@ -522,7 +522,7 @@ internal static class ControlPanelBuilder
         var ButtonMultitone = AddButton(
             c,
             ButtonId.GeneratorMultitoneEnable,
-            pos.bdq(-(button_width + spacing_x), next_y).bdr(),
+            pos.Move(-(button_width + spacing_x), next_y).Position(),
             wideSize,
             OnGeneratorChanged,
             Strings.dhm(12035),
@@ -537,7 +537,7 @@ internal static class ControlPanelBuilder
         var ButtonWhiteNoise = AddButton(
             c,
             ButtonId.GeneratorWhiteNoiseEnable,
-            pos.bdp(button_height + spacing_y).bdr(),
+            pos.MoveDown(button_height + spacing_y).Position(),
             wideSize,
             OnGeneratorChanged,
             Strings.dhm(12035),
@@ -549,7 +549,7 @@ internal static class ControlPanelBuilder
         var ButtonExpoChirp = AddButton(
             c,
             ButtonId.GeneratorExpoChirpEnable,
-            pos.bdp(button_height + spacing_y).bdr(),
+            pos.MoveDown(button_height + spacing_y).Position(),
             wideSize,
             OnGeneratorChanged,
             Strings.dhm(12035),
@@ -560,25 +560,25 @@ internal static class ControlPanelBuilder
         ButtonExpoChirp.OptionMenuIndicator = true;
         ButtonExpoChirp.ButtonOptions += ShowFrequencyResponseDialog;
 
-        pos = pos.bdq(168, -75);
+        pos = pos.Move(168, -75);
         var size = new System.Drawing.Size(40, 55);
 
-        AddRoller(c, RollerId.Output1Levell, pos.bdr(), size, OnGeneratorKnobTurned);
+        AddRoller(c, RollerId.Output1Levell, pos.Position(), size, OnGeneratorKnobTurned);
         AddRoller(
             c,
             RollerId.Output1Freq,
-            pos.bdo(42).bdr(),
+            pos.MoveRight(42).Position(),
             size,
             OnGeneratorKnobTurned
         );
 
-        pos = pos.bdq(50, 0);
+        pos = pos.Move(50, 0);
 
-        AddRoller(c, RollerId.Output2Level, pos.bdr(), size, OnGeneratorKnobTurned);
+        AddRoller(c, RollerId.Output2Level, pos.Position(), size, OnGeneratorKnobTurned);
         AddRoller(
             c,
             RollerId.Output2Freq,
-            pos.bdo(40).bdr(),
+            pos.MoveRight(40).Position(),
             size,
             OnGeneratorKnobTurned
         );
@@ -665,7 +665,7 @@ internal static class ControlPanelBuilder
             var AcquisitionSetup = AddButton(
                 c,
                 ButtonId.SetAcquisitionMode,
-                pos.bdr(),
+                pos.Position(),
                 size,
                 OnRunButtonPressed,
                 "",
@@ -679,12 +679,12 @@ internal static class ControlPanelBuilder
         }
 
         size = new System.Drawing.Size(58, 28);
-        pos = pos.bdq(146, -5);
+        pos = pos.Move(146, -5);
 
         AddButton(
             c,
             ButtonId.OctaveResolutionWhole,
-            pos.bdr(),
+            pos.Position(),
             size,
             (x, y) => AcquisitionController.ChangeSampleRate(48000),
             Strings.dhm(11367),
@@ -692,12 +692,12 @@ internal static class ControlPanelBuilder
             ""
         );
 
-        pos = pos.bdo(63);
+        pos = pos.MoveRight(63);
 
         AddButton(
             c,
             ButtonId.OctaveResolutionThird,
-            pos.bdr(),
+            pos.Position(),
             size,
             (x, y) => AcquisitionController.ChangeSampleRate(96000),
             Strings.dhm(11367),
@@ -705,12 +705,12 @@ internal static class ControlPanelBuilder
             ""
         );
 
-        pos = pos.bdo(63);
+        pos = pos.MoveRight(63);
 
         AddButton(
             c,
             ButtonId.OctaveResolutionSixth,
-            pos.bdr(),
+            pos.Position(),
             size,
             (x, y) => AcquisitionController.ChangeSampleRate(192000),
             Strings.dhm(11367),
@@ -724,7 +724,7 @@ internal static class ControlPanelBuilder
         AddButton(
             c,
             ButtonId.OctaveResolutionProgress,
-            pos.bdr(),
+            pos.Position(),
             size,
             RunIdleToneAsync,
             "",
@@ -732,11 +732,11 @@ internal static class ControlPanelBuilder
             Strings.dhm(11283)
         );
 
-        pos = pos.bdq(123, 0);
+        pos = pos.Move(123, 0);
         var auxiliary = AddButton(
             c,
             ButtonId.GenerateAuxillaryWire,
-            pos.bdr(),
+            pos.Position(),
             size,
             ResetDeviceAsync,
             "",

@@ -14,27 +14,27 @@ internal class LayoutCursor
     }
 
     // Current position
-    public System.Drawing.Point bdr()
+    public System.Drawing.Point Position()
     {
         return new System.Drawing.Point(x, y);
     }
 
     // Move right by dx
-    public LayoutCursor bdo(int dx)
+    public LayoutCursor MoveRight(int dx)
     {
         x += dx;
         return this;
     }
 
     // Move down by dy
-    public LayoutCursor bdp(int dy)
+    public LayoutCursor MoveDown(int dy)
     {
         y += dy;
         return this;
     }
 
     // Move by dx, dy
-    public LayoutCursor bdq(int dx, int dy)
+    public LayoutCursor Move(int dx, int dy)
     {
         x += dx;
         y += dy;
