@@ -753,7 +753,7 @@ internal static class AcquisitionController
         }
         if (updateButtons)
         {
-            ControlPanelBuilder.SelectFrequencyButton(maxInput);
+            ControlPanelBuilder.SelectInputRangeButton(maxInput);
         }
     }
     public static void ChangeSampleRate(int sampleRate)

@@ -18,7 +18,7 @@ internal static class ControlPanelBuilder
     {
         controlPanel = panelControlsLeft;
         AddViewButtons(panelControlsLeft);
-        AddSampleRateButtons(panelControlsLeft);
+        AddInputRangeButtons(panelControlsLeft);
         AddAxisButtons(panelControlsLeft);
         AddAcquisitionRollers(panelControlsLeft);
         AddWeightingButtons(panelControlsLeft);
@@ -34,11 +34,11 @@ internal static class ControlPanelBuilder
     private static System.Drawing.Font normalFont = new System.Drawing.Font(Strings.dhm(10891), 10);
     private static System.Drawing.Font largeFont = new System.Drawing.Font(Strings.dhm(10891), 11);
 
-    // Allows us to look up a sample rate button by its sample rate
+    // Allows us to look up an input range button by its input range
     private static System.Collections.Generic.Dictionary<
         int,
         QAControls.QAButton
-    > sampleRateButtons = new System.Collections.Generic.Dictionary<int, QAControls.QAButton>();
+    > inputRangeButtons = new System.Collections.Generic.Dictionary<int, QAControls.QAButton>();
 
     // Allows us to look up a button by a ButtonId enum
     private static System.Collections.Generic.Dictionary<
@@ -600,16 +600,16 @@ internal static class ControlPanelBuilder
         }
     }
 
-    private static void AddSampleRateButtons(System.Windows.Forms.Panel c)
+    private static void AddInputRangeButtons(System.Windows.Forms.Panel c)
     {
-        // Sample rates
+        // Input ranges
         // ------------------
 
         var posSamp = new System.Drawing.Point(40, 820);
         var button_width = 65;
         int spacing = button_width + 10;
 
-        // Setup the sample rate buttons
+        // Setup the input range buttons
         for (int i = 0; i < AppState.Engine.LeftBins.Length; i++)
         {
             var Q = new QAControls.QAButton();
@@ -623,11 +623,11 @@ internal static class ControlPanelBuilder
             Q.GroupName = Strings.dhm(11353);
             Q.AllowAllOff = false;
 
-            Q.ButtonPressed += OnFrequencyButtonPressed;
+            Q.ButtonPressed += OnInputRangeButtonPressed;
 
             c.Controls.Add(Q);
 
-            sampleRateButtons.Add(AppState.Engine.LeftBins[i], Q);
+            inputRangeButtons.Add(AppState.Engine.LeftBins[i], Q);
         }
 
         var pos = new System.Drawing.Point(40, 863);
@@ -645,11 +645,11 @@ internal static class ControlPanelBuilder
             Q.GroupName = Strings.dhm(11353);
             Q.AllowAllOff = false;
 
-            Q.ButtonPressed += OnFrequencyButtonPressed;
+            Q.ButtonPressed += OnInputRangeButtonPressed;
 
             c.Controls.Add(Q);
 
-            sampleRateButtons.Add(AppState.Engine.RightBins[i], Q);
+            inputRangeButtons.Add(AppState.Engine.RightBins[i], Q);
         }
     }
 
@@ -1767,7 +1767,7 @@ internal static class ControlPanelBuilder
     }
 
 
-    public static void OnFrequencyButtonPressed(object sender, System.EventArgs e)
+    public static void OnInputRangeButtonPressed(object sender, System.EventArgs e)
     {
         if (!UsbConnection.IsConnected)
             return;
@@ -1870,13 +1870,13 @@ internal static class ControlPanelBuilder
         );
     }
 
-    public static void SetToneButtonsEnabled(bool enable, bool onlyInBand)
+    public static void SetInputRangeButtonsEnabled(bool enable, bool onlyInBand)
     {
         RalleTra.SynchronizeInvokeExtensions.InvokeIfRequired<MainForm>(
             AppState.Devices,
             (c) =>
             {
-                foreach (var kvp in sampleRateButtons)
+                foreach (var kvp in inputRangeButtons)
                 {
                     if (!enable || !onlyInBand)
                     {
@@ -1903,7 +1903,7 @@ internal static class ControlPanelBuilder
             {
                 buttons[ButtonId.SetAcquisitionMode].Enabled = enable;
                 SetSampleRateButtonsEnabled(enable);
-                SetToneButtonsEnabled(enable, toneFlag);
+                SetInputRangeButtonsEnabled(enable, toneFlag);
                 buttons[ButtonId.OctaveResolutionProgress].Enabled = enable;
                 buttons[ButtonId.GenerateAuxillaryWire].Enabled = enable;
 
@@ -1936,9 +1936,9 @@ internal static class ControlPanelBuilder
         return buttons[c].On;
     }
 
-    public static void SelectFrequencyButton(int sampleRate)
+    public static void SelectInputRangeButton(int maxInput)
     {
-        sampleRateButtons[sampleRate].SetState(true);
+        inputRangeButtons[maxInput].SetState(true);
     }
 
     /// <summary>

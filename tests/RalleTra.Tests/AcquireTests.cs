@@ -545,7 +545,7 @@ namespace RalleTra.Tests
         public void InputRangeAndSampleRateButtonsSetTheAnalyzer()
         {
             Gen1(1000, 0);
-            Dictionary<int, QAButton> ranges = (Dictionary<int, QAButton>)Get(typeof(ControlPanelBuilder), "sampleRateButtons");
+            Dictionary<int, QAButton> ranges = (Dictionary<int, QAButton>)Get(typeof(ControlPanelBuilder), "inputRangeButtons");
             int maxInput = AppState.AppSettings.AcqSettings.MaxInput;
             Click(ranges[18]);
             Acquire();
