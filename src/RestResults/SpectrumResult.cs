@@ -4,15 +4,15 @@ class SpectrumResult : RalleTra.Result
 {
     public uint Index;
     public int Points;
-    public double Gain;
-    public double[] Magnitudes;
-    public double[] Phases;
+    public double Dx;
+    public double[] Left;
+    public double[] Right;
 
     public override string Describe()
     {
-        string LeftChannelBase64 = Convert.ToBase64String(ConvertDoubleArrayToByte(Magnitudes));
-        string RightChannelBase64 = Convert.ToBase64String(ConvertDoubleArrayToByte(Phases));
-        return string.Format("{{\"SessionId\":\"{0}\", \"Dx\":\"{1}\", \"Left\":\"{2}\", \"Right\":\"{3}\"}}", Index, Gain, LeftChannelBase64, RightChannelBase64);
+        string LeftChannelBase64 = Convert.ToBase64String(ConvertDoubleArrayToByte(Left));
+        string RightChannelBase64 = Convert.ToBase64String(ConvertDoubleArrayToByte(Right));
+        return string.Format("{{\"SessionId\":\"{0}\", \"Dx\":\"{1}\", \"Left\":\"{2}\", \"Right\":\"{3}\"}}", Index, Dx, LeftChannelBase64, RightChannelBase64);
     }
 
     private byte[] ConvertDoubleArrayToByte(double[] RawDataLeft)

@@ -562,8 +562,8 @@ internal class HttpApiServer
         return new SweepPointResult()
         {
             Index = AppState.CurrentHost.RandomSeed,
-            Frequency = channelAResults,
-            Amplitude = channelBResults
+            Left = channelAResults,
+            Right = channelBResults
         };
     }
 
@@ -577,8 +577,8 @@ internal class HttpApiServer
         return new SweepPointResult()
         {
             Index = AppState.CurrentHost.RandomSeed,
-            Frequency = channelAResults,
-            Amplitude = channelBResults
+            Left = channelAResults,
+            Right = channelBResults
         };
     }
 
@@ -591,8 +591,8 @@ internal class HttpApiServer
         return new SweepPointResult()
         {
             Index = AppState.CurrentHost.RandomSeed,
-            Frequency = channelAResults,
-            Amplitude = channelBResults
+            Left = channelAResults,
+            Right = channelBResults
         };
     }
 
@@ -623,8 +623,8 @@ internal class HttpApiServer
         return new SweepPointResult()
         {
             Index = AppState.CurrentHost.RandomSeed,
-            Frequency = channelAResults,
-            Amplitude = channelBResults
+            Left = channelAResults,
+            Right = channelBResults
         };
 
     }
@@ -656,8 +656,8 @@ internal class HttpApiServer
         return new SweepPointResult()
         {
             Index = AppState.CurrentHost.RandomSeed,
-            Frequency = channelAResults,
-            Amplitude = channelBResults
+            Left = channelAResults,
+            Right = channelBResults
         };
     }
 
@@ -692,8 +692,8 @@ internal class HttpApiServer
         return new SweepPointResult()
         {
             Index = AppState.CurrentHost.RandomSeed,
-            Frequency = channelAResults,
-            Amplitude = channelBResults
+            Left = channelAResults,
+            Right = channelBResults
         };
     }
 
@@ -724,8 +724,8 @@ internal class HttpApiServer
         return new SweepPointResult()
         {
             Index = AppState.CurrentHost.RandomSeed,
-            Frequency = channelAResults,
-            Amplitude = channelBResults
+            Left = channelAResults,
+            Right = channelBResults
         };
     }
 
@@ -756,8 +756,8 @@ internal class HttpApiServer
         return new SweepPointResult()
         {
             Index = AppState.CurrentHost.RandomSeed,
-            Frequency = channelAResults,
-            Amplitude = channelBResults
+            Left = channelAResults,
+            Right = channelBResults
         };
     }
 
@@ -767,9 +767,9 @@ internal class HttpApiServer
         return new SpectrumResult()
         {
             Index = AppState.CurrentHost.RandomSeed,
-            Gain = AppState.CurrentHost.Settings.RateToBufferRatio,
-            Magnitudes = AppState.CurrentHost.SpectrumLeft,
-            Phases = AppState.CurrentHost.SpectrumRight,
+            Dx = AppState.CurrentHost.Settings.RateToBufferRatio,
+            Left = AppState.CurrentHost.SpectrumLeft,
+            Right = AppState.CurrentHost.SpectrumRight,
             Points = AppState.CurrentHost.Settings.BufferSize
         };
     }
@@ -780,9 +780,9 @@ internal class HttpApiServer
         return new SpectrumResult()
         {
             Index = AppState.CurrentHost.RandomSeed,
-            Gain = 1.0/AppState.CurrentHost.Settings.SampleRate,
-            Magnitudes = AppState.CurrentHost.ResultLeft,
-            Phases = AppState.CurrentHost.ResultRight,
+            Dx = 1.0/AppState.CurrentHost.Settings.SampleRate,
+            Left = AppState.CurrentHost.ResultLeft,
+            Right = AppState.CurrentHost.ResultRight,
             Points = AppState.CurrentHost.Settings.BufferSize
         };
     }
