@@ -738,7 +738,7 @@ internal static class ControlPanelBuilder
             ButtonId.GenerateAuxillaryWire,
             pos.Position(),
             size,
-            ResetDeviceAsync,
+            ToggleMonitorAsync,
             "",
             Strings.dhm(11516),
             Strings.dhm(11512)
@@ -1808,7 +1808,7 @@ internal static class ControlPanelBuilder
         dlgFpIs2.ShowDialog();
     }
 
-    public static async void ResetDeviceAsync(object sender, System.EventArgs e)
+    public static async void ToggleMonitorAsync(object sender, System.EventArgs e)
     {
         if (buttons[ButtonId.GenerateAuxillaryWire].On)
         {
@@ -1820,12 +1820,12 @@ internal static class ControlPanelBuilder
         }
     }
 
-    private static bool AllOff(ButtonId[] enable1)
+    private static bool AllOff(ButtonId[] ids)
     {
         var count = 0;
 
         // Count the buttons that are on
-        foreach (var button in enable1)
+        foreach (var button in ids)
         {
             if (buttons[button].On)
                 count++;

@@ -7,7 +7,7 @@ class GraphView
 {
     private ZedGraphControl m_PlotGraph;
     PointPairList m_left, m_right;
-    PointPairList lp, rp;
+    PointPairList leftPhase, rightPhase;
     PointPairList m_high, m_low;
 
     public static Color[] BackgroundColors = new Color[] { Color.Black, Color.White };
@@ -188,11 +188,11 @@ class GraphView
                 break;
 
             case RalleTra.TraceType.LeftPhase:
-                lp = ppl;
+                leftPhase = ppl;
                 break;
 
             case RalleTra.TraceType.RightPhase:
-                rp = ppl;
+                rightPhase = ppl;
                 break;
 
             case RalleTra.TraceType.MaskHigh:
@@ -223,9 +223,9 @@ class GraphView
         m_PlotGraph.GraphPane.Title.Text = text;
     }
 
-    public void AddHighlightBox(double x1, double y1, Color color)
+    public void AddHighlightBox(double x1, double x2, Color color)
     {
-        BoxObj box = new BoxObj(x1, 0.005, y1 - x1, 0.99, color, color);
+        BoxObj box = new BoxObj(x1, 0.005, x2 - x1, 0.99, color, color);
         box.Location.CoordinateFrame = CoordType.XScaleYChartFraction;
         box.IsClippedToChartRect = true;
 
@@ -241,18 +241,18 @@ class GraphView
         m_PlotGraph.GraphPane.GraphObjList.Add(text3);
     }
 
-    double ScaleY1(int y)
+    double ScaleX(int x)
     {
-        double PlotHeight = 0.1;
-
-        return y * PlotHeight; 
-    }
-
-    double ScaleY2(int x)
-    {
-        double PlotWidth = 0.02;
+        double PlotWidth = 0.1;
 
         return x * PlotWidth; 
+    }
+
+    double ScaleY(int y)
+    {
+        double PlotHeight = 0.02;
+
+        return y * PlotHeight; 
     }
 
     TextObj MakeText(string msg, double x, double y, Color color)
@@ -318,7 +318,7 @@ class GraphView
 
     public void AddPaneText(System.Drawing.Color color, int x, int y, string msg)
     {
-        TextObj textObject = new TextObj(msg, ScaleY1(x), ScaleY2(y),
+        TextObj textObject = new TextObj(msg, ScaleX(x), ScaleY(y),
             CoordType.PaneFraction, AlignH.Left, AlignV.Top);
 
         textObject.FontSpec.Border.IsVisible = false;

@@ -1,7 +1,7 @@
 internal class Marker
 {
   public double Frequency;
-  public double MinLevel;
+  public double PeakFrequency;
   public double Level;
   public string Text = "";
 }

@@ -4,12 +4,12 @@ internal static class MarkerOverlay
 {
     public static void ClearMarkers()
     {
-       titleItems.Clear();
+       highlightRanges.Clear();
     }
 
     public static void AddMarker(double rangeStart, double rangeEnd, System.Drawing.Color? color = null)
     {
-        titleItems.Add(new HighlightRange() { RangeStart = rangeStart, RangeEnd = rangeEnd, HighlightColor = color ?? GraphView.HighlightColors[0] });
+        highlightRanges.Add(new HighlightRange() { RangeStart = rangeStart, RangeEnd = rangeEnd, HighlightColor = color ?? GraphView.HighlightColors[0] });
     }
 
     /// <summary>
@@ -17,13 +17,13 @@ internal static class MarkerOverlay
     /// </summary>
     public static void DrawMarkers(GraphView graph)
     {
-        for(int i = 0; i < titleItems.Count; i++)
+        for(int i = 0; i < highlightRanges.Count; i++)
         {
-            System.Drawing.Color color = System.Drawing.Color.FromArgb(64, titleItems[i].HighlightColor);
+            System.Drawing.Color color = System.Drawing.Color.FromArgb(64, highlightRanges[i].HighlightColor);
 
-            graph.AddHighlightBox(titleItems[i].RangeStart, titleItems[i].RangeEnd, color);
+            graph.AddHighlightBox(highlightRanges[i].RangeStart, highlightRanges[i].RangeEnd, color);
         }
     }
 
-    static List<HighlightRange> titleItems = new List<HighlightRange>();
+    static List<HighlightRange> highlightRanges = new List<HighlightRange>();
 }

@@ -13,7 +13,7 @@ internal static class MarkerTable
     double peak1_dB = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(signalFFT, binWidth, start, end));
     if (Math.Abs(guessValue - peak1_dB) < 10.0)
     {
-      markers.Add(new Marker() { Frequency = peak1_hz, MinLevel = peak1_hz, Level = peak1_dB, Text = addText });
+      markers.Add(new Marker() { Frequency = peak1_hz, PeakFrequency = peak1_hz, Level = peak1_dB, Text = addText });
     }
   }
 
@@ -43,7 +43,7 @@ internal static class MarkerTable
       double start = guess / Math.Pow(2, 0.1);
       double end = guess * Math.Pow(2, 0.1);
       double k = SpectrumMath.FindPeakFrequency(signalFFT, binWidth, start, end);
-      markers[i].MinLevel = k;
+      markers[i].PeakFrequency = k;
       k = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(signalFFT, binWidth, start, end));
       markers[i].Level = k;
     }
@@ -72,12 +72,12 @@ internal static class MarkerTable
       {
         res0_dB = markers[i].Level - markers[0].Level;
         var val1 = UnitConversion.DbToLinear(markers[i].Level, AppState.AppSettings.UiSettings.GetActivePreset().YAxisUnits);
-        ret.AppendLine(string.Format(Strings.dhm(14354), i, Utils.EngineeringFormat.FormatCompact(markers[i].MinLevel, 4).PadRight(t1), val1.ToString(Strings.dhm(17279)).PadRight(t2), res0_dB.ToString(Strings.dhm(17279)).PadRight(t3)));
+        ret.AppendLine(string.Format(Strings.dhm(14354), i, Utils.EngineeringFormat.FormatCompact(markers[i].PeakFrequency, 4).PadRight(t1), val1.ToString(Strings.dhm(17279)).PadRight(t2), res0_dB.ToString(Strings.dhm(17279)).PadRight(t3)));
       }
       else
       {
         var val1 = UnitConversion.DbToLinear(markers[i].Level, AppState.AppSettings.UiSettings.GetActivePreset().YAxisUnits);
-        ret.AppendLine(string.Format(Strings.dhm(14338), i, Utils.EngineeringFormat.FormatCompact(markers[i].MinLevel, 4).PadRight(t1)) + val1.ToString(Strings.dhm(17279)).PadRight(t2) + Strings.dhm(14388).PadRight(t3));
+        ret.AppendLine(string.Format(Strings.dhm(14338), i, Utils.EngineeringFormat.FormatCompact(markers[i].PeakFrequency, 4).PadRight(t1)) + val1.ToString(Strings.dhm(17279)).PadRight(t2) + Strings.dhm(14388).PadRight(t3));
       }
     }
     return ret.ToString();
