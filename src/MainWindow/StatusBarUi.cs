@@ -24,7 +24,7 @@ static class StatusBarUi
             ToolStripStatusLabel label = new ToolStripStatusLabel();
             label.BorderSides = ToolStripStatusLabelBorderSides.All;
             label.BorderStyle = Border3DStyle.SunkenInner;
-            label.BackColor = SystemColors.ButtonShadow;
+            label.BackColor = DefaultColor;
             label.AutoSize = true;
 
             switch ((StatusStripEnum)i)
@@ -105,7 +105,7 @@ static class StatusBarUi
 
         try
         {
-            AppState.Devices.StatusBar.Items[1].Text = text;
+            AppState.Devices.StatusBar.Items[(int)StatusStripEnum.AcqEngineStatus].Text = text;
         }
         catch
         {
@@ -116,7 +116,7 @@ static class StatusBarUi
     {
         AppState.Devices.InvokeIfRequired(form =>
         {
-            AppState.Devices.StatusBar.Items[4].Text = text;
+            AppState.Devices.StatusBar.Items[(int)StatusStripEnum.TestStats].Text = text;
         });
     }
 
@@ -124,7 +124,7 @@ static class StatusBarUi
     {
         AppState.Devices.InvokeIfRequired(form =>
         {
-            AppState.Devices.StatusBar.Items[3].Text = text;
+            AppState.Devices.StatusBar.Items[(int)StatusStripEnum.Remote].Text = text;
         });
     }
 }
