@@ -205,7 +205,7 @@ class GraphView
         }
 
         LineItem line = new LineItem("", ppl, color, SymbolType.None);
-        line.Line.Width = (float)width;
+        line.Line.Width = width;
 
         m_PlotGraph.GraphPane.CurveList.Add(line);
     }

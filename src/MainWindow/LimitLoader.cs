@@ -54,10 +54,10 @@ internal static class LimitLoader
     }
     catch (Exception ex)
     {
-      System.Windows.Forms.MessageBox.Show(string.Format(Strings.dhm(14562), (object)lineIndex, (object)path) + ex.Message);
+      System.Windows.Forms.MessageBox.Show(string.Format(Strings.dhm(14562), lineIndex, path) + ex.Message);
     }
-    UpperLimit = (InterpolatedCurve)null;
-    LowerLimit = (InterpolatedCurve)null;
+    UpperLimit = null;
+    LowerLimit = null;
     loadedPath = "";
     return false;
   }
@@ -69,7 +69,7 @@ internal static class LimitLoader
     for (int index = 0; index < curve.Count; ++index)
     {
       double x = curve[index].X;
-      if (x >= LowerLimit[0].X && x <= ((IEnumerable<Point2D>)LowerLimit).Last<Point2D>().X)
+      if (x >= LowerLimit[0].X && x <= LowerLimit.Last().X)
       {
         double a = LowerLimit.Interpolate(curve[index].X);
         double b = UpperLimit.Interpolate(curve[index].X);

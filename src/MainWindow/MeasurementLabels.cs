@@ -51,14 +51,12 @@ internal static class MeasurementLabels
 
     public static RalleTra.Measurements FromLabel(string label)
     {
-        Dictionary<string, RalleTra.Measurements> dictionary = MeasurementLabels.measurementsByLabel;
-        return dictionary[label];
+        return MeasurementLabels.measurementsByLabel[label];
     }
 
     public static string ToLabel(RalleTra.Measurements measurement)
     {
-        Dictionary <RalleTra.Measurements, string> dictionary = MeasurementLabels.labelsByMeasurement;
-        return dictionary[measurement];
+        return MeasurementLabels.labelsByMeasurement[measurement];
     }
 
     public static int Count()

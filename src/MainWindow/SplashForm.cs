@@ -17,8 +17,7 @@ internal class SplashForm : Form
 
     private void OnTick(object sender, EventArgs e)
     {
-        System.Windows.Forms.Timer theTimer = m_timer;
-        theTimer.Enabled = false;
+        m_timer.Enabled = false;
         m_timer.Dispose();
 
         Close();
