@@ -2,41 +2,41 @@ using System;
 using RalleTra;
 
 static class SignalGenerator2 {
-    public static uint GenerateSignal(AcquisitionResult2 settings, bool MakeBeSafe = true, uint LowestFreqWithInBufferSec = 0) {
+    public static uint GenerateSignal(AcquisitionResult2 settings, bool AddRamps = true, uint StartSample = 0) {
         bool DoRounding = settings.Settings.RoundFreqs;
 
-        double RoundedFundFreq = 0, RoundedHarmFreq = 0;
+        double RoundedGen1Freq = 0, RoundedGen2Freq = 0;
 
         if (DoRounding == true) {
-            RoundedFundFreq = SpectrumMath.RoundToGrid(settings.Settings.SigGen1FreqHz, settings.Settings.SampleRate, settings.Settings.BufferSize);
-            RoundedHarmFreq = SpectrumMath.RoundToGrid(settings.Settings.SigGen2FreqHz, settings.Settings.SampleRate, settings.Settings.BufferSize);
+            RoundedGen1Freq = SpectrumMath.RoundToGrid(settings.Settings.SigGen1FreqHz, settings.Settings.SampleRate, settings.Settings.BufferSize);
+            RoundedGen2Freq = SpectrumMath.RoundToGrid(settings.Settings.SigGen2FreqHz, settings.Settings.SampleRate, settings.Settings.BufferSize);
         }
         else {
-            RoundedFundFreq = settings.Settings.SigGen1FreqHz;
-            RoundedHarmFreq = settings.Settings.SigGen2FreqHz;
+            RoundedGen1Freq = settings.Settings.SigGen1FreqHz;
+            RoundedGen2Freq = settings.Settings.SigGen2FreqHz;
         }
 
-        double GenLeftAmp = Math.Sqrt(2) * Math.Pow(10, settings.Settings.SigGen1AmpDbv / 20);
-        double GenRightAmp = Math.Sqrt(2) * Math.Pow(10, settings.Settings.SigGen2AmpDbv / 20);
+        double Gen1Amp = Math.Sqrt(2) * Math.Pow(10, settings.Settings.SigGen1AmpDbv / 20);
+        double Gen2Amp = Math.Sqrt(2) * Math.Pow(10, settings.Settings.SigGen2AmpDbv / 20);
 
         Array.Clear(settings.InputLeft, 0, settings.InputLeft.Length);
         Array.Clear(settings.InputRight, 0, settings.InputRight.Length);
-        uint LowestFreqWithInBufferSamps = LowestFreqWithInBufferSec;
+        uint SampleIndex = StartSample;
         for (int i = 0; i < settings.InputLeft.Length; i++) {
             if (settings.Settings.SigGen1Enabled) {
-                settings.InputLeft[i] = GenLeftAmp * Math.Sin(2 * Math.PI * LowestFreqWithInBufferSamps/settings.Settings.SampleRate * RoundedFundFreq);
-                settings.InputRight[i] = GenLeftAmp * Math.Sin(2 * Math.PI * LowestFreqWithInBufferSamps/settings.Settings.SampleRate * RoundedFundFreq);
+                settings.InputLeft[i] = Gen1Amp * Math.Sin(2 * Math.PI * SampleIndex/settings.Settings.SampleRate * RoundedGen1Freq);
+                settings.InputRight[i] = Gen1Amp * Math.Sin(2 * Math.PI * SampleIndex/settings.Settings.SampleRate * RoundedGen1Freq);
             }
             if (settings.Settings.SigGen2Enabled) {
-                settings.InputLeft[i] += GenRightAmp * Math.Sin(2 * Math.PI * LowestFreqWithInBufferSamps/settings.Settings.SampleRate * RoundedHarmFreq);
-                settings.InputRight[i] += GenRightAmp * Math.Sin(2 * Math.PI * LowestFreqWithInBufferSamps/settings.Settings.SampleRate * RoundedHarmFreq);
+                settings.InputLeft[i] += Gen2Amp * Math.Sin(2 * Math.PI * SampleIndex/settings.Settings.SampleRate * RoundedGen2Freq);
+                settings.InputRight[i] += Gen2Amp * Math.Sin(2 * Math.PI * SampleIndex/settings.Settings.SampleRate * RoundedGen2Freq);
             }
-            LowestFreqWithInBufferSamps++;
+            SampleIndex++;
         }
 
         // We add a ramp-up/ramp-down to each of the two transmitted sine waves.
         // Ramp over a quarter of the pre-buffer and a quarter of the post-buffer
-        if (MakeBeSafe == true) {
+        if (AddRamps == true) {
             int NRampUpDownSamples = (int)(settings.Settings.PreBuf / 4);
             for (int i = 0; i < NRampUpDownSamples; i++) {
                 // Calc ramp-up 0...1
@@ -77,7 +77,7 @@ static class SignalGenerator2 {
                 ArrayHelpers.Fill(settings.InputRight, 0);
                 break;
         }
-        return LowestFreqWithInBufferSamps;
+        return SampleIndex;
     }
 
     public static void CopyToOutput(AcquisitionResult2 settings, double[] RawDataLeft, double[] RawDataRight) {

@@ -450,7 +450,7 @@ internal static class Acquisition
                 buffers[i].Data.Settings = AppState.AppSettings.AcqSettings;
                 buffers[i].Data.InputLeft = new double[4096];
                 buffers[i].Data.InputRight = new double[buffers[i].Data.InputLeft.Length];
-                generatorCookie = SignalGenerator2.GenerateSignal(buffers[i].Data, MakeBeSafe: false, generatorCookie);
+                generatorCookie = SignalGenerator2.GenerateSignal(buffers[i].Data, AddRamps: false, generatorCookie);
 
                 if (AppState.Engine.IsOutputSwapped(aq))
                 {
@@ -484,7 +484,7 @@ internal static class Acquisition
 
                 UsbConnection.CompleteWrite();
 
-                generatorCookie = SignalGenerator2.GenerateSignal(buffers[buf].Data, MakeBeSafe: false, generatorCookie);
+                generatorCookie = SignalGenerator2.GenerateSignal(buffers[buf].Data, AddRamps: false, generatorCookie);
 
                 if (AppState.Engine.IsOutputSwapped(aq))
                 {
