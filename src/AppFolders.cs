@@ -75,12 +75,12 @@ internal static class AppFolders
                 DateTime now = DateTime.Now;
                 string s = now.ToString();
                 // Make the date suitable for a file name too
-                MainForm.LogPath = s.Replace("/", "-");
-                MainForm.LogPath = MainForm.LogPath.Replace(":", "-");
-                MainForm.LogPath = MainForm.LogPath.Replace(" ", "-");
+                MainForm.UiCapturePath = s.Replace("/", "-");
+                MainForm.UiCapturePath = MainForm.UiCapturePath.Replace(":", "-");
+                MainForm.UiCapturePath = MainForm.UiCapturePath.Replace(" ", "-");
 
                 // Put it into the well known directory
-                MainForm.LogPath = Path.Combine(AppDefaults.ConfigFilePath, MainForm.LogPath + ".json");
+                MainForm.UiCapturePath = Path.Combine(AppDefaults.ConfigFilePath, MainForm.UiCapturePath + ".json");
 
                 // Tell the user
                 MessageBox.Show("Press OK to generate a local UI \n capture in:\n", "Create UI Snap", MessageBoxButtons.OK);

@@ -44,8 +44,8 @@ static class Program {
 		HowToFix = Suggestion;
 
         // Retry 10 times with a 250 ms sleep between each retry
-        int NRetriesToFindUSBDeviceFound = 10;
-		for (int i = 0; i < NRetriesToFindUSBDeviceFound; i++)
+        int NRetriesToAcquireInstance = 10;
+		for (int i = 0; i < NRetriesToAcquireInstance; i++)
 		{
 			if (Utils.TryAcquireSingleInstance())
 				return true;
@@ -150,9 +150,9 @@ static class Program {
         Stream Stream = Assm.GetManifestResourceStream(resource);
         try
         {
-            byte[] steam = new byte[Stream.Length];
-            Stream.Read(steam, 0, steam.Length);
-            return System.Reflection.Assembly.Load(steam);
+            byte[] bytes = new byte[Stream.Length];
+            Stream.Read(bytes, 0, bytes.Length);
+            return System.Reflection.Assembly.Load(bytes);
         }
         finally
         {

@@ -15,7 +15,7 @@ internal partial class MainForm : Form
     /// <summary>
     /// File for the local UI capture (LOCAL_UI_SETTINGS_DUMP on the command line)
     /// </summary>
-    public static string LogPath { get; set; }
+    public static string UiCapturePath { get; set; }
 
     internal GraphView GraphDisplay;
 
