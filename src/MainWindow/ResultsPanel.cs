@@ -216,8 +216,8 @@ internal static class ResultsPanel
 
                     // OK, this is not super smart, could be optimized
                     // Do measurements in the panel
-                    double limitLo = SpectrumMath.FindPeakFrequency(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, 10, 20e3);
-                    double limitHi = SpectrumMath.FindPeakFrequency(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, 10, 20e3);
+                    double leftFundHz = SpectrumMath.FindPeakFrequency(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, 10, 20e3);
+                    double rightFundHz = SpectrumMath.FindPeakFrequency(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, 10, 20e3);
                     double ret = double.NaN;
 
                     // Search window of 60% to 140% around the detected peak
@@ -228,49 +228,49 @@ internal static class ResultsPanel
                     switch (MeasurementLabels.FromLabel(((UiListItem)(flowLayoutPanel.Controls[j])).Header))
                     {
                         case (Measurements.LThdDb):
-                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStopFreq, limitLo * fundLimLo, limitLo * fundLimHi));
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStopFreq, leftFundHz * fundLimLo, leftFundHz * fundLimHi));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RThdDb):
-                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStopFreq, limitHi * fundLimLo, limitHi * fundLimHi));
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStopFreq, rightFundHz * fundLimLo, rightFundHz * fundLimHi));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
                             break;
                         case (Measurements.LThdPct):
-                            ret = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStopFreq, limitLo * fundLimLo, limitLo * fundLimHi)));
+                            ret = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStopFreq, leftFundHz * fundLimLo, leftFundHz * fundLimHi)));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.0") + ReadAsAccessor.Percent_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RThdPct):
-                            ret = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStopFreq, limitHi * fundLimLo, limitHi * fundLimHi)));
+                            ret = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStopFreq, rightFundHz * fundLimLo, rightFundHz * fundLimHi)));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.0") + ReadAsAccessor.Percent_Unit + "\n" + "\n";
                             break;
                         case (Measurements.LThdnDb):
-                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitLo * fundLimLo, limitLo * fundLimHi));
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, leftFundHz * fundLimLo, leftFundHz * fundLimHi));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RThdnDb):
-                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitHi * fundLimLo, limitHi * fundLimHi));
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, rightFundHz * fundLimLo, rightFundHz * fundLimHi));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
                             break;
                         case (Measurements.LThdnPct):
-                            ret = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitLo * fundLimLo, limitLo * fundLimHi)));
+                            ret = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, leftFundHz * fundLimLo, leftFundHz * fundLimHi)));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.0") + ReadAsAccessor.Percent_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RThdnPct):
-                            ret = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitHi * fundLimLo, limitHi * fundLimHi)));
+                            ret = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, rightFundHz * fundLimLo, rightFundHz * fundLimHi)));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.0") + ReadAsAccessor.Percent_Unit + "\n" + "\n";
@@ -360,37 +360,37 @@ internal static class ResultsPanel
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbr_Unit + UnitConversion.GetUnitLabel(AmplitudeUnits.Dbr);
                             break;
                         case (Measurements.LSnrDb):
-                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoiseRatio(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitLo * fundLimLo, limitLo * fundLimHi));
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoiseRatio(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, leftFundHz * fundLimLo, leftFundHz * fundLimHi));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RSnrDb):
-                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoiseRatio(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitHi * fundLimLo, limitHi * fundLimHi));
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoiseRatio(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, rightFundHz * fundLimLo, rightFundHz * fundLimHi));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
                             break;
                         case (Measurements.LNoiseMDist):
-                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoisePower(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitLo * fundLimLo, limitLo * fundLimHi));
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoisePower(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, leftFundHz * fundLimLo, leftFundHz * fundLimHi));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbv_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RNoiseMDist):
-                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoisePower(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, limitHi * fundLimLo, limitHi * fundLimHi));
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoisePower(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, rightFundHz * fundLimLo, rightFundHz * fundLimHi));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbv_Unit + "\n" + "\n";
                             break;
                         case (Measurements.LGainDb):
-                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeTransferRatio(bufs.SpectrumLeft, bufs.InputSpectrumLeft, bufs.Settings.RateToBufferRatio, limitLo * 0.9, limitLo * 1.1));
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeTransferRatio(bufs.SpectrumLeft, bufs.InputSpectrumLeft, bufs.Settings.RateToBufferRatio, leftFundHz * 0.9, leftFundHz * 1.1));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RGainDb):
-                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeTransferRatio(bufs.SpectrumRight, bufs.InputSpectrumRight, bufs.Settings.RateToBufferRatio, limitHi * 0.9, limitHi * 1.1));
+                            ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeTransferRatio(bufs.SpectrumRight, bufs.InputSpectrumRight, bufs.Settings.RateToBufferRatio, rightFundHz * 0.9, rightFundHz * 1.1));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
                             ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
