@@ -138,11 +138,11 @@ internal static class ResultsPanel
                         break;
                     case (Measurements.Averages):
                         if (settings.Averaging == 0)
-                            ((UiListItem)flowLayoutPanel.Controls[index]).Data = ReadAsAccessor.NoAveraging;
+                            ((UiListItem)flowLayoutPanel.Controls[index]).Data = ResultsPanelText.NoAveraging;
                         else if (settings.Averaging == 1)
-                            ((UiListItem)flowLayoutPanel.Controls[index]).Data = ReadAsAccessor.NoAveraging;
+                            ((UiListItem)flowLayoutPanel.Controls[index]).Data = ResultsPanelText.NoAveraging;
                         else
-                            ((UiListItem)flowLayoutPanel.Controls[index]).Data = string.Format(ReadAsAccessor.Times, SampleHistory.SampleCount, settings.Averaging);
+                            ((UiListItem)flowLayoutPanel.Controls[index]).Data = string.Format(ResultsPanelText.Times, SampleHistory.SampleCount, settings.Averaging);
                         break;
                     case (Measurements.SysGen1):
                     {
@@ -153,7 +153,7 @@ internal static class ResultsPanel
                                 settings.AcqSettings.SampleRate,
                                 settings.AcqSettings.BufferSize);
                         ((UiListItem)flowLayoutPanel.Controls[index]).Data = Utils.ToCompactString(f1, 5) + Environment.NewLine +
-                            string.Format(ReadAsAccessor.Db, UnitConversion.ToDacUnits(settings.AcqSettings.SigGen1AmpDbv)) + UnitConversion.GetUnitLabel(AppState.AppSettings.UiSettings.DacUnits);
+                            string.Format(ResultsPanelText.Db, UnitConversion.ToDacUnits(settings.AcqSettings.SigGen1AmpDbv)) + UnitConversion.GetUnitLabel(AppState.AppSettings.UiSettings.DacUnits);
                         break;
                     }
                     case (Measurements.SysGen2):
@@ -165,20 +165,20 @@ internal static class ResultsPanel
                                 settings.AcqSettings.SampleRate,
                                 settings.AcqSettings.BufferSize);
                         ((UiListItem)flowLayoutPanel.Controls[index]).Data = Utils.ToCompactString(f1, 5) + Environment.NewLine +
-                            string.Format(ReadAsAccessor.Db, UnitConversion.ToDacUnits(settings.AcqSettings.SigGen2AmpDbv)) + UnitConversion.GetUnitLabel(AppState.AppSettings.UiSettings.DacUnits);
+                            string.Format(ResultsPanelText.Db, UnitConversion.ToDacUnits(settings.AcqSettings.SigGen2AmpDbv)) + UnitConversion.GetUnitLabel(AppState.AppSettings.UiSettings.DacUnits);
                         break;
                     }
                     case (Measurements.SysGenExpoChirp):
                         ((UiListItem)flowLayoutPanel.Controls[index]).Data = settings.AcqSettings.FrType.ToString() + Environment.NewLine +
-                            string.Format(ReadAsAccessor.Db, UnitConversion.ToDacUnits(settings.AcqSettings.SigGenExpoChirpAmpDbv)) + UnitConversion.GetUnitLabel(AppState.AppSettings.UiSettings.DacUnits);
+                            string.Format(ResultsPanelText.Db, UnitConversion.ToDacUnits(settings.AcqSettings.SigGenExpoChirpAmpDbv)) + UnitConversion.GetUnitLabel(AppState.AppSettings.UiSettings.DacUnits);
                         break;
                     case (Measurements.SysGenWhiteNoise):
-                        ((UiListItem)flowLayoutPanel.Controls[index]).Data = ReadAsAccessor.WhiteNoise + Environment.NewLine +
-                            string.Format(ReadAsAccessor.Db, UnitConversion.ToDacUnits(settings.AcqSettings.SigGenWhiteNoiseAmpDbv)) + UnitConversion.GetUnitLabel(AppState.AppSettings.UiSettings.DacUnits);
+                        ((UiListItem)flowLayoutPanel.Controls[index]).Data = ResultsPanelText.WhiteNoise + Environment.NewLine +
+                            string.Format(ResultsPanelText.Db, UnitConversion.ToDacUnits(settings.AcqSettings.SigGenWhiteNoiseAmpDbv)) + UnitConversion.GetUnitLabel(AppState.AppSettings.UiSettings.DacUnits);
                         break;
                     case (Measurements.SysGenMultitone):
-                        ((UiListItem)flowLayoutPanel.Controls[index]).Data = ReadAsAccessor.Multitone + Environment.NewLine +
-                            string.Format(ReadAsAccessor.Db, UnitConversion.ToDacUnits(settings.AcqSettings.SigGenMultitoneAmpDbv)) + UnitConversion.GetUnitLabel(AppState.AppSettings.UiSettings.DacUnits);
+                        ((UiListItem)flowLayoutPanel.Controls[index]).Data = ResultsPanelText.Multitone + Environment.NewLine +
+                            string.Format(ResultsPanelText.Db, UnitConversion.ToDacUnits(settings.AcqSettings.SigGenMultitoneAmpDbv)) + UnitConversion.GetUnitLabel(AppState.AppSettings.UiSettings.DacUnits);
                         break;
                     default:
                         break;
@@ -231,101 +231,101 @@ internal static class ResultsPanel
                             ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStopFreq, leftFundHz * fundLimLo, leftFundHz * fundLimHi));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ResultsPanelText.Db_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RThdDb):
                             ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStopFreq, rightFundHz * fundLimLo, rightFundHz * fundLimHi));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ResultsPanelText.Db_Unit + "\n" + "\n";
                             break;
                         case (Measurements.LThdPct):
                             ret = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStopFreq, leftFundHz * fundLimLo, leftFundHz * fundLimHi)));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.0") + ReadAsAccessor.Percent_Unit + "\n" + "\n";
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.0") + ResultsPanelText.Percent_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RThdPct):
                             ret = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStopFreq, rightFundHz * fundLimLo, rightFundHz * fundLimHi)));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.0") + ReadAsAccessor.Percent_Unit + "\n" + "\n";
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.0") + ResultsPanelText.Percent_Unit + "\n" + "\n";
                             break;
                         case (Measurements.LThdnDb):
                             ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, leftFundHz * fundLimLo, leftFundHz * fundLimHi));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ResultsPanelText.Db_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RThdnDb):
                             ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, rightFundHz * fundLimLo, rightFundHz * fundLimHi));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ResultsPanelText.Db_Unit + "\n" + "\n";
                             break;
                         case (Measurements.LThdnPct):
                             ret = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, leftFundHz * fundLimLo, leftFundHz * fundLimHi)));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.0") + ReadAsAccessor.Percent_Unit + "\n" + "\n";
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.0") + ResultsPanelText.Percent_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RThdnPct):
                             ret = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, rightFundHz * fundLimLo, rightFundHz * fundLimHi)));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.0") + ReadAsAccessor.Percent_Unit + "\n" + "\n";
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.0") + ResultsPanelText.Percent_Unit + "\n" + "\n";
                             break;
                         case (Measurements.LPwrWatts):
                             ret = SpectrumMath.ComputeWindowedPower(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
                             ret = ret * ret / AppState.AppSettings.LoadImpedance;
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = string.Format(ReadAsAccessor.Watts, Utils.ToPrefixedString(ret, 3), AppState.AppSettings.LoadImpedance);
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = string.Format(ResultsPanelText.Watts, Utils.ToPrefixedString(ret, 3), AppState.AppSettings.LoadImpedance);
                             break;
                         case (Measurements.RPwrWatts):
                             ret = SpectrumMath.ComputeWindowedPower(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
                             ret = ret * ret / AppState.AppSettings.LoadImpedance;
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = string.Format(ReadAsAccessor.Watts, Utils.ToPrefixedString(ret, 3), AppState.AppSettings.LoadImpedance);
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = string.Format(ResultsPanelText.Watts, Utils.ToPrefixedString(ret, 3), AppState.AppSettings.LoadImpedance);
                             break;
                         case (Measurements.LPeakVrms):
                             ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = Utils.ToEngineeringString(SignalExtensions.FromDecibels(ret), 3) + ReadAsAccessor.Vp_Unit + "\n" + "\n";
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = Utils.ToEngineeringString(SignalExtensions.FromDecibels(ret), 3) + ResultsPanelText.Vp_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RPeakVrms):
                             ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = Utils.ToEngineeringString(SignalExtensions.FromDecibels(ret), 3) + ReadAsAccessor.Vp_Unit + "\n" + "\n";
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = Utils.ToEngineeringString(SignalExtensions.FromDecibels(ret), 3) + ResultsPanelText.Vp_Unit + "\n" + "\n";
                             break;
                         case (Measurements.LPeakDbv):
                             ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbv_Unit + "\n" + "\n";
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ResultsPanelText.Dbv_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RPeakDbv):
                             ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbv_Unit + "\n" + "\n";
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ResultsPanelText.Dbv_Unit + "\n" + "\n";
                             break;
                         case (Measurements.LRmsDbv):
                             ret = SignalExtensions.ToDecibels(
                                 SpectrumMath.SumBandPower(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, enbw, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, 0, 0));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbv_Unit + "\n" + "\n";
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ResultsPanelText.Dbv_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RRmsDbv):
                             ret = SignalExtensions.ToDecibels(
                                 SpectrumMath.SumBandPower(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, enbw, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, 0, 0));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbv_Unit + "\n" + "\n";
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ResultsPanelText.Dbv_Unit + "\n" + "\n";
                             break;
                         case (Measurements.LRmsDbu):
                             ret = UnitConversion.DbToLinear(SignalExtensions.ToDecibels(
@@ -333,7 +333,7 @@ internal static class ResultsPanel
                                 AmplitudeUnits.Dbu);
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbu_Unit + UnitConversion.GetUnitLabel(AmplitudeUnits.Dbu);
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ResultsPanelText.Dbu_Unit + UnitConversion.GetUnitLabel(AmplitudeUnits.Dbu);
                             break;
                         case (Measurements.RRmsDbu):
                             ret = UnitConversion.DbToLinear(SignalExtensions.ToDecibels(
@@ -341,7 +341,7 @@ internal static class ResultsPanel
                                 AmplitudeUnits.Dbu);
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbu_Unit + UnitConversion.GetUnitLabel(AmplitudeUnits.Dbu);
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ResultsPanelText.Dbu_Unit + UnitConversion.GetUnitLabel(AmplitudeUnits.Dbu);
                             break;
                         case (Measurements.LRmsDbr):
                             ret = UnitConversion.DbToLinear(SignalExtensions.ToDecibels(
@@ -349,7 +349,7 @@ internal static class ResultsPanel
                                 AmplitudeUnits.Dbr);
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbr_Unit + UnitConversion.GetUnitLabel(AmplitudeUnits.Dbr);
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ResultsPanelText.Dbr_Unit + UnitConversion.GetUnitLabel(AmplitudeUnits.Dbr);
                             break;
                         case (Measurements.RRmsDbr):
                             ret = UnitConversion.DbToLinear(SignalExtensions.ToDecibels(
@@ -357,43 +357,43 @@ internal static class ResultsPanel
                                 AmplitudeUnits.Dbr);
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbr_Unit + UnitConversion.GetUnitLabel(AmplitudeUnits.Dbr);
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ResultsPanelText.Dbr_Unit + UnitConversion.GetUnitLabel(AmplitudeUnits.Dbr);
                             break;
                         case (Measurements.LSnrDb):
                             ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoiseRatio(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, leftFundHz * fundLimLo, leftFundHz * fundLimHi));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ResultsPanelText.Db_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RSnrDb):
                             ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoiseRatio(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, rightFundHz * fundLimLo, rightFundHz * fundLimHi));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ResultsPanelText.Db_Unit + "\n" + "\n";
                             break;
                         case (Measurements.LNoiseMDist):
                             ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoisePower(bufs.SpectrumLeft, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, leftFundHz * fundLimLo, leftFundHz * fundLimHi));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbv_Unit + "\n" + "\n";
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ResultsPanelText.Dbv_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RNoiseMDist):
                             ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoisePower(bufs.SpectrumRight, bufs.Settings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq, rightFundHz * fundLimLo, rightFundHz * fundLimHi));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Dbv_Unit + "\n" + "\n";
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ResultsPanelText.Dbv_Unit + "\n" + "\n";
                             break;
                         case (Measurements.LGainDb):
                             ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeTransferRatio(bufs.SpectrumLeft, bufs.InputSpectrumLeft, bufs.Settings.RateToBufferRatio, leftFundHz * 0.9, leftFundHz * 1.1));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ResultsPanelText.Db_Unit + "\n" + "\n";
                             break;
                         case (Measurements.RGainDb):
                             ret = SignalExtensions.ToDecibels(SpectrumMath.ComputeTransferRatio(bufs.SpectrumRight, bufs.InputSpectrumRight, bufs.Settings.RateToBufferRatio, rightFundHz * 0.9, rightFundHz * 1.1));
                             if (state != ValueState.Available)
                                 ret = double.NaN;
-                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ReadAsAccessor.Db_Unit + "\n" + "\n";
+                            ((UiListItem)(flowLayoutPanel.Controls[j])).Data = FormatString(ret, "0.00") + ResultsPanelText.Db_Unit + "\n" + "\n";
                             break;
                         default:
                             break;
@@ -402,7 +402,7 @@ internal static class ResultsPanel
             }
             catch (Exception ex)
             {
-                Log2.LogLine(ReadAsAccessor.Exception + ex.Message);
+                Log2.LogLine(ResultsPanelText.Exception + ex.Message);
             }
         });
     }
@@ -412,6 +412,6 @@ internal static class ResultsPanel
     {
         Bitmap bitmap1 = new Bitmap(800, 400);
         AppState.Devices.MainSplitter.Panel2.DrawToBitmap(bitmap1, new Rectangle(0, 0, 800, 400));
-        bitmap1.Save(ReadAsAccessor.TestJpg, System.Drawing.Imaging.ImageFormat.Png);
+        bitmap1.Save(ResultsPanelText.TestJpg, System.Drawing.Imaging.ImageFormat.Png);
     }
 }

@@ -1,5 +1,5 @@
 // Texts of the results tiles (ResultsPanel)
-internal static class ReadAsAccessor
+internal static class ResultsPanelText
 {
     public const string NoAveraging = "Off";
     public const string Times = "{0}/{1}";
