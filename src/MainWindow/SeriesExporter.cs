@@ -128,19 +128,19 @@ internal static class SeriesExporter
         MessageBox.Show(Strings.dhm(14898));
         return false;
       }
-      var timeData = new List<double>();
-      var aV1Data = new List<double>();
-      var aV2Data = new List<double>();
-      var bV2Data = new List<double>();
+      var resultLeftData = new List<double>();
+      var inputLeftData = new List<double>();
+      var inputRightData = new List<double>();
+      var resultRightData = new List<double>();
       currentImport = new AcquisitionResult2();
       currentImport.Settings = AppState.AppSettings.AcqSettings.CloneIt();
       var header = new CounterSet();
       for (int k = 0; k < currentImport.Settings.PreBuf; k++)
       {
-        timeData.Add(0.0);
-        aV1Data.Add(0.0);
-        aV2Data.Add(0.0);
-        bV2Data.Add(0.0);
+        resultLeftData.Add(0.0);
+        inputLeftData.Add(0.0);
+        inputRightData.Add(0.0);
+        resultRightData.Add(0.0);
       }
       for (int i = 0; i < lines.Length; i++)
       {
@@ -151,20 +151,20 @@ internal static class SeriesExporter
         else
         {
           string[] parts = lines[i].Split(',');
-          aV1Data.Add(Convert.ToDouble(parts[1], CultureInfo.InvariantCulture));
-          aV2Data.Add(Convert.ToDouble(parts[2], CultureInfo.InvariantCulture));
-          timeData.Add(Convert.ToDouble(parts[3], CultureInfo.InvariantCulture));
-          bV2Data.Add(Convert.ToDouble(parts[4], CultureInfo.InvariantCulture));
+          inputLeftData.Add(Convert.ToDouble(parts[1], CultureInfo.InvariantCulture));
+          inputRightData.Add(Convert.ToDouble(parts[2], CultureInfo.InvariantCulture));
+          resultLeftData.Add(Convert.ToDouble(parts[3], CultureInfo.InvariantCulture));
+          resultRightData.Add(Convert.ToDouble(parts[4], CultureInfo.InvariantCulture));
         }
       }
       currentImport.Settings.BufferSize = header.DroppedFrames;
       currentImport.Settings.SampleRate = header.TotalFrames;
       currentImport.Settings.PreBuf = header.RetryCount;
       currentImport.Settings.Averaging = 0;
-      currentImport.ResultLeft = timeData.ToArray();
-      currentImport.ResultRight = bV2Data.ToArray();
-      currentImport.InputLeft = aV1Data.ToArray();
-      currentImport.InputRight = aV2Data.ToArray();
+      currentImport.ResultLeft = resultLeftData.ToArray();
+      currentImport.ResultRight = resultRightData.ToArray();
+      currentImport.InputLeft = inputLeftData.ToArray();
+      currentImport.InputRight = inputRightData.ToArray();
       return true;
     }
     catch (Exception ex)
@@ -307,18 +307,18 @@ internal static class SeriesExporter
     return false;
   }
 
-  public static void GenerateTestWave(string fileName, double amplitude, int lenSec, int samplingRate)
+  public static void GenerateTestWave(string fileName, double amplitude, int bufferSize, int samplingRate)
   {
     var rnd = new Random();
 
     int f1 = 20 * samplingRate / 48000;
-    double[] noisy_l = new double[lenSec + (samplingRate / 48000 + f1) * AppState.AppSettings.AcqSettings.PreBuf];
+    double[] noisy_l = new double[bufferSize + (samplingRate / 48000 + f1) * AppState.AppSettings.AcqSettings.PreBuf];
     double[] noisy_r = new double[noisy_l.Length];
 
     double ampLin = Math.Pow(10.0, (amplitude / 20.0)) * Math.Sqrt(2);
     double sweepDuration;
     bool sweepDone;
-    SignalGenerator.GenerateExpSweep(ref noisy_l, ref noisy_r, (samplingRate / 48000 + f1) * AppState.AppSettings.AcqSettings.PreBuf, lenSec, samplingRate, amplitude, out sweepDuration, out sweepDone);
+    SignalGenerator.GenerateExpSweep(ref noisy_l, ref noisy_r, (samplingRate / 48000 + f1) * AppState.AppSettings.AcqSettings.PreBuf, bufferSize, samplingRate, amplitude, out sweepDuration, out sweepDone);
 
     double noiseLinear = 0.01;
     for (int j = 0; j < AppState.AppSettings.AcqSettings.PreBuf * f1; j++)
