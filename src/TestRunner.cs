@@ -29,13 +29,13 @@ internal static class TestRunner
 
     static Action<string> UpdateProgressFunction = null;
 
-    public static async Task RunTestsAsync(string screenName, Form parentForm, Action<string> updateProgress)
+    public static async Task RunTestsAsync(string className, Form parentForm, Action<string> updateProgress)
     {
         UpdateProgressFunction = updateProgress;
 
         try
         {
-            var QATestClass = (ITestClass)Assembly.GetExecutingAssembly().CreateInstance("RalleTra.TestPlugins." + screenName + "." + screenName);
+            var QATestClass = (ITestClass)Assembly.GetExecutingAssembly().CreateInstance("RalleTra.TestPlugins." + className + "." + className);
 
             var ready = await QATestClass.IsReady();
             if (ready.Successful == true)
