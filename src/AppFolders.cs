@@ -12,7 +12,7 @@ internal static class AppFolders
         // If the directory doesn't exist then create it.
         if (!exists)
         {
-            DirectoryInfo di = Directory.CreateDirectory(AppDefaults.AppDataFolder);
+            Directory.CreateDirectory(AppDefaults.AppDataFolder);
         }
         exists = Directory.Exists(AppDefaults.ConfigFilePath);
         if (!exists)
