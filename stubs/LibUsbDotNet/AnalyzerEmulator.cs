@@ -1,6 +1,6 @@
 // Stand-in for the USB audio analyzer (VID 0x16C0 / PID 0x4E37) behind the LibUsbDotNet stand-in: no such
 // device is attached to these machines. What it does is worked out from what the project's code expects of
-// it (UsbConnection.cs, AnalyzerDevice.cs, Acquisition.cs, Utils/Firmware.cs, LogDecoder.cs):
+// it (UsbConnection.cs, AnalyzerDevice.cs, Acquisition.cs, Utils/FlashCalibration.cs, LogDecoder.cs):
 // - EP01 OUT takes 5-byte register commands [register][value, big-endian]; register + 0x80 asks for a
 //   register, answered on EP01 IN as 4 bytes, big-endian.
 // - Registers: 0 echo; 5 input range (0..7 = 0..42 dBV full scale); 6 output range (0..3 = -12, -2, 8,
@@ -14,7 +14,7 @@
 //   input range M: ADC = clip(DAC * 10^((R - M) / 20)), plus the ADC's own noise. Streams run at the sample
 //   rate; a stop completes the outstanding transfers with 0 bytes.
 // - Like a real unit, its DAC plays DacGainDb above and its ADC reads AdcGainDb above the nominal ranges;
-//   flash page 0 holds, from the factory, the calibration (Utils/Firmware.cs format) that corrects them.
+//   flash page 0 holds, from the factory, the calibration (Utils/FlashCalibration.cs format) that corrects them.
 // - Flash: 8 pages of 512 bytes, blank (0xFF) at power-up but for page 0, kept for the life of the process.
 
 using System;
