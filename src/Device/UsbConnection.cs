@@ -240,7 +240,7 @@ static class UsbConnection
     }
     private static byte[]  ControlTransfer(byte register, uint val)
     {
-        byte[] valBuf = ArrayHelpers.bdv(val);
+        byte[] valBuf = ArrayHelpers.ToBigEndianBytes(val);
 
         byte[] buf = new byte[5];
 

@@ -263,7 +263,7 @@ internal static class ControlPanelBuilder
         var roll2 = AddRoller(
             c,
             RollerId.Averaging,
-            ArrayHelpers.bdx(pos.Position(), size.Width + 18),
+            ArrayHelpers.OffsetX(pos.Position(), size.Width + 18),
             size,
             OnAcquisitionKnobTurned,
             Strings.dhm(8639)

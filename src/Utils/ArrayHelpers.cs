@@ -26,7 +26,7 @@ internal static class ArrayHelpers
     /// <summary>
     /// Returns the 4 bytes of the value, most significant byte first
     /// </summary>
-    public static byte[] bdv(uint value)
+    public static byte[] ToBigEndianBytes(uint value)
     {
         return new byte[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value };
     }
@@ -34,7 +34,7 @@ internal static class ArrayHelpers
     /// <summary>
     /// Returns the point moved by dx to the right
     /// </summary>
-    public static Point bdx(Point point, int dx)
+    public static Point OffsetX(Point point, int dx)
     {
         return new Point(point.X + dx, point.Y);
     }
