@@ -636,11 +636,11 @@ internal static class AcquisitionController
     }
     internal static async Task CheckFirmwareAsync(uint version, bool useLocal = true)
     {
-        if (version == 0 || version == AppDefaults.DefaultHistoryLength)
+        if (version == 0 || version == AppDefaults.ExpectedFirmwareVersion)
         {
             return;
         }
-        Log2.LogLine(string.Format(Strings.Get(5446), version, AppDefaults.DefaultHistoryLength));
+        Log2.LogLine(string.Format(Strings.Get(5446), version, AppDefaults.ExpectedFirmwareVersion));
         if (MessageBox.Show(Strings.Get(5382), Strings.Get(4689), MessageBoxButtons.YesNo) == DialogResult.No)
         {
             Application.Exit();

@@ -376,7 +376,7 @@ internal static class MainMenuBuilder {
             if (UsbConnection.IsConnected) {
                 uint rawVersion = UsbConnection.ReadRegister(16);
                 string oddNote = Utils.IsOdd(rawVersion) ? Strings.Get(60665) : "";
-                string defaultNote = (long)rawVersion == AppDefaults.DefaultHistoryLength ? Strings.Get(60642) : "";
+                string defaultNote = (long)rawVersion == AppDefaults.ExpectedFirmwareVersion ? Strings.Get(60642) : "";
                 version = string.Format(Strings.Get(60651), Utils.ClearLowBit(rawVersion), oddNote, defaultNote);
             }
             text.AppendLine(Strings.Get(60575) + version);

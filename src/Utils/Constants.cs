@@ -6,7 +6,7 @@ using System.Windows.Forms;
 internal class AppDefaults
 {
     public static string DataRootName;
-    public static readonly int DefaultHistoryLength;
+    public static readonly int ExpectedFirmwareVersion;
     public static string AppDataFolder;
     public static string ConfigFilePath;
     public static string LogFilePath;
@@ -44,7 +44,7 @@ internal class AppDefaults
     {
         string docs = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
         DataRootName = "RalleTra_GeneratorBufferStructures.json";
-        DefaultHistoryLength = 42;
+        ExpectedFirmwareVersion = 42;
         AppDataFolder = Path.Combine(docs, "AppData");
         ConfigFilePath = Path.Combine(AppDataFolder, "Config.xml");
         LogFilePath = Path.Combine(AppDataFolder, "Log.txt");

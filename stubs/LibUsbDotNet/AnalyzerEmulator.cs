@@ -32,7 +32,7 @@ namespace LibUsbDotNet.Main
         internal const int VendorId = 0x16C0;
         internal const int ProductId = 0x4E37;
 
-        // The unit's own identity: the firmware version the program expects (AppDefaults.DefaultHistoryLength),
+        // The unit's own identity: the firmware version the program expects (AppDefaults.ExpectedFirmwareVersion),
         // the hardware and firmware ids its About box marks as the expected ones, a serial number and its supply.
         private const uint FirmwareVersion = 42;
         private const uint HardwareId = 0x40000040;
