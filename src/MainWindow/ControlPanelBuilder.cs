@@ -1668,7 +1668,7 @@ internal static class ControlPanelBuilder
                     AppState.AppSettings.AcqSettings.SigGen1FreqHz = Utils.Clamp(
                         AppState.AppSettings.AcqSettings.SigGen1FreqHz,
                         AppState.AppSettings.AcqSettings.SampleRate / 2,
-                        AppDefaults.DefaultChannel
+                        AppDefaults.MinFrequencyHz
                     );
                 }
                 else
@@ -1688,7 +1688,7 @@ internal static class ControlPanelBuilder
                         AppState.AppSettings.AcqSettings.SigGen1FreqHz = Utils.Clamp(
                             AppState.AppSettings.AcqSettings.SigGen1FreqHz,
                             AppState.AppSettings.AcqSettings.SampleRate / 2,
-                            AppDefaults.DefaultChannel
+                            AppDefaults.MinFrequencyHz
                         );
                     }
                 }
@@ -1724,7 +1724,7 @@ internal static class ControlPanelBuilder
                     AppState.AppSettings.AcqSettings.SigGen2FreqHz = Utils.Clamp(
                         AppState.AppSettings.AcqSettings.SigGen2FreqHz,
                         AppState.AppSettings.AcqSettings.SampleRate / 2,
-                        AppDefaults.DefaultChannel
+                        AppDefaults.MinFrequencyHz
                     );
                     AcquisitionController.AddMeasurement(
                         RalleTra.Measurements.SysGen2,
@@ -1748,7 +1748,7 @@ internal static class ControlPanelBuilder
                         AppState.AppSettings.AcqSettings.SigGen2FreqHz = Utils.Clamp(
                             AppState.AppSettings.AcqSettings.SigGen2FreqHz,
                             AppState.AppSettings.AcqSettings.SampleRate / 2,
-                            AppDefaults.DefaultChannel
+                            AppDefaults.MinFrequencyHz
                         );
                         AcquisitionController.AddMeasurement(
                             RalleTra.Measurements.SysGen2,

@@ -21,7 +21,7 @@ internal class AppDefaults
     public static int MaxBufferBytes;
     public static int NoiseFloorDb;
     public static int ZoomStep;
-    public static int DefaultChannel;
+    public static int MinFrequencyHz;
     public static int DefaultExponent;
     public static int AlternateExponent;
     public static Keys PanModifierKey;
@@ -59,7 +59,7 @@ internal class AppDefaults
         MaxBufferBytes = (int)Math.Pow(2, 20);
         NoiseFloorDb = -120;
         ZoomStep = 20;
-        DefaultChannel = 1;
+        MinFrequencyHz = 1;
 
         // Octaves spanned by the expo chirp, which ends at fs/2 (192 kHz uses the alternate value)
         DefaultExponent = 10;
