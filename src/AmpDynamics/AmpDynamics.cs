@@ -155,7 +155,7 @@ namespace RalleTra.TestPlugins.AmpDynamics
             var totalTime = mSettings.Transition1Time + mSettings.Level1Duration + mSettings.Transition2Time + mSettings.Level2Duration + mSettings.Transition3Time + mSettings.Level3Duration + mSettings.Transition4Time; // in seconds 
             while (totalTime >= (double)AppState.AppSettings.AcqSettings.BufferSize / (double)AppState.AppSettings.AcqSettings.SampleRate)
             {
-                if (AppState.AppSettings.AcqSettings.BufferSize == AppDefaults.MaxBufferBytes)
+                if (AppState.AppSettings.AcqSettings.BufferSize == AppDefaults.MaxBufferSize)
                 {
                     MessageBox.Show("Damn! Specified interval: " + Utils.ToPlainString(totalTime, 3) + " seconds is too much for the QA hardware to handle.\nReduce the specified durations. Run Aborted.");
                     return;

@@ -25,7 +25,7 @@ internal class AcquisitionSettingsForm : Form
         InitializeComponent();
 
         List<ComboItem> bufferSizes = new List<ComboItem>();
-        for (int size = AppDefaults.BufferSize; size <= AppDefaults.MaxBufferBytes; size *= 2)
+        for (int size = AppDefaults.MinBufferSize; size <= AppDefaults.MaxBufferSize; size *= 2)
         {
             bufferSizes.Add(new ComboItem { Text = (size / 1024).ToString() + "k", Value = size });
         }

@@ -19,7 +19,7 @@ namespace RalleTra
             get { return _bufferSize; }
             set
             {
-                value = (int)Utils.Clamp(value, AppDefaults.MaxBufferBytes, AppDefaults.BufferSize);
+                value = (int)Utils.Clamp(value, AppDefaults.MaxBufferSize, AppDefaults.MinBufferSize);
 
                 if (Utils.IsPowerOfTwo((uint)value) == false)
                 {

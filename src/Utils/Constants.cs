@@ -17,8 +17,8 @@ internal class AppDefaults
     public static string SettingsFilePath;
     public static int FftLength;
     public static int SampleRate;
-    public static int BufferSize;
-    public static int MaxBufferBytes;
+    public static int MinBufferSize;
+    public static int MaxBufferSize;
     public static int NoiseFloorDb;
     public static int ZoomStep;
     public static int MinFrequencyHz;
@@ -55,8 +55,8 @@ internal class AppDefaults
         SettingsFilePath = Path.Combine(AppDataFolder, "Settings.xml");
         FftLength = (int)Math.Pow(2, 12);
         SampleRate = 48000;
-        BufferSize = (int)Math.Pow(2, 10);
-        MaxBufferBytes = (int)Math.Pow(2, 20);
+        MinBufferSize = (int)Math.Pow(2, 10);
+        MaxBufferSize = (int)Math.Pow(2, 20);
         NoiseFloorDb = -120;
         ZoomStep = 20;
         MinFrequencyHz = 1;

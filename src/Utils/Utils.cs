@@ -24,7 +24,7 @@ internal static class Utils
 
     public static bool IsPowerOfTwo(uint value)
     {
-        if ((long)value < AppDefaults.BufferSize || (long)value > AppDefaults.MaxBufferBytes)
+        if ((long)value < AppDefaults.MinBufferSize || (long)value > AppDefaults.MaxBufferSize)
         {
             return false;
         }
