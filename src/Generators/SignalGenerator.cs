@@ -19,7 +19,7 @@ internal static class SignalGenerator
             throw new InvalidOperationException(@"Output buffer sizes differ");
         }
 
-        var exponent = sampleRate == 192000 ? AppDefaults.AlternateExponent : AppDefaults.DefaultExponent;
+        var exponent = sampleRate == 192000 ? AppDefaults.ChirpOctaves192k : AppDefaults.ChirpOctaves;
         var ratio = Math.Pow(2, exponent);
         double t = (int)(bufferSize * 0.75);
         var c = (int)(Math.PI / ratio * t / Math.Log(ratio) / (2 * Math.PI));

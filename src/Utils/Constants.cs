@@ -22,8 +22,8 @@ internal class AppDefaults
     public static int NoiseFloorDb;
     public static int ZoomStep;
     public static int MinFrequencyHz;
-    public static int DefaultExponent;
-    public static int AlternateExponent;
+    public static int ChirpOctaves;
+    public static int ChirpOctaves192k;
     public static Keys PanModifierKey;
     public static Keys ZoomModifierKey;
     public static readonly string PrimaryLabel;
@@ -61,9 +61,9 @@ internal class AppDefaults
         ZoomStep = 20;
         MinFrequencyHz = 1;
 
-        // Octaves spanned by the expo chirp, which ends at fs/2 (192 kHz uses the alternate value)
-        DefaultExponent = 10;
-        AlternateExponent = 12;
+        // Octaves spanned by the expo chirp, which ends at fs/2
+        ChirpOctaves = 10;
+        ChirpOctaves192k = 12;
 
         PanModifierKey = Keys.Alt;
         ZoomModifierKey = Keys.Control;
