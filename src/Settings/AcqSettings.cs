@@ -21,7 +21,7 @@ namespace RalleTra
             {
                 value = (int)Utils.Clamp(value, AppDefaults.MaxBufferSize, AppDefaults.MinBufferSize);
 
-                if (Utils.IsPowerOfTwo((uint)value) == false)
+                if (Utils.IsValidBufferSize((uint)value) == false)
                 {
                     throw new CalibrationException("Buffer size must be a power of two");
                 }

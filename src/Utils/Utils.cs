@@ -22,7 +22,7 @@ internal static class Utils
         return fallback;
     }
 
-    public static bool IsPowerOfTwo(uint value)
+    public static bool IsValidBufferSize(uint value)
     {
         if ((long)value < AppDefaults.MinBufferSize || (long)value > AppDefaults.MaxBufferSize)
         {
