@@ -276,10 +276,7 @@ internal static class SignalExtensions {
     }
 
     public static double[] Scale(this double[] a, double gain) {
-        double g = gain;
-        double g2 = 1;
-
-        if (g == g2) {
+        if (gain == 1) {
             return a.Copy();
         }
 

@@ -328,7 +328,7 @@ internal class SpectrumMath
         double freq = 1000;
 
         double[] signal = new double[length];
-        double binWidth = (double)sampleRate / (double)length;
+        double binWidth = (double)sampleRate / length;
         freq = Math.Round(freq / binWidth) * binWidth;
 
         signal = SignalExtensions.AddCosineComponent(signal, sampleRate, Math.Sqrt(2) * Math.Pow(10, 0), freq, 0);

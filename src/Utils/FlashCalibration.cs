@@ -252,9 +252,7 @@ internal static class FlashCalibration
         try
         {
             Marshal.Copy(bytes, 0, ptr, typeSize);
-            var valType = Marshal.PtrToStructure<T>(ptr);
-
-            return valType;
+            return Marshal.PtrToStructure<T>(ptr);
         }
         finally
         {

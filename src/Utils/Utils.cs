@@ -24,7 +24,7 @@ internal static class Utils
 
     public static bool IsValidBufferSize(uint value)
     {
-        if ((long)value < AppDefaults.MinBufferSize || (long)value > AppDefaults.MaxBufferSize)
+        if (value < AppDefaults.MinBufferSize || value > AppDefaults.MaxBufferSize)
         {
             return false;
         }
@@ -110,8 +110,7 @@ internal static class Utils
 
     public static uint ClearLowBit(uint value)
     {
-        uint result = value & 0xFFFFFFFEu;
-        return result;
+        return value & 0xFFFFFFFEu;
     }
 
     public static string ToEngineeringString(this double value, int digits = 3)
@@ -570,21 +569,19 @@ internal static class Utils
                 {
                     num3 = 3 * (Convert.ToInt16(array[1]) / 3);
                 }
-                double num4 = Convert.ToDouble(array[0]) * Math.Pow(10.0, Convert.ToDouble(array[1]) - (double)num3);
+                double num4 = Convert.ToDouble(array[0]) * Math.Pow(10.0, Convert.ToDouble(array[1]) - num3);
                 string text = string.Format("{0:G15}", num4);
                 int num5 = 0;
-                bool flag = false;
                 for (int i = 0; i < text.Length; i++)
                 {
                     if (text[i] == '.' || text[i] == ',')
                     {
-                        flag = true;
                         continue;
                     }
                     num5++;
                     if (num5 >= digits)
                     {
-                        text = text.Substring(0, flag ? (i + 1) : (i + 1));
+                        text = text.Substring(0, i + 1);
                         break;
                     }
                 }
