@@ -7,20 +7,20 @@ internal static class ToneGenerator
     /// Fill the buffer with log-spaced tones from 20Hz up to 20kHz. The result is reused while
     /// the sample rate, bands per octave, level, bin count and grid rounding stay the same.
     /// </summary>
-    public static void FillTone(double[] vd, int sampleRate, int bandsPerOctave, double amplitude, bool bPhaseRandomize, int binCount)
+    public static void FillTone(double[] vd, int sampleRate, int bandsPerOctave, double amplitude, bool roundToGrid, int binCount)
     {
         if ((sampleRate != state.sampleRate) ||
             (bandsPerOctave != state.bandsPerOctave) ||
             (amplitude != state.level) ||
             (binCount != state.sampleCount) ||
-            (bPhaseRandomize != state.roundToGrid))
+            (roundToGrid != state.roundToGrid))
         {
             // Save off state
             state.sampleRate = sampleRate;
             state.bandsPerOctave = bandsPerOctave;
             state.level = amplitude;
             state.sampleCount = binCount;
-            state.roundToGrid = bPhaseRandomize;
+            state.roundToGrid = roundToGrid;
 
             // Clear our buffer
             Array.Clear(vd, 0, vd.Length);
@@ -47,7 +47,7 @@ internal static class ToneGenerator
                 double phase = random.NextDouble() * 2 * Math.PI;
 
                 double tmpF = f;
-                if (bPhaseRandomize)
+                if (roundToGrid)
                 {
                     tmpF = SpectrumMath.RoundToGrid(f, sampleRate, binCount);
                 }
@@ -81,7 +81,7 @@ internal static class ToneGenerator
     /// <summary>
     /// Fill the buffer with log-spaced tones from 20Hz up to 20kHz and report whether any sample exceeds full scale.
     /// </summary>
-    public static void FillToneCheckClip(double[] vd, int sampleRate, int bandsPerOctave, double amplitude, bool bPhaseRandomize, int binCount, out bool bClipping)
+    public static void FillToneCheckClip(double[] vd, int sampleRate, int bandsPerOctave, double amplitude, bool roundToGrid, int binCount, out bool bClipping)
     {
         for (int i = 0; i < vd.Length; i++)
         {
@@ -112,7 +112,7 @@ internal static class ToneGenerator
             double phase = random.NextDouble() * 2 * Math.PI;
 
             double tmpF = f;
-            if (bPhaseRandomize)
+            if (roundToGrid)
             {
                 tmpF = SpectrumMath.RoundToGrid(f, sampleRate, binCount);
             }
