@@ -7,7 +7,7 @@ internal static class ToneGenerator
     /// Fill the buffer with log-spaced tones from 20Hz up to 20kHz. The result is reused while
     /// the sample rate, bands per octave, level, bin count and grid rounding stay the same.
     /// </summary>
-    public static void FillTone(double[] vd, int sampleRate, int bandsPerOctave, double amplitude, bool roundToGrid, int binCount)
+    public static void FillTone(double[] buffer, int sampleRate, int bandsPerOctave, double amplitude, bool roundToGrid, int binCount)
     {
         if ((sampleRate != state.sampleRate) ||
             (bandsPerOctave != state.bandsPerOctave) ||
@@ -23,7 +23,7 @@ internal static class ToneGenerator
             state.roundToGrid = roundToGrid;
 
             // Clear our buffer
-            Array.Clear(vd, 0, vd.Length);
+            Array.Clear(buffer, 0, buffer.Length);
 
             // We'll start at 20Hz
             double lowerFrequency = 20;
@@ -53,9 +53,9 @@ internal static class ToneGenerator
                 }
 
                 // Generate all the samples for that f
-                for (int s = 0; s < vd.Length; s++)
+                for (int s = 0; s < buffer.Length; s++)
                 {
-                    vd[s] += v * Math.Sin((2 * Math.PI * tmpF * s) / sampleRate + phase);
+                    buffer[s] += v * Math.Sin((2 * Math.PI * tmpF * s) / sampleRate + phase);
                 }
 
                 // Next frequency
@@ -68,24 +68,24 @@ internal static class ToneGenerator
                 }
             }
 
-            state.buffer = new double[vd.Length];
-            Array.Copy(vd, state.buffer, vd.Length);
+            state.buffer = new double[buffer.Length];
+            Array.Copy(buffer, state.buffer, buffer.Length);
         }
         else
         {
             // Use cached copy
-            Array.Copy(state.buffer, vd, vd.Length);
+            Array.Copy(state.buffer, buffer, buffer.Length);
         }
     }
 
     /// <summary>
     /// Fill the buffer with log-spaced tones from 20Hz up to 20kHz and report whether any sample exceeds full scale.
     /// </summary>
-    public static void FillToneCheckClip(double[] vd, int sampleRate, int bandsPerOctave, double amplitude, bool roundToGrid, int binCount, out bool bClipping)
+    public static void FillToneCheckClip(double[] buffer, int sampleRate, int bandsPerOctave, double amplitude, bool roundToGrid, int binCount, out bool bClipping)
     {
-        for (int i = 0; i < vd.Length; i++)
+        for (int i = 0; i < buffer.Length; i++)
         {
-            vd[i] = 0;
+            buffer[i] = 0;
         }
 
         // We'll start at 20Hz
@@ -118,9 +118,9 @@ internal static class ToneGenerator
             }
 
             // Generate all the samples for that f
-            for (int s = 0; s < vd.Length; s++)
+            for (int s = 0; s < buffer.Length; s++)
             {
-                vd[s] += v * Math.Sin((2 * Math.PI * tmpF * s) / sampleRate + phase);
+                buffer[s] += v * Math.Sin((2 * Math.PI * tmpF * s) / sampleRate + phase);
             }
 
             // Next frequency
@@ -134,9 +134,9 @@ internal static class ToneGenerator
         }
 
         bClipping = false;
-        for (int i = 0; i < vd.Length; i++)
+        for (int i = 0; i < buffer.Length; i++)
         {
-            if (Math.Abs(vd[i]) > 1)
+            if (Math.Abs(buffer[i]) > 1)
             {
                 bClipping = true;
                 break;
