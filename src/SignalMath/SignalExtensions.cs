@@ -6,10 +6,10 @@ using RalleTra;
 internal static class SignalExtensions {
 
     // Add a cosine to an array
-    public static double[] AddCosineComponent(this double[] a, int gain, double scale, double cycles, double phase) {
+    public static double[] AddCosineComponent(this double[] a, int sampleRate, double amplitude, double frequency, double phase) {
         double[] tempArray = (double[])a.Clone();
         for (int i = 0; i < a.Length; i++) {
-            tempArray[i] += scale * Math.Cos((2.0 * Math.PI * cycles * i / gain) + phase);
+            tempArray[i] += amplitude * Math.Cos((2.0 * Math.PI * frequency * i / sampleRate) + phase);
         }
         return tempArray;
     }
