@@ -8,7 +8,7 @@ internal static class FlashCalibration
     public static void LoadCalibration()
     {
         // Parse data
-        FirmwareLoadData(AppState.Engine.ReadFlashPage(0u),
+        ParseFlashData(AppState.Engine.ReadFlashPage(0u),
                             out CalibrationRunner.FirstPhaseXDeltas,
                             out CalibrationRunner.FirstPhaseYDeltas,
                             out CalibrationRunner.SecondPhaseXDeltas,
@@ -23,7 +23,7 @@ internal static class FlashCalibration
             return;
         }
 
-        byte[] calData = FirmwareComputeData(
+        byte[] calData = BuildFlashData(
                                 CalibrationRunner.FirstPhaseXDeltas,
                                 CalibrationRunner.FirstPhaseYDeltas,
                                 CalibrationRunner.SecondPhaseXDeltas,
@@ -49,7 +49,7 @@ internal static class FlashCalibration
     /// <summary>
     /// Builds the flash data image. The caller adds padding and CRC
     /// </summary>
-    private static byte[] FirmwareComputeData(
+    private static byte[] BuildFlashData(
         Dictionary<Int32, Double> p_AdcLeftHigh,
         Dictionary<Int32, Double> p_AdcRightHigh,
         Dictionary<Int32, Double> p_AdcLeftLow,
@@ -189,7 +189,7 @@ internal static class FlashCalibration
         return buffer;
     }
 
-    private static void FirmwareLoadData(byte[] data,
+    private static void ParseFlashData(byte[] data,
                                             out Dictionary<Int32, Double> p_AdcLeftHigh,
                                             out Dictionary<Int32, Double> p_AdcRightHigh,
                                             out Dictionary<Int32, Double> p_AdcLeftLow,
