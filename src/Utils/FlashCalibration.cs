@@ -52,8 +52,8 @@ internal static class FlashCalibration
     private static byte[] BuildFlashData(
         Dictionary<Int32, Double> p_AdcLeftHigh,
         Dictionary<Int32, Double> p_AdcRightHigh,
-        Dictionary<Int32, Double> p_AdcLeftLow,
-        Dictionary<Int32, Double> p_AdcRightLow,
+        Dictionary<Int32, Double> p_DacLeft,
+        Dictionary<Int32, Double> p_DacRight,
         UInt32 hardwareRevision,
         UInt32 buildGroup)
     {
@@ -100,22 +100,22 @@ internal static class FlashCalibration
         calib.AdcRightPointsRange42.Level = (short)level; calib.AdcRightPointsRange42.Value = (float)p_AdcRightHigh[level];
 
         level = -12;
-        calib.DacLeftPointsRangeM12.Level = (short)level; calib.DacLeftPointsRangeM12.Value = (float)p_AdcLeftLow[level];
+        calib.DacLeftPointsRangeM12.Level = (short)level; calib.DacLeftPointsRangeM12.Value = (float)p_DacLeft[level];
         level = -2;
-        calib.DacLeftPointsRangeM2.Level = (short)level; calib.DacLeftPointsRangeM2.Value = (float)p_AdcLeftLow[level];
+        calib.DacLeftPointsRangeM2.Level = (short)level; calib.DacLeftPointsRangeM2.Value = (float)p_DacLeft[level];
         level = 8;
-        calib.DacLeftPointsRange8.Level = (short)level; calib.DacLeftPointsRange8.Value = (float)p_AdcLeftLow[level];
+        calib.DacLeftPointsRange8.Level = (short)level; calib.DacLeftPointsRange8.Value = (float)p_DacLeft[level];
         level = 18;
-        calib.DacLeftPointsRange18.Level = (short)level; calib.DacLeftPointsRange18.Value = (float)p_AdcLeftLow[level];
+        calib.DacLeftPointsRange18.Level = (short)level; calib.DacLeftPointsRange18.Value = (float)p_DacLeft[level];
 
         level = -12;
-        calib.DacRightPointsRangeM12.Level = (short)level; calib.DacRightPointsRangeM12.Value = (float)p_AdcRightLow[level];
+        calib.DacRightPointsRangeM12.Level = (short)level; calib.DacRightPointsRangeM12.Value = (float)p_DacRight[level];
         level = -2;
-        calib.DacRightPointsRangeM2.Level = (short)level; calib.DacRightPointsRangeM2.Value = (float)p_AdcRightLow[level];
+        calib.DacRightPointsRangeM2.Level = (short)level; calib.DacRightPointsRangeM2.Value = (float)p_DacRight[level];
         level = 8;
-        calib.DacRightPointsRange8.Level = (short)level; calib.DacRightPointsRange8.Value = (float)p_AdcRightLow[level];
+        calib.DacRightPointsRange8.Level = (short)level; calib.DacRightPointsRange8.Value = (float)p_DacRight[level];
         level = 18;
-        calib.DacRightPointsRange18.Level = (short)level; calib.DacRightPointsRange18.Value = (float)p_AdcRightLow[level];
+        calib.DacRightPointsRange18.Level = (short)level; calib.DacRightPointsRange18.Value = (float)p_DacRight[level];
 
         calib.FlashDataVersion = 0;
         calib.HardwareRevision = hardwareRevision;
@@ -192,8 +192,8 @@ internal static class FlashCalibration
     private static void ParseFlashData(byte[] data,
                                             out Dictionary<Int32, Double> p_AdcLeftHigh,
                                             out Dictionary<Int32, Double> p_AdcRightHigh,
-                                            out Dictionary<Int32, Double> p_AdcLeftLow,
-                                            out Dictionary<Int32, Double> p_AdcRightLow)
+                                            out Dictionary<Int32, Double> p_DacLeft,
+                                            out Dictionary<Int32, Double> p_DacRight)
     {
         FlashDataVersion0 calib = FromBytes<FlashDataVersion0>(data);
 
@@ -230,17 +230,17 @@ internal static class FlashCalibration
         p_AdcRightHigh.Add(calib.AdcRightPointsRange36.Level, (Double)(calib.AdcRightPointsRange36.Value));
         p_AdcRightHigh.Add(calib.AdcRightPointsRange42.Level, (Double)(calib.AdcRightPointsRange42.Value));
 
-        p_AdcLeftLow = new Dictionary<int, double>();
-        p_AdcLeftLow.Add(calib.DacLeftPointsRangeM12.Level, (Double)(calib.DacLeftPointsRangeM12.Value));
-        p_AdcLeftLow.Add(calib.DacLeftPointsRangeM2.Level, (Double)(calib.DacLeftPointsRangeM2.Value));
-        p_AdcLeftLow.Add(calib.DacLeftPointsRange8.Level, (Double)(calib.DacLeftPointsRange8.Value));
-        p_AdcLeftLow.Add(calib.DacLeftPointsRange18.Level, (Double)(calib.DacLeftPointsRange18.Value));
+        p_DacLeft = new Dictionary<int, double>();
+        p_DacLeft.Add(calib.DacLeftPointsRangeM12.Level, (Double)(calib.DacLeftPointsRangeM12.Value));
+        p_DacLeft.Add(calib.DacLeftPointsRangeM2.Level, (Double)(calib.DacLeftPointsRangeM2.Value));
+        p_DacLeft.Add(calib.DacLeftPointsRange8.Level, (Double)(calib.DacLeftPointsRange8.Value));
+        p_DacLeft.Add(calib.DacLeftPointsRange18.Level, (Double)(calib.DacLeftPointsRange18.Value));
 
-        p_AdcRightLow = new Dictionary<int, double>();
-        p_AdcRightLow.Add(calib.DacRightPointsRangeM12.Level, (Double)(calib.DacRightPointsRangeM12.Value));
-        p_AdcRightLow.Add(calib.DacRightPointsRangeM2.Level, (Double)(calib.DacRightPointsRangeM2.Value));
-        p_AdcRightLow.Add(calib.DacRightPointsRange8.Level, (Double)(calib.DacRightPointsRange8.Value));
-        p_AdcRightLow.Add(calib.DacRightPointsRange18.Level, (Double)(calib.DacRightPointsRange18.Value));
+        p_DacRight = new Dictionary<int, double>();
+        p_DacRight.Add(calib.DacRightPointsRangeM12.Level, (Double)(calib.DacRightPointsRangeM12.Value));
+        p_DacRight.Add(calib.DacRightPointsRangeM2.Level, (Double)(calib.DacRightPointsRangeM2.Value));
+        p_DacRight.Add(calib.DacRightPointsRange8.Level, (Double)(calib.DacRightPointsRange8.Value));
+        p_DacRight.Add(calib.DacRightPointsRange18.Level, (Double)(calib.DacRightPointsRange18.Value));
 
     }
 
