@@ -50,8 +50,8 @@ internal static class FlashCalibration
     /// Builds the flash data image. The caller adds padding and CRC
     /// </summary>
     private static byte[] BuildFlashData(
-        Dictionary<Int32, Double> p_AdcLeftHigh,
-        Dictionary<Int32, Double> p_AdcRightHigh,
+        Dictionary<Int32, Double> p_AdcLeft,
+        Dictionary<Int32, Double> p_AdcRight,
         Dictionary<Int32, Double> p_DacLeft,
         Dictionary<Int32, Double> p_DacRight,
         UInt32 hardwareRevision,
@@ -66,38 +66,38 @@ internal static class FlashCalibration
         calib.DacRanges = 4;
 
         Int32 level = 0;
-        calib.AdcLeftPointsRange0.Level = (short)level; calib.AdcLeftPointsRange0.Value = (float)p_AdcLeftHigh[level];
+        calib.AdcLeftPointsRange0.Level = (short)level; calib.AdcLeftPointsRange0.Value = (float)p_AdcLeft[level];
         level = 6;
-        calib.AdcLeftPointsRange6.Level = (short)level; calib.AdcLeftPointsRange6.Value = (float)p_AdcLeftHigh[level];
+        calib.AdcLeftPointsRange6.Level = (short)level; calib.AdcLeftPointsRange6.Value = (float)p_AdcLeft[level];
         level = 12;
-        calib.AdcLeftPointsRange12.Level = (short)level; calib.AdcLeftPointsRange12.Value = (float)p_AdcLeftHigh[level];
+        calib.AdcLeftPointsRange12.Level = (short)level; calib.AdcLeftPointsRange12.Value = (float)p_AdcLeft[level];
         level = 18;
-        calib.AdcLeftPointsRange18.Level = (short)level; calib.AdcLeftPointsRange18.Value = (float)p_AdcLeftHigh[level];
+        calib.AdcLeftPointsRange18.Level = (short)level; calib.AdcLeftPointsRange18.Value = (float)p_AdcLeft[level];
         level = 24;
-        calib.AdcLeftPointsRange24.Level = (short)level; calib.AdcLeftPointsRange24.Value = (float)p_AdcLeftHigh[level];
+        calib.AdcLeftPointsRange24.Level = (short)level; calib.AdcLeftPointsRange24.Value = (float)p_AdcLeft[level];
         level = 30;
-        calib.AdcLeftPointsRange30.Level = (short)level; calib.AdcLeftPointsRange30.Value = (float)p_AdcLeftHigh[level];
+        calib.AdcLeftPointsRange30.Level = (short)level; calib.AdcLeftPointsRange30.Value = (float)p_AdcLeft[level];
         level = 36;
-        calib.AdcLeftPointsRange36.Level = (short)level; calib.AdcLeftPointsRange36.Value = (float)p_AdcLeftHigh[level];
+        calib.AdcLeftPointsRange36.Level = (short)level; calib.AdcLeftPointsRange36.Value = (float)p_AdcLeft[level];
         level = 42;
-        calib.AdcLeftPointsRange42.Level = (short)level; calib.AdcLeftPointsRange42.Value = (float)p_AdcLeftHigh[level];
+        calib.AdcLeftPointsRange42.Level = (short)level; calib.AdcLeftPointsRange42.Value = (float)p_AdcLeft[level];
 
         level = 0;
-        calib.AdcRightPointsRange0.Level = (short)level; calib.AdcRightPointsRange0.Value = (float)p_AdcRightHigh[level];
+        calib.AdcRightPointsRange0.Level = (short)level; calib.AdcRightPointsRange0.Value = (float)p_AdcRight[level];
         level = 6;
-        calib.AdcRightPointsRange6.Level = (short)level; calib.AdcRightPointsRange6.Value = (float)p_AdcRightHigh[level];
+        calib.AdcRightPointsRange6.Level = (short)level; calib.AdcRightPointsRange6.Value = (float)p_AdcRight[level];
         level = 12;
-        calib.AdcRightPointsRange12.Level = (short)level; calib.AdcRightPointsRange12.Value = (float)p_AdcRightHigh[level];
+        calib.AdcRightPointsRange12.Level = (short)level; calib.AdcRightPointsRange12.Value = (float)p_AdcRight[level];
         level = 18;
-        calib.AdcRightPointsRange18.Level = (short)level; calib.AdcRightPointsRange18.Value = (float)p_AdcRightHigh[level];
+        calib.AdcRightPointsRange18.Level = (short)level; calib.AdcRightPointsRange18.Value = (float)p_AdcRight[level];
         level = 24;
-        calib.AdcRightPointsRange24.Level = (short)level; calib.AdcRightPointsRange24.Value = (float)p_AdcRightHigh[level];
+        calib.AdcRightPointsRange24.Level = (short)level; calib.AdcRightPointsRange24.Value = (float)p_AdcRight[level];
         level = 30;
-        calib.AdcRightPointsRange30.Level = (short)level; calib.AdcRightPointsRange30.Value = (float)p_AdcRightHigh[level];
+        calib.AdcRightPointsRange30.Level = (short)level; calib.AdcRightPointsRange30.Value = (float)p_AdcRight[level];
         level = 36;
-        calib.AdcRightPointsRange36.Level = (short)level; calib.AdcRightPointsRange36.Value = (float)p_AdcRightHigh[level];
+        calib.AdcRightPointsRange36.Level = (short)level; calib.AdcRightPointsRange36.Value = (float)p_AdcRight[level];
         level = 42;
-        calib.AdcRightPointsRange42.Level = (short)level; calib.AdcRightPointsRange42.Value = (float)p_AdcRightHigh[level];
+        calib.AdcRightPointsRange42.Level = (short)level; calib.AdcRightPointsRange42.Value = (float)p_AdcRight[level];
 
         level = -12;
         calib.DacLeftPointsRangeM12.Level = (short)level; calib.DacLeftPointsRangeM12.Value = (float)p_DacLeft[level];
@@ -190,8 +190,8 @@ internal static class FlashCalibration
     }
 
     private static void ParseFlashData(byte[] data,
-                                            out Dictionary<Int32, Double> p_AdcLeftHigh,
-                                            out Dictionary<Int32, Double> p_AdcRightHigh,
+                                            out Dictionary<Int32, Double> p_AdcLeft,
+                                            out Dictionary<Int32, Double> p_AdcRight,
                                             out Dictionary<Int32, Double> p_DacLeft,
                                             out Dictionary<Int32, Double> p_DacRight)
     {
@@ -210,25 +210,25 @@ internal static class FlashCalibration
         if (calib.Barker2 != 0xDEAD0011)
             throw new CalibrationException("Barker code #2 incorrect");
 
-        p_AdcLeftHigh = new Dictionary<int, double>();
-        p_AdcLeftHigh.Add(calib.AdcLeftPointsRange0.Level, (Double)(calib.AdcLeftPointsRange0.Value));
-        p_AdcLeftHigh.Add(calib.AdcLeftPointsRange6.Level, (Double)(calib.AdcLeftPointsRange6.Value));
-        p_AdcLeftHigh.Add(calib.AdcLeftPointsRange12.Level, (Double)(calib.AdcLeftPointsRange12.Value));
-        p_AdcLeftHigh.Add(calib.AdcLeftPointsRange18.Level, (Double)(calib.AdcLeftPointsRange18.Value));
-        p_AdcLeftHigh.Add(calib.AdcLeftPointsRange24.Level, (Double)(calib.AdcLeftPointsRange24.Value));
-        p_AdcLeftHigh.Add(calib.AdcLeftPointsRange30.Level, (Double)(calib.AdcLeftPointsRange30.Value));
-        p_AdcLeftHigh.Add(calib.AdcLeftPointsRange36.Level, (Double)(calib.AdcLeftPointsRange36.Value));
-        p_AdcLeftHigh.Add(calib.AdcLeftPointsRange42.Level, (Double)(calib.AdcLeftPointsRange42.Value));
+        p_AdcLeft = new Dictionary<int, double>();
+        p_AdcLeft.Add(calib.AdcLeftPointsRange0.Level, (Double)(calib.AdcLeftPointsRange0.Value));
+        p_AdcLeft.Add(calib.AdcLeftPointsRange6.Level, (Double)(calib.AdcLeftPointsRange6.Value));
+        p_AdcLeft.Add(calib.AdcLeftPointsRange12.Level, (Double)(calib.AdcLeftPointsRange12.Value));
+        p_AdcLeft.Add(calib.AdcLeftPointsRange18.Level, (Double)(calib.AdcLeftPointsRange18.Value));
+        p_AdcLeft.Add(calib.AdcLeftPointsRange24.Level, (Double)(calib.AdcLeftPointsRange24.Value));
+        p_AdcLeft.Add(calib.AdcLeftPointsRange30.Level, (Double)(calib.AdcLeftPointsRange30.Value));
+        p_AdcLeft.Add(calib.AdcLeftPointsRange36.Level, (Double)(calib.AdcLeftPointsRange36.Value));
+        p_AdcLeft.Add(calib.AdcLeftPointsRange42.Level, (Double)(calib.AdcLeftPointsRange42.Value));
 
-        p_AdcRightHigh = new Dictionary<int, double>();
-        p_AdcRightHigh.Add(calib.AdcRightPointsRange0.Level, (Double)(calib.AdcRightPointsRange0.Value));
-        p_AdcRightHigh.Add(calib.AdcRightPointsRange6.Level, (Double)(calib.AdcRightPointsRange6.Value));
-        p_AdcRightHigh.Add(calib.AdcRightPointsRange12.Level, (Double)(calib.AdcRightPointsRange12.Value));
-        p_AdcRightHigh.Add(calib.AdcRightPointsRange18.Level, (Double)(calib.AdcRightPointsRange18.Value));
-        p_AdcRightHigh.Add(calib.AdcRightPointsRange24.Level, (Double)(calib.AdcRightPointsRange24.Value));
-        p_AdcRightHigh.Add(calib.AdcRightPointsRange30.Level, (Double)(calib.AdcRightPointsRange30.Value));
-        p_AdcRightHigh.Add(calib.AdcRightPointsRange36.Level, (Double)(calib.AdcRightPointsRange36.Value));
-        p_AdcRightHigh.Add(calib.AdcRightPointsRange42.Level, (Double)(calib.AdcRightPointsRange42.Value));
+        p_AdcRight = new Dictionary<int, double>();
+        p_AdcRight.Add(calib.AdcRightPointsRange0.Level, (Double)(calib.AdcRightPointsRange0.Value));
+        p_AdcRight.Add(calib.AdcRightPointsRange6.Level, (Double)(calib.AdcRightPointsRange6.Value));
+        p_AdcRight.Add(calib.AdcRightPointsRange12.Level, (Double)(calib.AdcRightPointsRange12.Value));
+        p_AdcRight.Add(calib.AdcRightPointsRange18.Level, (Double)(calib.AdcRightPointsRange18.Value));
+        p_AdcRight.Add(calib.AdcRightPointsRange24.Level, (Double)(calib.AdcRightPointsRange24.Value));
+        p_AdcRight.Add(calib.AdcRightPointsRange30.Level, (Double)(calib.AdcRightPointsRange30.Value));
+        p_AdcRight.Add(calib.AdcRightPointsRange36.Level, (Double)(calib.AdcRightPointsRange36.Value));
+        p_AdcRight.Add(calib.AdcRightPointsRange42.Level, (Double)(calib.AdcRightPointsRange42.Value));
 
         p_DacLeft = new Dictionary<int, double>();
         p_DacLeft.Add(calib.DacLeftPointsRangeM12.Level, (Double)(calib.DacLeftPointsRangeM12.Value));
