@@ -14,10 +14,10 @@ internal static class AppFolders
         {
             Directory.CreateDirectory(AppDefaults.AppDataFolder);
         }
-        exists = Directory.Exists(AppDefaults.ConfigFilePath);
+        exists = Directory.Exists(AppDefaults.ConfigFolder);
         if (!exists)
         {
-            Directory.CreateDirectory(AppDefaults.ConfigFilePath);
+            Directory.CreateDirectory(AppDefaults.ConfigFolder);
         }
         if (!Directory.Exists(AppDefaults.LogFilePath))
         {
@@ -80,7 +80,7 @@ internal static class AppFolders
                 MainForm.UiCapturePath = MainForm.UiCapturePath.Replace(" ", "-");
 
                 // Put it into the well known directory
-                MainForm.UiCapturePath = Path.Combine(AppDefaults.ConfigFilePath, MainForm.UiCapturePath + ".json");
+                MainForm.UiCapturePath = Path.Combine(AppDefaults.ConfigFolder, MainForm.UiCapturePath + ".json");
 
                 // Tell the user
                 MessageBox.Show("Press OK to generate a local UI \n capture in:\n", "Create UI Snap", MessageBoxButtons.OK);

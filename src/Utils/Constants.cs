@@ -8,7 +8,7 @@ internal class AppDefaults
     public static string DataRootName;
     public static readonly int ExpectedFirmwareVersion;
     public static string AppDataFolder;
-    public static string ConfigFilePath;
+    public static string ConfigFolder;
     public static string LogFilePath;
     public static string ExportFilePath;
     public static string DefaultFileName;
@@ -46,7 +46,7 @@ internal class AppDefaults
         DataRootName = "RalleTra_GeneratorBufferStructures.json";
         ExpectedFirmwareVersion = 42;
         AppDataFolder = Path.Combine(docs, "AppData");
-        ConfigFilePath = Path.Combine(AppDataFolder, "Config.xml");
+        ConfigFolder = Path.Combine(AppDataFolder, "Config.xml");
         LogFilePath = Path.Combine(AppDataFolder, "Log.txt");
         ExportFilePath = Path.Combine(AppDataFolder, "Export.csv");
         DefaultFileName = "Default.xml";
