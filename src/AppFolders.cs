@@ -19,9 +19,9 @@ internal static class AppFolders
         {
             Directory.CreateDirectory(AppDefaults.ConfigFolder);
         }
-        if (!Directory.Exists(AppDefaults.LogFilePath))
+        if (!Directory.Exists(AppDefaults.LogFolder))
         {
-            Directory.CreateDirectory(AppDefaults.LogFilePath);
+            Directory.CreateDirectory(AppDefaults.LogFolder);
         }
         if (!Directory.Exists(AppDefaults.ExportFilePath))
         {

@@ -93,7 +93,7 @@ static class Program {
         int i;
         for (i = 0; i < 100; i++)
         {
-            file = Path.Combine(AppDefaults.LogFilePath, "Coredump." + i.ToString().PadLeft(3, '0') + ".txt");
+            file = Path.Combine(AppDefaults.LogFolder, "Coredump." + i.ToString().PadLeft(3, '0') + ".txt");
             if (File.Exists(file) == false)
             {
                 break;
@@ -103,7 +103,7 @@ static class Program {
         {
             for (int j = 0; j <= i; j++)
             {
-                file = Path.Combine(AppDefaults.LogFilePath, "Coredump." + j.ToString().PadLeft(3, '0') + ".txt");
+                file = Path.Combine(AppDefaults.LogFolder, "Coredump." + j.ToString().PadLeft(3, '0') + ".txt");
                 if (File.Exists(file))
                 {
                     File.Delete(file);

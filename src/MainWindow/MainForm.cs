@@ -27,7 +27,7 @@ internal partial class MainForm : Form
 
         // Data folders, log file, default files and command line flags
         AppFolders.EnsureDirectories();
-        Log2.Initialize(Path.Combine(AppDefaults.LogFilePath, "Log.txt"), LogLevel.Debug);
+        Log2.Initialize(Path.Combine(AppDefaults.LogFolder, "Log.txt"), LogLevel.Debug);
         AppFolders.CopyDefaultFiles();
         AppFolders.ProcessCommandLine();
 

@@ -9,7 +9,7 @@ internal class AppDefaults
     public static readonly int ExpectedFirmwareVersion;
     public static string AppDataFolder;
     public static string ConfigFolder;
-    public static string LogFilePath;
+    public static string LogFolder;
     public static string ExportFilePath;
     public static string DefaultFileName;
     public static string DefaultFilePath;
@@ -47,7 +47,7 @@ internal class AppDefaults
         ExpectedFirmwareVersion = 42;
         AppDataFolder = Path.Combine(docs, "AppData");
         ConfigFolder = Path.Combine(AppDataFolder, "Config.xml");
-        LogFilePath = Path.Combine(AppDataFolder, "Log.txt");
+        LogFolder = Path.Combine(AppDataFolder, "Log.txt");
         ExportFilePath = Path.Combine(AppDataFolder, "Export.csv");
         DefaultFileName = "Default.xml";
         DefaultFilePath = Path.Combine(AppDataFolder, DefaultFileName);

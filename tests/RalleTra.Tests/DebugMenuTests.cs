@@ -49,14 +49,14 @@ namespace RalleTra.Tests
             Exception error = Assert.ThrowsAny<Exception>(() => Press(MainMenuBuilder.dataMenu, 58666));
             Assert.True(window.Ui(() => MainMenuBuilder.dataMenu.Visible && MainMenuBuilder.debugMenu.Visible));
             error = error is TargetInvocationException ? error.InnerException : error;
-            string[] before = Directory.GetFiles(AppDefaults.LogFilePath, "Coredump.*");
+            string[] before = Directory.GetFiles(AppDefaults.LogFolder, "Coredump.*");
 
             // the handler Program.Main installs for the UI thread; Yes keeps the program running
             MethodInfo handler = typeof(Program).GetMethod("Application_ThreadException", Hidden);
             List<string> asked = Dialogs(() => handler.Invoke(null, new object[] { null, new ThreadExceptionEventArgs(error) }), f => f.DialogResult = DialogResult.Yes, s => true);
 
             Assert.Contains("NonFatalApplicationErrorSave", asked);
-            string dump = Directory.GetFiles(AppDefaults.LogFilePath, "Coredump.*").Except(before).Single();
+            string dump = Directory.GetFiles(AppDefaults.LogFolder, "Coredump.*").Except(before).Single();
             Assert.Contains(Strings.Get(60399), File.ReadAllText(dump));
         }
 
@@ -133,7 +133,7 @@ namespace RalleTra.Tests
         [Fact]
         public void EmbeddedFirmwareUploadReportsItsFailureWithNoBootloaderAttached()
         {
-            string log = Path.Combine(AppDefaults.LogFilePath, "Log.txt");
+            string log = Path.Combine(AppDefaults.LogFolder, "Log.txt");
             int before = LogLines(log).Count(l => l == Strings.Get(4720));
             Press(MainMenuBuilder.dataMenu, 57932);
             Assert.True(SpinWait.SpinUntil(() => LogLines(log).Count(l => l == Strings.Get(4720)) > before, TimeSpan.FromSeconds(30)));
