@@ -23,9 +23,9 @@ internal static class AppFolders
         {
             Directory.CreateDirectory(AppDefaults.LogFolder);
         }
-        if (!Directory.Exists(AppDefaults.ExportFilePath))
+        if (!Directory.Exists(AppDefaults.ExportFolder))
         {
-            Directory.CreateDirectory(AppDefaults.ExportFilePath);
+            Directory.CreateDirectory(AppDefaults.ExportFolder);
         }
         if (!Directory.Exists(AppDefaults.DefaultFilePath))
         {

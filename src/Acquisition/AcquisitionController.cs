@@ -612,10 +612,10 @@ internal static class AcquisitionController
                 try
                 {
                     byte[] page = AppState.Engine.ReadFlashPage(0u);
-                    string fileName = Path.Combine(AppDefaults.ExportFilePath, Strings.Get(5319) + AppState.SecondCounter.ToString(Strings.Get(5315)) + Strings.Get(5326) + page[510].ToString(Strings.Get(5320)) + page[511].ToString(Strings.Get(5320)) + Strings.Get(5323));
+                    string fileName = Path.Combine(AppDefaults.ExportFolder, Strings.Get(5319) + AppState.SecondCounter.ToString(Strings.Get(5315)) + Strings.Get(5326) + page[510].ToString(Strings.Get(5320)) + page[511].ToString(Strings.Get(5320)) + Strings.Get(5323));
                     if (!File.Exists(fileName))
                     {
-                        File.WriteAllBytes(Path.Combine(AppDefaults.ExportFilePath, fileName), AppState.Engine.ReadFlashPage(0u));
+                        File.WriteAllBytes(Path.Combine(AppDefaults.ExportFolder, fileName), AppState.Engine.ReadFlashPage(0u));
                     }
                 }
                 catch (Exception ex)

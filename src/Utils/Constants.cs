@@ -10,7 +10,7 @@ internal class AppDefaults
     public static string AppDataFolder;
     public static string ConfigFolder;
     public static string LogFolder;
-    public static string ExportFilePath;
+    public static string ExportFolder;
     public static string DefaultFileName;
     public static string DefaultFilePath;
     public static string CalibrationFilePath;
@@ -48,7 +48,7 @@ internal class AppDefaults
         AppDataFolder = Path.Combine(docs, "AppData");
         ConfigFolder = Path.Combine(AppDataFolder, "Config.xml");
         LogFolder = Path.Combine(AppDataFolder, "Log.txt");
-        ExportFilePath = Path.Combine(AppDataFolder, "Export.csv");
+        ExportFolder = Path.Combine(AppDataFolder, "Export.csv");
         DefaultFileName = "Default.xml";
         DefaultFilePath = Path.Combine(AppDataFolder, DefaultFileName);
         CalibrationFilePath = Path.Combine(AppDataFolder, "Calibration.xml");

@@ -238,7 +238,7 @@ namespace RalleTra.Tests
         [Fact]
         public void PageChecksEndInTheirMessageAndAppendTheirLog()
         {
-            string log = Path.Combine(AppDefaults.ExportFilePath, Strings.Get(14786));
+            string log = Path.Combine(AppDefaults.ExportFolder, Strings.Get(14786));
             int before = File.Exists(log) ? File.ReadAllLines(log).Length : 0;
             List<string> shown = Dialogs(() => Press(MainMenuBuilder.debugMenu, 57874), f => f.DialogResult = DialogResult.OK,
                 s => s.Contains(Strings.Get(59466)) || s.Contains(Strings.Get(59513)));

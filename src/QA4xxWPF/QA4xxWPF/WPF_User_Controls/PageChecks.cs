@@ -51,7 +51,7 @@ internal static class PageChecks
         if (!await RunDriftAsync(s, pageName, 20, 20000, -130, -109)) failed = true;
 
         // Save to the log
-        File.AppendAllText(Path.Combine(AppDefaults.ExportFilePath, Strings.Get(14786)), s.ToString());
+        File.AppendAllText(Path.Combine(AppDefaults.ExportFolder, Strings.Get(14786)), s.ToString());
 
         // Done, turn on the generator
         await Analyzer.SetGenerator(1000, 0, true);
