@@ -27,9 +27,9 @@ internal static class AppFolders
         {
             Directory.CreateDirectory(AppDefaults.ExportFolder);
         }
-        if (!Directory.Exists(AppDefaults.DefaultFilePath))
+        if (!Directory.Exists(AppDefaults.DefaultFilesFolder))
         {
-            Directory.CreateDirectory(AppDefaults.DefaultFilePath);
+            Directory.CreateDirectory(AppDefaults.DefaultFilesFolder);
         }
         if (!Directory.Exists(AppDefaults.CalibrationFilePath))
         {
@@ -44,7 +44,7 @@ internal static class AppFolders
     public static void CopyDefaultFiles()
     {
         string sourcePath = AppDomain.CurrentDomain.BaseDirectory + AppDefaults.DefaultFileName;
-        string targetPath = AppDefaults.DefaultFilePath;
+        string targetPath = AppDefaults.DefaultFilesFolder;
 
         DirectoryInfo d = new DirectoryInfo(sourcePath);
 

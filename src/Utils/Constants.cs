@@ -12,7 +12,7 @@ internal class AppDefaults
     public static string LogFolder;
     public static string ExportFolder;
     public static string DefaultFileName;
-    public static string DefaultFilePath;
+    public static string DefaultFilesFolder;
     public static string CalibrationFilePath;
     public static string SettingsFilePath;
     public static int FftLength;
@@ -50,7 +50,7 @@ internal class AppDefaults
         LogFolder = Path.Combine(AppDataFolder, "Log.txt");
         ExportFolder = Path.Combine(AppDataFolder, "Export.csv");
         DefaultFileName = "Default.xml";
-        DefaultFilePath = Path.Combine(AppDataFolder, DefaultFileName);
+        DefaultFilesFolder = Path.Combine(AppDataFolder, DefaultFileName);
         CalibrationFilePath = Path.Combine(AppDataFolder, "Calibration.xml");
         SettingsFilePath = Path.Combine(AppDataFolder, "Settings.xml");
         FftLength = (int)Math.Pow(2, 12);
