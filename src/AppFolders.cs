@@ -31,9 +31,9 @@ internal static class AppFolders
         {
             Directory.CreateDirectory(AppDefaults.DefaultFilesFolder);
         }
-        if (!Directory.Exists(AppDefaults.CalibrationFilePath))
+        if (!Directory.Exists(AppDefaults.CalibrationFolder))
         {
-            Directory.CreateDirectory(AppDefaults.CalibrationFilePath);
+            Directory.CreateDirectory(AppDefaults.CalibrationFolder);
         }
     }
 

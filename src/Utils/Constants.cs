@@ -13,7 +13,7 @@ internal class AppDefaults
     public static string ExportFolder;
     public static string DefaultFileName;
     public static string DefaultFilesFolder;
-    public static string CalibrationFilePath;
+    public static string CalibrationFolder;
     public static string SettingsFilePath;
     public static int FftLength;
     public static int SampleRate;
@@ -51,7 +51,7 @@ internal class AppDefaults
         ExportFolder = Path.Combine(AppDataFolder, "Export.csv");
         DefaultFileName = "Default.xml";
         DefaultFilesFolder = Path.Combine(AppDataFolder, DefaultFileName);
-        CalibrationFilePath = Path.Combine(AppDataFolder, "Calibration.xml");
+        CalibrationFolder = Path.Combine(AppDataFolder, "Calibration.xml");
         SettingsFilePath = Path.Combine(AppDataFolder, "Settings.xml");
         FftLength = (int)Math.Pow(2, 12);
         SampleRate = 48000;
