@@ -171,25 +171,25 @@ internal static class SignalExtensions {
             }
         } else if (windowType == WindowTypes.Hamming) {
             // Hamming
-            double tensor = 2.0 * Math.PI / (a.Length - 1);
+            double angleStep = 2.0 * Math.PI / (a.Length - 1);
             for (int i = 0; i < a.Length; i++) {
-                tempArray[i] = (0.54 - 0.46 * Math.Cos(tensor * i)) * a[i];
+                tempArray[i] = (0.54 - 0.46 * Math.Cos(angleStep * i)) * a[i];
             }
         } else if (windowType == WindowTypes.Hann) {
             // Hann
-            double tensor = 2.0 * Math.PI / (a.Length - 1);
+            double angleStep = 2.0 * Math.PI / (a.Length - 1);
             for (int i = 0; i < a.Length; i++) {
-                tempArray[i] = (0.5 - 0.5 * Math.Cos(tensor * i)) * a[i];
+                tempArray[i] = (0.5 - 0.5 * Math.Cos(angleStep * i)) * a[i];
             }
         } else if (windowType == WindowTypes.FlatTop) {
             // Flat top
 
-            double tensor = 2.0 * Math.PI / (a.Length - 1);
+            double angleStep = 2.0 * Math.PI / (a.Length - 1);
             for (int i = 0; i < a.Length; i++) {
-                tempArray[i] = a[i] * (1.0 - 1.93 * Math.Cos(1 * tensor * i)
-                + 1.29 * Math.Cos(2 * tensor * i)
-                 - 0.388 * Math.Cos(3 * tensor * i)
-                 + 0.032 * Math.Cos(4 * tensor * i));
+                tempArray[i] = a[i] * (1.0 - 1.93 * Math.Cos(1 * angleStep * i)
+                + 1.29 * Math.Cos(2 * angleStep * i)
+                 - 0.388 * Math.Cos(3 * angleStep * i)
+                 + 0.032 * Math.Cos(4 * angleStep * i));
             }           
         } else if (windowType == WindowTypes.Rectangle) { 
                 tempArray = a.Copy();
@@ -379,10 +379,10 @@ internal static class SignalExtensions {
 
         double[] window = new double[k];
 
-        double tensor = 2.0 * Math.PI / (window.Length * 2 - 1);
+        double angleStep = 2.0 * Math.PI / (window.Length * 2 - 1);
 
         for (int i = 0; i < k; i++) {
-            double wCoeff = 0.5 - 0.5 * Math.Cos(tensor * i);
+            double wCoeff = 0.5 - 0.5 * Math.Cos(angleStep * i);
             window[i] = wCoeff;
         }
 
