@@ -560,32 +560,32 @@ internal static class Utils
                 {
                     'E'
                 });
-                int num3;
+                int exponent;
                 if (array[1][0] == '-')
                 {
-                    num3 = 3 * (int)Math.Ceiling((Convert.ToInt16(array[1]) + 1) / 3.0) - 3;
+                    exponent = 3 * (int)Math.Ceiling((Convert.ToInt16(array[1]) + 1) / 3.0) - 3;
                 }
                 else
                 {
-                    num3 = 3 * (Convert.ToInt16(array[1]) / 3);
+                    exponent = 3 * (Convert.ToInt16(array[1]) / 3);
                 }
-                double num4 = Convert.ToDouble(array[0]) * Math.Pow(10.0, Convert.ToDouble(array[1]) - num3);
-                string text = string.Format("{0:G15}", num4);
-                int num5 = 0;
+                double mantissa = Convert.ToDouble(array[0]) * Math.Pow(10.0, Convert.ToDouble(array[1]) - exponent);
+                string text = string.Format("{0:G15}", mantissa);
+                int digitCount = 0;
                 for (int i = 0; i < text.Length; i++)
                 {
                     if (text[i] == '.' || text[i] == ',')
                     {
                         continue;
                     }
-                    num5++;
-                    if (num5 >= digits)
+                    digitCount++;
+                    if (digitCount >= digits)
                     {
                         text = text.Substring(0, i + 1);
                         break;
                     }
                 }
-                return text + " E" + num3;
+                return text + " E" + exponent;
             }
             throw new InvalidOperationException("Number of digits must be greater than zero");
         }
