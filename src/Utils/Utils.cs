@@ -544,8 +544,7 @@ internal static class Utils
 
         public static string FormatSignificant(double value, int digits)
         {
-            int num = digits;
-            while (num > 0)
+            while (digits > 0)
             {
                 value = Math.Round(value * 1E+15) / 1E+15;
                 if (double.IsInfinity(value))
@@ -556,7 +555,7 @@ internal static class Utils
                 {
                     value = 0.0;
                 }
-                string[] array = value.ToString("E" + (num - 1).ToString()).Split(new char[1]
+                string[] array = value.ToString("E" + (digits - 1).ToString()).Split(new char[1]
                 {
                     'E'
                 });
