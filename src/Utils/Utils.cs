@@ -251,28 +251,27 @@ internal static class Utils
             string text = array[1];
             if (text != null)
             {
-                string text2 = text;
-                if (text2 == "12")
+                if (text == "12")
                 {
                     return array[0] + " T";
                 }
-                if (text2 == "9")
+                if (text == "9")
                 {
                     return array[0] + " G";
                 }
-                if (text2 == "-1")
+                if (text == "-1")
                 {
                     return array[0] + " d";
                 }
-                if (text2 == "-2")
+                if (text == "-2")
                 {
                     return array[0] + " c";
                 }
-                if (text2 == "6")
+                if (text == "6")
                 {
                     return array[0] + " MEG";
                 }
-                if (text2 == "3")
+                if (text == "3")
                 {
                     return array[0] + " K";
                 }
@@ -289,28 +288,27 @@ internal static class Utils
             string text = array[1];
             if (text != null)
             {
-                string text2 = text;
-                if (text2 == "12")
+                if (text == "12")
                 {
                     return array[0] + " Tera";
                 }
-                if (text2 == "9")
+                if (text == "9")
                 {
                     return array[0] + " Giga";
                 }
-                if (text2 == "-1")
+                if (text == "-1")
                 {
                     return array[0] + " deci";
                 }
-                if (text2 == "-2")
+                if (text == "-2")
                 {
                     return array[0] + " centi";
                 }
-                if (text2 == "6")
+                if (text == "6")
                 {
                     return array[0] + " Mega";
                 }
-                if (text2 == "3")
+                if (text == "3")
                 {
                     return array[0] + " Kilo";
                 }
@@ -343,28 +341,27 @@ internal static class Utils
             string text = array[1];
             if (text != null)
             {
-                string text2 = text;
-                if (text2 == "12")
+                if (text == "12")
                 {
                     return array[0] + " Tt";
                 }
-                if (text2 == "9")
+                if (text == "9")
                 {
                     return array[0] + " Gg";
                 }
-                if (text2 == "-1")
+                if (text == "-1")
                 {
                     return array[0] + " dd";
                 }
-                if (text2 == "-2")
+                if (text == "-2")
                 {
                     return array[0] + " cc";
                 }
-                if (text2 == "6")
+                if (text == "6")
                 {
                     return array[0] + " Mm";
                 }
-                if (text2 == "3")
+                if (text == "3")
                 {
                     return array[0] + " Kk";
                 }
@@ -442,28 +439,27 @@ internal static class Utils
             string text = array[1];
             if (text != null)
             {
-                string text2 = text;
-                if (text2 == "12")
+                if (text == "12")
                 {
                     return array[0] + " T";
                 }
-                if (text2 == "9")
+                if (text == "9")
                 {
                     return array[0] + " G";
                 }
-                if (text2 == "-1")
+                if (text == "-1")
                 {
                     return array[0] + " d";
                 }
-                if (text2 == "3")
+                if (text == "3")
                 {
                     return array[0] + " K";
                 }
-                if (text2 == "6")
+                if (text == "6")
                 {
                     return array[0] + " M";
                 }
-                if (text2 == "-2")
+                if (text == "-2")
                 {
                     return array[0] + " c";
                 }
