@@ -178,7 +178,7 @@ internal static class Utils
 
         public static bool TryParseUnits(string input, out double value)
         {
-            double num = 1.0;
+            double multiplier = 1.0;
             try
             {
                 input = input.Trim();
@@ -206,27 +206,27 @@ internal static class Utils
                         {
                             case "MEG":
                             case "MEGA":
-                                num = 1E+06;
+                                multiplier = 1E+06;
                                 break;
                             case "M":
                             case "MILLI":
-                                num = 0.001;
+                                multiplier = 0.001;
                                 break;
                             case "K":
-                                num = 1000.0;
+                                multiplier = 1000.0;
                                 break;
                             case "NANO":
-                                num = 1E-09;
+                                multiplier = 1E-09;
                                 break;
                             case "PICO":
-                                num = 1E-12;
+                                multiplier = 1E-12;
                                 break;
                         }
                     }
                 }
                 if (double.TryParse(array[0], out value))
                 {
-                    value *= num;
+                    value *= multiplier;
                     return true;
                 }
             }
@@ -371,7 +371,7 @@ internal static class Utils
 
         public static bool TryParseShortUnits(string input, out double value)
         {
-            double num = 1.0;
+            double multiplier = 1.0;
             try
             {
                 input = input.Trim();
@@ -399,22 +399,22 @@ internal static class Utils
                         {
                             if (text == "m" || text == "Milli")
                             {
-                                num = 0.001;
+                                multiplier = 0.001;
                             }
                             else if (text == "." || text == ",")
                             {
-                                num = 1E-06;
+                                multiplier = 1E-06;
                             }
                         }
                         else
                         {
-                            num = 1.0;
+                            multiplier = 1.0;
                         }
                     }
                 }
                 if (double.TryParse(array[0], out value))
                 {
-                    value *= num;
+                    value *= multiplier;
                     return true;
                 }
             }
@@ -469,7 +469,7 @@ internal static class Utils
 
         public static bool TryParseSiUnits(string input, out double value)
         {
-            double num = 1.0;
+            double multiplier = 1.0;
             value = 0.0;
             try
             {
@@ -499,35 +499,35 @@ internal static class Utils
                     switch (text)
                     {
                         case "C":
-                            num = 0.01;
+                            multiplier = 0.01;
                             break;
                         case "D":
-                            num = 0.1;
+                            multiplier = 0.1;
                             break;
                         case "K":
-                            num = 1000.0;
+                            multiplier = 1000.0;
                             break;
                         case "M":
-                            num = 1E+06;
+                            multiplier = 1E+06;
                             break;
                         case "G":
-                            num = 1E+09;
+                            multiplier = 1E+09;
                             break;
                         case "T":
-                            num = 1E+12;
+                            multiplier = 1E+12;
                             break;
                         default:
                             if (!text.StartsWith("E") || !int.TryParse(text.Substring(1), out int exponent))
                             {
                                 return false;
                             }
-                            num = Math.Pow(10.0, exponent);
+                            multiplier = Math.Pow(10.0, exponent);
                             break;
                     }
                 }
                 if (double.TryParse(array[0], out value))
                 {
-                    value *= num;
+                    value *= multiplier;
                     return true;
                 }
             }
