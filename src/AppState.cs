@@ -19,8 +19,8 @@ internal static class AppState
     internal static bool IsPaused = false;
     internal static bool IsCancelled = false;
 
-    internal static uint FirstCounter = 0;
-    internal static uint SecondCounter = 0;
+    internal static uint FirmwareVersion = 0;
+    internal static uint SerialNumber = 0;
 
     internal static bool IsRecording = false;
 

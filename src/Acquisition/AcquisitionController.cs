@@ -586,12 +586,12 @@ internal static class AcquisitionController
         }
         try
         {
-            AppState.FirstCounter = AppState.Engine.GetVersion();
-            AppState.SecondCounter = AppState.Engine.GetSerialNumber();
-            StatusBarUi.SetStatus(RalleTra.StatusStripEnum.FwVersion, Strings.Get(6034) + AppState.FirstCounter.ToString());
+            AppState.FirmwareVersion = AppState.Engine.GetVersion();
+            AppState.SerialNumber = AppState.Engine.GetSerialNumber();
+            StatusBarUi.SetStatus(RalleTra.StatusStripEnum.FwVersion, Strings.Get(6034) + AppState.FirmwareVersion.ToString());
             if (!AppState.IsBusy)
             {
-                await CheckFirmwareAsync(AppState.FirstCounter, true);
+                await CheckFirmwareAsync(AppState.FirmwareVersion, true);
             }
             if (UsbConnection.ReadRegister(27) != 0)
             {
@@ -612,7 +612,7 @@ internal static class AcquisitionController
                 try
                 {
                     byte[] page = AppState.Engine.ReadFlashPage(0u);
-                    string fileName = Path.Combine(AppDefaults.ExportFolder, Strings.Get(5319) + AppState.SecondCounter.ToString(Strings.Get(5315)) + Strings.Get(5326) + page[510].ToString(Strings.Get(5320)) + page[511].ToString(Strings.Get(5320)) + Strings.Get(5323));
+                    string fileName = Path.Combine(AppDefaults.ExportFolder, Strings.Get(5319) + AppState.SerialNumber.ToString(Strings.Get(5315)) + Strings.Get(5326) + page[510].ToString(Strings.Get(5320)) + page[511].ToString(Strings.Get(5320)) + Strings.Get(5323));
                     if (!File.Exists(fileName))
                     {
                         File.WriteAllBytes(Path.Combine(AppDefaults.ExportFolder, fileName), AppState.Engine.ReadFlashPage(0u));

@@ -309,7 +309,7 @@ internal static class MainMenuBuilder {
             MessageBox.Show(Strings.Get(60348));
             return;
         }
-        if (await PageChecks.RunChecksAsync(AppState.SecondCounter.ToString(Strings.Get(5315)))) {
+        if (await PageChecks.RunChecksAsync(AppState.SerialNumber.ToString(Strings.Get(5315)))) {
             MessageBox.Show(Strings.Get(59466));
         } else {
             MessageBox.Show(Strings.Get(59513));
