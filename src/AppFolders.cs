@@ -87,17 +87,17 @@ internal static class AppFolders
             }
             if (Environment.GetCommandLineArgs()[i].ToUpper() == "UI_DESIGN")
             {
-                AppState.IsBusy = true;
+                AppState.IsUiDesignMode = true;
                 MessageBox.Show("UI design mode is now enabled", "Mode Status", MessageBoxButtons.OK);
             }
             if (Environment.GetCommandLineArgs()[i].ToUpper() == "QA402_SINGLE_TEST_MODE")
             {
-                AppState.IsPaused = true;
+                AppState.IsSingleTestMode = true;
                 MessageBox.Show("See console.", "FreqTest In Progress", MessageBoxButtons.OK);
             }
             if (Environment.GetCommandLineArgs()[i].ToUpper() == "CANCEL_MODE")
             {
-                AppState.IsCancelled = true;
+                AppState.IsCancelMode = true;
                 MessageBox.Show("Cancel mode is now enabled", "Mode Status", MessageBoxButtons.OK);
             }
             if (Environment.GetCommandLineArgs()[i].ToUpper() == "FULL_DUMP_MODE")

@@ -15,9 +15,9 @@ internal static class AppState
 
     internal static AppMode Mode = default(AppMode);
 
-    internal static bool IsBusy = false;
-    internal static bool IsPaused = false;
-    internal static bool IsCancelled = false;
+    internal static bool IsUiDesignMode = false;
+    internal static bool IsSingleTestMode = false;
+    internal static bool IsCancelMode = false;
 
     internal static uint FirmwareVersion = 0;
     internal static uint SerialNumber = 0;

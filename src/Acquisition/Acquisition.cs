@@ -271,7 +271,7 @@ internal static class Acquisition
             left2 = Math.Pow(10.0, (aq.MaxInput + CalibrationRunner.GetValueOrDefault(CalibrationRunner.FirstPhaseYDeltas, aq.MaxInput, 0.0)) / 20.0);
             result.ResultRight = SignalExtensions.Scale(result.ResultRight, left2);
 
-            if (!AppState.IsCancelled)
+            if (!AppState.IsCancelMode)
             {
                 result.ResultLeft = SignalExtensions.ClampMagnitude(result.ResultLeft, AppState.Engine.GetClipLevel());
                 result.ResultRight = SignalExtensions.ClampMagnitude(result.ResultRight, AppState.Engine.GetClipLevel());
@@ -345,7 +345,7 @@ internal static class Acquisition
                 left2 = Math.Pow(10.0, (aq.MaxInput + CalibrationRunner.GetValueOrDefault(CalibrationRunner.FirstPhaseYDeltas, aq.MaxInput, 0.0)) / 20.0);
                 right = SignalExtensions.Scale(right, left2);
 
-                if (!AppState.IsCancelled)
+                if (!AppState.IsCancelMode)
                 {
                     left = SignalExtensions.ClampMagnitude(left, AppState.Engine.GetClipLevel());
                     right = SignalExtensions.ClampMagnitude(right, AppState.Engine.GetClipLevel());

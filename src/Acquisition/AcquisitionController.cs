@@ -450,7 +450,7 @@ internal static class AcquisitionController
         {
             ReportLog.Remove(IndicatorKind.RightMuted);
         }
-        if (AppState.IsCancelled)
+        if (AppState.IsCancelMode)
         {
             ReportLog.Add(IndicatorKind.Cancelled);
         }
@@ -589,7 +589,7 @@ internal static class AcquisitionController
             AppState.FirmwareVersion = AppState.Engine.GetVersion();
             AppState.SerialNumber = AppState.Engine.GetSerialNumber();
             StatusBarUi.SetStatus(RalleTra.StatusStripEnum.FwVersion, Strings.Get(6034) + AppState.FirmwareVersion.ToString());
-            if (!AppState.IsBusy)
+            if (!AppState.IsUiDesignMode)
             {
                 await CheckFirmwareAsync(AppState.FirmwareVersion, true);
             }
@@ -597,7 +597,7 @@ internal static class AcquisitionController
             {
                 AppState.IsRecording = true;
             }
-            if (AppState.IsPaused)
+            if (AppState.IsSingleTestMode)
             {
                 StatusBarUi.SetStatus(RalleTra.StatusStripEnum.Calibration, Strings.Get(6021));
             }
@@ -629,7 +629,7 @@ internal static class AcquisitionController
         {
             StatusBarUi.SetStatus(RalleTra.StatusStripEnum.Calibration, Strings.Get(5150));
         }
-        ControlPanelBuilder.SetRunControlsEnabled(true, AppState.IsCancelled);
+        ControlPanelBuilder.SetRunControlsEnabled(true, AppState.IsCancelMode);
         SetMaxInput(AppState.Engine.AllBins.Max(), true, true);
         ChangeSampleRate(AppState.AppSettings.AcqSettings.SampleRate);
         FinishAcquisition();
