@@ -12,7 +12,7 @@ internal static class PageChecks
     /// Automatically runs the output and input checks
     /// </summary>
     /// <returns></returns>
-    public static async Task<bool> RunChecksAsync(string pageName)
+    public static async Task<bool> RunChecksAsync(string serial)
     {
         StringBuilder s = new StringBuilder();
         bool failed = false;
@@ -25,30 +25,30 @@ internal static class PageChecks
         await Analyzer.SetAmplitudeAxis(-150, 30);
 
         // Status
-        if (!await AppendLogAsync(s, pageName)) failed = true;
+        if (!await CheckStatusAsync(s, serial)) failed = true;
 
         // Levels
-        if (!await RunTrialAsync(s, pageName, 1000, -12, 0, -0.05, 0.05)) failed = true;
-        if (!await RunTrialAsync(s, pageName, 1000, -6, 6, -0.05, 0.05)) failed = true;
-        if (!await RunTrialAsync(s, pageName, 1000, 0, 12, -0.05, 0.05)) failed = true;
-        if (!await RunTrialAsync(s, pageName, 1000, 6, 18, -0.05, 0.05)) failed = true;
-        if (!await RunTrialAsync(s, pageName, 1000, 12, 24, -0.05, 0.05)) failed = true;
-        if (!await RunTrialAsync(s, pageName, 1000, 17, 30, -0.05, 0.05)) failed = true;
-        if (!await RunTrialAsync(s, pageName, 1000, 17, 36, -0.05, 0.05)) failed = true;
+        if (!await CheckLevelAsync(s, serial, 1000, -12, 0, -0.05, 0.05)) failed = true;
+        if (!await CheckLevelAsync(s, serial, 1000, -6, 6, -0.05, 0.05)) failed = true;
+        if (!await CheckLevelAsync(s, serial, 1000, 0, 12, -0.05, 0.05)) failed = true;
+        if (!await CheckLevelAsync(s, serial, 1000, 6, 18, -0.05, 0.05)) failed = true;
+        if (!await CheckLevelAsync(s, serial, 1000, 12, 24, -0.05, 0.05)) failed = true;
+        if (!await CheckLevelAsync(s, serial, 1000, 17, 30, -0.05, 0.05)) failed = true;
+        if (!await CheckLevelAsync(s, serial, 1000, 17, 36, -0.05, 0.05)) failed = true;
 
         // Flatness
-        if (!await RunTrialAsync(s, pageName, 100, 12, 24, -0.1, 0.1)) failed = true;
-        if (!await RunTrialAsync(s, pageName, 10000, 12, 24, -0.1, 0.15)) failed = true;
-        if (!await RunTrialAsync(s, pageName, 20000, 12, 24, -0.3, 0.15)) failed = true;
+        if (!await CheckLevelAsync(s, serial, 100, 12, 24, -0.1, 0.1)) failed = true;
+        if (!await CheckLevelAsync(s, serial, 10000, 12, 24, -0.1, 0.15)) failed = true;
+        if (!await CheckLevelAsync(s, serial, 20000, 12, 24, -0.3, 0.15)) failed = true;
 
         // THD
-        if (!await RunSweepAsync(s, pageName, 1000, 17, -130, -100)) failed = true;
-        if (!await RunSweepAsync(s, pageName, 1000, -2, -130, -110)) failed = true;
-        if (!await RunSweepAsync(s, pageName, 100, -2, -130, -105)) failed = true;
-        if (!await RunSweepAsync(s, pageName, 6000, -2, -130, -110)) failed = true;
+        if (!await CheckThdAsync(s, serial, 1000, 17, -130, -100)) failed = true;
+        if (!await CheckThdAsync(s, serial, 1000, -2, -130, -110)) failed = true;
+        if (!await CheckThdAsync(s, serial, 100, -2, -130, -105)) failed = true;
+        if (!await CheckThdAsync(s, serial, 6000, -2, -130, -110)) failed = true;
 
         // Noise
-        if (!await RunDriftAsync(s, pageName, 20, 20000, -130, -109)) failed = true;
+        if (!await CheckNoiseAsync(s, serial, 20, 20000, -130, -109)) failed = true;
 
         // Save to the log
         File.AppendAllText(Path.Combine(AppDefaults.ExportFolder, Strings.Get(14786)), s.ToString());
@@ -73,30 +73,30 @@ internal static class PageChecks
     /// Writes the current status to the log
     /// </summary>
     /// <param name="log"></param>
-    /// <param name="label"></param>
+    /// <param name="serial"></param>
     /// <returns></returns>
-    private static async Task<bool> AppendLogAsync(StringBuilder log, string label)
+    private static async Task<bool> CheckStatusAsync(StringBuilder log, string serial)
     {
         int passed = 0;
 
         if (AppState.IsRecording)
         {
             passed++;
-            log.AppendLine(CalTime() + Strings.Get(14846) + label + Strings.Get(14843));
+            log.AppendLine(CalTime() + Strings.Get(14846) + serial + Strings.Get(14843));
         }
         else
         {
-            log.AppendLine(CalTime() + Strings.Get(14846) + label + Strings.Get(14751));
+            log.AppendLine(CalTime() + Strings.Get(14846) + serial + Strings.Get(14751));
         }
 
         if (AppState.IsCalibrated)
         {
             passed++;
-            log.AppendLine(CalTime() + Strings.Get(14846) + label + Strings.Get(14780));
+            log.AppendLine(CalTime() + Strings.Get(14846) + serial + Strings.Get(14780));
         }
         else
         {
-            log.AppendLine(CalTime() + Strings.Get(14846) + label + Strings.Get(9809));
+            log.AppendLine(CalTime() + Strings.Get(14846) + serial + Strings.Get(9809));
         }
 
         return passed == 2;
@@ -106,31 +106,31 @@ internal static class PageChecks
     /// Runs the acquisition and checks the measured level
     /// </summary>
     /// <param name="log"></param>
-    /// <param name="label"></param>
-    /// <param name="scale"></param>
-    /// <param name="shift"></param>
-    /// <param name="segment"></param>
+    /// <param name="serial"></param>
+    /// <param name="frequency"></param>
+    /// <param name="amplitude"></param>
+    /// <param name="inputRange"></param>
     /// <param name="minBand"></param>
     /// <param name="maxBand"></param>
     /// <returns></returns>
-    private static async Task<bool> RunTrialAsync(StringBuilder log, string label, double scale, int shift, int segment, double minBand, double maxBand)
+    private static async Task<bool> CheckLevelAsync(StringBuilder log, string serial, double frequency, int amplitude, int inputRange, double minBand, double maxBand)
     {
         await Analyzer.SetFftSize(8192u);
-        await Analyzer.SetInput(segment, false);
-        await Analyzer.SetGenerator(scale, shift, true);
+        await Analyzer.SetInput(inputRange, false);
+        await Analyzer.SetGenerator(frequency, amplitude, true);
         await Analyzer.Acquire();
 
         Analyzer.MeasurementResult p = await Analyzer.MeasureRms(20, 20000);
 
         // Offset level to match
-        p.Left -= shift;
-        p.Right -= shift;
+        p.Left -= amplitude;
+        p.Right -= amplitude;
 
         bool result = InRange(p, minBand, maxBand);
 
         String sresult = result ? "PASS" : "FAIL";
 
-        log.AppendLine(String.Format(Strings.Get(9849), CalTime(), label, scale, shift, segment, minBand, maxBand, p.Left, p.Right, sresult));
+        log.AppendLine(String.Format(Strings.Get(9849), CalTime(), serial, frequency, amplitude, inputRange, minBand, maxBand, p.Left, p.Right, sresult));
 
         return result;
     }
@@ -139,26 +139,26 @@ internal static class PageChecks
     /// Runs the acquisition and checks the distortion
     /// </summary>
     /// <param name="log"></param>
-    /// <param name="label"></param>
-    /// <param name="scale"></param>
-    /// <param name="shift"></param>
+    /// <param name="serial"></param>
+    /// <param name="frequency"></param>
+    /// <param name="amplitude"></param>
     /// <param name="minBand"></param>
     /// <param name="maxBand"></param>
     /// <returns></returns>
-    private static async Task<bool> RunSweepAsync(StringBuilder log, string label, double scale, int shift, double minBand, double maxBand)
+    private static async Task<bool> CheckThdAsync(StringBuilder log, string serial, double frequency, int amplitude, double minBand, double maxBand)
     {
         await Analyzer.SetFftSize(65536u);
-        await Analyzer.SetInput(shift + 18, true);
-        await Analyzer.SetGenerator(scale, shift, true);
+        await Analyzer.SetInput(amplitude + 18, true);
+        await Analyzer.SetGenerator(frequency, amplitude, true);
         await Analyzer.Acquire();
 
-        Analyzer.MeasurementResult p = await Analyzer.MeasureThd(scale, 20000);
+        Analyzer.MeasurementResult p = await Analyzer.MeasureThd(frequency, 20000);
 
         bool result = InRange(p, minBand, maxBand);
 
         String sresult = result ? "PASS" : "FAIL";
 
-        log.AppendLine(String.Format(Strings.Get(9955), CalTime(), label, scale, shift, minBand, maxBand, p.Left, p.Right, sresult));
+        log.AppendLine(String.Format(Strings.Get(9955), CalTime(), serial, frequency, amplitude, minBand, maxBand, p.Left, p.Right, sresult));
 
         return result;
     }
@@ -167,26 +167,26 @@ internal static class PageChecks
     /// Runs the acquisition with the generator off and checks the noise
     /// </summary>
     /// <param name="log"></param>
-    /// <param name="label"></param>
-    /// <param name="startValue"></param>
-    /// <param name="scale"></param>
+    /// <param name="serial"></param>
+    /// <param name="startFreq"></param>
+    /// <param name="stopFreq"></param>
     /// <param name="minBand"></param>
     /// <param name="maxBand"></param>
     /// <returns></returns>
-    private static async Task<bool> RunDriftAsync(StringBuilder log, string label, double startValue, double scale, double minBand, double maxBand)
+    private static async Task<bool> CheckNoiseAsync(StringBuilder log, string serial, double startFreq, double stopFreq, double minBand, double maxBand)
     {
         await Analyzer.SetFftSize(16384u);
         await Analyzer.SetInput(0, false);
         await Analyzer.SetGenerator(1000, -100, false);
         await Analyzer.Acquire();
 
-        Analyzer.MeasurementResult p = await Analyzer.MeasureNoise(startValue, scale);
+        Analyzer.MeasurementResult p = await Analyzer.MeasureNoise(startFreq, stopFreq);
 
         bool result = InRange(p, minBand, maxBand);
 
         String sresult = result ? "PASS" : "FAIL";
 
-        log.AppendLine(String.Format(Strings.Get(10110), CalTime(), label, startValue, scale, minBand, maxBand, p.Left, p.Right, sresult));
+        log.AppendLine(String.Format(Strings.Get(10110), CalTime(), serial, startFreq, stopFreq, minBand, maxBand, p.Left, p.Right, sresult));
 
         return result;
     }
