@@ -5,8 +5,8 @@ namespace RalleTra
 {
     public class DlgCalibrationEntry : Form
     {
-        public double LeftDbv = 0;
-        public double RightDbv = 0;
+        public double LeftVolts = 0;
+        public double RightVolts = 0;
         public uint HwRev = 0;
         public uint BuildRev = 0;
         private System.ComponentModel.IContainer components = null;
@@ -51,19 +51,19 @@ namespace RalleTra
 
         private void ButtonOK_Click(object sender, EventArgs e)
         {
-            if (!Double.TryParse(LeftTb.Text, out LeftDbv))
+            if (!Double.TryParse(LeftTb.Text, out LeftVolts))
             {
                 label4.Text = "L is not a number.";
                 label4.Visible = true;
                 return;
             }
-            if (!Double.TryParse(RightTb.Text, out RightDbv))
+            if (!Double.TryParse(RightTb.Text, out RightVolts))
             {
                 label4.Text = "R is not a number.";
                 label4.Visible = true;
                 return;
             }
-            if (!Utils.IsInRange(LeftDbv, 1.5, 0.9) || !Utils.IsInRange(RightDbv, 1.5, 0.9))
+            if (!Utils.IsInRange(LeftVolts, 1.5, 0.9) || !Utils.IsInRange(RightVolts, 1.5, 0.9))
             {
                 if (System.Windows.Forms.MessageBox.Show("L location is not 1.5 V.\nIs this really OK?", "VERIFY LEFT LOCATION", MessageBoxButtons.OKCancel) == DialogResult.Cancel)
                 {

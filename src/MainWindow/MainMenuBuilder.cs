@@ -295,7 +295,7 @@ internal static class MainMenuBuilder {
         AcquisitionController.StartPlayback(null);
         if (entry.ShowDialog() == DialogResult.OK) {
             // a calibration that fails its checks keeps the one in the analyzer
-            if (await CalibrationRunner.RunCalibrationAsync(SignalExtensions.ToDecibels(entry.LeftDbv), SignalExtensions.ToDecibels(entry.RightDbv))) {
+            if (await CalibrationRunner.RunCalibrationAsync(SignalExtensions.ToDecibels(entry.LeftVolts), SignalExtensions.ToDecibels(entry.RightVolts))) {
                 CalibrationRunner.SendCommand(entry.HwRev, entry.BuildRev);
             }
             AcquisitionController.StopAll();
