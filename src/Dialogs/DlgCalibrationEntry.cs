@@ -44,7 +44,6 @@ namespace RalleTra
             MajorRev.Visible = false;
             MinorRev.Visible = false;
             label5.Visible = false;
-            label5.Visible = false;
             button1.Visible = false;
             button2.Visible = false;
         }
@@ -89,8 +88,7 @@ namespace RalleTra
 
         private void ButtonOK2_Click(object sender, EventArgs e)
         {
-            uint X = (char)MajorRev.SelectedItem;
-            HwRev = X;
+            HwRev = (char)MajorRev.SelectedItem;
             BuildRev = (char)MinorRev.SelectedItem;
             DialogResult = DialogResult.OK;
             Close();
