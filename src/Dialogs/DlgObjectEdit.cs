@@ -55,7 +55,6 @@ class ObjectFieldPanel
                 }
                 if (!(value is AutoBuildSpacer))
                 {
-                    field.GetCustomAttribute<AutobuildAttribute>();
                     string displayText = field.GetCustomAttribute<AutobuildAttribute>().DisplayText;
                     Label label = new Label { Anchor = AnchorStyles.Right, AutoSize = true, Enabled = enabled };
                     if (StringTable.Lookup(displayText) != "")
