@@ -135,7 +135,7 @@ internal static class MainMenuBuilder {
     }
 
     private static void OnGenerateTestWave(object sender, EventArgs e) {
-        AcquisitionSettingsForm form = new AcquisitionSettingsForm();
+        TestWaveForm form = new TestWaveForm();
         form.DescriptionLabel.Text = Strings.Get(58192);
         if (form.ShowDialog() != DialogResult.OK) {
             return;

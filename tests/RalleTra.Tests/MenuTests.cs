@@ -241,8 +241,8 @@ namespace RalleTra.Tests
             string file = Path.Combine(dir, "w.wav");
             List<string> shown = Click(new[] { File, Export, 58486 }, new Action<Form>(f =>
             {
-                ((AcquisitionSettingsForm)f).SampleRateBox.SelectedValue = 96000;
-                ((AcquisitionSettingsForm)f).BufferSizeBox.SelectedValue = 4096;
+                ((TestWaveForm)f).SampleRateBox.SelectedValue = 96000;
+                ((TestWaveForm)f).BufferSizeBox.SelectedValue = 4096;
             }), file);
             Assert.Contains("TestWave_96kHz_4k_Pre2k_-10dBV.wav", shown[1]);
             Assert.Equal(96000, WaveSampleRate(file));

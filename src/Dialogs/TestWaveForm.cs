@@ -7,7 +7,7 @@ using RalleTra;
 /// File > Export > Generate test wave: level, length and sample rate of the test wave.
 /// The caller sets the description and reads the choices.
 /// </summary>
-internal class AcquisitionSettingsForm : Form
+internal class TestWaveForm : Form
 {
     private System.ComponentModel.IContainer components = null;
     public System.Windows.Forms.Label DescriptionLabel;
@@ -20,7 +20,7 @@ internal class AcquisitionSettingsForm : Form
     private System.Windows.Forms.Button buttonOk;
     private System.Windows.Forms.Button buttonCancel;
 
-    public AcquisitionSettingsForm()
+    public TestWaveForm()
     {
         InitializeComponent();
 
@@ -142,7 +142,7 @@ internal class AcquisitionSettingsForm : Form
         this.buttonCancel.Text = "Cancel";
         this.buttonCancel.UseVisualStyleBackColor = true;
         // 
-        // AcquisitionSettingsForm
+        // TestWaveForm
         // 
         this.AcceptButton = this.buttonOk;
         this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
@@ -161,7 +161,7 @@ internal class AcquisitionSettingsForm : Form
         this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
         this.MaximizeBox = false;
         this.MinimizeBox = false;
-        this.Name = "AcquisitionSettingsForm";
+        this.Name = "TestWaveForm";
         this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
         this.Text = "Test Wave";
         ((System.ComponentModel.ISupportInitialize)(this.ThresholdInput)).EndInit();
