@@ -11,10 +11,10 @@ internal class TestWaveForm : Form
 {
     private System.ComponentModel.IContainer components = null;
     public System.Windows.Forms.Label DescriptionLabel;
-    public System.Windows.Forms.NumericUpDown ThresholdInput;
+    public System.Windows.Forms.NumericUpDown LevelInput;
     public System.Windows.Forms.ComboBox BufferSizeBox;
     public System.Windows.Forms.ComboBox SampleRateBox;
-    private System.Windows.Forms.Label labelThreshold;
+    private System.Windows.Forms.Label labelLevel;
     private System.Windows.Forms.Label labelBufferSize;
     private System.Windows.Forms.Label labelSampleRate;
     private System.Windows.Forms.Button buttonOk;
@@ -57,15 +57,15 @@ internal class TestWaveForm : Form
     private void InitializeComponent()
     {
         this.DescriptionLabel = new System.Windows.Forms.Label();
-        this.labelThreshold = new System.Windows.Forms.Label();
-        this.ThresholdInput = new System.Windows.Forms.NumericUpDown();
+        this.labelLevel = new System.Windows.Forms.Label();
+        this.LevelInput = new System.Windows.Forms.NumericUpDown();
         this.labelBufferSize = new System.Windows.Forms.Label();
         this.BufferSizeBox = new System.Windows.Forms.ComboBox();
         this.labelSampleRate = new System.Windows.Forms.Label();
         this.SampleRateBox = new System.Windows.Forms.ComboBox();
         this.buttonOk = new System.Windows.Forms.Button();
         this.buttonCancel = new System.Windows.Forms.Button();
-        ((System.ComponentModel.ISupportInitialize)(this.ThresholdInput)).BeginInit();
+        ((System.ComponentModel.ISupportInitialize)(this.LevelInput)).BeginInit();
         this.SuspendLayout();
         // 
         // DescriptionLabel
@@ -74,23 +74,23 @@ internal class TestWaveForm : Form
         this.DescriptionLabel.Name = "DescriptionLabel";
         this.DescriptionLabel.Size = new System.Drawing.Size(260, 52);
         // 
-        // labelThreshold
+        // labelLevel
         // 
-        this.labelThreshold.AutoSize = true;
-        this.labelThreshold.Location = new System.Drawing.Point(12, 72);
-        this.labelThreshold.Name = "labelThreshold";
-        this.labelThreshold.Text = "Level (dBV)";
+        this.labelLevel.AutoSize = true;
+        this.labelLevel.Location = new System.Drawing.Point(12, 72);
+        this.labelLevel.Name = "labelLevel";
+        this.labelLevel.Text = "Level (dBV)";
         // 
-        // ThresholdInput
+        // LevelInput
         // 
-        this.ThresholdInput.DecimalPlaces = 1;
-        this.ThresholdInput.Location = new System.Drawing.Point(152, 70);
-        this.ThresholdInput.Maximum = new decimal(new int[] { 0, 0, 0, 0 });
-        this.ThresholdInput.Minimum = new decimal(new int[] { 120, 0, 0, int.MinValue });
-        this.ThresholdInput.Name = "ThresholdInput";
-        this.ThresholdInput.Size = new System.Drawing.Size(120, 20);
-        this.ThresholdInput.TabIndex = 0;
-        this.ThresholdInput.Value = new decimal(new int[] { 10, 0, 0, int.MinValue });
+        this.LevelInput.DecimalPlaces = 1;
+        this.LevelInput.Location = new System.Drawing.Point(152, 70);
+        this.LevelInput.Maximum = new decimal(new int[] { 0, 0, 0, 0 });
+        this.LevelInput.Minimum = new decimal(new int[] { 120, 0, 0, int.MinValue });
+        this.LevelInput.Name = "LevelInput";
+        this.LevelInput.Size = new System.Drawing.Size(120, 20);
+        this.LevelInput.TabIndex = 0;
+        this.LevelInput.Value = new decimal(new int[] { 10, 0, 0, int.MinValue });
         // 
         // labelBufferSize
         // 
@@ -150,8 +150,8 @@ internal class TestWaveForm : Form
         this.CancelButton = this.buttonCancel;
         this.ClientSize = new System.Drawing.Size(284, 193);
         this.Controls.Add(this.DescriptionLabel);
-        this.Controls.Add(this.labelThreshold);
-        this.Controls.Add(this.ThresholdInput);
+        this.Controls.Add(this.labelLevel);
+        this.Controls.Add(this.LevelInput);
         this.Controls.Add(this.labelBufferSize);
         this.Controls.Add(this.BufferSizeBox);
         this.Controls.Add(this.labelSampleRate);
@@ -164,7 +164,7 @@ internal class TestWaveForm : Form
         this.Name = "TestWaveForm";
         this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
         this.Text = "Test Wave";
-        ((System.ComponentModel.ISupportInitialize)(this.ThresholdInput)).EndInit();
+        ((System.ComponentModel.ISupportInitialize)(this.LevelInput)).EndInit();
         this.ResumeLayout(false);
         this.PerformLayout();
     }

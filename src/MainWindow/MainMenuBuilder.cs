@@ -144,7 +144,7 @@ internal static class MainMenuBuilder {
         dialog.InitialDirectory = AppDefaults.AppDataFolder;
         dialog.Filter = Strings.Get(58365);
         dialog.OverwritePrompt = true;
-        double threshold = Convert.ToDouble(form.ThresholdInput.Value);
+        double threshold = Convert.ToDouble(form.LevelInput.Value);
         int bufferSize = Convert.ToInt32(form.BufferSizeBox.SelectedValue);
         int sampleRate = Convert.ToInt32(form.SampleRateBox.SelectedValue);
         dialog.FileName = string.Format(Strings.Get(58261), new object[]{sampleRate / 1000, bufferSize / 1024, AppState.AppSettings.AcqSettings.PreBuf / 1024, threshold});
