@@ -1470,7 +1470,7 @@ internal static class ControlPanelBuilder
 
     private static void ShowInputDialog(object sender, System.EventArgs e)
     {
-        InputDialog dlgInput = new InputDialog();
+        ThdSettingsDialog dlgInput = new ThdSettingsDialog();
 
         dlgInput.ShowDialog();
     }

@@ -395,7 +395,7 @@ namespace RalleTra.Tests
             Assert.Equal(100, AppState.AppSettings.MeasureStartFreq);
             Assert.Equal(10000, AppState.AppSettings.MeasureStopFreq);
 
-            Assert.True(InDialog<InputDialog>(() => Press(Button(ButtonId.ThdDb), true), d =>
+            Assert.True(InDialog<ThdSettingsDialog>(() => Press(Button(ButtonId.ThdDb), true), d =>
             {
                 ((RadioButton)Field(d, "radioButtonUser")).Checked = true;
                 Field(d, "textBoxUserFreq").Text = "2000";

@@ -5,7 +5,7 @@ using RalleTra;
 /// <summary>
 /// Options of the THD measurement button: how the fundamental of the distortion measurements is found
 /// </summary>
-internal class InputDialog : DlgOptionBase
+internal class ThdSettingsDialog : DlgOptionBase
 {
     private System.ComponentModel.IContainer components = null;
     private System.Windows.Forms.GroupBox groupBoxFundamental;
@@ -19,7 +19,7 @@ internal class InputDialog : DlgOptionBase
 
     bool m_ok = true;
 
-    public InputDialog()
+    public ThdSettingsDialog()
     {
         InitializeComponent();
         radioButtonTrackPeak.Checked = AppState.AppSettings.FundSelection == EFundSelection.TrackPeak;
@@ -167,7 +167,7 @@ internal class InputDialog : DlgOptionBase
         this.buttonCancel.UseVisualStyleBackColor = true;
         this.buttonCancel.Click += new System.EventHandler(this.buttonCancel_Click);
         // 
-        // InputDialog
+        // ThdSettingsDialog
         // 
         this.AcceptButton = this.buttonOk;
         this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
@@ -179,7 +179,7 @@ internal class InputDialog : DlgOptionBase
         this.Controls.Add(this.buttonOk);
         this.Controls.Add(this.buttonCancel);
         this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
-        this.Name = "InputDialog";
+        this.Name = "ThdSettingsDialog";
         this.Text = "THD Settings";
         this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Dialog_FormClosing);
         this.groupBoxFundamental.ResumeLayout(false);
