@@ -5,14 +5,14 @@ using RalleTra;
 /// <summary>
 /// File > Export > Save measurement wave: turns the measured left channel response into an impulse
 /// (zero phase, centered in the wave) after 1/N octave smoothing, with 0 dB at the reference level.
-/// The caller saves Spectrum as wave file; the choices are kept for the next time.
+/// The caller saves Impulse as wave file; the choices are kept for the next time.
 /// </summary>
 internal class MeasurementForm : Form
 {
     public static int SmoothingOrder = 12;
     public static double ReferenceLevel = 0;
 
-    public double[] Spectrum;
+    public double[] Impulse;
 
     private System.ComponentModel.IContainer components = null;
     private System.Windows.Forms.Label labelSmoothing;
@@ -53,7 +53,7 @@ internal class MeasurementForm : Form
             }
         }
         double[] impulse = SignalExtensions.GetRealParts(FftHelpers.InverseFft(SignalExtensions.ToComplexInterleaved(response)));
-        Spectrum = SignalExtensions.CircularShift(impulse, impulse.Length / 2);
+        Impulse = SignalExtensions.CircularShift(impulse, impulse.Length / 2);
 
         DialogResult = DialogResult.OK;
         Close();

@@ -162,7 +162,7 @@ internal static class MainMenuBuilder {
             dialog.FileName = string.Format(Strings.Get(58279), MeasurementForm.SmoothingOrder, MeasurementForm.ReferenceLevel);
             dialog.OverwritePrompt = true;
             if (dialog.ShowDialog() == DialogResult.OK) {
-                SeriesExporter.SaveWaveFile(dialog.FileName, form.Spectrum);
+                SeriesExporter.SaveWaveFile(dialog.FileName, form.Impulse);
             }
         }
     }
