@@ -21,7 +21,7 @@ internal class SignalGenDialog : DlgOptionBase
     private System.Windows.Forms.Button buttonOk;
     private System.Windows.Forms.Button buttonCancel;
     private System.Windows.Forms.TextBox textBoxAmp;
-    private System.Windows.Forms.Label labelFreq;
+    private System.Windows.Forms.Label labelAmp;
     private System.Windows.Forms.Label labelAmpInc;
     private System.Windows.Forms.TextBox textBoxAmpInc;
     private System.Windows.Forms.Label labelAmpIncUnits;
@@ -77,7 +77,7 @@ internal class SignalGenDialog : DlgOptionBase
             comboBoxOctaveFreqInc.SelectedIndex = oneOversItems.FindIndex(i => i.Value == AppState.AppSettings.AcqSettings.SigGen2FreqIncOneOverOctaves);
         }
 
-        labelFreq.Text = labelFreq.Text.Replace("###", UnitConversion.GetUnitLabel(AppState.AppSettings.UiSettings.GetActivePreset().YAxisUnits));
+        labelAmp.Text = labelAmp.Text.Replace("###", UnitConversion.GetUnitLabel(AppState.AppSettings.UiSettings.GetActivePreset().YAxisUnits));
 
         comboBoxMutingType.Items.Clear();
         foreach (var mutingType in Enum.GetValues(typeof(MutingType)))
@@ -164,7 +164,7 @@ internal class SignalGenDialog : DlgOptionBase
         this.buttonOk = new System.Windows.Forms.Button();
         this.buttonCancel = new System.Windows.Forms.Button();
         this.textBoxAmp = new System.Windows.Forms.TextBox();
-        this.labelFreq = new System.Windows.Forms.Label();
+        this.labelAmp = new System.Windows.Forms.Label();
         this.labelAmpInc = new System.Windows.Forms.Label();
         this.textBoxAmpInc = new System.Windows.Forms.TextBox();
         this.labelAmpIncUnits = new System.Windows.Forms.Label();
@@ -214,10 +214,10 @@ internal class SignalGenDialog : DlgOptionBase
         resources.ApplyResources(this.textBoxAmp, "textBoxAmp");
         this.textBoxAmp.Name = "textBoxAmp";
         // 
-        // labelFreq
+        // labelAmp
         // 
-        resources.ApplyResources(this.labelFreq, "labelFreq");
-        this.labelFreq.Name = "labelFreq";
+        resources.ApplyResources(this.labelAmp, "labelAmp");
+        this.labelAmp.Name = "labelAmp";
         // 
         // labelAmpInc
         // 
@@ -274,7 +274,7 @@ internal class SignalGenDialog : DlgOptionBase
         this.groupBoxGenerator.Controls.Add(this.textBoxAmp);
         this.groupBoxGenerator.Controls.Add(this.labelFreqCaption);
         this.groupBoxGenerator.Controls.Add(this.textBoxFreq);
-        this.groupBoxGenerator.Controls.Add(this.labelFreq);
+        this.groupBoxGenerator.Controls.Add(this.labelAmp);
         this.groupBoxGenerator.Controls.Add(this.checkBoxRoundFreqs);
         this.groupBoxGenerator.Controls.Add(this.labelRoundFreqs);
         resources.ApplyResources(this.groupBoxGenerator, "groupBoxGenerator");
