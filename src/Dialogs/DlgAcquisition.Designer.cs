@@ -34,7 +34,7 @@ namespace RalleTra
             grpBoxSam = new GroupBox();
             lblNote = new Label();
             lblStatus = new Label();
-            btnSave = new Button();
+            btnMeasure = new Button();
             lblChannel = new Label();
             lblGenerator = new Label();
             lblSampleRate = new Label();
@@ -75,7 +75,7 @@ namespace RalleTra
             //
             grpBoxSam.Controls.Add(lblNote);
             grpBoxSam.Controls.Add(lblStatus);
-            grpBoxSam.Controls.Add(btnSave);
+            grpBoxSam.Controls.Add(btnMeasure);
             grpBoxSam.Controls.Add(lblChannel);
             grpBoxSam.Controls.Add(lblGenerator);
             grpBoxSam.Controls.Add(lblSampleRate);
@@ -106,15 +106,15 @@ namespace RalleTra
             lblStatus.TabIndex = 6;
             lblStatus.Text = "QA403 Device Status";
             //
-            // btnSave
+            // btnMeasure
             //
-            btnSave.Location = new Point(9, 185);
-            btnSave.Name = "btnSave";
-            btnSave.Size = new Size(133, 23);
-            btnSave.TabIndex = 5;
-            btnSave.Text = "Start Measurement";
-            btnSave.UseVisualStyleBackColor = true;
-            btnSave.Click += btnMeasure_Click;
+            btnMeasure.Location = new Point(9, 185);
+            btnMeasure.Name = "btnMeasure";
+            btnMeasure.Size = new Size(133, 23);
+            btnMeasure.TabIndex = 5;
+            btnMeasure.Text = "Start Measurement";
+            btnMeasure.UseVisualStyleBackColor = true;
+            btnMeasure.Click += btnMeasure_Click;
             //
             // lblChannel
             //
@@ -391,7 +391,7 @@ namespace RalleTra
         private TabControl tabControl;
         private TabPage tabPageSam;
         private TabPage tabPagePlay;
-        private Button btnSave;
+        private Button btnMeasure;
         private GroupBox groupBox1;
         private Button btnStopPlay;
         private Button btnStartPlay;

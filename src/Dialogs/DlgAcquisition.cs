@@ -147,7 +147,7 @@ namespace RalleTra
                 lblNote.Text = dBFS.ToString(Strings.ssF1) + Strings.ssdBFS;
             });
 
-            btnSave.Text = Strings.ssStop;
+            btnMeasure.Text = Strings.ssStop;
             progBar.Value = 0;
             lblNote.Text = "";
 
@@ -171,7 +171,7 @@ namespace RalleTra
             {
                 SynchronizeInvokeExtensions.InvokeIfRequired(AppState.Devices, f =>
                 {
-                    btnSave.Text = "Start Measurement";
+                    btnMeasure.Text = "Start Measurement";
                     progBar.Value = 0;
                     lblStatus.Text = "";
                     lblNote.Text = "";
@@ -183,7 +183,7 @@ namespace RalleTra
             {
                 SynchronizeInvokeExtensions.InvokeIfRequired(AppState.Devices, f =>
                 {
-                    btnSave.Text = "Start Measurement";
+                    btnMeasure.Text = "Start Measurement";
                     lblStatus.Text = "";
                     progBar.Value = 0;
                     lblNote.Text = "";

@@ -270,7 +270,7 @@ namespace RalleTra.Tests
             DlgAcquisition dlg = window.Ui(() => { DlgAcquisition d = new DlgAcquisition(); d.Show(); return d; });
             try
             {
-                window.Ui(() => Click(dlg, "btnSave"));
+                window.Ui(() => Click(dlg, "btnMeasure"));
                 Until(() => Acquisition.IsAcquiring(), 5);
 
                 Task run = window.Ui(() => AcquisitionController.RunAcquisitionAsync(false));
@@ -283,7 +283,7 @@ namespace RalleTra.Tests
             }
             finally
             {
-                window.Ui(() => Click(dlg, "btnSave"));
+                window.Ui(() => Click(dlg, "btnMeasure"));
                 Until(() => !Acquisition.IsAcquiring(), 5);
                 window.Ui(() => dlg.Close());
             }
@@ -316,14 +316,14 @@ namespace RalleTra.Tests
             DlgAcquisition dlg = window.Ui(() => { DlgAcquisition d = new DlgAcquisition(); d.Show(); return d; });
             try
             {
-                window.Ui(() => Click(dlg, "btnSave"));
+                window.Ui(() => Click(dlg, "btnMeasure"));
                 Until(() => AcquisitionController.State == ConnectionState.Idle && Acquisition.IsAcquiring(), 5);
                 Thread.Sleep(1000);
                 Assert.True(Acquisition.IsAcquiring());
 
-                window.Ui(() => Click(dlg, "btnSave"));
+                window.Ui(() => Click(dlg, "btnMeasure"));
                 Until(() => !Acquisition.IsAcquiring(), 5);
-                Until(() => window.Ui(() => Field(dlg, "btnSave").Text) == "Start Measurement", 5);
+                Until(() => window.Ui(() => Field(dlg, "btnMeasure").Text) == "Start Measurement", 5);
             }
             finally
             {
@@ -338,7 +338,7 @@ namespace RalleTra.Tests
             DlgAcquisition dlg = window.Ui(() => { DlgAcquisition d = new DlgAcquisition(); d.Show(); return d; });
             try
             {
-                window.Ui(() => { ((NumericUpDown)dlg.Controls.Find("numGen1Level", true)[0]).Value = -20; Click(dlg, "btnSave"); });
+                window.Ui(() => { ((NumericUpDown)dlg.Controls.Find("numGen1Level", true)[0]).Value = -20; Click(dlg, "btnMeasure"); });
                 Until(() => Acquisition.IsAcquiring(), 5);
                 Thread.Sleep(300);
                 double[] tone = Enumerable.Range(0, 48000).Select(i => Math.Sqrt(2) * 0.5 * Math.Sin(2 * Math.PI * 1000 * i / 48000)).ToArray();
