@@ -11,7 +11,7 @@ namespace RalleTra
     {
         private CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
         
-        private static volatile bool preventUpdate = false;
+        private static volatile bool isMeasuring = false;
 
         public DlgAcquisition()
         {
@@ -122,7 +122,7 @@ namespace RalleTra
 
         private void btnMeasure_Click(object sender, EventArgs e)
         {
-            if (!preventUpdate)
+            if (!isMeasuring)
                 play();
             else
                 Stop();
@@ -151,7 +151,7 @@ namespace RalleTra
             progBar.Value = 0;
             lblNote.Text = "";
 
-            preventUpdate = true;
+            isMeasuring = true;
             numGen1Level.Enabled = false;
             double level = Convert.ToDouble(numGen1Level.Value);
 
@@ -191,12 +191,12 @@ namespace RalleTra
                 });
             }
 
-            preventUpdate = false;
+            isMeasuring = false;
         }
 
         private void Stop()
         {
-            if (preventUpdate)
+            if (isMeasuring)
                 cancellationTokenSource.Cancel();
         }
 
