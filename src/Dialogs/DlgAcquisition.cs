@@ -123,12 +123,12 @@ namespace RalleTra
         private void btnMeasure_Click(object sender, EventArgs e)
         {
             if (!isMeasuring)
-                play();
+                Measure();
             else
                 Stop();
         }
 
-        private async void play()
+        private async void Measure()
         {
             bool cancelled = false;
 
