@@ -22,9 +22,9 @@ namespace RalleTra
         private TableLayoutPanel tableLayoutPanel1;
         private FlowLayoutPanel flowLayoutPanel1;
         private Button btOK;
-        private Button btSelectAll;
         private Button btSelectDistortionAll;
         private Button btSelectResponseAll;
+        private Button btAll;
         private Button btClear;
         private Label label1;
         private TextBox tbSearch;
@@ -309,9 +309,9 @@ namespace RalleTra
             tableLayoutPanel1 = new TableLayoutPanel();
             flowLayoutPanel1 = new FlowLayoutPanel();
             btOK = new Button();
-            btSelectAll = new Button();
             btSelectDistortionAll = new Button();
             btSelectResponseAll = new Button();
+            btAll = new Button();
             btClear = new Button();
             label1 = new Label();
             tbSearch = new TextBox();
@@ -353,35 +353,35 @@ namespace RalleTra
             btOK.UseVisualStyleBackColor = true;
             btOK.Click += ButtonOK_Click;
             // 
-            // btSelectAll
-            // 
-            btSelectAll.Location = new System.Drawing.Point(158, 498);
-            btSelectAll.Name = "btSelectAll";
-            btSelectAll.Size = new System.Drawing.Size(121, 23);
-            btSelectAll.TabIndex = 3;
-            btSelectAll.Text = "Select Distortion All";
-            btSelectAll.UseVisualStyleBackColor = true;
-            btSelectAll.Click += ButtonSelectDistortionAll;
-            // 
             // btSelectDistortionAll
             // 
-            btSelectDistortionAll.Location = new System.Drawing.Point(300, 498);
+            btSelectDistortionAll.Location = new System.Drawing.Point(158, 498);
             btSelectDistortionAll.Name = "btSelectDistortionAll";
             btSelectDistortionAll.Size = new System.Drawing.Size(121, 23);
-            btSelectDistortionAll.TabIndex = 4;
-            btSelectDistortionAll.Text = "Select Response All";
+            btSelectDistortionAll.TabIndex = 3;
+            btSelectDistortionAll.Text = "Select Distortion All";
             btSelectDistortionAll.UseVisualStyleBackColor = true;
-            btSelectDistortionAll.Click += ButtonSelectResponseAll;
+            btSelectDistortionAll.Click += ButtonSelectDistortionAll;
             // 
             // btSelectResponseAll
             // 
-            btSelectResponseAll.Location = new System.Drawing.Point(120, 607);
+            btSelectResponseAll.Location = new System.Drawing.Point(300, 498);
             btSelectResponseAll.Name = "btSelectResponseAll";
-            btSelectResponseAll.Size = new System.Drawing.Size(75, 23);
-            btSelectResponseAll.TabIndex = 5;
-            btSelectResponseAll.Text = "All";
+            btSelectResponseAll.Size = new System.Drawing.Size(121, 23);
+            btSelectResponseAll.TabIndex = 4;
+            btSelectResponseAll.Text = "Select Response All";
             btSelectResponseAll.UseVisualStyleBackColor = true;
             btSelectResponseAll.Click += ButtonSelectResponseAll;
+            // 
+            // btAll
+            // 
+            btAll.Location = new System.Drawing.Point(120, 607);
+            btAll.Name = "btAll";
+            btAll.Size = new System.Drawing.Size(75, 23);
+            btAll.TabIndex = 5;
+            btAll.Text = "All";
+            btAll.UseVisualStyleBackColor = true;
+            btAll.Click += ButtonSelectResponseAll;
             // 
             // btClear
             // 
@@ -461,9 +461,9 @@ namespace RalleTra
             Controls.Add(tbSearch);
             Controls.Add(label1);
             Controls.Add(btClear);
+            Controls.Add(btAll);
             Controls.Add(btSelectResponseAll);
             Controls.Add(btSelectDistortionAll);
-            Controls.Add(btSelectAll);
             Controls.Add(btOK);
             Controls.Add(flowLayoutPanel1);
             Controls.Add(tableLayoutPanel1);

@@ -302,9 +302,9 @@ namespace RalleTra.Tests
             WithDialog<DlgAddMeasurements>(open, dialog =>
             {
                 // "All" (bottom row) ticks the right column and stays open, "Select Distortion All" ticks the left one
-                Press(dialog, "btSelectResponseAll");
+                Press(dialog, "btAll");
                 stayed = dialog.DialogResult == DialogResult.None;
-                Press(dialog, "btSelectAll");
+                Press(dialog, "btSelectDistortionAll");
                 ticked = boxes(dialog).All(b => b.Checked);
                 dialog.DialogResult = DialogResult.Cancel;
             });
