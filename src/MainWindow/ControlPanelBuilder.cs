@@ -1803,7 +1803,7 @@ internal static class ControlPanelBuilder
 
     private static void ShowFpIs2Dialog(object sender, System.EventArgs e)
     {
-        RalleTra.DlgFpIs2 dlgFpIs2 = new RalleTra.DlgFpIs2();
+        RalleTra.DlgMonitorSettings dlgFpIs2 = new RalleTra.DlgMonitorSettings();
 
         dlgFpIs2.ShowDialog();
     }

@@ -358,13 +358,13 @@ namespace RalleTra.Tests
         [Fact]
         public void MonitorStreamsWordsOfTheWidthItsDialogChoseUntilSwitchedOff()
         {
-            Assert.True(InDialog<DlgFpIs2>(() => Press(Button(ButtonId.GenerateAuxillaryWire), true), d =>
+            Assert.True(InDialog<DlgMonitorSettings>(() => Press(Button(ButtonId.GenerateAuxillaryWire), true), d =>
             {
                 Cell(d, 0).Text = "16";
                 Click(d, "OK");
             }));
             Assert.Equal(16, AppState.AppSettings.FpIs2Width);
-            Assert.False(InDialog<DlgFpIs2>(() => Press(Button(ButtonId.GenerateAuxillaryWire), true), d =>
+            Assert.False(InDialog<DlgMonitorSettings>(() => Press(Button(ButtonId.GenerateAuxillaryWire), true), d =>
             {
                 Cell(d, 0).Text = "24";
                 Click(d, "OK");

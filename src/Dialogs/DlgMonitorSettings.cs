@@ -5,7 +5,7 @@ namespace RalleTra
     /// <summary>
     /// Options of the Monitor button: sample width of the stream sent to the analyzer while monitoring
     /// </summary>
-    public class DlgFpIs2 : AutobuildUi.DlgObjectEdit
+    public class DlgMonitorSettings : AutobuildUi.DlgObjectEdit
     {
         private class StreamFormat
         {
@@ -15,11 +15,11 @@ namespace RalleTra
 
         private StreamFormat format;
 
-        public DlgFpIs2() : this(new StreamFormat())
+        public DlgMonitorSettings() : this(new StreamFormat())
         {
         }
 
-        private DlgFpIs2(StreamFormat format) : base("Monitor Settings", format, "")
+        private DlgMonitorSettings(StreamFormat format) : base("Monitor Settings", format, "")
         {
             this.format = format;
         }
