@@ -11,7 +11,7 @@ internal static class AppState
 
     internal static AnalyzerDevice Engine = new AnalyzerDevice();
 
-    internal static MainForm Devices;
+    internal static MainForm MainWindow;
 
     internal static AppMode Mode = default(AppMode);
 

@@ -68,7 +68,7 @@ internal static class AcquisitionController
             throw new CalibrationException(Strings.Get(5675));
         }
         State = ConnectionState.Acquiring;
-        RalleTra.SynchronizeInvokeExtensions.InvokeIfRequired<MainForm, Task>(AppState.Devices, async form =>
+        RalleTra.SynchronizeInvokeExtensions.InvokeIfRequired<MainForm, Task>(AppState.MainWindow, async form =>
         {
             acquisitionCts.Dispose();
             acquisitionCts = new CancellationTokenSource();
@@ -335,9 +335,9 @@ internal static class AcquisitionController
     public static void ProcessCapture(IProgress<string> progress)
     {
         // The graph and the tiles are the window's: a capture made on a worker is shown from the UI thread
-        if (AppState.Devices.InvokeRequired)
+        if (AppState.MainWindow.InvokeRequired)
         {
-            RalleTra.SynchronizeInvokeExtensions.InvokeIfRequired<MainForm>(AppState.Devices, form => ProcessCapture(progress));
+            RalleTra.SynchronizeInvokeExtensions.InvokeIfRequired<MainForm>(AppState.MainWindow, form => ProcessCapture(progress));
             return;
         }
         if (AppState.CurrentHost == null)
@@ -361,7 +361,7 @@ internal static class AcquisitionController
             }
             foreach (IVisualizer visualizer in AppState.Visualizers)
             {
-                RalleTra.SynchronizeInvokeExtensions.InvokeIfRequired<MainForm, Task>(AppState.Devices, async form =>
+                RalleTra.SynchronizeInvokeExtensions.InvokeIfRequired<MainForm, Task>(AppState.MainWindow, async form =>
                 {
                     AcquisitionResult2 current = AppState.CurrentHost;
                     visualizer.ShowData(current.Settings, ArrayHelpers.Slice(current.InputLeft, current.Settings.PreBuf, current.Settings.BufferSize), ArrayHelpers.Slice(current.InputRight, current.Settings.PreBuf, current.Settings.BufferSize), ArrayHelpers.Slice(current.ResultLeft, current.Settings.PreBuf, current.Settings.BufferSize), ArrayHelpers.Slice(current.ResultRight, current.Settings.PreBuf, current.Settings.BufferSize));
@@ -692,7 +692,7 @@ internal static class AcquisitionController
     }
     public static void ResetSettingsOnUiThread()
     {
-        RalleTra.SynchronizeInvokeExtensions.InvokeIfRequired<MainForm>(AppState.Devices, form => ApplyDefaultSettings());
+        RalleTra.SynchronizeInvokeExtensions.InvokeIfRequired<MainForm>(AppState.MainWindow, form => ApplyDefaultSettings());
     }
     private static void ApplyDefaultSettings()
     {
@@ -843,7 +843,7 @@ internal static class AcquisitionController
     }
     public static void SetOutputSource(RalleTra.OutputSources source)
     {
-        RalleTra.SynchronizeInvokeExtensions.InvokeIfRequired<MainForm, Task>(AppState.Devices, async form =>
+        RalleTra.SynchronizeInvokeExtensions.InvokeIfRequired<MainForm, Task>(AppState.MainWindow, async form =>
         {
             AppState.AppSettings.AcqSettings.OutputSource = source;
             ControlPanelBuilder.SetOutputSourceState(source);

@@ -169,7 +169,7 @@ namespace RalleTra
 
             if (!cancelled)
             {
-                SynchronizeInvokeExtensions.InvokeIfRequired(AppState.Devices, f =>
+                SynchronizeInvokeExtensions.InvokeIfRequired(AppState.MainWindow, f =>
                 {
                     btnMeasure.Text = "Start Measurement";
                     progBar.Value = 0;
@@ -181,7 +181,7 @@ namespace RalleTra
             }
             else
             {
-                SynchronizeInvokeExtensions.InvokeIfRequired(AppState.Devices, f =>
+                SynchronizeInvokeExtensions.InvokeIfRequired(AppState.MainWindow, f =>
                 {
                     btnMeasure.Text = "Start Measurement";
                     lblStatus.Text = "";
@@ -202,7 +202,7 @@ namespace RalleTra
 
         private void OnSweepTrigger()
         {
-            SynchronizeInvokeExtensions.InvokeIfRequired(AppState.Devices, f => lblStatus.Text = Strings.ssPlaying);
+            SynchronizeInvokeExtensions.InvokeIfRequired(AppState.MainWindow, f => lblStatus.Text = Strings.ssPlaying);
         }
 
         private void OnSweepComplete()

@@ -1836,7 +1836,7 @@ internal static class ControlPanelBuilder
     public static void UpdateSampleRateButtons(int sampleRate)
     {
         RalleTra.SynchronizeInvokeExtensions.InvokeIfRequired<MainForm>(
-            AppState.Devices,
+            AppState.MainWindow,
             (c) =>
             {
                 switch (sampleRate)
@@ -1860,7 +1860,7 @@ internal static class ControlPanelBuilder
     public static void SetSampleRateButtonsEnabled(bool enable)
     {
         RalleTra.SynchronizeInvokeExtensions.InvokeIfRequired<MainForm>(
-            AppState.Devices,
+            AppState.MainWindow,
             (c) =>
             {
                 buttons[ButtonId.OctaveResolutionSixth].Enabled = enable;
@@ -1873,7 +1873,7 @@ internal static class ControlPanelBuilder
     public static void SetInputRangeButtonsEnabled(bool enable, bool onlyInBand)
     {
         RalleTra.SynchronizeInvokeExtensions.InvokeIfRequired<MainForm>(
-            AppState.Devices,
+            AppState.MainWindow,
             (c) =>
             {
                 foreach (var kvp in inputRangeButtons)
@@ -1898,7 +1898,7 @@ internal static class ControlPanelBuilder
     public static void SetRunControlsEnabled(bool enable, bool toneFlag)
     {
         RalleTra.SynchronizeInvokeExtensions.InvokeIfRequired<MainForm>(
-            AppState.Devices,
+            AppState.MainWindow,
             (c) =>
             {
                 buttons[ButtonId.SetAcquisitionMode].Enabled = enable;
@@ -1920,7 +1920,7 @@ internal static class ControlPanelBuilder
     public static void SetButtonOn(ButtonId button, bool enabled)
     {
         RalleTra.SynchronizeInvokeExtensions.InvokeIfRequired<MainForm>(
-            AppState.Devices,
+            AppState.MainWindow,
             (c) =>
             {
                 buttons[button].SetState(enabled);

@@ -23,7 +23,7 @@ internal partial class MainForm : Form
     {
         InitializeComponent();
 
-        AppState.Devices = this;
+        AppState.MainWindow = this;
 
         // Data folders, log file, default files and command line flags
         AppFolders.EnsureDirectories();

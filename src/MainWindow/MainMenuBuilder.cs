@@ -85,7 +85,7 @@ internal static class MainMenuBuilder {
     }
 
     private static Bitmap CaptureScreenshot(int width) {
-        AppState.Devices.Width = width + 435;
+        AppState.MainWindow.Width = width + 435;
         Panel leftPanel = ResultsPanel.GetLeftPanel();
         Bitmap leftImage = new Bitmap(leftPanel.ClientSize.Width, leftPanel.ClientSize.Height);
         leftPanel.DrawToBitmap(leftImage, leftPanel.ClientRectangle);

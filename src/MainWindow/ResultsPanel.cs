@@ -20,9 +20,9 @@ internal static class ResultsPanel
     public static void BuildLayout()
     {
         splitContainer.Orientation = Orientation.Horizontal;
-        AppState.Devices.MainSplitter.Panel2.Controls.Add(splitContainer);
-        splitContainer.Panel1.BackColor = GraphView.BackgroundColors[(int)AppState.Devices.GraphDisplay.ColorTheme];
-        splitContainer.Panel2.BackColor = GraphView.BackgroundColors[(int)AppState.Devices.GraphDisplay.ColorTheme];
+        AppState.MainWindow.MainSplitter.Panel2.Controls.Add(splitContainer);
+        splitContainer.Panel1.BackColor = GraphView.BackgroundColors[(int)AppState.MainWindow.GraphDisplay.ColorTheme];
+        splitContainer.Panel2.BackColor = GraphView.BackgroundColors[(int)AppState.MainWindow.GraphDisplay.ColorTheme];
         splitContainer.Dock = DockStyle.Fill;
         splitContainer.Panel1.Controls.Add(flowLayoutPanel);
         flowLayoutPanel.Dock = DockStyle.Fill;
@@ -121,7 +121,7 @@ internal static class ResultsPanel
     // Update the results for each of the items
     public static void UpdateValuesFromSettings(Settings settings)
     {
-        SynchronizeInvokeExtensions.InvokeIfRequired(AppState.Devices, form =>
+        SynchronizeInvokeExtensions.InvokeIfRequired(AppState.MainWindow, form =>
         {
             for (int index = 0; index < flowLayoutPanel.Controls.Count; index++)
             {
@@ -197,7 +197,7 @@ internal static class ResultsPanel
 
     public static void UpdateMeasurementValues(AcquisitionResult2 bufs)
     {
-        SynchronizeInvokeExtensions.InvokeIfRequired(AppState.Devices, form =>
+        SynchronizeInvokeExtensions.InvokeIfRequired(AppState.MainWindow, form =>
         {
             try
             {
@@ -411,7 +411,7 @@ internal static class ResultsPanel
     static public void SaveResultsImage()
     {
         Bitmap bitmap1 = new Bitmap(800, 400);
-        AppState.Devices.MainSplitter.Panel2.DrawToBitmap(bitmap1, new Rectangle(0, 0, 800, 400));
+        AppState.MainWindow.MainSplitter.Panel2.DrawToBitmap(bitmap1, new Rectangle(0, 0, 800, 400));
         bitmap1.Save(ResultsPanelText.TestJpg, System.Drawing.Imaging.ImageFormat.Png);
     }
 }

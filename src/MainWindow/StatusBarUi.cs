@@ -16,7 +16,7 @@ static class StatusBarUi
     /// </summary>
     public static void InitializeStatusStrip()
     {
-        AppState.Devices.StatusBar.ShowItemToolTips = true;
+        AppState.MainWindow.StatusBar.ShowItemToolTips = true;
 
         int count = Enum.GetValues(typeof(StatusStripEnum)).Cast<int>().Max() + 1;
         for (int i = 0; i < count; i++)
@@ -53,7 +53,7 @@ static class StatusBarUi
                     throw new CalibrationException(Strings.dhm(59496));
             }
 
-            AppState.Devices.StatusBar.Items.Add(label);
+            AppState.MainWindow.StatusBar.Items.Add(label);
         }
     }
 
@@ -70,17 +70,17 @@ static class StatusBarUi
 
     public static void SetStatusItem(StatusStripEnum status, string text, Color color, string toolTip)
     {
-        AppState.Devices.InvokeIfRequired(form =>
+        AppState.MainWindow.InvokeIfRequired(form =>
         {
-            AppState.Devices.StatusBar.Items[(int)status].Text = text;
-            AppState.Devices.StatusBar.Items[(int)status].BackColor = color;
-            AppState.Devices.StatusBar.Items[(int)status].ToolTipText = toolTip;
+            AppState.MainWindow.StatusBar.Items[(int)status].Text = text;
+            AppState.MainWindow.StatusBar.Items[(int)status].BackColor = color;
+            AppState.MainWindow.StatusBar.Items[(int)status].ToolTipText = toolTip;
         });
     }
 
     public static void SetUsbState(bool usbConnected)
     {
-        AppState.Devices.InvokeIfRequired(form =>
+        AppState.MainWindow.InvokeIfRequired(form =>
         {
             string text = usbConnected ? Strings.dhm(11139) : Strings.dhm(59395);
             Color color = usbConnected ? DefaultColor : AppDefaults.WarningColor;
@@ -97,15 +97,15 @@ static class StatusBarUi
 
     public static void SetAcqStats(string text)
     {
-        if (AppState.Devices.StatusBar.InvokeRequired)
+        if (AppState.MainWindow.StatusBar.InvokeRequired)
         {
-            AppState.Devices.StatusBar.BeginInvoke(new Action(() => SetAcqStats(text)));
+            AppState.MainWindow.StatusBar.BeginInvoke(new Action(() => SetAcqStats(text)));
             return;
         }
 
         try
         {
-            AppState.Devices.StatusBar.Items[(int)StatusStripEnum.AcqEngineStatus].Text = text;
+            AppState.MainWindow.StatusBar.Items[(int)StatusStripEnum.AcqEngineStatus].Text = text;
         }
         catch
         {
@@ -114,17 +114,17 @@ static class StatusBarUi
 
     public static void SetTestStats(string text)
     {
-        AppState.Devices.InvokeIfRequired(form =>
+        AppState.MainWindow.InvokeIfRequired(form =>
         {
-            AppState.Devices.StatusBar.Items[(int)StatusStripEnum.TestStats].Text = text;
+            AppState.MainWindow.StatusBar.Items[(int)StatusStripEnum.TestStats].Text = text;
         });
     }
 
     public static void SetRemoteState(string text)
     {
-        AppState.Devices.InvokeIfRequired(form =>
+        AppState.MainWindow.InvokeIfRequired(form =>
         {
-            AppState.Devices.StatusBar.Items[(int)StatusStripEnum.Remote].Text = text;
+            AppState.MainWindow.StatusBar.Items[(int)StatusStripEnum.Remote].Text = text;
         });
     }
 }

@@ -21,7 +21,7 @@ namespace RalleTra.Tests
         {
             Assert.True(window.Ui(() => window.Form.Visible));
             Assert.True(AppState.Engine.IsOpen);
-            Assert.Same(window.Form, AppState.Devices);
+            Assert.Same(window.Form, AppState.MainWindow);
             Assert.Equal(new[] { "File", "Edit", "Visualizers", "Tests", "Help" },
                 window.Ui(() => window.Form.MainMenuStrip.Items.Cast<ToolStripItem>().Where(i => i.Visible).Select(i => i.Text).ToArray()));
             Assert.Equal(14, window.Ui(() => window.Form.StatusBar.Items.Count));

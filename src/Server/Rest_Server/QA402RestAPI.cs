@@ -77,7 +77,7 @@ internal class HttpApiServer
         catch (Exception ex)
         {
             Log2.WriteLineAt(LogLevel.Error, "API Server exiting. Exception=" + ex.Message + Environment.NewLine + "Inner=", ConsoleColor.Red);
-            if (AppState.Devices.IsHandleCreated)
+            if (AppState.MainWindow.IsHandleCreated)
             {
                 StatusBarUi.SetStatusItem(StatusStripEnum.Remote, "REST port " + port + ": " + ex.Message, AppDefaults.WarningColor, ApiDocumentation.PortReservationDoc);
             }
@@ -305,14 +305,14 @@ internal class HttpApiServer
     {
         string totalFilename = Path.Combine(AppDefaults.AppDataFolder, filename);
 
-        if (!File.Exists(totalFilename) || !AppState.Devices.InvokeIfRequired(form => AcquisitionController.LoadSettings(totalFilename)))
+        if (!File.Exists(totalFilename) || !AppState.MainWindow.InvokeIfRequired(form => AcquisitionController.LoadSettings(totalFilename)))
         {
             ReturnError("File '" + totalFilename + "' not found");
         }
         else
         {
             // Onto the device and the panel, as File > Load Settings does
-            AppState.Devices.InvokeIfRequired(form =>
+            AppState.MainWindow.InvokeIfRequired(form =>
             {
                 AcquisitionController.SetMaxInput(AppState.AppSettings.AcqSettings.MaxInput, true, true);
                 AcquisitionController.ChangeSampleRate(AppState.AppSettings.AcqSettings.SampleRate);
@@ -530,7 +530,7 @@ internal class HttpApiServer
         }
         else
         {
-            AppState.Devices.InvokeIfRequired(form => AcquisitionController.SetMaxInput(maxInputLevel, true, true));
+            AppState.MainWindow.InvokeIfRequired(form => AcquisitionController.SetMaxInput(maxInputLevel, true, true));
         }
 
         return new CounterResult()
@@ -814,7 +814,7 @@ internal class HttpApiServer
             AppState.AppSettings.UiSettings.YMin = min;
         }
 
-        AppState.Devices.InvokeIfRequired(form => AcquisitionController.FinishAcquisition());
+        AppState.MainWindow.InvokeIfRequired(form => AcquisitionController.FinishAcquisition());
 
         return new CounterResult()
         {
