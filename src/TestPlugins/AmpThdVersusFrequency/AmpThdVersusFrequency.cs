@@ -115,8 +115,8 @@ namespace RalleTra.TestPlugins.AmpThdVersusFrequency
                         {
                             MeasurementSequence.Add(new SweepRecord()
                             {
-                                Gain = Utils.Clamp(freq, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1),
-                                Frequency = UnitConversion.LinearToDb(ampLevelDbv, settings.Units.Amplitude),
+                                FrequencyHz = Utils.Clamp(freq, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1),
+                                LevelDbv = UnitConversion.LinearToDb(ampLevelDbv, settings.Units.Amplitude),
                                 Index = sequenceNum,
                                 Label = ampLevelDbv.ToString("0.0") // Series name is the amp level
                             });
@@ -129,8 +129,8 @@ namespace RalleTra.TestPlugins.AmpThdVersusFrequency
                         {
                             MeasurementSequence.Add(new SweepRecord()
                             {
-                                Gain = Utils.Clamp(freq, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1),
-                                Frequency = UnitConversion.LinearToDb(ampLevelDbv, settings.Units.Amplitude),
+                                FrequencyHz = Utils.Clamp(freq, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1),
+                                LevelDbv = UnitConversion.LinearToDb(ampLevelDbv, settings.Units.Amplitude),
                                 Index = sequenceNum,
                                 Label = ampLevelDbv.ToString("0.0") // Series name is the amp level
                             });
@@ -168,7 +168,7 @@ namespace RalleTra.TestPlugins.AmpThdVersusFrequency
                 await Analyzer.SetInputRange((int)Enumerable.Max(AppState.Engine.AllBins), true);
 
                 // This will stop capturing, set voltage, start capturing
-                await Analyzer.SetOutput1Level(1000, MeasurementSequence[0].Frequency, true);
+                await Analyzer.SetOutput1Level(1000, MeasurementSequence[0].LevelDbv, true);
 
                 // Init the windowing functions, amp among other things
                 await Analyzer.SetMeasureControls();
@@ -177,7 +177,7 @@ namespace RalleTra.TestPlugins.AmpThdVersusFrequency
                 var inputVoltage = await Analyzer.AutoSetInputRange(900, 1100);
 
                 // Calculate the difference between requested and what input range is required to measure the response
-                adjustmentDb = inputVoltage.AmpPeakDb - MeasurementSequence[0].Frequency;
+                adjustmentDb = inputVoltage.AmpPeakDb - MeasurementSequence[0].LevelDbv;
             }
 
             for (var i=0; i<MeasurementSequence.Count; i++)
@@ -187,7 +187,7 @@ namespace RalleTra.TestPlugins.AmpThdVersusFrequency
                 statusUpdateCallback?.Invoke($"Measuring point {i + 1} of {MeasurementSequence.Count}");
 
                 // And the requested output amplitude
-                var outDbv = (int)Math.Round(MeasurementSequence[i].Frequency + settings.InputLevelAdder + adjustmentDb);
+                var outDbv = (int)Math.Round(MeasurementSequence[i].LevelDbv + settings.InputLevelAdder + adjustmentDb);
 
                 // Set the input range if the user wants
                 if (settings.AutosetInputRange == true)
@@ -196,7 +196,7 @@ namespace RalleTra.TestPlugins.AmpThdVersusFrequency
                 }
 
                 // This will stop capturing, set voltage, start capturing
-                await Analyzer.SetOutput1Level(MeasurementSequence[i].Gain, MeasurementSequence[i].Frequency, true);
+                await Analyzer.SetOutput1Level(MeasurementSequence[i].FrequencyHz, MeasurementSequence[i].LevelDbv, true);
 
                 // Init the windowing functions, amp among other things
                 await Analyzer.SetMeasureControls();
@@ -250,8 +250,8 @@ namespace RalleTra.TestPlugins.AmpThdVersusFrequency
                 for (var j=0; j< count; j++)
                 {
                     pt = MeasurementSequence[seq * count + j];
-                    pplTHD.Add(new ZedGraph.PointPair(pt.Gain, pt.Result.AmpPeakDb));
-                    pplWolframBestCurve.Add(new ZedGraph.PointPair(pt.Gain, pt.Result.NoiseLevelDb));
+                    pplTHD.Add(new ZedGraph.PointPair(pt.FrequencyHz, pt.Result.AmpPeakDb));
+                    pplWolframBestCurve.Add(new ZedGraph.PointPair(pt.FrequencyHz, pt.Result.NoiseLevelDb));
                 }
 
                 graph.AddY1Trace("THD @ " + pt.Label, pplTHD, graph.GetColorList()[seq * 2], 2, false);

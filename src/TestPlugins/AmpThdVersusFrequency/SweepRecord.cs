@@ -2,7 +2,7 @@ internal class SweepRecord
 {
     public int Index;
     public string Label;
-    public double Frequency;
-    public double Gain;
+    public double LevelDbv;
+    public double FrequencyHz;
     public Analyzer.MeasurementResult Result;
 }
