@@ -116,12 +116,12 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
                     double stepFactor = Math.Pow(2, 1.0 / settings.PointsPerOctave);
                     for (double f = settings.StartFreqHz; f <= settings.StopFreqHz; f *= stepFactor)
                     {
-                        freqs.Add(new SweepResult() { Phase = Utils.Clamp(f, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), 
-                            Magnitude = UnitConversion.LinearToDb( settings.OutputLevel, settings.Units.Amplitude)});
+                        freqs.Add(new SweepResult() { FrequencyHz = Utils.Clamp(f, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), 
+                            LevelDbv = UnitConversion.LinearToDb( settings.OutputLevel, settings.Units.Amplitude)});
                         steppedFreqs.Add(new SweepResult()
                         {
-                            Phase =  Utils.Clamp(f, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1),
-                            Magnitude = UnitConversion.LinearToDb(settings.OutputLevel, settings.Units.Amplitude)
+                            FrequencyHz =  Utils.Clamp(f, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1),
+                            LevelDbv = UnitConversion.LinearToDb(settings.OutputLevel, settings.Units.Amplitude)
                         });
                     }
                 }
@@ -131,27 +131,27 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
                     {
                         freqs.Add(new SweepResult()
                         {
-                            Phase = Utils.Clamp(f, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1),
-                            Magnitude = UnitConversion.LinearToDb(settings.OutputLevel, settings.Units.Amplitude)
+                            FrequencyHz = Utils.Clamp(f, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1),
+                            LevelDbv = UnitConversion.LinearToDb(settings.OutputLevel, settings.Units.Amplitude)
                         });
                         steppedFreqs.Add(new SweepResult()
                         {
-                            Phase = Utils.Clamp(f, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1),
-                            Magnitude = UnitConversion.LinearToDb(settings.OutputLevel, settings.Units.Amplitude)
+                            FrequencyHz = Utils.Clamp(f, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1),
+                            LevelDbv = UnitConversion.LinearToDb(settings.OutputLevel, settings.Units.Amplitude)
                         });
                     }
                 }
 
                 freqs.Add(new SweepResult()
                 {
-                    Phase = Utils.Clamp(settings.StopFreqHz, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1),
-                    Magnitude = UnitConversion.LinearToDb(settings.OutputLevel, settings.Units.Amplitude)
+                    FrequencyHz = Utils.Clamp(settings.StopFreqHz, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1),
+                    LevelDbv = UnitConversion.LinearToDb(settings.OutputLevel, settings.Units.Amplitude)
                 }); ;
 
                 steppedFreqs.Add(new SweepResult()
                 {
-                    Phase = Utils.Clamp(settings.StopFreqHz, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1),
-                    Magnitude = UnitConversion.LinearToDb(settings.OutputLevel, settings.Units.Amplitude)
+                    FrequencyHz = Utils.Clamp(settings.StopFreqHz, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1),
+                    LevelDbv = UnitConversion.LinearToDb(settings.OutputLevel, settings.Units.Amplitude)
                 }); ;
 
                 return new TestResult()
@@ -185,11 +185,11 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
                 statusUpdateCallback?.Invoke(String.Format("{0} / {1}", i + 1, freqs.Count + steppedFreqs.Count));
 
 
-                await Analyzer.PlaySineTone(freqs[i].Phase, freqs[i].Magnitude, true);
+                await Analyzer.PlaySineTone(freqs[i].FrequencyHz, freqs[i].LevelDbv, true);
                 await Analyzer.Pause();
 
                 var dB = await Analyzer.GetAnalyzerResultDb(1, Utils.Clamp(95000, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1));
-                freqs[i].Impedance = dB;
+                freqs[i].Measurement = dB;
             }
 
             // now, set the other impedance
@@ -200,11 +200,11 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
                 ct.ThrowIfCancellationRequested();
                 statusUpdateCallback?.Invoke(String.Format("{0} / {1}", freqs.Count + i + 1, freqs.Count + steppedFreqs.Count));
 
-                await Analyzer.PlaySineTone(steppedFreqs[i].Phase, steppedFreqs[i].Magnitude, true);
+                await Analyzer.PlaySineTone(steppedFreqs[i].FrequencyHz, steppedFreqs[i].LevelDbv, true);
                 await Analyzer.Pause();
 
                 var dB = await Analyzer.GetAnalyzerResultDb(1, Utils.Clamp(95000, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1));
-                steppedFreqs[i].Impedance = dB;
+                steppedFreqs[i].Measurement = dB;
             }
 
             // kill the output ASAP
@@ -236,8 +236,8 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
 
                 computeZ(fl1, fl2, Z1, Z2, out double zOut, out double zAmp);
 
-                plDrive.Add(new PointPair(freqs[i].Phase, zOut));
-                plResponse.Add(new PointPair(freqs[i].Phase, zAmp));
+                plDrive.Add(new PointPair(freqs[i].FrequencyHz, zOut));
+                plResponse.Add(new PointPair(freqs[i].FrequencyHz, zAmp));
             }
 
             g.AddY1Trace(settings.SeriesName + " zOut", plDrive, Color.Blue, 2, false);
@@ -259,8 +259,8 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
 
         private void computeZ( SweepResult f1, SweepResult f2, double Z1, double Z2, out double zout, out double zamp)
         {
-            zout = computeZout(SignalExtensions.FromDecibels(f1.Impedance.PhasorLeft), SignalExtensions.FromDecibels(f2.Impedance.PhasorLeft), Z2, Z1);
-            zamp = computeZout(SignalExtensions.FromDecibels(f1.Impedance.PhasorRight), SignalExtensions.FromDecibels(f2.Impedance.PhasorRight), Z2, Z1);
+            zout = computeZout(SignalExtensions.FromDecibels(f1.Measurement.PhasorLeft), SignalExtensions.FromDecibels(f2.Measurement.PhasorLeft), Z2, Z1);
+            zamp = computeZout(SignalExtensions.FromDecibels(f1.Measurement.PhasorRight), SignalExtensions.FromDecibels(f2.Measurement.PhasorRight), Z2, Z1);
         }
 
         // Output impedance from the voltages measured across the two known loads

@@ -1,5 +1,5 @@
 internal class SweepResult
 {
-    public double Magnitude, Phase;
-    public Analyzer.MeasurementResult Impedance;
+    public double LevelDbv, FrequencyHz;
+    public Analyzer.MeasurementResult Measurement;
 }
