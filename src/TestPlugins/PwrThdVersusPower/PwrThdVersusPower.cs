@@ -172,10 +172,10 @@ namespace RalleTra.TestPlugins.PwrThdVersusPower
                 }
 
                 // assessed "post-calculation" level as measured by DUT
-                testPoints[curTestPoint].primaryMeasurement = harmonicSpectrum;
+                testPoints[curTestPoint].distortion = harmonicSpectrum;
 
                 // actual loadpower in watts, left and right channel
-                testPoints[curTestPoint].secondaryMeasurement = new Analyzer.MeasurementResult()
+                testPoints[curTestPoint].loadPowerWatts = new Analyzer.MeasurementResult()
                 {
                     Left = (Math.Pow(UnitConversion.DbToLinear(freqSpectrum.Left, AmplitudeUnits.Vrms), 2)) / settings.LoadImpedance,
 
@@ -187,10 +187,10 @@ namespace RalleTra.TestPlugins.PwrThdVersusPower
                 if (settings.EnableEarlyAbort)
                 {
                     // use max(L, R) if PlotRightChannel
-                    var maxPow = Math.Max(testPoints[curTestPoint].secondaryMeasurement.Left,
-                        (settings.PlotRight) ? testPoints[curTestPoint].secondaryMeasurement.Right : double.MinValue);
-                    var maxThd = Math.Max(testPoints[curTestPoint].primaryMeasurement.Left,
-                        (settings.PlotRight) ? testPoints[curTestPoint].primaryMeasurement.Right : double.MinValue);
+                    var maxPow = Math.Max(testPoints[curTestPoint].loadPowerWatts.Left,
+                        (settings.PlotRight) ? testPoints[curTestPoint].loadPowerWatts.Right : double.MinValue);
+                    var maxThd = Math.Max(testPoints[curTestPoint].distortion.Left,
+                        (settings.PlotRight) ? testPoints[curTestPoint].distortion.Right : double.MinValue);
 
                     if ((maxPow > settings.AbortMinPower) &&
                         (maxThd > settings.AbortMaxThdDb))
@@ -215,10 +215,10 @@ namespace RalleTra.TestPlugins.PwrThdVersusPower
             var ptLevel = new PointPairList();
             var rptLevel = new PointPairList();
 
-            foreach (TestPoint pt in testPoints.TakeWhile(p => p.primaryMeasurement != null)) // cut off at an early abort
+            foreach (TestPoint pt in testPoints.TakeWhile(p => p.distortion != null)) // cut off at an early abort
             {
-                ptLevel.Add(new PointPair(pt.secondaryMeasurement.Left, pt.primaryMeasurement.Left));
-                rptLevel.Add(new PointPair(pt.secondaryMeasurement.Right, pt.primaryMeasurement.Right));
+                ptLevel.Add(new PointPair(pt.loadPowerWatts.Left, pt.distortion.Left));
+                rptLevel.Add(new PointPair(pt.loadPowerWatts.Right, pt.distortion.Right));
             }
 
             existingGraph.AddY1Trace(settings.SeriesName + " ThdDbTrace", ptLevel, System.Drawing.Color.Blue, 2, false);

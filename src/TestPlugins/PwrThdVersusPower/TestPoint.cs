@@ -4,7 +4,7 @@ namespace RalleTra.TestPlugins.PwrThdVersusPower
     {
         public double OutputLevelDbv;
         public double InputLevelDbv;
-        internal Analyzer.MeasurementResult primaryMeasurement;
-        internal Analyzer.MeasurementResult secondaryMeasurement;
+        internal Analyzer.MeasurementResult distortion;
+        internal Analyzer.MeasurementResult loadPowerWatts;
     }
 }
