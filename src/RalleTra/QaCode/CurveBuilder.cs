@@ -6,17 +6,17 @@ internal class CurveBuilder
 {
     private double tailLength;
     private double sampleRate;
-    private System.Collections.Generic.List<LevelTriple> segments = new System.Collections.Generic.List<LevelTriple>();
+    private System.Collections.Generic.List<LevelSegment> segments = new System.Collections.Generic.List<LevelSegment>();
     public CurveBuilder(int rate)
     {
         sampleRate = rate;
     }
     public void AddSegment(double rampTime, double holdTime, double levelDb)
     {
-        segments.Add(new LevelTriple() {
-            FirstValue = rampTime,
-            SecondValue = holdTime,
-            ThirdValue = levelDb
+        segments.Add(new LevelSegment() {
+            RampTime = rampTime,
+            HoldTime = holdTime,
+            LevelDb = levelDb
         });
     }
     public void SetTail(double length)
@@ -27,15 +27,15 @@ internal class CurveBuilder
     {
         double position = 0;
         for (int i = 0; i < segments.Count; i++)
-            position += segments[i].FirstValue + segments[i].SecondValue;
+            position += segments[i].RampTime + segments[i].HoldTime;
         position += tailLength;
         var curve = new double[length];
         double maxLevel = -1000;
         for (int i = 0; i < segments.Count; i++)
         {
-            if (segments[i].ThirdValue > maxLevel)
+            if (segments[i].LevelDb > maxLevel)
             {
-                maxLevel = segments[i].ThirdValue;
+                maxLevel = segments[i].LevelDb;
             }
         }
         position = 0;
@@ -45,18 +45,18 @@ internal class CurveBuilder
             if (i == 0)
                 fromLevel = -1000;
             else
-                fromLevel = segments[i - 1].ThirdValue - maxLevel;
-            double toLevel = segments[i].ThirdValue - maxLevel;
+                fromLevel = segments[i - 1].LevelDb - maxLevel;
+            double toLevel = segments[i].LevelDb - maxLevel;
             double rampStart = position;
-            double rampEnd = position + segments[i].FirstValue;
+            double rampEnd = position + segments[i].RampTime;
             FillSlope(rampStart, rampEnd, fromLevel, toLevel, curve);
-            position += segments[i].FirstValue;
-            FillFlat(segments[i].ThirdValue - maxLevel, position, position + segments[i].SecondValue, curve);
-            position += segments[i].SecondValue;
+            position += segments[i].RampTime;
+            FillFlat(segments[i].LevelDb - maxLevel, position, position + segments[i].HoldTime, curve);
+            position += segments[i].HoldTime;
         }
         double tailStart = position;
         double tailEnd = position + tailLength;
-        FillSlope(tailStart, tailEnd, segments.Last().ThirdValue - maxLevel, -1000, curve);
+        FillSlope(tailStart, tailEnd, segments.Last().LevelDb - maxLevel, -1000, curve);
         return curve;
     }
     private void FillFlat(double levelDb, double start, double end, double[] curve)

@@ -258,9 +258,9 @@ internal class SweepBuffers
     public double[] SineSignalCopy;
 }
 
-internal class LevelTriple
+internal class LevelSegment
 {
-    public double FirstValue;
-    public double SecondValue;
-    public double ThirdValue;
+    public double RampTime;
+    public double HoldTime;
+    public double LevelDb;
 }
