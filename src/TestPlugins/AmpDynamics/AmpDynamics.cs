@@ -63,7 +63,7 @@ namespace RalleTra.TestPlugins.AmpDynamics
     public class AmpDynamics : ITestClass
     {
         Settings mSettings;
-        SweepBuffers mMine;
+        SweepBuffers mSignals;
         public AmpDynamics()
         {
             mSettings = new Settings();
@@ -165,14 +165,14 @@ namespace RalleTra.TestPlugins.AmpDynamics
             }
 
             // Build the sinusoid from the defined max amplitude and frequency
-            mMine = new SweepBuffers();
-            mMine.SineSignal = new double[AppState.AppSettings.AcqSettings.BufferSize];
-            mMine.SineSignalCopy = new double[AppState.AppSettings.AcqSettings.BufferSize];
+            mSignals = new SweepBuffers();
+            mSignals.SineSignal = new double[AppState.AppSettings.AcqSettings.BufferSize];
+            mSignals.SineSignalCopy = new double[AppState.AppSettings.AcqSettings.BufferSize];
             var lmax = Enumerable.Max(new double[] { mSettings.Level1Db, mSettings.Level2Db, mSettings.Level3Db });
             for (int i = 0; i < AppState.AppSettings.AcqSettings.BufferSize; i++)
             {
-                mMine.SineSignal[i] = Math.Pow(10, lmax / 20) * Math.Sqrt(2) * Math.Sin(2 * Math.PI * mSettings.Frequency * i / AppState.AppSettings.AcqSettings.SampleRate); // required Vpeak
-                mMine.SineSignalCopy[i] = mMine.SineSignal[i];
+                mSignals.SineSignal[i] = Math.Pow(10, lmax / 20) * Math.Sqrt(2) * Math.Sin(2 * Math.PI * mSettings.Frequency * i / AppState.AppSettings.AcqSettings.SampleRate); // required Vpeak
+                mSignals.SineSignalCopy[i] = mSignals.SineSignal[i];
             }
 
             // Build the level envelope
@@ -184,11 +184,11 @@ namespace RalleTra.TestPlugins.AmpDynamics
             var voltageLevels = x.RenderCurve(AppState.AppSettings.AcqSettings.BufferSize);
 
             // apply the level generation
-            mMine.SineSignal = x.MultiplyElements(mMine.SineSignal, voltageLevels);
-            mMine.SineSignalCopy = x.MultiplyElements(mMine.SineSignalCopy, voltageLevels);
+            mSignals.SineSignal = x.MultiplyElements(mSignals.SineSignal, voltageLevels);
+            mSignals.SineSignalCopy = x.MultiplyElements(mSignals.SineSignalCopy, voltageLevels);
 
             // second take the measurement
-            await Analyzer.QaGenerate2(mMine.SineSignal, mMine.SineSignalCopy);
+            await Analyzer.QaGenerate2(mSignals.SineSignal, mSignals.SineSignalCopy);
 
             statusUpdateCallback?.Invoke("");
         }
@@ -203,7 +203,7 @@ namespace RalleTra.TestPlugins.AmpDynamics
                 return;
 
             var r = await Analyzer.QaGetChannelResult();
-            var s1 = toPointPairList(mMine.SineSignal, 1.0 / AppState.AppSettings.AcqSettings.SampleRate);
+            var s1 = toPointPairList(mSignals.SineSignal, 1.0 / AppState.AppSettings.AcqSettings.SampleRate);
             var s2 = toPointPairList(r.Left, 1.0 / AppState.AppSettings.AcqSettings.SampleRate);
             // calc the error vector
             var s3 = new PointPairList();
