@@ -153,7 +153,7 @@ namespace RalleTra.TestPlugins.AmpDynamics
 
             // Validate that the defined durations fit inside the buffersize at current sample rate
             var totalTime = mSettings.Transition1Time + mSettings.Level1Duration + mSettings.Transition2Time + mSettings.Level2Duration + mSettings.Transition3Time + mSettings.Level3Duration + mSettings.Transition4Time; // in seconds 
-            while (totalTime >= (double)AppState.AppSettings.AcqSettings.BufferSize / (double)AppState.AppSettings.AcqSettings.SampleRate)
+            while (totalTime >= (double)AppState.AppSettings.AcqSettings.BufferSize / AppState.AppSettings.AcqSettings.SampleRate)
             {
                 if (AppState.AppSettings.AcqSettings.BufferSize == AppDefaults.MaxBufferSize)
                 {

@@ -16,7 +16,7 @@ internal static class SeriesStatistics
 
     public static double StandardError(double stdDev, int count)
     {
-        return stdDev / Math.Sqrt((double)count);
+        return stdDev / Math.Sqrt(count);
     }
 
     /// <summary>
