@@ -8,5 +8,5 @@ public interface IVisualizer {
    string GetMenuName();
    void Start(Form parent);
    bool ShowData(AcqSettings settings, 
-      double[] dataOutL, double[] dataInL, double []dataOutR, double [] dataInR);
+      double[] dataOutL, double[] dataOutR, double []dataInL, double [] dataInR);
 }
