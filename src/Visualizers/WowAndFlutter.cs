@@ -27,7 +27,7 @@ namespace RalleTra.Visualizers
 
             // Create our child visualizer form
             _form = new WowAndFlutterForm();
-            _form.Analyzer = this;
+            _form.Visualizer = this;
             _form.StartPosition = FormStartPosition.Manual;
             _form.Location = parent.Location;
 

@@ -8,7 +8,7 @@ namespace RalleTra.Visualizers
     /// </summary>
     internal partial class WowAndFlutterForm : Form
     {
-        internal WowAndFlutter Analyzer;
+        internal WowAndFlutter Visualizer;
 
         public WowAndFlutterForm()
         {
@@ -31,12 +31,12 @@ namespace RalleTra.Visualizers
 
         private void WowAndFlutterForm_Load(object sender, EventArgs e)
         {
-            Analyzer.UpdateGraphLabels();
+            Visualizer.UpdateGraphLabels();
         }
 
         private void WowAndFlutterForm_FormClosed(object sender, FormClosedEventArgs e)
         {
-            Analyzer.ClearLog();
+            Visualizer.ClearLog();
         }
 
         private void buttonAutorange_Click(object sender, EventArgs e)
