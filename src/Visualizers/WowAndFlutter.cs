@@ -82,7 +82,7 @@ namespace RalleTra.Visualizers
             _form.SetCellText(2, idx, "°");
         }
 
-        internal void ClearLog()
+        internal void ClearVisualizers()
         {
             AppState.Visualizers.Clear();
         }

@@ -36,7 +36,7 @@ namespace RalleTra.Visualizers
 
         private void WowAndFlutterForm_FormClosed(object sender, FormClosedEventArgs e)
         {
-            Visualizer.ClearLog();
+            Visualizer.ClearVisualizers();
         }
 
         private void buttonAutorange_Click(object sender, EventArgs e)
