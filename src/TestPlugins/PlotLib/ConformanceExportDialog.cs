@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-internal class InputDialog2 : Form
+internal class ConformanceExportDialog : Form
 {
     public string EnteredText;
 
@@ -16,7 +16,7 @@ internal class InputDialog2 : Form
 
     private Button button2;
 
-    public InputDialog2(string path)
+    public ConformanceExportDialog(string path)
     {
         InitializeComponent();
         tbPath.Text = path;

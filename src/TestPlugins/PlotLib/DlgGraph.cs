@@ -718,7 +718,7 @@ namespace RalleTra.TestPlugins.PlotLib
                 return;
             if (chosenCurveComboBox.SelectedIndex == -1)
                 return;
-            InputDialog2 nameDialog = new InputDialog2(((LineItem)graph.GraphPane.CurveList[chosenCurveComboBox.SelectedIndex]).Label.Text);
+            ConformanceExportDialog nameDialog = new ConformanceExportDialog(((LineItem)graph.GraphPane.CurveList[chosenCurveComboBox.SelectedIndex]).Label.Text);
             DialogResult recursive_gui = nameDialog.ShowDialog();
 
 
@@ -799,7 +799,7 @@ namespace RalleTra.TestPlugins.PlotLib
                     string name = Path.GetFileNameWithoutExtension(openFileDialog1.FileNames[i]);
                     if (openFileDialog1.FileNames.Length == 1)
                     {
-                        var prompt = new InputDialog2(name);
+                        var prompt = new ConformanceExportDialog(name);
 
                         if (prompt.ShowDialog() == DialogResult.OK)
                         {
