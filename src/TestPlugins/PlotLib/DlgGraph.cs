@@ -40,8 +40,8 @@ namespace RalleTra.TestPlugins.PlotLib
         TextObj line1;
         TextObj line2;
         SettingsForm settingsForm;
-        PointPairList LastCursorStoragePPL = null;
-        PointPairList SecondLastCursorStoragePPL = null;
+        PointPairList UpperBandPPL = null;
+        PointPairList LowerBandPPL = null;
         ImageObj ImageBox;
 
         private IContainer components;
@@ -331,7 +331,7 @@ namespace RalleTra.TestPlugins.PlotLib
                 addRTToolStripMenuItem.Enabled = false;
             }
 
-            if (LastCursorStoragePPL != null && SecondLastCursorStoragePPL != null)
+            if (UpperBandPPL != null && LowerBandPPL != null)
             {
                 printCoordinatesOfCursorToFileToolStripMenuItem.Enabled = true;
             }
@@ -937,24 +937,24 @@ namespace RalleTra.TestPlugins.PlotLib
 
         void reset()
         {
-            if (LastCursorStoragePPL != null)
+            if (UpperBandPPL != null)
             {
-                CurveItem x = graph.GraphPane.CurveList.FirstOrDefault(c => c.Points == LastCursorStoragePPL);
+                CurveItem x = graph.GraphPane.CurveList.FirstOrDefault(c => c.Points == UpperBandPPL);
                 if (x != null)
                 {
                     graph.GraphPane.CurveList.Remove(x);
                 }
-                LastCursorStoragePPL = null;
+                UpperBandPPL = null;
             }//remove previous upper band
 
-            if (SecondLastCursorStoragePPL != null)
+            if (LowerBandPPL != null)
             {
-                CurveItem y = graph.GraphPane.CurveList.FirstOrDefault(c => c.Points == SecondLastCursorStoragePPL);
+                CurveItem y = graph.GraphPane.CurveList.FirstOrDefault(c => c.Points == LowerBandPPL);
                 if (y != null)
                 {
                     graph.GraphPane.CurveList.Remove(y);
                 }
-                SecondLastCursorStoragePPL = null;
+                LowerBandPPL = null;
             }//remove previous lower band
 
             updateColorVisibilityOfMenus();
@@ -988,8 +988,8 @@ namespace RalleTra.TestPlugins.PlotLib
             AddY1Trace("Upper Limit", upperBand, Color.Black, 1, false);
             AddY1Trace("Lower Limit", lowerBand, Color.Black, 1, false);
 
-            LastCursorStoragePPL = upperBand;
-            SecondLastCursorStoragePPL = lowerBand;
+            UpperBandPPL = upperBand;
+            LowerBandPPL = lowerBand;
 
             updateColorVisibilityOfMenus();
             Redraw();
@@ -1012,7 +1012,7 @@ namespace RalleTra.TestPlugins.PlotLib
         {
             string initialFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\QA40x";
 
-            if (LastCursorStoragePPL != null && SecondLastCursorStoragePPL != null)
+            if (UpperBandPPL != null && LowerBandPPL != null)
             {
                 SaveFileDialog saveFileDialog1 = new SaveFileDialog();
 
@@ -1030,17 +1030,17 @@ namespace RalleTra.TestPlugins.PlotLib
 
                         double previousSecondY = 0;
                         double previousFirstY = 0;
-                        for (int i = 0; i < LastCursorStoragePPL.Count(); i++)
+                        for (int i = 0; i < UpperBandPPL.Count(); i++)
                         {
-                            var second_rel = (SecondLastCursorStoragePPL[i].Y / previousSecondY) - 1;
-                            var first_rel = (LastCursorStoragePPL[i].Y / previousFirstY) - 1;
+                            var second_rel = (LowerBandPPL[i].Y / previousSecondY) - 1;
+                            var first_rel = (UpperBandPPL[i].Y / previousFirstY) - 1;
 
 
-                            if (i == 0 || i == LastCursorStoragePPL.Count() - 1 || Math.Abs(second_rel) > 0.01 || Math.Abs(first_rel) > 0.01) //always add first and last variables to file
+                            if (i == 0 || i == UpperBandPPL.Count() - 1 || Math.Abs(second_rel) > 0.01 || Math.Abs(first_rel) > 0.01) //always add first and last variables to file
                             {
-                                previousSecondY = SecondLastCursorStoragePPL[i].Y;
-                                previousFirstY = LastCursorStoragePPL[i].Y;
-                                sb.AppendLine($"{SecondLastCursorStoragePPL[i].X.ToString("F06")},{(previousSecondY).ToString("F06")}%,{(previousFirstY).ToString("F6")}%");
+                                previousSecondY = LowerBandPPL[i].Y;
+                                previousFirstY = UpperBandPPL[i].Y;
+                                sb.AppendLine($"{LowerBandPPL[i].X.ToString("F06")},{(previousSecondY).ToString("F06")}%,{(previousFirstY).ToString("F6")}%");
                             }
 
 
