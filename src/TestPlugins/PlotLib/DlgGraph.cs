@@ -55,7 +55,7 @@ namespace RalleTra.TestPlugins.PlotLib
         private ToolStripMenuItem csvToolStripMenuItem;
         private System.Windows.Forms.Label label1;
         private ComboBox chosenCurveComboBox;
-        private ToolStripMenuItem deleteATraceToolStripMenuItem;
+        private ToolStripMenuItem deleteAllTracesToolStripMenuItem;
         private ToolStripSeparator toolStripSeparator;
         private ComboBox listBoxColors;
         private ComboBox listBoxStyle;
@@ -64,7 +64,7 @@ namespace RalleTra.TestPlugins.PlotLib
         private ToolStripSeparator toolStripSeparator1;
         private ToolStripMenuItem setLimitToolStripMenuItem;
         private TableLayoutPanel tableLayoutPanel1;
-        private ToolStripMenuItem resetToolStripMenuItem;
+        private ToolStripMenuItem deleteSelectedTraceToolStripMenuItem;
         private ToolStripMenuItem editToolStripMenuItem;
         private ToolStripMenuItem copyToClipboardsToolStripMenuItem;
         private ToolStripMenuItem to640ByToolStripMenuItem;
@@ -294,8 +294,8 @@ namespace RalleTra.TestPlugins.PlotLib
         {
             if (graph.GraphPane.CurveList.Count >= 1)
             {
-                resetToolStripMenuItem.Enabled = true;
-                deleteATraceToolStripMenuItem.Enabled = true;
+                deleteSelectedTraceToolStripMenuItem.Enabled = true;
+                deleteAllTracesToolStripMenuItem.Enabled = true;
                 csvToolStripMenuItem.Enabled = true;
                 setLimitToolStripMenuItem.Enabled = true;
                 RevertToDefaultColors.Enabled = true;
@@ -303,8 +303,8 @@ namespace RalleTra.TestPlugins.PlotLib
             }
             else
             {
-                resetToolStripMenuItem.Enabled = false;
-                deleteATraceToolStripMenuItem.Enabled = false;
+                deleteSelectedTraceToolStripMenuItem.Enabled = false;
+                deleteAllTracesToolStripMenuItem.Enabled = false;
                 csvToolStripMenuItem.Enabled = false;
                 setLimitToolStripMenuItem.Enabled = false;
                 RevertToDefaultColors.Enabled = false;
@@ -694,7 +694,7 @@ namespace RalleTra.TestPlugins.PlotLib
 
         #region Menus
 
-        private void deleteATraceToolStripMenuItem_Click(object sender, EventArgs e)
+        private void deleteSelectedTraceToolStripMenuItem_Click(object sender, EventArgs e)
         {
             if (chosenCurveComboBox.SelectedIndex == -1)
                 return;
@@ -704,7 +704,7 @@ namespace RalleTra.TestPlugins.PlotLib
             Redraw();
         }
 
-        private void resetTriggersToolStripMenuItem_Click(object sender, EventArgs e)
+        private void deleteAllTracesToolStripMenuItem_Click(object sender, EventArgs e)
         {
             var t = graph.GraphPane.CurveList;
             t.Clear();
@@ -1142,8 +1142,8 @@ namespace RalleTra.TestPlugins.PlotLib
             to640ByToolStripMenuItem = new ToolStripMenuItem();
             to8XToolStripMenuItem = new ToolStripMenuItem();
             loadToolStripMenuItem2 = new ToolStripMenuItem();
-            resetToolStripMenuItem = new ToolStripMenuItem();
-            deleteATraceToolStripMenuItem = new ToolStripMenuItem();
+            deleteSelectedTraceToolStripMenuItem = new ToolStripMenuItem();
+            deleteAllTracesToolStripMenuItem = new ToolStripMenuItem();
             toolStripSeparator = new ToolStripSeparator();
             importToolStripMenuItem = new ToolStripMenuItem();
             csvToolStripMenuItem = new ToolStripMenuItem();
@@ -1340,24 +1340,24 @@ namespace RalleTra.TestPlugins.PlotLib
             // 
             // loadToolStripMenuItem2
             // 
-            loadToolStripMenuItem2.DropDownItems.AddRange(new ToolStripItem[] { resetToolStripMenuItem, deleteATraceToolStripMenuItem, toolStripSeparator, importToolStripMenuItem, csvToolStripMenuItem, printCoordinatesOfCursorToFileToolStripMenuItem, toolStripSeparator1, setLimitToolStripMenuItem, toolStripSeparator2, RevertToDefaultColors });
+            loadToolStripMenuItem2.DropDownItems.AddRange(new ToolStripItem[] { deleteSelectedTraceToolStripMenuItem, deleteAllTracesToolStripMenuItem, toolStripSeparator, importToolStripMenuItem, csvToolStripMenuItem, printCoordinatesOfCursorToFileToolStripMenuItem, toolStripSeparator1, setLimitToolStripMenuItem, toolStripSeparator2, RevertToDefaultColors });
             loadToolStripMenuItem2.Name = "loadToolStripMenuItem2";
             loadToolStripMenuItem2.Size = new Size(51, 20);
             loadToolStripMenuItem2.Text = "Graph";
             // 
-            // resetToolStripMenuItem
+            // deleteSelectedTraceToolStripMenuItem
             // 
-            resetToolStripMenuItem.Name = "resetToolStripMenuItem";
-            resetToolStripMenuItem.Size = new Size(213, 22);
-            resetToolStripMenuItem.Text = "Delete Last Selected Graph";
-            resetToolStripMenuItem.Click += deleteATraceToolStripMenuItem_Click;
+            deleteSelectedTraceToolStripMenuItem.Name = "deleteSelectedTraceToolStripMenuItem";
+            deleteSelectedTraceToolStripMenuItem.Size = new Size(213, 22);
+            deleteSelectedTraceToolStripMenuItem.Text = "Delete Last Selected Graph";
+            deleteSelectedTraceToolStripMenuItem.Click += deleteSelectedTraceToolStripMenuItem_Click;
             // 
-            // deleteATraceToolStripMenuItem
+            // deleteAllTracesToolStripMenuItem
             // 
-            deleteATraceToolStripMenuItem.Name = "deleteATraceToolStripMenuItem";
-            deleteATraceToolStripMenuItem.Size = new Size(213, 22);
-            deleteATraceToolStripMenuItem.Text = "Delete All Graphs";
-            deleteATraceToolStripMenuItem.Click += resetTriggersToolStripMenuItem_Click;
+            deleteAllTracesToolStripMenuItem.Name = "deleteAllTracesToolStripMenuItem";
+            deleteAllTracesToolStripMenuItem.Size = new Size(213, 22);
+            deleteAllTracesToolStripMenuItem.Text = "Delete All Graphs";
+            deleteAllTracesToolStripMenuItem.Click += deleteAllTracesToolStripMenuItem_Click;
             // 
             // toolStripSeparator
             // 
