@@ -62,7 +62,7 @@ namespace RalleTra.TestPlugins.PlotLib
         private System.Windows.Forms.Label label6;
         private System.Windows.Forms.Label label5;
         private ToolStripSeparator toolStripSeparator1;
-        private ToolStripMenuItem setLimitToolStripMenuItem;
+        private ToolStripMenuItem renameTraceToolStripMenuItem;
         private TableLayoutPanel tableLayoutPanel1;
         private ToolStripMenuItem deleteSelectedTraceToolStripMenuItem;
         private ToolStripMenuItem editToolStripMenuItem;
@@ -297,7 +297,7 @@ namespace RalleTra.TestPlugins.PlotLib
                 deleteSelectedTraceToolStripMenuItem.Enabled = true;
                 deleteAllTracesToolStripMenuItem.Enabled = true;
                 csvToolStripMenuItem.Enabled = true;
-                setLimitToolStripMenuItem.Enabled = true;
+                renameTraceToolStripMenuItem.Enabled = true;
                 RevertToDefaultColors.Enabled = true;
 
             }
@@ -306,7 +306,7 @@ namespace RalleTra.TestPlugins.PlotLib
                 deleteSelectedTraceToolStripMenuItem.Enabled = false;
                 deleteAllTracesToolStripMenuItem.Enabled = false;
                 csvToolStripMenuItem.Enabled = false;
-                setLimitToolStripMenuItem.Enabled = false;
+                renameTraceToolStripMenuItem.Enabled = false;
                 RevertToDefaultColors.Enabled = false;
 
             }
@@ -712,7 +712,7 @@ namespace RalleTra.TestPlugins.PlotLib
             Redraw();
         }
 
-        private void setLimitToolStripMenuItem_Click(object sender, EventArgs e)
+        private void renameTraceToolStripMenuItem_Click(object sender, EventArgs e)
         {
             if (chosenCurveComboBox.Items.Count == 0)
                 return;
@@ -1149,7 +1149,7 @@ namespace RalleTra.TestPlugins.PlotLib
             csvToolStripMenuItem = new ToolStripMenuItem();
             printCoordinatesOfCursorToFileToolStripMenuItem = new ToolStripMenuItem();
             toolStripSeparator1 = new ToolStripSeparator();
-            setLimitToolStripMenuItem = new ToolStripMenuItem();
+            renameTraceToolStripMenuItem = new ToolStripMenuItem();
             extraToolStripMenuItem = new ToolStripMenuItem();
             addAveragesToolStripMenuItem = new ToolStripMenuItem();
             addRTToolStripMenuItem = new ToolStripMenuItem();
@@ -1340,7 +1340,7 @@ namespace RalleTra.TestPlugins.PlotLib
             // 
             // loadToolStripMenuItem2
             // 
-            loadToolStripMenuItem2.DropDownItems.AddRange(new ToolStripItem[] { deleteSelectedTraceToolStripMenuItem, deleteAllTracesToolStripMenuItem, toolStripSeparator, importToolStripMenuItem, csvToolStripMenuItem, printCoordinatesOfCursorToFileToolStripMenuItem, toolStripSeparator1, setLimitToolStripMenuItem, toolStripSeparator2, RevertToDefaultColors });
+            loadToolStripMenuItem2.DropDownItems.AddRange(new ToolStripItem[] { deleteSelectedTraceToolStripMenuItem, deleteAllTracesToolStripMenuItem, toolStripSeparator, importToolStripMenuItem, csvToolStripMenuItem, printCoordinatesOfCursorToFileToolStripMenuItem, toolStripSeparator1, renameTraceToolStripMenuItem, toolStripSeparator2, RevertToDefaultColors });
             loadToolStripMenuItem2.Name = "loadToolStripMenuItem2";
             loadToolStripMenuItem2.Size = new Size(51, 20);
             loadToolStripMenuItem2.Text = "Graph";
@@ -1390,12 +1390,12 @@ namespace RalleTra.TestPlugins.PlotLib
             toolStripSeparator1.Name = "toolStripSeparator1";
             toolStripSeparator1.Size = new Size(210, 6);
             // 
-            // setLimitToolStripMenuItem
+            // renameTraceToolStripMenuItem
             // 
-            setLimitToolStripMenuItem.Name = "setLimitToolStripMenuItem";
-            setLimitToolStripMenuItem.Size = new Size(213, 22);
-            setLimitToolStripMenuItem.Text = "Give Name";
-            setLimitToolStripMenuItem.Click += setLimitToolStripMenuItem_Click;
+            renameTraceToolStripMenuItem.Name = "renameTraceToolStripMenuItem";
+            renameTraceToolStripMenuItem.Size = new Size(213, 22);
+            renameTraceToolStripMenuItem.Text = "Give Name";
+            renameTraceToolStripMenuItem.Click += renameTraceToolStripMenuItem_Click;
             // 
             // extraToolStripMenuItem
             // 
