@@ -743,7 +743,7 @@ namespace RalleTra.TestPlugins.PlotLib
             Redraw();
         }
 
-        private void openToolStripMenuItem_Click(object sender, EventArgs e)
+        private void csvToolStripMenuItem_Click(object sender, EventArgs e)
         {
             if (chosenCurveComboBox.SelectedIndex == -1)
                 return;
@@ -1376,7 +1376,7 @@ namespace RalleTra.TestPlugins.PlotLib
             csvToolStripMenuItem.Name = "csvToolStripMenuItem";
             csvToolStripMenuItem.Size = new Size(213, 22);
             csvToolStripMenuItem.Text = "Export CSV";
-            csvToolStripMenuItem.Click += openToolStripMenuItem_Click;
+            csvToolStripMenuItem.Click += csvToolStripMenuItem_Click;
             // 
             // printCoordinatesOfCursorToFileToolStripMenuItem
             // 
