@@ -50,7 +50,7 @@ namespace RalleTra.TestPlugins.PlotLib
         private ZedGraphControl graph;
         private MenuStrip menuStrip1;
         private ToolStripMenuItem fileToolStripMenuItem;
-        private ToolStripMenuItem loadToolStripMenuItem2;
+        private ToolStripMenuItem graphToolStripMenuItem;
         private ToolStripMenuItem importToolStripMenuItem;
         private ToolStripMenuItem csvToolStripMenuItem;
         private System.Windows.Forms.Label label1;
@@ -1141,7 +1141,7 @@ namespace RalleTra.TestPlugins.PlotLib
             toolStripMenuItem = new ToolStripMenuItem();
             to640ByToolStripMenuItem = new ToolStripMenuItem();
             to8XToolStripMenuItem = new ToolStripMenuItem();
-            loadToolStripMenuItem2 = new ToolStripMenuItem();
+            graphToolStripMenuItem = new ToolStripMenuItem();
             deleteSelectedTraceToolStripMenuItem = new ToolStripMenuItem();
             deleteAllTracesToolStripMenuItem = new ToolStripMenuItem();
             toolStripSeparator = new ToolStripSeparator();
@@ -1275,7 +1275,7 @@ namespace RalleTra.TestPlugins.PlotLib
             // 
             // menuStrip1
             // 
-            menuStrip1.Items.AddRange(new ToolStripItem[] { fileToolStripMenuItem, editToolStripMenuItem, loadToolStripMenuItem2, extraToolStripMenuItem });
+            menuStrip1.Items.AddRange(new ToolStripItem[] { fileToolStripMenuItem, editToolStripMenuItem, graphToolStripMenuItem, extraToolStripMenuItem });
             menuStrip1.Location = new Point(0, 0);
             menuStrip1.Name = "menuStrip1";
             menuStrip1.Size = new Size(1007, 24);
@@ -1338,12 +1338,12 @@ namespace RalleTra.TestPlugins.PlotLib
             to8XToolStripMenuItem.Text = "800 by 480";
             to8XToolStripMenuItem.Click += to8XToolStripMenuItem_Click;
             // 
-            // loadToolStripMenuItem2
+            // graphToolStripMenuItem
             // 
-            loadToolStripMenuItem2.DropDownItems.AddRange(new ToolStripItem[] { deleteSelectedTraceToolStripMenuItem, deleteAllTracesToolStripMenuItem, toolStripSeparator, importToolStripMenuItem, csvToolStripMenuItem, printCoordinatesOfCursorToFileToolStripMenuItem, toolStripSeparator1, renameTraceToolStripMenuItem, toolStripSeparator2, RevertToDefaultColors });
-            loadToolStripMenuItem2.Name = "loadToolStripMenuItem2";
-            loadToolStripMenuItem2.Size = new Size(51, 20);
-            loadToolStripMenuItem2.Text = "Graph";
+            graphToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] { deleteSelectedTraceToolStripMenuItem, deleteAllTracesToolStripMenuItem, toolStripSeparator, importToolStripMenuItem, csvToolStripMenuItem, printCoordinatesOfCursorToFileToolStripMenuItem, toolStripSeparator1, renameTraceToolStripMenuItem, toolStripSeparator2, RevertToDefaultColors });
+            graphToolStripMenuItem.Name = "graphToolStripMenuItem";
+            graphToolStripMenuItem.Size = new Size(51, 20);
+            graphToolStripMenuItem.Text = "Graph";
             // 
             // deleteSelectedTraceToolStripMenuItem
             // 
