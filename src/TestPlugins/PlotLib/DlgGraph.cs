@@ -473,7 +473,7 @@ namespace RalleTra.TestPlugins.PlotLib
             }
             chosenCurveComboBox.ValueMember = "Key";//item that is put into the .Item internal value
 
-            listBox1_SelectedIndexChanged(null, null);//update for first entry
+            chosenCurveComboBox_SelectedIndexChanged(null, null);//update for first entry
             updateColorVisibilityOfMenus();
         }
         public void ActivateY2PercentTrackingAxis(string y2Title)//called to have the y2 axis track the logarthmic percentages of y1 by setting the y2 value appropate
@@ -517,7 +517,7 @@ namespace RalleTra.TestPlugins.PlotLib
             }
         }
 
-        private void listBox1_SelectedIndexChanged(object sender, EventArgs e)
+        private void chosenCurveComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (chosenCurveComboBox.Items.Count == 0)
                 return;
@@ -1244,7 +1244,7 @@ namespace RalleTra.TestPlugins.PlotLib
             chosenCurveComboBox.Name = "chosenCurveComboBox";
             chosenCurveComboBox.Size = new Size(137, 21);
             chosenCurveComboBox.TabIndex = 0;
-            chosenCurveComboBox.SelectedIndexChanged += listBox1_SelectedIndexChanged;
+            chosenCurveComboBox.SelectedIndexChanged += chosenCurveComboBox_SelectedIndexChanged;
             // 
             // panel2
             // 
