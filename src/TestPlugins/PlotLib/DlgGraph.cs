@@ -231,7 +231,7 @@ namespace RalleTra.TestPlugins.PlotLib
         }
         #endregion
         #region Built up menu
-        private void Form1_Load(object sender, EventArgs e)
+        private void DlgGraph_Load(object sender, EventArgs e)
         {
             this.panel1.AutoScroll = false;
             this.panel1.HorizontalScroll.Enabled = false;
@@ -1443,7 +1443,7 @@ namespace RalleTra.TestPlugins.PlotLib
             StartPosition = FormStartPosition.CenterParent;
             Text = "Scope Input";
             FormClosing += DlgGraph_FormClosing;
-            Load += Form1_Load;
+            Load += DlgGraph_Load;
             panel1.ResumeLayout(false);
             panel1.PerformLayout();
             panel2.ResumeLayout(false);
