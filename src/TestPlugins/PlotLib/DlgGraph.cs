@@ -87,8 +87,8 @@ namespace RalleTra.TestPlugins.PlotLib
         public double XMax { get => graph.GraphPane.XAxis.Scale.Max; set { graph.GraphPane.XAxis.Scale.MaxAuto = false; graph.GraphPane.XAxis.Scale.Max = value; } }
         public double XMin { get => graph.GraphPane.XAxis.Scale.Min; set { graph.GraphPane.XAxis.Scale.MinAuto = false; graph.GraphPane.XAxis.Scale.Min = value; } }
 
-        public double Y1Max { get => graph.GraphPane.YAxis.Scale.Max; set { graph.GraphPane.YAxis.Scale.Max = value; Udpate_y2_if_tracking(); } }
-        public double Y1Min { get => graph.GraphPane.YAxis.Scale.Min; set { graph.GraphPane.YAxis.Scale.Min = value; Udpate_y2_if_tracking(); } }
+        public double Y1Max { get => graph.GraphPane.YAxis.Scale.Max; set { graph.GraphPane.YAxis.Scale.Max = value; Update_y2_if_tracking(); } }
+        public double Y1Min { get => graph.GraphPane.YAxis.Scale.Min; set { graph.GraphPane.YAxis.Scale.Min = value; Update_y2_if_tracking(); } }
 
 
         public string Y2Title { get => graph.GraphPane.Y2Axis.Title.Text; set => graph.GraphPane.Y2Axis.Title.Text = value; }
@@ -480,9 +480,9 @@ namespace RalleTra.TestPlugins.PlotLib
         {
             AutoUpdateGraph = true;
             graph.GraphPane.Y2Axis.Title.Text = y2Title;
-            Udpate_y2_if_tracking();
+            Update_y2_if_tracking();
         }
-        private void Udpate_y2_if_tracking()
+        private void Update_y2_if_tracking()
         {
             //this routine will only have effect once tracking has been activated
             if (AutoUpdateGraph)
