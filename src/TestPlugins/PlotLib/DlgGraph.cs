@@ -20,7 +20,7 @@ namespace RalleTra.TestPlugins.PlotLib
 
         #region Forms Controls and math side adds
 
-        bool AutoUpdateGraph = false;
+        bool Y2TracksY1 = false;
         TextBox MainTitleEntry;
         TextBox Y1TitleEntry;
         TextBox Y2TitleEntry;
@@ -478,14 +478,14 @@ namespace RalleTra.TestPlugins.PlotLib
         }
         public void ActivateY2PercentTrackingAxis(string y2Title)//called to have the y2 axis track the logarthmic percentages of y1 by setting the y2 value appropate
         {
-            AutoUpdateGraph = true;
+            Y2TracksY1 = true;
             graph.GraphPane.Y2Axis.Title.Text = y2Title;
             Update_y2_if_tracking();
         }
         private void Update_y2_if_tracking()
         {
             //this routine will only have effect once tracking has been activated
-            if (AutoUpdateGraph)
+            if (Y2TracksY1)
             {
                 graph.GraphPane.Y2Axis.IsVisible = true;
                 double y2Max = Math.Pow(10, ((graph.GraphPane.YAxis.Scale.Max) / 20)) * 100;
