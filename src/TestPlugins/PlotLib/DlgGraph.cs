@@ -719,10 +719,10 @@ namespace RalleTra.TestPlugins.PlotLib
             if (chosenCurveComboBox.SelectedIndex == -1)
                 return;
             ConformanceExportDialog nameDialog = new ConformanceExportDialog(((LineItem)graph.GraphPane.CurveList[chosenCurveComboBox.SelectedIndex]).Label.Text);
-            DialogResult recursive_gui = nameDialog.ShowDialog();
+            DialogResult dialogResult = nameDialog.ShowDialog();
 
 
-            if (recursive_gui == DialogResult.OK)
+            if (dialogResult == DialogResult.OK)
             {
                 ((LineItem)graph.GraphPane.CurveList[chosenCurveComboBox.SelectedIndex]).Label.Text = nameDialog.EnteredText;
             }
