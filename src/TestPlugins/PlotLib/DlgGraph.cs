@@ -106,7 +106,7 @@ namespace RalleTra.TestPlugins.PlotLib
 
 
 
-        Dictionary<int, string> TagsColorBox = new Dictionary<int, string>();
+        Dictionary<int, string> CurveLabels = new Dictionary<int, string>();
         List<Color> AvaliableColorsForPlots = new List<Color>() {Color.DodgerBlue, Color.Red, Color.Green, Color.Purple, Color.Orange, Color.Black,
                                                                             Color.Gold, Color.SkyBlue, Color.LightPink, Color.PaleGreen, Color.MediumPurple ,
                                                                             Color.DarkOrange, Color.Gray, Color.Maroon, Color.Orchid, Color.DeepPink,
@@ -451,15 +451,15 @@ namespace RalleTra.TestPlugins.PlotLib
         }
         public void RefreshTraceUi()
         {
-            TagsColorBox = new Dictionary<int, string>();
+            CurveLabels = new Dictionary<int, string>();
 
             for (int i = 0; i < graph.GraphPane.CurveList.Count; i++)
             {
-                TagsColorBox.Add(i, graph.GraphPane.CurveList[i].Label.Text);
+                CurveLabels.Add(i, graph.GraphPane.CurveList[i].Label.Text);
             }
 
 
-            if (TagsColorBox.Count == 0)
+            if (CurveLabels.Count == 0)
             {
                 chosenCurveComboBox.DataSource = null;
                 chosenCurveComboBox.Items.Clear();
@@ -468,7 +468,7 @@ namespace RalleTra.TestPlugins.PlotLib
             }
             else
             {
-                chosenCurveComboBox.DataSource = new BindingSource(TagsColorBox, null);
+                chosenCurveComboBox.DataSource = new BindingSource(CurveLabels, null);
                 chosenCurveComboBox.DisplayMember = "Value";//item that the user sees
             }
             chosenCurveComboBox.ValueMember = "Key";//item that is put into the .Item internal value
