@@ -107,7 +107,7 @@ namespace RalleTra.TestPlugins.PlotLib
 
 
         Dictionary<int, string> CurveLabels = new Dictionary<int, string>();
-        List<Color> AvaliableColorsForPlots = new List<Color>() {Color.DodgerBlue, Color.Red, Color.Green, Color.Purple, Color.Orange, Color.Black,
+        List<Color> AvailableColorsForPlots = new List<Color>() {Color.DodgerBlue, Color.Red, Color.Green, Color.Purple, Color.Orange, Color.Black,
                                                                             Color.Gold, Color.SkyBlue, Color.LightPink, Color.PaleGreen, Color.MediumPurple ,
                                                                             Color.DarkOrange, Color.Gray, Color.Maroon, Color.Orchid, Color.DeepPink,
                                                                             Color.Blue, Color.SteelBlue, Color.DarkTurquoise, Color.DarkGreen, Color.LightGoldenrodYellow,
@@ -227,7 +227,7 @@ namespace RalleTra.TestPlugins.PlotLib
 
         public List<System.Drawing.Color> GetColorList()
         {
-            return AvaliableColorsForPlots;
+            return AvailableColorsForPlots;
         }
         #endregion
         #region Built up menu
@@ -239,7 +239,7 @@ namespace RalleTra.TestPlugins.PlotLib
             this.panel1.HorizontalScroll.Maximum = 0;
             this.panel1.AutoScroll = true;
 
-            foreach (var color in AvaliableColorsForPlots)
+            foreach (var color in AvailableColorsForPlots)
             {
                 listBoxColors.Items.Add(color.Name);
             }
@@ -734,8 +734,8 @@ namespace RalleTra.TestPlugins.PlotLib
         {
             for (int i = 0; i < graph.GraphPane.CurveList.Count; i++)
             {
-                if (i < AvaliableColorsForPlots.Count)
-                    graph.GraphPane.CurveList[i].Color = AvaliableColorsForPlots[i];//set to the default value
+                if (i < AvailableColorsForPlots.Count)
+                    graph.GraphPane.CurveList[i].Color = AvailableColorsForPlots[i];//set to the default value
                 else
                     graph.GraphPane.CurveList[i].Color = Color.Gray;//else give the default color of grey
             }
