@@ -74,7 +74,7 @@ namespace RalleTra.TestPlugins.PlotLib
         private ToolStripMenuItem saveImageToolStripMenuItem;
         private ToolStripMenuItem extraToolStripMenuItem;
         private ToolStripMenuItem addAveragesToolStripMenuItem;
-        private ToolStripMenuItem addRTToolStripMenuItem;
+        private ToolStripMenuItem autoLevelControlToolStripMenuItem;
         private ToolStripMenuItem printCoordinatesOfCursorToFileToolStripMenuItem;
         private ToolStripSeparator toolStripSeparator2;
         private ToolStripMenuItem RevertToDefaultColors;
@@ -323,12 +323,12 @@ namespace RalleTra.TestPlugins.PlotLib
 
             if (graph.GraphPane.CurveList.Count >= 3)
             {
-                addRTToolStripMenuItem.Enabled = true;
+                autoLevelControlToolStripMenuItem.Enabled = true;
             }
             else
             {
 
-                addRTToolStripMenuItem.Enabled = false;
+                autoLevelControlToolStripMenuItem.Enabled = false;
             }
 
             if (UpperBandPPL != null && LowerBandPPL != null)
@@ -922,7 +922,7 @@ namespace RalleTra.TestPlugins.PlotLib
 
 
 
-        private void addRTToolStripMenuItem_Click(object sender, EventArgs e)
+        private void autoLevelControlToolStripMenuItem_Click(object sender, EventArgs e)
         {
             reset();
 
@@ -1152,7 +1152,7 @@ namespace RalleTra.TestPlugins.PlotLib
             renameTraceToolStripMenuItem = new ToolStripMenuItem();
             extraToolStripMenuItem = new ToolStripMenuItem();
             addAveragesToolStripMenuItem = new ToolStripMenuItem();
-            addRTToolStripMenuItem = new ToolStripMenuItem();
+            autoLevelControlToolStripMenuItem = new ToolStripMenuItem();
             toolStripSeparator2 = new ToolStripSeparator();
             RevertToDefaultColors = new ToolStripMenuItem();
             panel1.SuspendLayout();
@@ -1399,7 +1399,7 @@ namespace RalleTra.TestPlugins.PlotLib
             // 
             // extraToolStripMenuItem
             // 
-            extraToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] { addAveragesToolStripMenuItem, addRTToolStripMenuItem });
+            extraToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] { addAveragesToolStripMenuItem, autoLevelControlToolStripMenuItem });
             extraToolStripMenuItem.Name = "extraToolStripMenuItem";
             extraToolStripMenuItem.Size = new Size(47, 20);
             extraToolStripMenuItem.Text = "Extra";
@@ -1411,12 +1411,12 @@ namespace RalleTra.TestPlugins.PlotLib
             addAveragesToolStripMenuItem.Text = "Average Trace";
             addAveragesToolStripMenuItem.Click += addAveragesToolStripMenuItem_Click;
             // 
-            // addRTToolStripMenuItem
+            // autoLevelControlToolStripMenuItem
             // 
-            addRTToolStripMenuItem.Name = "addRTToolStripMenuItem";
-            addRTToolStripMenuItem.Size = new Size(172, 22);
-            addRTToolStripMenuItem.Text = "Auto Level Control";
-            addRTToolStripMenuItem.Click += addRTToolStripMenuItem_Click;
+            autoLevelControlToolStripMenuItem.Name = "autoLevelControlToolStripMenuItem";
+            autoLevelControlToolStripMenuItem.Size = new Size(172, 22);
+            autoLevelControlToolStripMenuItem.Text = "Auto Level Control";
+            autoLevelControlToolStripMenuItem.Click += autoLevelControlToolStripMenuItem_Click;
             // 
             // toolStripSeparator2
             // 
