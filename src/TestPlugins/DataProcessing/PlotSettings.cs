@@ -8,7 +8,7 @@ namespace RalleTra.TestPlugins.DataProcessing
         /// <summary>
         /// Half width of the bands in standard deviations around the mean of the traces
         /// </summary>
-        public double PrimaryValue = 3;
+        public double StdDevFactor = 3;
 
         /// <summary>
         /// Width of the moving average over the bands, in points

@@ -19,7 +19,7 @@ namespace RalleTra.TestPlugins.DataProcessing
         private ActionCallback closeAndResetCallback;
 
         private System.ComponentModel.IContainer components = null;
-        private TextBox tbPrimaryValue;
+        private TextBox tbStdDevFactor;
         private TextBox tbPointCount;
         private TextBox tbMaxValue;
         private TextBox tbMinValue;
@@ -38,7 +38,7 @@ namespace RalleTra.TestPlugins.DataProcessing
             closeCallback = stop;
             closeAndResetCallback = closeAndReset;
 
-            tbPrimaryValue.Text = settings.PrimaryValue.ToString();
+            tbStdDevFactor.Text = settings.StdDevFactor.ToString();
             tbPointCount.Text = settings.PointCount.ToString();
             tbMaxValue.Text = settings.MaxValue.ToString();
             tbMinValue.Text = settings.MinValue.ToString();
@@ -48,7 +48,7 @@ namespace RalleTra.TestPlugins.DataProcessing
 
         private void OnApplyClick(object sender, EventArgs e)
         {
-            if (double.TryParse(tbPrimaryValue.Text, out double primaryValue)
+            if (double.TryParse(tbStdDevFactor.Text, out double stdDevFactor)
                 && int.TryParse(tbPointCount.Text, out int pointCount)
                 && double.TryParse(tbMaxValue.Text, out double maxValue)
                 && double.TryParse(tbMinValue.Text, out double minValue)
@@ -57,7 +57,7 @@ namespace RalleTra.TestPlugins.DataProcessing
                 && pointCount >= 1 && minValue <= maxValue && startFrequency < stopFrequency)
             {
                 lbStatus.Visible = false;
-                settings.PrimaryValue = primaryValue;
+                settings.StdDevFactor = stdDevFactor;
                 settings.PointCount = pointCount;
                 settings.MaxValue = maxValue;
                 settings.MinValue = minValue;
@@ -107,7 +107,7 @@ namespace RalleTra.TestPlugins.DataProcessing
         private void InitializeComponent()
         {
             SuspendLayout();
-            tbPrimaryValue = AddRow("Band width (standard deviations)", 0);
+            tbStdDevFactor = AddRow("Band width (standard deviations)", 0);
             tbPointCount = AddRow("Moving average (points)", 1);
             tbMaxValue = AddRow("Max. distance from envelope (dB)", 2);
             tbMinValue = AddRow("Min. distance from envelope (dB)", 3);

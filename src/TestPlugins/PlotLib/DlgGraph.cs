@@ -965,7 +965,7 @@ namespace RalleTra.TestPlugins.PlotLib
             reset();
 
             SeriesStatistics.ComputeEnvelope(graph.GraphPane.CurveList, out PointPairList upperEnvelope, out PointPairList lowerEnvelope);
-            SeriesStatistics.BuildConfidenceBands(graph.GraphPane.CurveList, settingsForm.settings.PrimaryValue, out PointPairList upperBand, out PointPairList lowerBand);
+            SeriesStatistics.BuildConfidenceBands(graph.GraphPane.CurveList, settingsForm.settings.StdDevFactor, out PointPairList upperBand, out PointPairList lowerBand);
 
             SeriesStatistics.ApplyMovingAverage(upperBand, settingsForm.settings.PointCount);
             SeriesStatistics.ApplyMovingAverage(lowerBand, settingsForm.settings.PointCount);
