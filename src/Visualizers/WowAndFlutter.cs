@@ -231,7 +231,6 @@ namespace RalleTra.Visualizers
             var cosArg = 2.0 * Math.PI * notchFreq / samplingFreq;
             var cosCalc = Math.Cos(cosArg);
             var A = (1.0 - R) * (1.0 - R)/(2.0*(Math.Abs(cosCalc)+1)) + R;
-            var Ar = A;
 
             var C2 = -2.0 * cosCalc * A;
             var D1 = -2.0 * cosCalc * R;
@@ -247,7 +246,7 @@ namespace RalleTra.Visualizers
             for (int n = 0; n < data.Length; n++)
             {
 
-                yn = A * xn__ + C2 * xn___ + Ar * xn_ - D1 * y__ - D2 * y_;
+                yn = A * xn__ + C2 * xn___ + A * xn_ - D1 * y__ - D2 * y_;
 
                 y_ = y__;
                 y__ = yn;

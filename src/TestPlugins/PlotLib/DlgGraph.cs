@@ -142,8 +142,6 @@ namespace RalleTra.TestPlugins.PlotLib
             line0.FontSpec.Border.IsVisible = false;
             line0.Location.AlignH = AlignH.Right;
             graph.GraphPane.GraphObjList.Add(line0);
-
-            List<string> allColors = typeof(Color).GetProperties(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.DeclaredOnly).Select(c => c.Name).ToList();
         }
         public bool IsColorToSkip(Color c) { return c == Color.Transparent || c != Color.Black && c.R != 255 && c.G < 128 && c.B != 255; }
 
@@ -698,16 +696,14 @@ namespace RalleTra.TestPlugins.PlotLib
         {
             if (chosenCurveComboBox.SelectedIndex == -1)
                 return;
-            var t = graph.GraphPane.CurveList;
-            t.RemoveAt(chosenCurveComboBox.SelectedIndex);
+            graph.GraphPane.CurveList.RemoveAt(chosenCurveComboBox.SelectedIndex);
             RefreshTraceUi();
             Redraw();
         }
 
         private void deleteAllTracesToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            var t = graph.GraphPane.CurveList;
-            t.Clear();
+            graph.GraphPane.CurveList.Clear();
             RefreshTraceUi();
             Redraw();
         }
