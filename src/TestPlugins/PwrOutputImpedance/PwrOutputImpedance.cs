@@ -171,8 +171,8 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance
         public void Graph()
         {
 
-            var ct = DlgGraph.PromptOpenExisting(PlotTypes.LinearVersusLog);
-            if (ct == null)
+            var graph = DlgGraph.PromptOpenExisting(PlotTypes.LinearVersusLog);
+            if (graph == null)
                 return;
 
 
@@ -193,21 +193,21 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance
                 PL2.Add(new ZedGraph.PointPair(FirstPass[i].Level, rightImpedance));
             }
 
-            ct.AddY1Trace(set.SeriesName + Strings.Get(51160), PL1, System.Drawing.Color.Blue, 2, false);
+            graph.AddY1Trace(set.SeriesName + Strings.Get(51160), PL1, System.Drawing.Color.Blue, 2, false);
             if (set.PlotRight)
             {
-                ct.AddY1Trace(set.SeriesName + Strings.Get(51136), PL2, System.Drawing.Color.Red, 2, false);
+                graph.AddY1Trace(set.SeriesName + Strings.Get(51136), PL2, System.Drawing.Color.Red, 2, false);
             }
 
 
-            ct.Y1Max = 2;
-            ct.Y1Min = 0;
-            ct.Y1Title = Strings.Get(49835);
+            graph.Y1Max = 2;
+            graph.Y1Min = 0;
+            graph.Y1Title = Strings.Get(49835);
 
-            ct.XTitle = Strings.Get(10641);
-            ct.Redraw();
+            graph.XTitle = Strings.Get(10641);
+            graph.Redraw();
 
-            ct.Show();
+            graph.Show();
         }
 
 
