@@ -88,7 +88,7 @@ namespace RalleTra.Visualizers
         }
 
         /// Show the data
-        private void ShowSingleData(double fs, double[] data, string csvName, Color csvColor)
+        private void ShowSingleData(double fs, double[] data, string name, Color color)
         {
             // Get the X axis data
             InterpolatedCurve ppairs = new InterpolatedCurve();
@@ -102,8 +102,8 @@ namespace RalleTra.Visualizers
             }
 
             // Add curves
-            _form.graphControl.GraphPane.AddCurve(csvName,
-                ArrayHelpers.ToPointList(ppairs), csvColor, SymbolType.None);
+            _form.graphControl.GraphPane.AddCurve(name,
+                ArrayHelpers.ToPointList(ppairs), color, SymbolType.None);
         }
 
         public static void Autorange()
