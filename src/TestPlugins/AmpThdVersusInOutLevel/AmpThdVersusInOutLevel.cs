@@ -110,7 +110,7 @@ namespace RalleTra.TestPlugins.AmpThdVersusInOutLevel
                 await Analyzer.LoadSettingsFile(_settings.SettingsFileName);
             if (_testPoints.Count == 0) return;
 
-            double dEV = 0;
+            double offset = 0;
             if (_settings.AutosetInputRange)
             {
                 // User requests autoset. First set the RalleTra to a known input level that is 
@@ -124,7 +124,7 @@ namespace RalleTra.TestPlugins.AmpThdVersusInOutLevel
 
 
                 var pre = await Analyzer.MeasureLevel(900, 1100);
-                dEV = pre.LeftDb - _testPoints[0].OutputLevelDbv;
+                offset = pre.LeftDb - _testPoints[0].OutputLevelDbv;
             }
 
             for (int iLevel = 0; iLevel < _testPoints.Count; iLevel++)
@@ -139,7 +139,7 @@ namespace RalleTra.TestPlugins.AmpThdVersusInOutLevel
                 // Set input level
                 if (_settings.AutosetInputRange)
                 {
-                    var iLimit = (int)Math.Round(_testPoints[iLevel].OutputLevelDbv + _settings.InputLevelAdder + dEV);
+                    var iLimit = (int)Math.Round(_testPoints[iLevel].OutputLevelDbv + _settings.InputLevelAdder + offset);
                     await Analyzer.SetInputRange(iLimit, true);
                 }
                 // acquire
