@@ -139,8 +139,8 @@ namespace RalleTra.TestPlugins.AmpThdVersusInOutLevel
                 // Set input level
                 if (_settings.AutosetInputRange)
                 {
-                    var iLimit = (int)Math.Round(_testPoints[iLevel].OutputLevelDbv + _settings.InputLevelAdder + offset);
-                    await Analyzer.SetInputRange(iLimit, true);
+                    var inputRangeDbv = (int)Math.Round(_testPoints[iLevel].OutputLevelDbv + _settings.InputLevelAdder + offset);
+                    await Analyzer.SetInputRange(inputRangeDbv, true);
                 }
                 // acquire
                 await Analyzer.DoAcquisition();
