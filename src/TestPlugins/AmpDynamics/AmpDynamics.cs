@@ -63,7 +63,7 @@ namespace RalleTra.TestPlugins.AmpDynamics
     public class AmpDynamics : ITestClass
     {
         Settings mSettings;
-        SweepBuffers mSignals;
+        SignalBuffers mSignals;
         public AmpDynamics()
         {
             mSettings = new Settings();
@@ -165,7 +165,7 @@ namespace RalleTra.TestPlugins.AmpDynamics
             }
 
             // Build the sinusoid from the defined max amplitude and frequency
-            mSignals = new SweepBuffers();
+            mSignals = new SignalBuffers();
             mSignals.SineSignal = new double[AppState.AppSettings.AcqSettings.BufferSize];
             mSignals.SineSignalCopy = new double[AppState.AppSettings.AcqSettings.BufferSize];
             var lmax = Enumerable.Max(new double[] { mSettings.Level1Db, mSettings.Level2Db, mSettings.Level3Db });
@@ -250,7 +250,7 @@ namespace RalleTra.TestPlugins.AmpDynamics
     }
 }
 
-internal class SweepBuffers
+internal class SignalBuffers
 {
     public double[] BufferOne;
     public double[] BufferTwo;
