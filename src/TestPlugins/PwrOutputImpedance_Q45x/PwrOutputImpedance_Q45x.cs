@@ -110,7 +110,7 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
                 }
 
                 freqs = new List<SweepResult>();
-                steppedFreqs = new List<SweepResult>();
+                secondPassFreqs = new List<SweepResult>();
                 if (settings.UsePointsPerOctave)
                 {
                     double stepFactor = Math.Pow(2, 1.0 / settings.PointsPerOctave);
@@ -118,7 +118,7 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
                     {
                         freqs.Add(new SweepResult() { FrequencyHz = Utils.Clamp(f, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), 
                             LevelDbv = UnitConversion.LinearToDb( settings.OutputLevel, settings.Units.Amplitude)});
-                        steppedFreqs.Add(new SweepResult()
+                        secondPassFreqs.Add(new SweepResult()
                         {
                             FrequencyHz =  Utils.Clamp(f, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1),
                             LevelDbv = UnitConversion.LinearToDb(settings.OutputLevel, settings.Units.Amplitude)
@@ -134,7 +134,7 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
                             FrequencyHz = Utils.Clamp(f, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1),
                             LevelDbv = UnitConversion.LinearToDb(settings.OutputLevel, settings.Units.Amplitude)
                         });
-                        steppedFreqs.Add(new SweepResult()
+                        secondPassFreqs.Add(new SweepResult()
                         {
                             FrequencyHz = Utils.Clamp(f, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1),
                             LevelDbv = UnitConversion.LinearToDb(settings.OutputLevel, settings.Units.Amplitude)
@@ -148,7 +148,7 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
                     LevelDbv = UnitConversion.LinearToDb(settings.OutputLevel, settings.Units.Amplitude)
                 }); ;
 
-                steppedFreqs.Add(new SweepResult()
+                secondPassFreqs.Add(new SweepResult()
                 {
                     FrequencyHz = Utils.Clamp(settings.StopFreqHz, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1),
                     LevelDbv = UnitConversion.LinearToDb(settings.OutputLevel, settings.Units.Amplitude)
@@ -182,7 +182,7 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
             for (int i=0; i<freqs.Count; i++)
             {
                 ct.ThrowIfCancellationRequested();
-                statusUpdateCallback?.Invoke(String.Format("{0} / {1}", i + 1, freqs.Count + steppedFreqs.Count));
+                statusUpdateCallback?.Invoke(String.Format("{0} / {1}", i + 1, freqs.Count + secondPassFreqs.Count));
 
 
                 await Analyzer.PlaySineTone(freqs[i].FrequencyHz, freqs[i].LevelDbv, true);
@@ -195,16 +195,16 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
             // now, set the other impedance
             await DeviceClient.SetImpedance((int)settings.LoadImpedanceSecondPass);
 
-            for (int i=0;i<steppedFreqs.Count;i++)
+            for (int i=0;i<secondPassFreqs.Count;i++)
             {
                 ct.ThrowIfCancellationRequested();
-                statusUpdateCallback?.Invoke(String.Format("{0} / {1}", freqs.Count + i + 1, freqs.Count + steppedFreqs.Count));
+                statusUpdateCallback?.Invoke(String.Format("{0} / {1}", freqs.Count + i + 1, freqs.Count + secondPassFreqs.Count));
 
-                await Analyzer.PlaySineTone(steppedFreqs[i].FrequencyHz, steppedFreqs[i].LevelDbv, true);
+                await Analyzer.PlaySineTone(secondPassFreqs[i].FrequencyHz, secondPassFreqs[i].LevelDbv, true);
                 await Analyzer.Pause();
 
                 var dB = await Analyzer.GetAnalyzerResultDb(1, Utils.Clamp(95000, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1));
-                steppedFreqs[i].Measurement = dB;
+                secondPassFreqs[i].Measurement = dB;
             }
 
             // kill the output ASAP
@@ -230,7 +230,7 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
             for (int i=0; i<freqs.Count; i++)
             {
                 var fl1 = freqs[i];
-                var fl2 = steppedFreqs[i];
+                var fl2 = secondPassFreqs[i];
                 double Z1 = settings.LoadImpedanceFirstPass;
                 double Z2 = settings.LoadImpedanceSecondPass;
 
@@ -255,7 +255,7 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
             return;
         }
 
-        private List<SweepResult> freqs, steppedFreqs;
+        private List<SweepResult> freqs, secondPassFreqs;
 
         private void computeZ( SweepResult f1, SweepResult f2, double Z1, double Z2, out double zout, out double zamp)
         {
