@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 /// <summary>
 /// Client of the program's own analyzer: every operation goes through the REST API of HttpApiServer
-/// (QA402RestAPI.cs) on localhost port 9401. Used by the test plugins, the calibration and the page checks.
+/// (src/Server/HttpApiServer.cs) on localhost port 9401. Used by the test plugins, the calibration and the page checks.
 /// </summary>
 public static class Analyzer
 {
