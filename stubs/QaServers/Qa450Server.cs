@@ -1,6 +1,6 @@
 // Stand-in for the QuantAsylum QA450 load box as its server program shows it on http://localhost:9450 (the
 // address in the program's string table, id 53592). Written from its one client, DeviceClient
-// (src/RalleTra/DeviceClient.cs), which PwrOutputImpedance_Q45x uses to switch the amplifier's load:
+// (src/TestPlugins/DeviceClient.cs), which PwrOutputImpedance_Q45x uses to switch the amplifier's load:
 // GET /Status/Version and /Status/Connection answer {"Value":"..."}; PUT /Settings/Default takes the load
 // off, PUT /Settings/Impedance/0, /4 and /8 switch it (no load, 4 ohms, 8 ohms).
 
