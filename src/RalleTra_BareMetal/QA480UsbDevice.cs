@@ -5,12 +5,12 @@ using System.Threading.Tasks;
 
 namespace RalleTra.TestPlugins
 {
-    public static class DeviceClient2
+    public static class Qa480Client
     {
         private static HttpClient sharedClient = new HttpClient();
         private static string baseUrl;
 
-        static DeviceClient2()
+        static Qa480Client()
         {
             SetBaseUrl(Properties.Settings.Default.Qa480BaseUrl);
         }

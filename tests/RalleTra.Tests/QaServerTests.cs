@@ -140,7 +140,7 @@ namespace RalleTra.Tests
             {
                 CultureInfo.CurrentCulture = new CultureInfo("de-DE");
                 Assert.Equal(1.31, DeviceClient.GetVersion().Result);
-                Assert.Equal(1.05, DeviceClient2.GetVersion().Result);
+                Assert.Equal(1.05, Qa480Client.GetVersion().Result);
             }
             finally
             {

@@ -49,14 +49,14 @@ namespace RalleTra.TestPlugins.AmpThdVersusInOutLevel_Qa480
             TestResult result = new TestResult();
             try
             {
-                if (!await DeviceClient2.IsConnected())
+                if (!await Qa480Client.IsConnected())
                 {
                     result.Successful = false;
                     result.ErrorMessage = Strings.Get(StringIds.unable_to_connect_to_qa480_or_license_invalid_please_check);
                     return result;
                 }
 
-                if ((await DeviceClient2.GetVersion()) < 1.05)
+                if ((await Qa480Client.GetVersion()) < 1.05)
                 {
                     result.Successful = false;
                     result.ErrorMessage = Strings.Get(StringIds.this_test_requires_firmware_version_1_05_or_higher);
@@ -161,7 +161,7 @@ namespace RalleTra.TestPlugins.AmpThdVersusInOutLevel_Qa480
                     await Analyzer.SetInputRange(targetInputLevelDbv, true);
 
                 // Set the QA480 Output level
-                await DeviceClient2.SetOutputLevel((int)m_ListOfTestPoints[i].OutputLevelDbv);
+                await Qa480Client.SetOutputLevel((int)m_ListOfTestPoints[i].OutputLevelDbv);
 
                 // Acquire data
                 await Analyzer.Acquire();
