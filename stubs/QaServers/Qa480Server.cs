@@ -1,5 +1,5 @@
 // Stand-in for the QuantAsylum QA480 generator, on http://localhost:9480 (where the program's setting
-// Qa480BaseUrl points). Written from its one client, Qa480Client (src/RalleTra_BareMetal/QA480UsbDevice.cs),
+// Qa480BaseUrl points). Written from its one client, Qa480Client (src/TestPlugins/Qa480Client.cs),
 // which AmpThdVersusInOutLevel_Qa480 uses to set the generator's level: GET /api/info/version and
 // /api/info/is_available answer {"value":"..."}; PUT /api/info/set_defaults and
 // /api/info/set_outputlevel_db/{dB} set the output level. is_available is the box's licence check: no
