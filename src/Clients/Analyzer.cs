@@ -82,7 +82,6 @@ public static class Analyzer
         }
     }
 
-    public static Task cko(string fileName) => ResetSettings(fileName);
 
     /// <summary>
     /// Sets the X axis of the main graph
@@ -108,7 +107,6 @@ public static class Analyzer
         await AnalyzerPUT("Settings/BufferSize/" + size);
     }
 
-    public static Task cks(uint size) => SetFftSize(size);
 
     /// <summary>
     /// Sets the full scale input level in dBV. With roundUp, the smallest input range that holds the level is used
@@ -127,7 +125,6 @@ public static class Analyzer
 
     public static Task SetInput(int levelDbv, bool roundUp) => SetInputRange(levelDbv, roundUp);
     public static Task SetInputLevel(int levelDbv, bool roundUp) => SetInputRange(levelDbv, roundUp);
-    public static Task ckt(int levelDbv, bool roundUp) => SetInputRange(levelDbv, roundUp);
 
     /// <summary>
     /// Sets sine generator 1 (frequency in Hz, level in dBV) on or off and selects the sine output
@@ -138,7 +135,6 @@ public static class Analyzer
         await AnalyzerPUT("Settings/OutputSource/Sine");
     }
 
-    public static Task ckp(double freqHz, double levelDbv, bool on) => SetGenerator(freqHz, levelDbv, on);
     public static Task SetOutput(double freqHz, double levelDbv, bool on) => SetGenerator(freqHz, levelDbv, on);
     public static Task SetOutput1Level(double freqHz, double levelDbv, bool on) => SetGenerator(freqHz, levelDbv, on);
     public static Task CaptureInto(double freqHz, double levelDbv, bool on) => SetGenerator(freqHz, levelDbv, on);
@@ -153,7 +149,6 @@ public static class Analyzer
     }
 
     public static Task Acquire() => DoAcquisition();
-    public static Task cld() => DoAcquisition();
     public static Task SetMeasureControls() => DoAcquisition();
     public static Task AutoRange() => DoAcquisition();
     public static Task AnalyzeInto() => DoAcquisition();
@@ -183,7 +178,6 @@ public static class Analyzer
 
     public static Task<MeasurementResult> GetNoiseLevelInRange(double startHz, double stopHz) => MeasureLevel(startHz, stopHz);
     public static Task<MeasurementResult> AutoSetInputRange(double startHz, double stopHz) => MeasureLevel(startHz, stopHz);
-    public static Task<MeasurementResult> ckz(double startHz, double stopHz) => MeasureLevel(startHz, stopHz);
 
     /// <summary>
     /// Frequency in Hz of the highest peak between the two frequencies, of the last acquisition

@@ -26,31 +26,31 @@ internal static class CalibrationRunner
         await AcquisitionController.StopPlaybackAsync();
 
         double dbv = -5;
-        await Analyzer.cko("");
-        await Analyzer.cks(8192u);
-        await Analyzer.ckp(1000, dbv, true);
+        await Analyzer.ResetSettings("");
+        await Analyzer.SetFftSize(8192u);
+        await Analyzer.SetGenerator(1000, dbv, true);
 
         for (int num = 0; num < AppState.Engine.AllBins.Length; num++)
         {
             Log2.LogLine("Frequency: " + AppState.Engine.AllBins[num].ToString());
-            await Analyzer.ckt(AppState.Engine.AllBins[num], false);
-            await Analyzer.cld();
-            Analyzer.MeasurementResult measured = await Analyzer.ckz(900, 1100);
+            await Analyzer.SetInputRange(AppState.Engine.AllBins[num], false);
+            await Analyzer.DoAcquisition();
+            Analyzer.MeasurementResult measured = await Analyzer.MeasureLevel(900, 1100);
             Log2.LogLine("Measured (L: " + measured.clu.ToString("F3") + ", R: " + measured.clv.ToString("F3") + ")");
             FirstPhaseXDeltas.Add(AppState.Engine.AllBins[num], dbv + expectedDBVLeft - measured.clu);
             FirstPhaseYDeltas.Add(AppState.Engine.AllBins[num], dbv + expectedDBVRight - measured.clv);
             Log2.LogLine("Delta (L: " + FirstPhaseXDeltas[AppState.Engine.AllBins[num]].ToString("F3") + ", R: " + FirstPhaseYDeltas[AppState.Engine.AllBins[num]].ToString("F3") + ")");
         }
 
-        await Analyzer.ckt(6, false);
+        await Analyzer.SetInputRange(6, false);
         int gainOffset = 18;
         for (int num = 0; num < AppState.Engine.GainSteps.Length; num++)
         {
             double level = AppState.Engine.GainSteps[num] - gainOffset;
             Log2.LogLine("Amplitude: " + AppState.Engine.GainSteps[num].ToString());
-            await Analyzer.ckp(1000, level, true);
-            await Analyzer.cld();
-            Analyzer.MeasurementResult measured = await Analyzer.ckz(900, 1100);
+            await Analyzer.SetGenerator(1000, level, true);
+            await Analyzer.DoAcquisition();
+            Analyzer.MeasurementResult measured = await Analyzer.MeasureLevel(900, 1100);
             Log2.LogLine("Measured (L: " + measured.clu.ToString("F3") + ", R: " + measured.clv.ToString("F3") + ")");
             SecondPhaseXDeltas.Add(AppState.Engine.GetOutputRange(), level - measured.clu);
             SecondPhaseYDeltas.Add(AppState.Engine.GetOutputRange(), level - measured.clv);
