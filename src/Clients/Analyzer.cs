@@ -31,8 +31,6 @@ public static class Analyzer
         public double PhasorRight => Right;
         public double LeftLevel => Left;
         public double RightLevel => Right;
-        public double clu => Left;
-        public double clv => Right;
     }
 
     /// <summary>

@@ -36,9 +36,9 @@ internal static class CalibrationRunner
             await Analyzer.SetInputRange(AppState.Engine.AllBins[num], false);
             await Analyzer.DoAcquisition();
             Analyzer.MeasurementResult measured = await Analyzer.MeasureLevel(900, 1100);
-            Log2.LogLine("Measured (L: " + measured.clu.ToString("F3") + ", R: " + measured.clv.ToString("F3") + ")");
-            FirstPhaseXDeltas.Add(AppState.Engine.AllBins[num], dbv + expectedDBVLeft - measured.clu);
-            FirstPhaseYDeltas.Add(AppState.Engine.AllBins[num], dbv + expectedDBVRight - measured.clv);
+            Log2.LogLine("Measured (L: " + measured.Left.ToString("F3") + ", R: " + measured.Right.ToString("F3") + ")");
+            FirstPhaseXDeltas.Add(AppState.Engine.AllBins[num], dbv + expectedDBVLeft - measured.Left);
+            FirstPhaseYDeltas.Add(AppState.Engine.AllBins[num], dbv + expectedDBVRight - measured.Right);
             Log2.LogLine("Delta (L: " + FirstPhaseXDeltas[AppState.Engine.AllBins[num]].ToString("F3") + ", R: " + FirstPhaseYDeltas[AppState.Engine.AllBins[num]].ToString("F3") + ")");
         }
 
@@ -51,9 +51,9 @@ internal static class CalibrationRunner
             await Analyzer.SetGenerator(1000, level, true);
             await Analyzer.DoAcquisition();
             Analyzer.MeasurementResult measured = await Analyzer.MeasureLevel(900, 1100);
-            Log2.LogLine("Measured (L: " + measured.clu.ToString("F3") + ", R: " + measured.clv.ToString("F3") + ")");
-            SecondPhaseXDeltas.Add(AppState.Engine.GetOutputRange(), level - measured.clu);
-            SecondPhaseYDeltas.Add(AppState.Engine.GetOutputRange(), level - measured.clv);
+            Log2.LogLine("Measured (L: " + measured.Left.ToString("F3") + ", R: " + measured.Right.ToString("F3") + ")");
+            SecondPhaseXDeltas.Add(AppState.Engine.GetOutputRange(), level - measured.Left);
+            SecondPhaseYDeltas.Add(AppState.Engine.GetOutputRange(), level - measured.Right);
         }
 
         string result;
