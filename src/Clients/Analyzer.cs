@@ -147,10 +147,6 @@ public static class Analyzer
     }
 
     public static Task Acquire() => DoAcquisition();
-    public static Task SetMeasureControls() => DoAcquisition();
-    public static Task AutoRange() => DoAcquisition();
-    public static Task AnalyzeInto() => DoAcquisition();
-    public static Task Pause() => DoAcquisition();
 
     /// <summary>
     /// RMS level in dBV between the two frequencies, of the last acquisition

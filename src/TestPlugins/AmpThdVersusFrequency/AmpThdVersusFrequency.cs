@@ -171,7 +171,7 @@ namespace RalleTra.TestPlugins.AmpThdVersusFrequency
                 await Analyzer.SetOutput1Level(1000, MeasurementSequence[0].LevelDbv, true);
 
                 // Init the windowing functions, amp among other things
-                await Analyzer.SetMeasureControls();
+                await Analyzer.DoAcquisition();
 
                 // Get the required input range
                 var inputVoltage = await Analyzer.AutoSetInputRange(900, 1100);
@@ -199,7 +199,7 @@ namespace RalleTra.TestPlugins.AmpThdVersusFrequency
                 await Analyzer.SetOutput1Level(MeasurementSequence[i].FrequencyHz, MeasurementSequence[i].LevelDbv, true);
 
                 // Init the windowing functions, amp among other things
-                await Analyzer.SetMeasureControls();
+                await Analyzer.DoAcquisition();
 
                 // Take data for our frequency and level
                 var responseVoltage = await Analyzer.GetAmplitude(AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);

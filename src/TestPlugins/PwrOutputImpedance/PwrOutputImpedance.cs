@@ -143,7 +143,7 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance
                 statusUpdateCallback?.Invoke(string.Format(Strings.Get(50211), i + 1, FirstPass.Count + SecondPass.Count));
                 await Analyzer.CaptureInto(FirstPass[i].Level, FirstPass[i].Frequency, true); //sets output level
 
-                await Analyzer.AnalyzeInto();
+                await Analyzer.DoAcquisition();
                 var t1 = await Analyzer.FindFloor(1, Utils.Clamp(95000, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1));
 
                 FirstPass[i].Result = t1;
@@ -158,7 +158,7 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance
                 statusUpdateCallback?.Invoke(string.Format(Strings.Get(50211), FirstPass.Count + i + 1, FirstPass.Count + SecondPass.Count));
                 await Analyzer.CaptureInto(SecondPass[i].Level, SecondPass[i].Frequency, true); //sets output level
 
-                await Analyzer.AnalyzeInto();
+                await Analyzer.DoAcquisition();
                 var t1 = await Analyzer.FindFloor(1, Utils.Clamp(95000, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1));
 
                 SecondPass[i].Result = t1;

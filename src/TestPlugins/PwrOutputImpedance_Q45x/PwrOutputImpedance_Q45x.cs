@@ -186,7 +186,7 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
 
 
                 await Analyzer.PlaySineTone(freqs[i].FrequencyHz, freqs[i].LevelDbv, true);
-                await Analyzer.Pause();
+                await Analyzer.DoAcquisition();
 
                 var dB = await Analyzer.GetAnalyzerResultDb(1, Utils.Clamp(95000, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1));
                 freqs[i].Measurement = dB;
@@ -201,7 +201,7 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
                 statusUpdateCallback?.Invoke(String.Format("{0} / {1}", freqs.Count + i + 1, freqs.Count + secondPassFreqs.Count));
 
                 await Analyzer.PlaySineTone(secondPassFreqs[i].FrequencyHz, secondPassFreqs[i].LevelDbv, true);
-                await Analyzer.Pause();
+                await Analyzer.DoAcquisition();
 
                 var dB = await Analyzer.GetAnalyzerResultDb(1, Utils.Clamp(95000, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1));
                 secondPassFreqs[i].Measurement = dB;

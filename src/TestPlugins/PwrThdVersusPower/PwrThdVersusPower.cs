@@ -126,7 +126,7 @@ namespace RalleTra.TestPlugins.PwrThdVersusPower
             {
                 await Analyzer.SetInputLevel(AppState.Engine.AllBins.Max(), true);
                 await Analyzer.SetOutput(1000, testPoints[0].OutputLevelDbv, true);
-                await Analyzer.AutoRange();
+                await Analyzer.DoAcquisition();
                 var noise = await Analyzer.GetNoiseLevelInRange(900, 1100);
                 offset = noise.Left - testPoints[0].OutputLevelDbv;
             }
@@ -153,7 +153,7 @@ namespace RalleTra.TestPlugins.PwrThdVersusPower
                 }
 
                 // Ensure we have the proper range (shouldn't be an issue, but sometimes is)
-                await Analyzer.AutoRange();
+                await Analyzer.DoAcquisition();
 
                 var fundamental = await Analyzer.GetLevelInRange(.9 * settings.TestFrequency, 1.1 * settings.TestFrequency);
 
