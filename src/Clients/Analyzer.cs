@@ -135,7 +135,6 @@ public static class Analyzer
 
     public static Task SetOutput(double freqHz, double levelDbv, bool on) => SetGenerator(freqHz, levelDbv, on);
     public static Task SetOutput1Level(double freqHz, double levelDbv, bool on) => SetGenerator(freqHz, levelDbv, on);
-    public static Task CaptureInto(double freqHz, double levelDbv, bool on) => SetGenerator(freqHz, levelDbv, on);
     public static Task PlaySineTone(double freqHz, double levelDbv, bool on) => SetGenerator(freqHz, levelDbv, on);
 
     /// <summary>

@@ -141,7 +141,7 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance
             {
                 ct.ThrowIfCancellationRequested();
                 statusUpdateCallback?.Invoke(string.Format(Strings.Get(50211), i + 1, FirstPass.Count + SecondPass.Count));
-                await Analyzer.CaptureInto(FirstPass[i].Level, FirstPass[i].Frequency, true); //sets output level
+                await Analyzer.SetGenerator(FirstPass[i].Level, FirstPass[i].Frequency, true); //sets output level
 
                 await Analyzer.DoAcquisition();
                 var t1 = await Analyzer.FindFloor(1, Utils.Clamp(95000, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1));
@@ -156,7 +156,7 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance
 
                 ct.ThrowIfCancellationRequested();
                 statusUpdateCallback?.Invoke(string.Format(Strings.Get(50211), FirstPass.Count + i + 1, FirstPass.Count + SecondPass.Count));
-                await Analyzer.CaptureInto(SecondPass[i].Level, SecondPass[i].Frequency, true); //sets output level
+                await Analyzer.SetGenerator(SecondPass[i].Level, SecondPass[i].Frequency, true); //sets output level
 
                 await Analyzer.DoAcquisition();
                 var t1 = await Analyzer.FindFloor(1, Utils.Clamp(95000, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1));
