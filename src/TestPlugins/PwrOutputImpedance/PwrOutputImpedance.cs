@@ -144,7 +144,7 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance
                 await Analyzer.SetGenerator(FirstPass[i].Level, FirstPass[i].Frequency, true); //sets output level
 
                 await Analyzer.DoAcquisition();
-                var t1 = await Analyzer.FindFloor(1, Utils.Clamp(95000, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1));
+                var t1 = await Analyzer.MeasureRms(1, Utils.Clamp(95000, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1));
 
                 FirstPass[i].Result = t1;
             }
@@ -159,7 +159,7 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance
                 await Analyzer.SetGenerator(SecondPass[i].Level, SecondPass[i].Frequency, true); //sets output level
 
                 await Analyzer.DoAcquisition();
-                var t1 = await Analyzer.FindFloor(1, Utils.Clamp(95000, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1));
+                var t1 = await Analyzer.MeasureRms(1, Utils.Clamp(95000, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1));
 
                 SecondPass[i].Result = t1;
             }
