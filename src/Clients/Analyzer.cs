@@ -168,8 +168,6 @@ public static class Analyzer
         return await AnalyzerGETResult("PeakDbv/" + startHz + "/" + stopHz);
     }
 
-    public static Task<MeasurementResult> GetNoiseLevelInRange(double startHz, double stopHz) => MeasureLevel(startHz, stopHz);
-    public static Task<MeasurementResult> AutoSetInputRange(double startHz, double stopHz) => MeasureLevel(startHz, stopHz);
 
     /// <summary>
     /// Frequency in Hz of the highest peak between the two frequencies, of the last acquisition

@@ -174,7 +174,7 @@ namespace RalleTra.TestPlugins.AmpThdVersusFrequency
                 await Analyzer.DoAcquisition();
 
                 // Get the required input range
-                var inputVoltage = await Analyzer.AutoSetInputRange(900, 1100);
+                var inputVoltage = await Analyzer.MeasureLevel(900, 1100);
 
                 // Calculate the difference between requested and what input range is required to measure the response
                 adjustmentDb = inputVoltage.AmpPeakDb - MeasurementSequence[0].LevelDbv;

@@ -127,7 +127,7 @@ namespace RalleTra.TestPlugins.PwrThdVersusPower
                 await Analyzer.SetInputLevel(AppState.Engine.AllBins.Max(), true);
                 await Analyzer.SetOutput(1000, testPoints[0].OutputLevelDbv, true);
                 await Analyzer.DoAcquisition();
-                var noise = await Analyzer.GetNoiseLevelInRange(900, 1100);
+                var noise = await Analyzer.MeasureLevel(900, 1100);
                 offset = noise.Left - testPoints[0].OutputLevelDbv;
             }
 
@@ -157,7 +157,7 @@ namespace RalleTra.TestPlugins.PwrThdVersusPower
 
                 var fundamental = await Analyzer.GetLevelInRange(.9 * settings.TestFrequency, 1.1 * settings.TestFrequency);
 
-                var freqSpectrum = await Analyzer.GetNoiseLevelInRange(.9 * settings.TestFrequency, 1.1 * settings.TestFrequency);
+                var freqSpectrum = await Analyzer.MeasureLevel(.9 * settings.TestFrequency, 1.1 * settings.TestFrequency);
 
                 Analyzer.MeasurementResult harmonicSpectrum;
 
