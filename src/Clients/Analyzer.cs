@@ -80,7 +80,6 @@ public static class Analyzer
         }
     }
 
-
     /// <summary>
     /// Sets the X axis of the main graph
     /// </summary>
@@ -104,7 +103,6 @@ public static class Analyzer
     {
         await AnalyzerPUT("Settings/BufferSize/" + size);
     }
-
 
     /// <summary>
     /// Sets the full scale input level in dBV. With roundUp, the smallest input range that holds the level is used
@@ -168,18 +166,13 @@ public static class Analyzer
         return await AnalyzerGETResult("PeakDbv/" + startHz + "/" + stopHz);
     }
 
-
     /// <summary>
     /// Frequency in Hz of the highest peak between the two frequencies, of the last acquisition
     /// </summary>
-    public static async Task<MeasurementResult> MeasurePeak(double startHz, double stopHz)
+    public static async Task<MeasurementResult> MeasurePeakFrequency(double startHz, double stopHz)
     {
         return await AnalyzerGETResult("PeakHz/" + startHz + "/" + stopHz);
     }
-
-    public static Task<MeasurementResult> MeasureBandLevel(double startHz, double stopHz) => MeasurePeak(startHz, stopHz);
-    public static Task<MeasurementResult> GetLevelInRange(double startHz, double stopHz) => MeasurePeak(startHz, stopHz);
-    public static Task<MeasurementResult> GetAmplitude(double startHz, double stopHz) => MeasurePeak(startHz, stopHz);
 
     /// <summary>
     /// THD in dB of the last acquisition, harmonics up to maxHz

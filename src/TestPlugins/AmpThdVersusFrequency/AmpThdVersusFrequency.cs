@@ -202,7 +202,7 @@ namespace RalleTra.TestPlugins.AmpThdVersusFrequency
                 await Analyzer.DoAcquisition();
 
                 // Take data for our frequency and level
-                var responseVoltage = await Analyzer.GetAmplitude(AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
+                var responseVoltage = await Analyzer.MeasurePeakFrequency(AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
 
                 // Idenity measured for harmonic distortion method
                 if (settings.IsTHDpN == true)

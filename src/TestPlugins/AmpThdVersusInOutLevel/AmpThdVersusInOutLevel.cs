@@ -146,7 +146,7 @@ namespace RalleTra.TestPlugins.AmpThdVersusInOutLevel
                 await Analyzer.DoAcquisition();
 
                 // measure the level around the test frequency
-                var post = await Analyzer.MeasureBandLevel(0.90 * _settings.TestFrequency, 1.10 * _settings.TestFrequency);
+                var post = await Analyzer.MeasurePeakFrequency(0.90 * _settings.TestFrequency, 1.10 * _settings.TestFrequency);
                 _testPoints[iLevel].InputLevelDbv = (await Analyzer.MeasureLevel(0.90 * _settings.TestFrequency, 1.10 * _settings.TestFrequency)).LeftDb;
 
                 // measure the distortion 

@@ -167,7 +167,7 @@ namespace RalleTra.TestPlugins.AmpThdVersusInOutLevel_Qa480
                 await Analyzer.Acquire();
 
                 // Find the fundamental
-                Analyzer.MeasurementResult peakResult = await Analyzer.MeasurePeak(900d, 1100d);
+                Analyzer.MeasurementResult peakResult = await Analyzer.MeasurePeakFrequency(900d, 1100d);
 
                 // Calculate THD or THD+N
                 if (m_TestSettings.IsTHDpN)

@@ -155,7 +155,7 @@ namespace RalleTra.TestPlugins.PwrThdVersusPower
                 // Ensure we have the proper range (shouldn't be an issue, but sometimes is)
                 await Analyzer.DoAcquisition();
 
-                var fundamental = await Analyzer.GetLevelInRange(.9 * settings.TestFrequency, 1.1 * settings.TestFrequency);
+                var fundamental = await Analyzer.MeasurePeakFrequency(.9 * settings.TestFrequency, 1.1 * settings.TestFrequency);
 
                 var freqSpectrum = await Analyzer.MeasureLevel(.9 * settings.TestFrequency, 1.1 * settings.TestFrequency);
 
