@@ -25,10 +25,6 @@ public static class Analyzer
 
         public double LeftDb => Left;
         public double RightDb => Right;
-        public double AmpPeakDb => Left;
-        public double NoiseLevelDb => Right;
-        public double PhasorLeft => Left;
-        public double PhasorRight => Right;
         public double LeftLevel => Left;
         public double RightLevel => Right;
     }

@@ -177,7 +177,7 @@ namespace RalleTra.TestPlugins.AmpThdVersusFrequency
                 var inputVoltage = await Analyzer.MeasureLevel(900, 1100);
 
                 // Calculate the difference between requested and what input range is required to measure the response
-                adjustmentDb = inputVoltage.AmpPeakDb - MeasurementSequence[0].LevelDbv;
+                adjustmentDb = inputVoltage.Left - MeasurementSequence[0].LevelDbv;
             }
 
             for (var i=0; i<MeasurementSequence.Count; i++)
@@ -207,13 +207,13 @@ namespace RalleTra.TestPlugins.AmpThdVersusFrequency
                 // Idenity measured for harmonic distortion method
                 if (settings.IsTHDpN == true)
                 {
-                    var thdpn = await Analyzer.GetTHDpN(responseVoltage.AmpPeakDb, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
+                    var thdpn = await Analyzer.GetTHDpN(responseVoltage.Left, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
 
                     MeasurementSequence[i].Result = thdpn;
                 }
                 else
                 {
-                    var thd = await Analyzer.GetTHD(responseVoltage.AmpPeakDb, AppState.AppSettings.MeasureStopFreq);
+                    var thd = await Analyzer.GetTHD(responseVoltage.Left, AppState.AppSettings.MeasureStopFreq);
 
                     MeasurementSequence[i].Result = thd;
                 }
@@ -250,8 +250,8 @@ namespace RalleTra.TestPlugins.AmpThdVersusFrequency
                 for (var j=0; j< count; j++)
                 {
                     pt = MeasurementSequence[seq * count + j];
-                    pplTHD.Add(new ZedGraph.PointPair(pt.FrequencyHz, pt.Result.AmpPeakDb));
-                    pplWolframBestCurve.Add(new ZedGraph.PointPair(pt.FrequencyHz, pt.Result.NoiseLevelDb));
+                    pplTHD.Add(new ZedGraph.PointPair(pt.FrequencyHz, pt.Result.Left));
+                    pplWolframBestCurve.Add(new ZedGraph.PointPair(pt.FrequencyHz, pt.Result.Right));
                 }
 
                 graph.AddY1Trace("THD @ " + pt.Label, pplTHD, graph.GetColorList()[seq * 2], 2, false);

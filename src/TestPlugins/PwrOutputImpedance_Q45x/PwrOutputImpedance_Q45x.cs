@@ -259,8 +259,8 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
 
         private void computeZ( SweepResult f1, SweepResult f2, double Z1, double Z2, out double zout, out double zamp)
         {
-            zout = computeZout(SignalExtensions.FromDecibels(f1.Measurement.PhasorLeft), SignalExtensions.FromDecibels(f2.Measurement.PhasorLeft), Z2, Z1);
-            zamp = computeZout(SignalExtensions.FromDecibels(f1.Measurement.PhasorRight), SignalExtensions.FromDecibels(f2.Measurement.PhasorRight), Z2, Z1);
+            zout = computeZout(SignalExtensions.FromDecibels(f1.Measurement.Left), SignalExtensions.FromDecibels(f2.Measurement.Left), Z2, Z1);
+            zamp = computeZout(SignalExtensions.FromDecibels(f1.Measurement.Right), SignalExtensions.FromDecibels(f2.Measurement.Right), Z2, Z1);
         }
 
         // Output impedance from the voltages measured across the two known loads
