@@ -32,7 +32,7 @@ public static class Analyzer
     /// <summary>
     /// Left and right channel data of the last acquisition. BinSize is the spacing of the values (Hz or seconds)
     /// </summary>
-    public class MeasurementResult2
+    public class ChannelData
     {
         public double[] Left;
         public double[] Right;
@@ -240,7 +240,7 @@ public static class Analyzer
     /// <summary>
     /// Linear spectra of the last acquisition, BinSize in Hz
     /// </summary>
-    public static async Task<MeasurementResult2> QaGetAcqResult()
+    public static async Task<ChannelData> QaGetAcqResult()
     {
         return await AnalyzerGETData("Data/Frequency/Input");
     }
@@ -248,7 +248,7 @@ public static class Analyzer
     /// <summary>
     /// Time data of the last acquisition in volts, BinSize in seconds
     /// </summary>
-    public static async Task<MeasurementResult2> QaGetChannelResult()
+    public static async Task<ChannelData> QaGetChannelResult()
     {
         return await AnalyzerGETData("Data/Time/Input");
     }
@@ -290,11 +290,11 @@ public static class Analyzer
         return new MeasurementResult { Left = Convert.ToDouble(o["Left"]), Right = Convert.ToDouble(o["Right"]) };
     }
 
-    private static async Task<MeasurementResult2> AnalyzerGETData(string path)
+    private static async Task<ChannelData> AnalyzerGETData(string path)
     {
         var o = await AnalyzerGET(path);
 
-        return new MeasurementResult2 { Left = GetDoubles(o["Left"]), Right = GetDoubles(o["Right"]), BinSize = Convert.ToDouble(o["Dx"]) };
+        return new ChannelData { Left = GetDoubles(o["Left"]), Right = GetDoubles(o["Right"]), BinSize = Convert.ToDouble(o["Dx"]) };
     }
 
     private static byte[] GetBytes(double[] vals)

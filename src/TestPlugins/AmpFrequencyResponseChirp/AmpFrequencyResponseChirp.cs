@@ -13,7 +13,7 @@ namespace RalleTra.TestPlugins.AmpFrequencyResponseChirp
     public class AmpFrequencyResponseChirp : ITestClass
     {
         Settings mSettings;
-        Analyzer.MeasurementResult2 mResult;
+        Analyzer.ChannelData mResult;
 
         public AmpFrequencyResponseChirp()
         {
