@@ -223,7 +223,7 @@ public static class Analyzer
     /// <summary>
     /// Plays the given output buffers (volts) and acquires in the same step
     /// </summary>
-    public static async Task QaGenerate2(double[] left, double[] right)
+    public static async Task QaGenerateAndAcquire(double[] left, double[] right)
     {
         // The DAC range follows the output level: set the generator to the peak of the buffers
         await SetGenerator(1000, 20 * Math.Log10(left.Concat(right).Max(v => Math.Abs(v)) / Math.Sqrt(2)), true);

@@ -188,7 +188,7 @@ namespace RalleTra.TestPlugins.AmpDynamics
             mSignals.SineSignalCopy = x.MultiplyElements(mSignals.SineSignalCopy, voltageLevels);
 
             // second take the measurement
-            await Analyzer.QaGenerate2(mSignals.SineSignal, mSignals.SineSignalCopy);
+            await Analyzer.QaGenerateAndAcquire(mSignals.SineSignal, mSignals.SineSignalCopy);
 
             statusUpdateCallback?.Invoke("");
         }
