@@ -51,7 +51,7 @@ namespace RalleTra.TestPlugins
 
         public static async Task SetDefaults()
         {
-            await QA450POST(server + Strings.dhm(54143));
+            await QA450PUT(server + Strings.dhm(54143));
         }
 
         /// <summary>
@@ -61,21 +61,21 @@ namespace RalleTra.TestPlugins
         {
             if (impedanceOhms == 0)
             {
-                await QA450POST(Strings.dhm(53564));
+                await QA450PUT(Strings.dhm(53564));
             }
             else if (impedanceOhms == 4)
             {
-                await QA450POST(Strings.dhm(53546));
+                await QA450PUT(Strings.dhm(53546));
             }
             else if (impedanceOhms == 8)
             {
-                await QA450POST(Strings.dhm(53696));
+                await QA450PUT(Strings.dhm(53696));
             }
             else
                 throw new NotImplementedException(Strings.dhm(53758));
         }
 
-        private static async Task QA450POST(string path, string arg = "", int v = 0)
+        private static async Task QA450PUT(string path, string arg = "", int v = 0)
         {
 
 
