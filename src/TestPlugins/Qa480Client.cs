@@ -43,17 +43,17 @@ namespace RalleTra.TestPlugins
 
         public static async Task SetDefaults()
         {
-            await SendResetRequest(baseUrl + "/api/info/set_defaults");
+            await SendPutRequest(baseUrl + "/api/info/set_defaults");
         }
         
         public static async Task SetOutputLevel(int level)
         {
-            await SendResetRequest(baseUrl + "/api/info/set_outputlevel_db/" + level.ToString());
+            await SendPutRequest(baseUrl + "/api/info/set_outputlevel_db/" + level.ToString());
         }
 
-        private static async Task SendResetRequest(string uri, string from = "", int to = 0)
+        private static async Task SendPutRequest(string uri, string key = "", int value = 0)
         {
-            var content = new StringContent(from != "" ? string.Format("{{\"{0}\":\"{1}\"}}", from, to) : "{}", System.Text.Encoding.UTF8, "application/json");
+            var content = new StringContent(key != "" ? string.Format("{{\"{0}\":\"{1}\"}}", key, value) : "{}", System.Text.Encoding.UTF8, "application/json");
             using HttpResponseMessage response = await sharedClient.PutAsync(uri, content);
             response.EnsureSuccessStatusCode();
         }
