@@ -7,10 +7,10 @@ using System.Collections.Generic;
 internal static class Strings
 {
     // Texts read by name (DlgAcquisition, AcqSettings)
-    public const string ssR24288 = "+18 dBV";
-    public const string ssR768 = "+8 dBV";
-    public const string ssR96 = "-2 dBV";
-    public const string ssR48 = "-12 dBV";
+    public const string ssRange18Dbv = "+18 dBV";
+    public const string ssRange8Dbv = "+8 dBV";
+    public const string ssRangeMinus2Dbv = "-2 dBV";
+    public const string ssRangeMinus12Dbv = "-12 dBV";
     public const string ssOsrs40 = "Acquiring with averaging...";
     public const string ssErrorRecord = "Unable to load the file: ";
     public const string ssRecordDone = "File loaded";

@@ -26,10 +26,10 @@ namespace RalleTra
 
             var sweepRates = new List<ComboItem>
             {
-                new ComboItem { Text = Strings.ssR24288, Value = 18 },
-                new ComboItem { Text = Strings.ssR768, Value = 8 },
-                new ComboItem { Text = Strings.ssR96, Value = -2 },
-                new ComboItem { Text = Strings.ssR48, Value = -12 }
+                new ComboItem { Text = Strings.ssRange18Dbv, Value = 18 },
+                new ComboItem { Text = Strings.ssRange8Dbv, Value = 8 },
+                new ComboItem { Text = Strings.ssRangeMinus2Dbv, Value = -2 },
+                new ComboItem { Text = Strings.ssRangeMinus12Dbv, Value = -12 }
             };
 
             ComboSweepSpeed.DataSource = sweepRates;
