@@ -11,7 +11,7 @@ internal static class Strings
     public const string ssRange8Dbv = "+8 dBV";
     public const string ssRangeMinus2Dbv = "-2 dBV";
     public const string ssRangeMinus12Dbv = "-12 dBV";
-    public const string ssOsrs40 = "Acquiring with averaging...";
+    public const string ssAcquiringAveraged = "Acquiring with averaging...";
     public const string ssErrorRecord = "Unable to load the file: ";
     public const string ssRecordDone = "File loaded";
     public const string ssF1 = "F1";

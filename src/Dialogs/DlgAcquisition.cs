@@ -49,7 +49,7 @@ namespace RalleTra
 
         private void btnStartPlay_Click(object sender, EventArgs e)
         {
-            lblStatus.Text = Strings.ssOsrs40;
+            lblStatus.Text = Strings.ssAcquiringAveraged;
             numGen1Level.Enabled = false;
             AcquisitionController.StartAveragingAsync();
         }
