@@ -12,8 +12,8 @@ internal static class Strings
     public const string ssRangeMinus2Dbv = "-2 dBV";
     public const string ssRangeMinus12Dbv = "-12 dBV";
     public const string ssAcquiringAveraged = "Acquiring with averaging...";
-    public const string ssErrorRecord = "Unable to load the file: ";
-    public const string ssRecordDone = "File loaded";
+    public const string ssFileLoadError = "Unable to load the file: ";
+    public const string ssFileLoaded = "File loaded";
     public const string ssF1 = "F1";
     public const string ssdBFS = " dBFS";
     public const string ssStop = "Stop";

@@ -89,12 +89,12 @@ namespace RalleTra
                         }
                         catch (Exception ex)
                         {
-                            MessageBox.Show(Strings.ssErrorRecord + ex.Message);
+                            MessageBox.Show(Strings.ssFileLoadError + ex.Message);
                         }
                     });
 
                     prgPlayBar.Value = 100;
-                    lblWsePlayback.Text = Strings.ssRecordDone;
+                    lblWsePlayback.Text = Strings.ssFileLoaded;
                     btnStartPlayback.Enabled = loaded;
                 }
             }
