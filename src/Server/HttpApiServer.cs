@@ -497,8 +497,7 @@ internal class HttpApiServer
 
         ControlPanelBuilder.SetButtonOn(ButtonId.OctaveResolutionProgress, onOff == "On");
 
-        int idleToneAmp = (onOff == "On") ? 1 : 0;
-        AcquisitionController.ToggleIdleTone(idleToneAmp != 0);
+        AcquisitionController.ToggleIdleTone(onOff == "On");
 
         return new CounterResult()
         {
