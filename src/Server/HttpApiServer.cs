@@ -60,15 +60,15 @@ internal class HttpApiServer
             HttpListener listener = new HttpListener();
             HttpListenerPrefixCollection prefixes = listener.Prefixes;
 
-            string ls = "http://localhost:" + port + "/";
+            string prefix = "http://localhost:" + port + "/";
 
-            prefixes.Add(ls);
+            prefixes.Add(prefix);
 
             listener.AuthenticationSchemes = AuthenticationSchemes.Anonymous;
             Log2.WriteLineAt(LogLevel.Debug, "Starting API Server on port=" + port.ToString(), ConsoleColor.White);
 
             listener.Start();
-            StatusBarUi.SetRemoteState("REST " + ls);
+            StatusBarUi.SetRemoteState("REST " + prefix);
             while (true)
             {
                 ThreadPool.QueueUserWorkItem(new HttpApiServer().HandleRequest, listener.GetContext());
