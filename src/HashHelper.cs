@@ -1,17 +1,17 @@
 internal sealed class HashHelper
 {
     private static readonly int FnvOffsetBasis = (-2128831035);
-    internal static uint Fnv1a(string c)
+    internal static uint Fnv1a(string text)
     {
-        uint a = default;
-        if (c != null)
+        uint hash = default;
+        if (text != null)
         {
-            a = (uint)FnvOffsetBasis;
-            for (int i = 0; i < c.Length; i++)
+            hash = (uint)FnvOffsetBasis;
+            for (int i = 0; i < text.Length; i++)
             {
-                a = (c[i] ^ a) * 16777619u;
+                hash = (text[i] ^ hash) * 16777619u;
             }
         }
-        return a;
+        return hash;
     }
 }
