@@ -10,7 +10,7 @@ namespace RalleTra.Properties {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     internal class Resources {
         
-        private static global::System.Resources.ResourceManager ResourceMan;
+        private static global::System.Resources.ResourceManager resourceMan;
         
         private static global::System.Globalization.CultureInfo resourceCulture;
         
@@ -22,12 +22,12 @@ namespace RalleTra.Properties {
         ///   Returns the cached ResourceManager instance used by this class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Resources.ResourceManager Manager {
+        internal static global::System.Resources.ResourceManager ResourceManager {
             get {
-                if ((ResourceMan == null)) {
-                    ResourceMan = new global::System.Resources.ResourceManager("RalleTra.Properties.Resources", typeof(Resources).Assembly);
+                if ((resourceMan == null)) {
+                    resourceMan = new global::System.Resources.ResourceManager("RalleTra.Properties.Resources", typeof(Resources).Assembly);
                 }
-                return ResourceMan;
+                return resourceMan;
             }
         }
         
