@@ -152,7 +152,6 @@ public static class Analyzer
     public static Task<MeasurementResult> ComputeRms(double startHz, double stopHz) => MeasureRms(startHz, stopHz);
     public static Task<MeasurementResult> GetAnalyzerResultDb(double startHz, double stopHz) => MeasureRms(startHz, stopHz);
     public static Task<MeasurementResult> MeasureNoise(double startHz, double stopHz) => MeasureRms(startHz, stopHz);
-    public static Task<MeasurementResult> MeasureLevelAsync(double startHz, double stopHz) => MeasureRms(startHz, stopHz);
 
     /// <summary>
     /// Level in dBV of the highest peak between the two frequencies, of the last acquisition

@@ -94,19 +94,19 @@ internal class FrequencyLevelDialog : DlgOptionBase
         {
             MessageBox.Show("Using the left channel; use only for testing with loop attached.",
                 Strings.Get(16463), MessageBoxButtons.OK);
-            var result = await Analyzer.MeasureLevelAsync(AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
+            var result = await Analyzer.MeasureRms(AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
             MeasuredLevel = result.LeftLevel;
         }
         //  Left
         else if (ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisDbr))
         {
-            var result = await Analyzer.MeasureLevelAsync(AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
+            var result = await Analyzer.MeasureRms(AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
             MeasuredLevel = result.LeftLevel;
         }
         //  Right
         else if (ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisV_pm_1))
         {
-            var result = await Analyzer.MeasureLevelAsync(AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
+            var result = await Analyzer.MeasureRms(AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
             MeasuredLevel = result.RightLevel;
         }
 
@@ -134,19 +134,19 @@ internal class FrequencyLevelDialog : DlgOptionBase
         if (ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisDbr) && ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisV_pm_1))
         {
             MessageBox.Show(Strings.Get(16500), Strings.Get(16463), MessageBoxButtons.OK);
-            var result = await Analyzer.MeasureLevelAsync(950.0, 1050.0);
+            var result = await Analyzer.MeasureRms(950.0, 1050.0);
             MeasuredLevel = result.LeftLevel;
         }
         //  Left
         else if (ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisDbr))
         {
-            var result = await Analyzer.MeasureLevelAsync(950.0, 1050.0);
+            var result = await Analyzer.MeasureRms(950.0, 1050.0);
             MeasuredLevel = result.LeftLevel;
         }
         //  Right
         else if (ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisV_pm_1))
         {
-            var result = await Analyzer.MeasureLevelAsync(950.0, 1050.0);
+            var result = await Analyzer.MeasureRms(950.0, 1050.0);
             MeasuredLevel = result.RightLevel;
         }
 
