@@ -190,7 +190,6 @@ public static class Analyzer
     }
 
     public static Task<MeasurementResult> GetTHDpN(double fundHz, double minHz, double maxHz) => MeasureThdN(fundHz, minHz, maxHz);
-    public static Task<MeasurementResult> GetTotalHarmonicDistortion(double fundHz, double minHz, double maxHz) => MeasureThdN(fundHz, minHz, maxHz);
     public static Task<MeasurementResult> ThdnDb(double fundHz, double minHz, double maxHz) => MeasureThdN(fundHz, minHz, maxHz);
 
     /// <summary>

@@ -164,7 +164,7 @@ namespace RalleTra.TestPlugins.PwrThdVersusPower
                 // Capture total (or "partial") harmonic spectrum
                 if (settings.IsTHDpN)
                 {
-                    harmonicSpectrum = await Analyzer.GetTotalHarmonicDistortion(fundamental.Left, 20, settings.MeasurementStop);
+                    harmonicSpectrum = await Analyzer.MeasureThdN(fundamental.Left, 20, settings.MeasurementStop);
                 }
                 else
                 {
