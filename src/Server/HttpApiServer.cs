@@ -681,12 +681,10 @@ internal class HttpApiServer
             ReturnError("Maximum frequency must be <= Fs/2=0.5 sampleRate");
         }
 
-        AcquisitionResult2 host = AppState.CurrentHost;
-
         SpectrumMath.GetWindowFactors(AppState.CurrentHost.Settings.WindowType, out double _, out double winScaling);
 
-        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.SumBandPower(AppState.CurrentHost.SpectrumLeft, host.Settings.RateToBufferRatio, winScaling, min, max, 0, 0));
-        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.SumBandPower(AppState.CurrentHost.SpectrumRight, host.Settings.RateToBufferRatio, winScaling, min, max, 0, 0));
+        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.SumBandPower(AppState.CurrentHost.SpectrumLeft, AppState.CurrentHost.Settings.RateToBufferRatio, winScaling, min, max, 0, 0));
+        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.SumBandPower(AppState.CurrentHost.SpectrumRight, AppState.CurrentHost.Settings.RateToBufferRatio, winScaling, min, max, 0, 0));
 
         return new SweepPointResult()
         {
