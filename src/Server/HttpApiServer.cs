@@ -230,9 +230,7 @@ internal class HttpApiServer
             "</thead>" + "\r\n" +
             "<tbody>");
 
-        Type thisType = this.GetType();
-        MethodInfo[] methodInfos = thisType.GetMethods();
-        List<MethodInfo> methodList = methodInfos.Where(m => m.GetCustomAttributes(true).Any(a => a is ApiRouteAttribute)).ToList();
+        List<MethodInfo> methodList = GetType().GetMethods().Where(m => m.GetCustomAttributes(true).Any(a => a is ApiRouteAttribute)).ToList();
         for (int iMethods = 0; iMethods < methodList.Count; iMethods++)
         {
             ApiRouteAttribute apiAttr = ((ApiRouteAttribute)(methodList[iMethods].GetCustomAttributes(typeof(ApiRouteAttribute), true)[0]));
