@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// The program's string table: every text the code reads through Strings.Get(id) or Strings.dhm(id).
-/// Both names read the same table.
+/// The program's string table: every text the code reads through Strings.Get(id).
 /// </summary>
 internal static class Strings
 {
@@ -490,11 +489,6 @@ internal static class Strings
     };
 
     public static string Get(int id)
-    {
-        return table[id];
-    }
-
-    public static string dhm(int id)
     {
         return table[id];
     }

@@ -191,7 +191,7 @@ static class UsbConnection
 
                 // Initiate Bulk read from device
                 m_readerM2K.Read(buf, ms_timeOutMs, out transferLength);
-                if (transferLength == 0) throw new CalibrationException(string.Format(Strings.dhm(59752), register));
+                if (transferLength == 0) throw new CalibrationException(string.Format(Strings.Get(59752), register));
 
                 // Response must be in big-endian order
                 val += (uint)(buf[0] << 24);
@@ -342,7 +342,7 @@ static class UsbConnection
     /// <returns>the bytes written</returns>
     public static int CompleteWrite()
     {
-        if (m_txPendingSpi.Count == 0) throw new CalibrationException(Strings.dhm(59842));
+        if (m_txPendingSpi.Count == 0) throw new CalibrationException(Strings.Get(59842));
 
         AsyncTransfer x = m_txPendingSpi[0];
         m_txPendingSpi.RemoveAt(0);
@@ -436,7 +436,7 @@ static class UsbConnection
     /// <returns>the bytes written</returns>
     public static int CompleteStreamWrite()
     {
-        if (m_txPendingDac.Count == 0) throw new CalibrationException(Strings.dhm(59875));
+        if (m_txPendingDac.Count == 0) throw new CalibrationException(Strings.Get(59875));
 
         AsyncTransfer x = m_txPendingDac[0];
         m_txPendingDac.RemoveAt(0);

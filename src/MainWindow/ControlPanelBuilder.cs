@@ -29,10 +29,10 @@ internal static class ControlPanelBuilder
     }
 
 
-    private static System.Drawing.Font smallFont = new System.Drawing.Font(Strings.dhm(10891), 8);
-    private static System.Drawing.Font mediumFont = new System.Drawing.Font(Strings.dhm(10891), 9);
-    private static System.Drawing.Font normalFont = new System.Drawing.Font(Strings.dhm(10891), 10);
-    private static System.Drawing.Font largeFont = new System.Drawing.Font(Strings.dhm(10891), 11);
+    private static System.Drawing.Font smallFont = new System.Drawing.Font(Strings.Get(10891), 8);
+    private static System.Drawing.Font mediumFont = new System.Drawing.Font(Strings.Get(10891), 9);
+    private static System.Drawing.Font normalFont = new System.Drawing.Font(Strings.Get(10891), 10);
+    private static System.Drawing.Font largeFont = new System.Drawing.Font(Strings.Get(10891), 11);
 
     // Allows us to look up an input range button by its input range
     private static System.Collections.Generic.Dictionary<
@@ -70,9 +70,9 @@ internal static class ControlPanelBuilder
             pos.Position(),
             size,
             OnGraphPresetChanged,
-            Strings.dhm(8795),
-            Strings.dhm(8780),
-            Strings.dhm(8777)
+            Strings.Get(8795),
+            Strings.Get(8780),
+            Strings.Get(8777)
         );
 
         AddButton(
@@ -81,9 +81,9 @@ internal static class ControlPanelBuilder
             pos.MoveRight(next_x).Position(),
             size,
             OnGraphPresetChanged,
-            Strings.dhm(8795),
-            Strings.dhm(14459),
-            Strings.dhm(8720)
+            Strings.Get(8795),
+            Strings.Get(14459),
+            Strings.Get(8720)
         );
 
         AddButton(
@@ -92,9 +92,9 @@ internal static class ControlPanelBuilder
             pos.MoveRight(next_x + spacing_x).Position(),
             size,
             OnGraphPresetChanged,
-            Strings.dhm(8741),
-            Strings.dhm(8739),
-            Strings.dhm(8745)
+            Strings.Get(8741),
+            Strings.Get(8739),
+            Strings.Get(8745)
         ).Font = mediumFont;
 
         AddButton(
@@ -103,9 +103,9 @@ internal static class ControlPanelBuilder
             pos.MoveRight(next_x).Position(),
             size,
             OnGraphPresetChanged,
-            Strings.dhm(8741),
-            Strings.dhm(8959),
-            Strings.dhm(8934)
+            Strings.Get(8741),
+            Strings.Get(8959),
+            Strings.Get(8934)
         ).Font = mediumFont;
 
         // Y axis displays
@@ -116,8 +116,8 @@ internal static class ControlPanelBuilder
             size,
             OnGraphPresetChanged,
             "",
-            Strings.dhm(8841),
-            Strings.dhm(8886)
+            Strings.Get(8841),
+            Strings.Get(8886)
         );
 
         AddButton(
@@ -127,8 +127,8 @@ internal static class ControlPanelBuilder
             size,
             OnGraphPresetChanged,
             "",
-            Strings.dhm(8873),
-            Strings.dhm(9047)
+            Strings.Get(8873),
+            Strings.Get(9047)
         );
     }
 
@@ -150,9 +150,9 @@ internal static class ControlPanelBuilder
             pos.Position(),
             size,
             OnScaleChanged,
-            Strings.dhm(9035),
-            Strings.dhm(22758),
-            Strings.dhm(9074)
+            Strings.Get(9035),
+            Strings.Get(22758),
+            Strings.Get(9074)
         );
         ButtonAuto.OptionMenuIndicator = true;
         ButtonAuto.ButtonOptions += ShowGainSettings;
@@ -163,9 +163,9 @@ internal static class ControlPanelBuilder
             pos.MoveRight(next_x).Position(),
             size,
             OnScaleChanged,
-            Strings.dhm(9035),
-            Strings.dhm(22754),
-            Strings.dhm(8979)
+            Strings.Get(9035),
+            Strings.Get(22754),
+            Strings.Get(8979)
         );
         ButtonRelative.OptionMenuIndicator = true;
         ButtonRelative.ButtonOptions += ShowRelativeLevelDialog;
@@ -178,9 +178,9 @@ internal static class ControlPanelBuilder
             pos.Position(),
             size,
             OnScaleChanged,
-            Strings.dhm(9016),
-            Strings.dhm(8999),
-            Strings.dhm(9005)
+            Strings.Get(9016),
+            Strings.Get(8999),
+            Strings.Get(9005)
         );
         btnLinAxis.OptionMenuIndicator = true;
         btnLinAxis.ButtonOptions += ShowLinAxisDialog;
@@ -191,9 +191,9 @@ internal static class ControlPanelBuilder
             pos.MoveRight(next_x).Position(),
             size,
             OnScaleChanged,
-            Strings.dhm(9016),
-            Strings.dhm(9157),
-            Strings.dhm(9155)
+            Strings.Get(9016),
+            Strings.Get(9157),
+            Strings.Get(9155)
         );
         btnLogAxis.OptionMenuIndicator = true;
         btnLogAxis.ButtonOptions += ShowLogAxisDialog;
@@ -203,13 +203,13 @@ internal static class ControlPanelBuilder
 
         size = new System.Drawing.Size(40, 50);
 
-        AddRoller(c, RollerId.Lower, pos.Position(), size, OnYAxisKnobTurned, Strings.dhm(9208));
+        AddRoller(c, RollerId.Lower, pos.Position(), size, OnYAxisKnobTurned, Strings.Get(9208));
 
         pos = new LayoutCursor(340, 200);
 
         size = new System.Drawing.Size(40, 50);
 
-        AddRoller(c, RollerId.Upper, pos.Position(), size, OnYAxisKnobTurned, Strings.dhm(8298));
+        AddRoller(c, RollerId.Upper, pos.Position(), size, OnYAxisKnobTurned, Strings.Get(8298));
 
         pos = new LayoutCursor(200, 205);
 
@@ -227,7 +227,7 @@ internal static class ControlPanelBuilder
                 AcquisitionController.FinishAcquisition();
             },
             "",
-            Strings.dhm(8347)
+            Strings.Get(8347)
         );
         wideRange.OneShot = true;
         wideRange.Font = smallFont;
@@ -245,7 +245,7 @@ internal static class ControlPanelBuilder
                 AcquisitionController.FinishAcquisition();
             },
             "",
-            Strings.dhm(8335)
+            Strings.Get(8335)
         );
         narrowRange.OneShot = true;
         narrowRange.Font = smallFont;
@@ -259,14 +259,14 @@ internal static class ControlPanelBuilder
 
         var size = new System.Drawing.Size(roll_width, roll_height);
 
-        var roll1 = AddRoller(c, RollerId.InputLevel, pos.Position(), size, OnAcquisitionKnobTurned, Strings.dhm(8374));
+        var roll1 = AddRoller(c, RollerId.InputLevel, pos.Position(), size, OnAcquisitionKnobTurned, Strings.Get(8374));
         var roll2 = AddRoller(
             c,
             RollerId.Averaging,
             ArrayHelpers.OffsetX(pos.Position(), size.Width + 18),
             size,
             OnAcquisitionKnobTurned,
-            Strings.dhm(8639)
+            Strings.Get(8639)
         );
 
         pos = pos.MoveRight(110);
@@ -281,7 +281,7 @@ internal static class ControlPanelBuilder
             size,
             (a, b) => SampleHistory.ResetBuffers(),
             "",
-            Strings.dhm(11974)
+            Strings.Get(11974)
         );
         wm.Font = smallFont;
         wm.OneShot = true;
@@ -304,9 +304,9 @@ internal static class ControlPanelBuilder
             pos.Position(),
             size,
             OnWeightingChanged,
-            Strings.dhm(11980),
-            Strings.dhm(12022),
-            Strings.dhm(12018)
+            Strings.Get(11980),
+            Strings.Get(12022),
+            Strings.Get(12018)
         );
         ButtonMIC1.SetState(true);
         ButtonMIC1.AllowAllOff = false;
@@ -319,9 +319,9 @@ internal static class ControlPanelBuilder
             pos.Position(),
             size,
             OnWeightingChanged,
-            Strings.dhm(11980),
-            Strings.dhm(11925),
-            Strings.dhm(11927)
+            Strings.Get(11980),
+            Strings.Get(11925),
+            Strings.Get(11927)
         );
         ButtonMIC2.AllowAllOff = false;
 
@@ -333,9 +333,9 @@ internal static class ControlPanelBuilder
             pos.Position(),
             size,
             OnWeightingChanged,
-            Strings.dhm(11980),
-            Strings.dhm(11907),
-            Strings.dhm(11912)
+            Strings.Get(11980),
+            Strings.Get(11907),
+            Strings.Get(11912)
         );
         ButtonUserEq.OptionMenuIndicator = true;
         ButtonUserEq.ButtonOptions += ShowUserEqDialog;
@@ -359,8 +359,8 @@ internal static class ControlPanelBuilder
             pos.Position(),
             size,
             OnWindowFunctionChanged,
-            Strings.dhm(11945),
-            Strings.dhm(12120)
+            Strings.Get(11945),
+            Strings.Get(12120)
         );
         Rect.Font = smallFont;
 
@@ -370,8 +370,8 @@ internal static class ControlPanelBuilder
             pos.MoveRight(next_x).Position(),
             size,
             OnWindowFunctionChanged,
-            Strings.dhm(11945),
-            Strings.dhm(12098)
+            Strings.Get(11945),
+            Strings.Get(12098)
         );
 
         AddButton(
@@ -380,8 +380,8 @@ internal static class ControlPanelBuilder
             pos.MoveRight(next_x).Position(),
             size,
             OnWindowFunctionChanged,
-            Strings.dhm(11945),
-            Strings.dhm(12111)
+            Strings.Get(11945),
+            Strings.Get(12111)
         );
 
         var Hamming = AddButton(
@@ -390,8 +390,8 @@ internal static class ControlPanelBuilder
             pos.MoveRight(next_x).Position(),
             size,
             OnWindowFunctionChanged,
-            Strings.dhm(11945),
-            Strings.dhm(12144)
+            Strings.Get(11945),
+            Strings.Get(12144)
         );
         Hamming.Font = smallFont;
 
@@ -401,8 +401,8 @@ internal static class ControlPanelBuilder
             pos.MoveRight(next_x).Position(),
             size,
             OnWindowFunctionChanged,
-            Strings.dhm(11945),
-            Strings.dhm(12152)
+            Strings.Get(11945),
+            Strings.Get(12152)
         );
     }
 
@@ -424,7 +424,7 @@ internal static class ControlPanelBuilder
             size,
             OnMeasurementChanged,
             "",
-            Strings.dhm(12128)
+            Strings.Get(12128)
         );
 
         var btnRmsDbv = AddButton(
@@ -434,7 +434,7 @@ internal static class ControlPanelBuilder
             size,
             OnMeasurementChanged,
             "",
-            Strings.dhm(12141)
+            Strings.Get(12141)
         );
         btnRmsDbv.OptionMenuIndicator = true;
         btnRmsDbv.ButtonOptions += ShowRmsDialog;
@@ -446,7 +446,7 @@ internal static class ControlPanelBuilder
             size,
             OnMeasurementChanged,
             "",
-            Strings.dhm(12137)
+            Strings.Get(12137)
         );
         btnThd.OptionMenuIndicator = true;
         btnThd.ButtonOptions += ShowInputDialog;
@@ -458,7 +458,7 @@ internal static class ControlPanelBuilder
             size,
             OnMeasurementChanged,
             "",
-            Strings.dhm(12053),
+            Strings.Get(12053),
             ""
         );
         btnThdn.OptionMenuIndicator = true;
@@ -472,7 +472,7 @@ internal static class ControlPanelBuilder
             size,
             OnMeasurementChanged,
             "",
-            Strings.dhm(12051)
+            Strings.Get(12051)
         );
     }
 
@@ -496,7 +496,7 @@ internal static class ControlPanelBuilder
             size1,
             OnGeneratorChanged,
             "",
-            Strings.dhm(12063),
+            Strings.Get(12063),
             ""
         );
         ButtonSource1.AllowAllOff = true;
@@ -511,7 +511,7 @@ internal static class ControlPanelBuilder
             size1,
             OnGeneratorChanged,
             "",
-            Strings.dhm(12037),
+            Strings.Get(12037),
             ""
         );
         ButtonSource2.AllowAllOff = true;
@@ -525,9 +525,9 @@ internal static class ControlPanelBuilder
             pos.Move(-(button_width + spacing_x), next_y).Position(),
             wideSize,
             OnGeneratorChanged,
-            Strings.dhm(12035),
-            Strings.dhm(12086),
-            Strings.dhm(12088)
+            Strings.Get(12035),
+            Strings.Get(12086),
+            Strings.Get(12088)
         );
         ButtonMultitone.AllowAllOff = true;
         ButtonMultitone.OptionMenuIndicator = true;
@@ -540,8 +540,8 @@ internal static class ControlPanelBuilder
             pos.MoveDown(button_height + spacing_y).Position(),
             wideSize,
             OnGeneratorChanged,
-            Strings.dhm(12035),
-            Strings.dhm(12258),
+            Strings.Get(12035),
+            Strings.Get(12258),
             ""
         );
         ButtonWhiteNoise.AllowAllOff = true;
@@ -552,9 +552,9 @@ internal static class ControlPanelBuilder
             pos.MoveDown(button_height + spacing_y).Position(),
             wideSize,
             OnGeneratorChanged,
-            Strings.dhm(12035),
-            Strings.dhm(12184),
-            Strings.dhm(12163)
+            Strings.Get(12035),
+            Strings.Get(12184),
+            Strings.Get(12163)
         );
         ButtonExpoChirp.AllowAllOff = true;
         ButtonExpoChirp.OptionMenuIndicator = true;
@@ -589,7 +589,7 @@ internal static class ControlPanelBuilder
         var button = (sender as QAControls.QAButton).Text;
 
         var shortcut =
-            button == Strings.dhm(12063)
+            button == Strings.Get(12063)
                 ? SignalGenDialog.SignalGenerator.Generator1
                 : SignalGenDialog.SignalGenerator.Generator2;
 
@@ -620,7 +620,7 @@ internal static class ControlPanelBuilder
             );
             Q.TextWhenOn = AppState.Engine.LeftBins[i].ToString();
             Q.TextWhenOff = AppState.Engine.LeftBins[i].ToString();
-            Q.GroupName = Strings.dhm(11353);
+            Q.GroupName = Strings.Get(11353);
             Q.AllowAllOff = false;
 
             Q.ButtonPressed += OnInputRangeButtonPressed;
@@ -642,7 +642,7 @@ internal static class ControlPanelBuilder
             );
             Q.TextWhenOn = AppState.Engine.RightBins[i].ToString();
             Q.TextWhenOff = AppState.Engine.RightBins[i].ToString();
-            Q.GroupName = Strings.dhm(11353);
+            Q.GroupName = Strings.Get(11353);
             Q.AllowAllOff = false;
 
             Q.ButtonPressed += OnInputRangeButtonPressed;
@@ -669,10 +669,10 @@ internal static class ControlPanelBuilder
                 size,
                 OnRunButtonPressed,
                 "",
-                Strings.dhm(11340),
+                Strings.Get(11340),
                 ""
             );
-            AcquisitionSetup.TextWhenOn = Strings.dhm(11377);
+            AcquisitionSetup.TextWhenOn = Strings.Get(11377);
             AcquisitionSetup.Font = mediumFont;
             AcquisitionSetup.OptionMenuIndicator = true;
             AcquisitionSetup.ButtonOptions += ShowAcquisitionDialog;
@@ -687,8 +687,8 @@ internal static class ControlPanelBuilder
             pos.Position(),
             size,
             (x, y) => AcquisitionController.ChangeSampleRate(48000),
-            Strings.dhm(11367),
-            Strings.dhm(16514),
+            Strings.Get(11367),
+            Strings.Get(16514),
             ""
         );
 
@@ -700,8 +700,8 @@ internal static class ControlPanelBuilder
             pos.Position(),
             size,
             (x, y) => AcquisitionController.ChangeSampleRate(96000),
-            Strings.dhm(11367),
-            Strings.dhm(16526),
+            Strings.Get(11367),
+            Strings.Get(16526),
             ""
         );
 
@@ -713,8 +713,8 @@ internal static class ControlPanelBuilder
             pos.Position(),
             size,
             (x, y) => AcquisitionController.ChangeSampleRate(192000),
-            Strings.dhm(11367),
-            Strings.dhm(16522),
+            Strings.Get(11367),
+            Strings.Get(16522),
             ""
         );
 
@@ -728,8 +728,8 @@ internal static class ControlPanelBuilder
             size,
             RunIdleToneAsync,
             "",
-            Strings.dhm(11370),
-            Strings.dhm(11283)
+            Strings.Get(11370),
+            Strings.Get(11283)
         );
 
         pos = pos.Move(123, 0);
@@ -740,8 +740,8 @@ internal static class ControlPanelBuilder
             size,
             ToggleMonitorAsync,
             "",
-            Strings.dhm(11516),
-            Strings.dhm(11512)
+            Strings.Get(11516),
+            Strings.Get(11512)
         );
         auxiliary.OptionMenuIndicator = true;
         auxiliary.ButtonOptions += ShowFpIs2Dialog;
@@ -826,7 +826,7 @@ internal static class ControlPanelBuilder
                 break;
 
             default:
-                throw new CalibrationException(Strings.dhm(11587));
+                throw new CalibrationException(Strings.Get(11587));
         }
 
         AcquisitionController.FinishAcquisition();
@@ -875,7 +875,7 @@ internal static class ControlPanelBuilder
                 break;
 
             default:
-                throw new CalibrationException(Strings.dhm(11538));
+                throw new CalibrationException(Strings.Get(11538));
         }
 
         AcquisitionController.FinishAcquisition();
@@ -1120,7 +1120,7 @@ internal static class ControlPanelBuilder
                 break;
 
             default:
-                throw new CalibrationException(Strings.dhm(11559));
+                throw new CalibrationException(Strings.Get(11559));
         }
 
         ResultsPanel.UpdateValuesFromSettings(AppState.AppSettings);
@@ -1188,7 +1188,7 @@ internal static class ControlPanelBuilder
                 break;
 
             default:
-                throw new CalibrationException(Strings.dhm(11726));
+                throw new CalibrationException(Strings.Get(11726));
         }
 
         // Before the first capture there is nothing to process again
@@ -1304,7 +1304,7 @@ internal static class ControlPanelBuilder
                 break;
 
             default:
-                throw new CalibrationException(Strings.dhm(11677));
+                throw new CalibrationException(Strings.Get(11677));
         }
     }
 
@@ -1363,7 +1363,7 @@ internal static class ControlPanelBuilder
                 break;
 
             default:
-                throw new System.NotImplementedException(Strings.dhm(11680));
+                throw new System.NotImplementedException(Strings.Get(11680));
         }
 
         ApplyGeneratorStates();
@@ -1532,7 +1532,7 @@ internal static class ControlPanelBuilder
                 break;
 
             default:
-                throw new CalibrationException(Strings.dhm(10864));
+                throw new CalibrationException(Strings.Get(10864));
         }
 
         if (
@@ -1759,7 +1759,7 @@ internal static class ControlPanelBuilder
                 break;
 
             default:
-                throw new CalibrationException(Strings.dhm(10766));
+                throw new CalibrationException(Strings.Get(10766));
         }
 
         AcquisitionController.ClearDisplay();
@@ -1851,7 +1851,7 @@ internal static class ControlPanelBuilder
                         buttons[ButtonId.OctaveResolutionSixth].SetState(true);
                         break;
                     default:
-                        throw new CalibrationException(string.Format(Strings.dhm(10929), sampleRate));
+                        throw new CalibrationException(string.Format(Strings.Get(10929), sampleRate));
                 }
             }
         );
@@ -2046,7 +2046,7 @@ internal static class ControlPanelBuilder
                 break;
 
             default:
-                throw new CalibrationException(Strings.dhm(10969));
+                throw new CalibrationException(Strings.Get(10969));
         }
 
         switch (s.UiSettings.displayOptions)
@@ -2058,7 +2058,7 @@ internal static class ControlPanelBuilder
                 buttons[ButtonId.WindowScrollVeryNarrow].SetState(true);
                 break;
             default:
-                throw new CalibrationException(Strings.dhm(10969));
+                throw new CalibrationException(Strings.Get(10969));
         }
 
         switch (s.AcqSettings.WindowType)
@@ -2079,7 +2079,7 @@ internal static class ControlPanelBuilder
                 buttons[ButtonId.WindowFunctionFlatTop].SetState(true);
                 break;
             default:
-                throw new CalibrationException(Strings.dhm(10983));
+                throw new CalibrationException(Strings.Get(10983));
         }
 
         if (s.UiSettings.IsFreqDisplay() && s.UiSettings.GetActivePreset().XScaleType == RalleTra.ScaleType.Linear)

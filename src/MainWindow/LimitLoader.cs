@@ -23,9 +23,9 @@ internal static class LimitLoader
     try
     {
       string[] lines = System.IO.File.ReadAllLines(path);
-      if (lines[0].Trim() != Strings.dhm(14384))
+      if (lines[0].Trim() != Strings.Get(14384))
       {
-        System.Windows.Forms.MessageBox.Show(Strings.dhm(14376));
+        System.Windows.Forms.MessageBox.Show(Strings.Get(14376));
         loadedPath = "";
         return false;
       }
@@ -42,7 +42,7 @@ internal static class LimitLoader
           double upper = Convert.ToDouble(parts[2], CultureInfo.InvariantCulture);
           if (frequency <= lastFrequency)
           {
-            throw new System.IO.InvalidDataException(Strings.dhm(14541));
+            throw new System.IO.InvalidDataException(Strings.Get(14541));
           }
           lastFrequency = frequency;
           UpperLimit.AddPoint(frequency, upper);
@@ -54,7 +54,7 @@ internal static class LimitLoader
     }
     catch (Exception ex)
     {
-      System.Windows.Forms.MessageBox.Show(string.Format(Strings.dhm(14562), lineIndex, path) + ex.Message);
+      System.Windows.Forms.MessageBox.Show(string.Format(Strings.Get(14562), lineIndex, path) + ex.Message);
     }
     UpperLimit = null;
     LowerLimit = null;

@@ -59,10 +59,10 @@ internal static class MarkerTable
     SortByLevel();
     var ret = new StringBuilder();
     var unit = UnitConversion.GetUnitLabel(AppState.AppSettings.UiSettings.GetActivePreset().YAxisUnits);
-    ret.AppendLine(Strings.dhm(14462) +
-                   Strings.dhm(14459).PadRight(t1) +
-                   (Strings.dhm(14432) + unit + Strings.dhm(14446)).PadRight(t2) +
-                   Strings.dhm(14440).PadRight(t3)
+    ret.AppendLine(Strings.Get(14462) +
+                   Strings.Get(14459).PadRight(t1) +
+                   (Strings.Get(14432) + unit + Strings.Get(14446)).PadRight(t2) +
+                   Strings.Get(14440).PadRight(t3)
                     );
     ret.AppendLine(new String('-', t1 + t2 + t3));
     for (int i = 0; i < markers.Count; i++)
@@ -72,12 +72,12 @@ internal static class MarkerTable
       {
         res0_dB = markers[i].Level - markers[0].Level;
         var val1 = UnitConversion.DbToLinear(markers[i].Level, AppState.AppSettings.UiSettings.GetActivePreset().YAxisUnits);
-        ret.AppendLine(string.Format(Strings.dhm(14354), i, Utils.EngineeringFormat.FormatCompact(markers[i].PeakFrequency, 4).PadRight(t1), val1.ToString(Strings.dhm(17279)).PadRight(t2), res0_dB.ToString(Strings.dhm(17279)).PadRight(t3)));
+        ret.AppendLine(string.Format(Strings.Get(14354), i, Utils.EngineeringFormat.FormatCompact(markers[i].PeakFrequency, 4).PadRight(t1), val1.ToString(Strings.Get(17279)).PadRight(t2), res0_dB.ToString(Strings.Get(17279)).PadRight(t3)));
       }
       else
       {
         var val1 = UnitConversion.DbToLinear(markers[i].Level, AppState.AppSettings.UiSettings.GetActivePreset().YAxisUnits);
-        ret.AppendLine(string.Format(Strings.dhm(14338), i, Utils.EngineeringFormat.FormatCompact(markers[i].PeakFrequency, 4).PadRight(t1)) + val1.ToString(Strings.dhm(17279)).PadRight(t2) + Strings.dhm(14388).PadRight(t3));
+        ret.AppendLine(string.Format(Strings.Get(14338), i, Utils.EngineeringFormat.FormatCompact(markers[i].PeakFrequency, 4).PadRight(t1)) + val1.ToString(Strings.Get(17279)).PadRight(t2) + Strings.Get(14388).PadRight(t3));
       }
     }
     return ret.ToString();

@@ -11,40 +11,40 @@ internal static class MeasurementLabels
     {
         MeasurementLabels.labelsByMeasurement = new Dictionary<RalleTra.Measurements, string>();
         MeasurementLabels.measurementsByLabel = new Dictionary<string, RalleTra.Measurements>();
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LThdDb, Strings.dhm(58986));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RThdDb, Strings.dhm(58908));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LThdPct, Strings.dhm(58886));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RThdPct, Strings.dhm(58895));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LThdnDb, Strings.dhm(58928));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RThdnDb, Strings.dhm(58916));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LThdnPct, Strings.dhm(58920));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RThdnPct, Strings.dhm(59091));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LPeakVrms, Strings.dhm(59078));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RPeakVrms, Strings.dhm(59083));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LPeakDbv, Strings.dhm(59128));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RPeakDbv, Strings.dhm(59116));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LRmsDbv, Strings.dhm(59024));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RRmsDbv, Strings.dhm(59035));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LRmsDbu, Strings.dhm(59022));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RRmsDbu, Strings.dhm(59057));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LRmsDbr, Strings.dhm(59044));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RRmsDbr, Strings.dhm(59055));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LSnrDb, Strings.dhm(59218));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RSnrDb, Strings.dhm(59204));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LNoiseMDist, Strings.dhm(59214));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RNoiseMDist, Strings.dhm(59249));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LGainDb, Strings.dhm(59236));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RGainDb, Strings.dhm(59247));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LPwrWatts, Strings.dhm(59154));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RPwrWatts, Strings.dhm(59143));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.SysFft, Strings.dhm(59188));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.SysGen1, Strings.dhm(59196));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.SysGen2, Strings.dhm(59173));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.SysGenExpoChirp, Strings.dhm(59182));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.SysGenMultitone, Strings.dhm(59344));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.SysGenWhiteNoise, Strings.dhm(59354));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.SysResolution, Strings.dhm(59340));
-        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.Averages, Strings.dhm(59379));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LThdDb, Strings.Get(58986));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RThdDb, Strings.Get(58908));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LThdPct, Strings.Get(58886));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RThdPct, Strings.Get(58895));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LThdnDb, Strings.Get(58928));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RThdnDb, Strings.Get(58916));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LThdnPct, Strings.Get(58920));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RThdnPct, Strings.Get(59091));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LPeakVrms, Strings.Get(59078));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RPeakVrms, Strings.Get(59083));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LPeakDbv, Strings.Get(59128));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RPeakDbv, Strings.Get(59116));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LRmsDbv, Strings.Get(59024));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RRmsDbv, Strings.Get(59035));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LRmsDbu, Strings.Get(59022));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RRmsDbu, Strings.Get(59057));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LRmsDbr, Strings.Get(59044));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RRmsDbr, Strings.Get(59055));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LSnrDb, Strings.Get(59218));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RSnrDb, Strings.Get(59204));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LNoiseMDist, Strings.Get(59214));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RNoiseMDist, Strings.Get(59249));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LGainDb, Strings.Get(59236));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RGainDb, Strings.Get(59247));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.LPwrWatts, Strings.Get(59154));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.RPwrWatts, Strings.Get(59143));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.SysFft, Strings.Get(59188));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.SysGen1, Strings.Get(59196));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.SysGen2, Strings.Get(59173));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.SysGenExpoChirp, Strings.Get(59182));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.SysGenMultitone, Strings.Get(59344));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.SysGenWhiteNoise, Strings.Get(59354));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.SysResolution, Strings.Get(59340));
+        MeasurementLabels.labelsByMeasurement.Add(RalleTra.Measurements.Averages, Strings.Get(59379));
         MeasurementLabels.labelsByMeasurement = MeasurementLabels.labelsByMeasurement.OrderBy((KeyValuePair <RalleTra.Measurements, string> pair) => pair.Value).ToDictionary((KeyValuePair <RalleTra.Measurements, string> pair) => pair.Key, (KeyValuePair <RalleTra.Measurements, string> pair) => pair.Value);
         MeasurementLabels.measurementsByLabel = MeasurementLabels.labelsByMeasurement.ToDictionary((KeyValuePair <RalleTra.Measurements, string> pair) => pair.Value, (KeyValuePair <RalleTra.Measurements, string> pair) => pair.Key);
     }
@@ -76,7 +76,7 @@ internal static class MeasurementLabels
 
     public static bool NameContainsFirstTerm(RalleTra.Measurements measurement)
     {
-        if (measurement.ToString().ToUpper().Contains(Strings.dhm(12141)))
+        if (measurement.ToString().ToUpper().Contains(Strings.Get(12141)))
         {
             return true;
         }
@@ -86,11 +86,11 @@ internal static class MeasurementLabels
     public static bool IsSecondTermOnly(RalleTra.Measurements measurement)
     {
         string text = measurement.ToString();
-        if (text.ToUpper().Contains(Strings.dhm(59360)))
+        if (text.ToUpper().Contains(Strings.Get(59360)))
         {
             return false;
         }
-        if (text.ToUpper().Contains(Strings.dhm(12137)))
+        if (text.ToUpper().Contains(Strings.Get(12137)))
         {
             return true;
         }
@@ -99,7 +99,7 @@ internal static class MeasurementLabels
 
     public static bool NameContainsExcludedTerm(RalleTra.Measurements measurement)
     {
-        if (measurement.ToString().ToUpper().Contains(Strings.dhm(59360)))
+        if (measurement.ToString().ToUpper().Contains(Strings.Get(59360)))
         {
             return true;
         }
@@ -108,7 +108,7 @@ internal static class MeasurementLabels
 
     public static bool NameContainsThirdTerm(RalleTra.Measurements measurement)
     {
-        if (measurement.ToString().ToUpper().Contains(Strings.dhm(12051)))
+        if (measurement.ToString().ToUpper().Contains(Strings.Get(12051)))
         {
             return true;
         }

@@ -26,21 +26,21 @@ internal static class SeriesExporter
   {
     if (currentMeasure.SpectrumLeft == null || currentMeasure.SpectrumLeft.Length == 0)
     {
-      MessageBox.Show(Strings.dhm(15512), Strings.dhm(15548));
+      MessageBox.Show(Strings.Get(15512), Strings.Get(15548));
       return;
     }
     if (currentMeasure.SpectrumRight == null || currentMeasure.SpectrumRight.Length != currentMeasure.SpectrumLeft.Length)
     {
-      MessageBox.Show(Strings.dhm(15512), Strings.dhm(15548));
+      MessageBox.Show(Strings.Get(15512), Strings.Get(15548));
       return;
     }
     var sb = new System.Text.StringBuilder();
-    sb.AppendLine(Strings.dhm(15521));
-    sb.AppendLine(Strings.dhm(15708) + DateTime.Now.ToShortDateString() + Strings.dhm(15711) + DateTime.Now.ToShortTimeString());
-    sb.AppendLine(Strings.dhm(15706));
-    sb.AppendLine(Strings.dhm(15695) + (currentMeasure.Settings.BufferSize / 2).ToString());
-    sb.AppendLine(Strings.dhm(15740) + currentMeasure.Settings.SampleRate.ToString());
-    sb.AppendLine(Strings.dhm(15724));
+    sb.AppendLine(Strings.Get(15521));
+    sb.AppendLine(Strings.Get(15708) + DateTime.Now.ToShortDateString() + Strings.Get(15711) + DateTime.Now.ToShortTimeString());
+    sb.AppendLine(Strings.Get(15706));
+    sb.AppendLine(Strings.Get(15695) + (currentMeasure.Settings.BufferSize / 2).ToString());
+    sb.AppendLine(Strings.Get(15740) + currentMeasure.Settings.SampleRate.ToString());
+    sb.AppendLine(Strings.Get(15724));
     double samplesPerFrea = (double)currentMeasure.Settings.SampleRate / (double)currentMeasure.Settings.BufferSize;
     sb.AppendLine((currentMeasure.Settings.BufferSize / 2).ToString());
     for (int i = 0; i < currentMeasure.SpectrumLeft.Length; i++)
@@ -48,13 +48,13 @@ internal static class SeriesExporter
       double frea = i * samplesPerFrea;
       double dbC1 = 20.0 * Math.Log10(currentMeasure.SpectrumLeft[i]);
       double dbC2 = 20.0 * Math.Log10(currentMeasure.SpectrumRight[i]);
-      sb.AppendLine(string.Format(Strings.dhm(15668), NumberFormatting.FormatNumber(frea, Strings.dhm(17418)), NumberFormatting.FormatNumber(dbC1, Strings.dhm(17279)), NumberFormatting.FormatNumber(dbC2, Strings.dhm(17279))));
+      sb.AppendLine(string.Format(Strings.Get(15668), NumberFormatting.FormatNumber(frea, Strings.Get(17418)), NumberFormatting.FormatNumber(dbC1, Strings.Get(17279)), NumberFormatting.FormatNumber(dbC2, Strings.Get(17279))));
     }
     try
     {
       var sfd = new SaveFileDialog();
       sfd.InitialDirectory = Utils.ResolveDirectory(AppDefaults.AppDataFolder, _directoryForExportData);
-      sfd.Filter = Strings.dhm(15674);
+      sfd.Filter = Strings.Get(15674);
       sfd.OverwritePrompt = true;
       DialogResult dialogResult = sfd.ShowDialog();
       if (dialogResult == DialogResult.OK)
@@ -65,7 +65,7 @@ internal static class SeriesExporter
     }
     catch (Exception ex)
     {
-      MessageBox.Show(Strings.dhm(15832) + ex.Message, Strings.dhm(15548));
+      MessageBox.Show(Strings.Get(15832) + ex.Message, Strings.Get(15548));
     }
   }
 
@@ -73,22 +73,22 @@ internal static class SeriesExporter
   {
     if (currentMeasure.ResultLeft == null || currentMeasure.ResultLeft.Length == 0)
     {
-      MessageBox.Show(Strings.dhm(15846), Strings.dhm(15548));
+      MessageBox.Show(Strings.Get(15846), Strings.Get(15548));
       return;
     }
     if (currentMeasure.ResultRight == null || currentMeasure.ResultRight.Length != currentMeasure.ResultLeft.Length)
     {
-      MessageBox.Show(Strings.dhm(15846), Strings.dhm(15548));
+      MessageBox.Show(Strings.Get(15846), Strings.Get(15548));
       return;
     }
     var sb = new System.Text.StringBuilder();
-    sb.AppendLine(Strings.dhm(15770));
-    sb.AppendLine(Strings.dhm(15708) + DateTime.Now.ToShortDateString() + Strings.dhm(15711) + DateTime.Now.ToShortTimeString());
-    sb.AppendLine(Strings.dhm(15752));
-    sb.AppendLine(Strings.dhm(15740) + currentMeasure.Settings.SampleRate.ToString());
-    sb.AppendLine(Strings.dhm(15807) + currentMeasure.Settings.PreBuf.ToString());
-    sb.AppendLine(Strings.dhm(15787) + currentMeasure.Settings.BufferSize.ToString());
-    sb.AppendLine(Strings.dhm(14939));
+    sb.AppendLine(Strings.Get(15770));
+    sb.AppendLine(Strings.Get(15708) + DateTime.Now.ToShortDateString() + Strings.Get(15711) + DateTime.Now.ToShortTimeString());
+    sb.AppendLine(Strings.Get(15752));
+    sb.AppendLine(Strings.Get(15740) + currentMeasure.Settings.SampleRate.ToString());
+    sb.AppendLine(Strings.Get(15807) + currentMeasure.Settings.PreBuf.ToString());
+    sb.AppendLine(Strings.Get(15787) + currentMeasure.Settings.BufferSize.ToString());
+    sb.AppendLine(Strings.Get(14939));
     double time = 0;
     for (int i = 0; i < currentMeasure.ResultLeft.Length; i++)
     {
@@ -97,13 +97,13 @@ internal static class SeriesExporter
         continue;
       }
       time = (double)i / currentMeasure.Settings.SampleRate;
-      sb.AppendLine(NumberFormatting.FormatNumber(time, Strings.dhm(14858)) + Strings.dhm(14901) + NumberFormatting.FormatNumber(currentMeasure.InputLeft[i], Strings.dhm(14858)) + Strings.dhm(14901) + NumberFormatting.FormatNumber(currentMeasure.InputRight[i], Strings.dhm(14858)) + Strings.dhm(14896) + NumberFormatting.FormatNumber(currentMeasure.ResultLeft[i], Strings.dhm(14858)) + Strings.dhm(14901) + NumberFormatting.FormatNumber(currentMeasure.ResultRight[i], Strings.dhm(14858)));
+      sb.AppendLine(NumberFormatting.FormatNumber(time, Strings.Get(14858)) + Strings.Get(14901) + NumberFormatting.FormatNumber(currentMeasure.InputLeft[i], Strings.Get(14858)) + Strings.Get(14901) + NumberFormatting.FormatNumber(currentMeasure.InputRight[i], Strings.Get(14858)) + Strings.Get(14896) + NumberFormatting.FormatNumber(currentMeasure.ResultLeft[i], Strings.Get(14858)) + Strings.Get(14901) + NumberFormatting.FormatNumber(currentMeasure.ResultRight[i], Strings.Get(14858)));
     }
     try
     {
       var sfd = new SaveFileDialog();
       sfd.InitialDirectory = Utils.ResolveDirectory(AppDefaults.AppDataFolder, _directoryForExportGain); ;
-      sfd.Filter = Strings.dhm(15674);
+      sfd.Filter = Strings.Get(15674);
       sfd.OverwritePrompt = true;
       DialogResult dialogResult = sfd.ShowDialog();
       if (dialogResult == DialogResult.OK)
@@ -114,7 +114,7 @@ internal static class SeriesExporter
     }
     catch (Exception ex)
     {
-      MessageBox.Show(Strings.dhm(15832) + ex.Message, Strings.dhm(15548));
+      MessageBox.Show(Strings.Get(15832) + ex.Message, Strings.Get(15548));
     }
   }
 
@@ -123,9 +123,9 @@ internal static class SeriesExporter
     try
     {
       String[] lines = System.IO.File.ReadAllLines(path);
-      if (lines[0] != Strings.dhm(15770))
+      if (lines[0] != Strings.Get(15770))
       {
-        MessageBox.Show(Strings.dhm(14898));
+        MessageBox.Show(Strings.Get(14898));
         return false;
       }
       var resultLeftData = new List<double>();
@@ -169,7 +169,7 @@ internal static class SeriesExporter
     }
     catch (Exception ex)
     {
-      MessageBox.Show(System.Reflection.MethodBase.GetCurrentMethod().ToString() + Strings.dhm(15077) + ex.Message);
+      MessageBox.Show(System.Reflection.MethodBase.GetCurrentMethod().ToString() + Strings.Get(15077) + ex.Message);
     }
     return false;
   }
@@ -178,7 +178,7 @@ internal static class SeriesExporter
   {
     var ofd = new OpenFileDialog();
     ofd.InitialDirectory = AppDefaults.AppDataFolder;
-    ofd.Filter = Strings.dhm(15674);
+    ofd.Filter = Strings.Get(15674);
 
     if (ofd.ShowDialog() == DialogResult.OK)
     {
@@ -194,17 +194,17 @@ internal static class SeriesExporter
       return;
     }
     string[] parts = line.Split(':');
-    if (line.Contains(Strings.dhm(15740)))
+    if (line.Contains(Strings.Get(15740)))
     {
       header.TotalFrames = Convert.ToInt32(parts[1]);
       return;
     }
-    if (line.Contains(Strings.dhm(15807)))
+    if (line.Contains(Strings.Get(15807)))
     {
       header.RetryCount = Convert.ToInt32(parts[1]);
       return;
     }
-    if (line.Contains(Strings.dhm(15787)))
+    if (line.Contains(Strings.Get(15787)))
     {
       header.DroppedFrames = Convert.ToInt32(parts[1]);
       return;
@@ -230,14 +230,14 @@ internal static class SeriesExporter
       }
       data.AddPoint(f, dbFS - max_dbFS);
     }
-    sbT.AppendLine(Strings.dhm(15082) + NumberFormatting.FormatNumber(heightHz, Strings.dhm(17279)));
+    sbT.AppendLine(Strings.Get(15082) + NumberFormatting.FormatNumber(heightHz, Strings.Get(17279)));
     double minLevel = data.Min(c => c.Y);
     var peak1 = data.First(c => c.Y == minLevel);
-    sbT.AppendLine(Strings.dhm(14978) + NumberFormatting.FormatNumber(heightHz / 50.0, Strings.dhm(17418)) + Strings.dhm(15034) + NumberFormatting.FormatNumber(data[height2Idx / 50].Y, Strings.dhm(17418)) + Strings.dhm(15008));
-    sbT.AppendLine(Strings.dhm(15020) + NumberFormatting.FormatNumber(peak1.X, Strings.dhm(17279)) + Strings.dhm(15193));
-    sbT.AppendLine(Strings.dhm(15173) + NumberFormatting.FormatNumber(peak1.Y, Strings.dhm(17279)) + Strings.dhm(15008));
-    sbT.AppendLine(Strings.dhm(15221));
-    sbS.AppendLine(Strings.dhm(15125));
+    sbT.AppendLine(Strings.Get(14978) + NumberFormatting.FormatNumber(heightHz / 50.0, Strings.Get(17418)) + Strings.Get(15034) + NumberFormatting.FormatNumber(data[height2Idx / 50].Y, Strings.Get(17418)) + Strings.Get(15008));
+    sbT.AppendLine(Strings.Get(15020) + NumberFormatting.FormatNumber(peak1.X, Strings.Get(17279)) + Strings.Get(15193));
+    sbT.AppendLine(Strings.Get(15173) + NumberFormatting.FormatNumber(peak1.Y, Strings.Get(17279)) + Strings.Get(15008));
+    sbT.AppendLine(Strings.Get(15221));
+    sbS.AppendLine(Strings.Get(15125));
     int sd = (int)Math.Round(25.0 / samplesPerFrea);
     for (int h = 1; h < 10; h++)
     {
@@ -253,20 +253,20 @@ internal static class SeriesExporter
         break;
       }
 
-      sbT.AppendLine(string.Format(Strings.dhm(15122), h, NumberFormatting.FormatNumber(hFr, Strings.dhm(17279)), NumberFormatting.FormatNumber(data[(int)Math.Round(hFr / samplesPerFrea)].Y, Strings.dhm(17279))));
-      sbS.AppendLine(NumberFormatting.FormatNumber(data[h2Idx - sd_h].X - 0.1, Strings.dhm(17418)) + Strings.dhm(15140));
+      sbT.AppendLine(string.Format(Strings.Get(15122), h, NumberFormatting.FormatNumber(hFr, Strings.Get(17279)), NumberFormatting.FormatNumber(data[(int)Math.Round(hFr / samplesPerFrea)].Y, Strings.Get(17279))));
+      sbS.AppendLine(NumberFormatting.FormatNumber(data[h2Idx - sd_h].X - 0.1, Strings.Get(17418)) + Strings.Get(15140));
 
       for (int k = -sd_h; k < sd_h; k++)
       {
         double factor = 1 - Math.Abs((double)k / sd_h);
-        sbS.AppendLine(NumberFormatting.FormatNumber(data[h2Idx + k].X, Strings.dhm(17279)) + Strings.dhm(14901) + NumberFormatting.FormatNumber(data[h2Idx + k].Y * factor, Strings.dhm(17279)));
+        sbS.AppendLine(NumberFormatting.FormatNumber(data[h2Idx + k].X, Strings.Get(17279)) + Strings.Get(14901) + NumberFormatting.FormatNumber(data[h2Idx + k].Y * factor, Strings.Get(17279)));
       }
-      sbS.AppendLine(NumberFormatting.FormatNumber(data[h2Idx + sd_h].X + 0.1, Strings.dhm(17279)) + Strings.dhm(15140));
+      sbS.AppendLine(NumberFormatting.FormatNumber(data[h2Idx + sd_h].X + 0.1, Strings.Get(17279)) + Strings.Get(15140));
     }
-    sbS.AppendLine(Strings.dhm(15136));
+    sbS.AppendLine(Strings.Get(15136));
     string content = sbT.ToString() + sbS.ToString();
     File.WriteAllText(pathToSave, content);
-    sbT.AppendLine(Strings.dhm(15146));
+    sbT.AppendLine(Strings.Get(15146));
     return sbT.ToString();
   }
 
@@ -287,7 +287,7 @@ internal static class SeriesExporter
       double[] b1V = new double[AppState.AppSettings.AcqSettings.PreBuf + AppState.AppSettings.AcqSettings.BufferSize + AppState.AppSettings.AcqSettings.PostBuf];
       if (left.Length < AppState.AppSettings.AcqSettings.BufferSize)
       {
-        throw new Exception(Strings.dhm(15320));
+        throw new Exception(Strings.Get(15320));
       }
       Array.Copy(left, 0, a2V, AppState.AppSettings.AcqSettings.PreBuf, AppState.AppSettings.AcqSettings.BufferSize);
       Array.Copy(right, 0, bV, AppState.AppSettings.AcqSettings.PreBuf, AppState.AppSettings.AcqSettings.BufferSize);
@@ -302,7 +302,7 @@ internal static class SeriesExporter
     }
     catch (Exception ex)
     {
-      MessageBox.Show(string.Format(Strings.dhm(14414), System.Reflection.MethodBase.GetCurrentMethod()) + ex.Message);
+      MessageBox.Show(string.Format(Strings.Get(14414), System.Reflection.MethodBase.GetCurrentMethod()) + ex.Message);
     }
     return false;
   }

@@ -50,7 +50,7 @@ static class StatusBarUi
                 case StatusStripEnum.Updates:
                     break;
                 default:
-                    throw new CalibrationException(Strings.dhm(59496));
+                    throw new CalibrationException(Strings.Get(59496));
             }
 
             AppState.MainWindow.StatusBar.Items.Add(label);
@@ -82,12 +82,12 @@ static class StatusBarUi
     {
         AppState.MainWindow.InvokeIfRequired(form =>
         {
-            string text = usbConnected ? Strings.dhm(11139) : Strings.dhm(59395);
+            string text = usbConnected ? Strings.Get(11139) : Strings.Get(59395);
             Color color = usbConnected ? DefaultColor : AppDefaults.WarningColor;
 
             if (AppState.IsExporting)
             {
-                text = Strings.dhm(59451);
+                text = Strings.Get(59451);
                 color = AppDefaults.PassColor;
             }
 

@@ -38,19 +38,19 @@ namespace RalleTra
             // labelData
             // 
             this.labelData.AutoEllipsis = true;
-            this.labelData.Font = new System.Drawing.Font(Strings.dhm(59615), 20.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.labelData.Font = new System.Drawing.Font(Strings.Get(59615), 20.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.labelData.Location = new System.Drawing.Point(1, 28);
-            this.labelData.Name = Strings.dhm(17942);
+            this.labelData.Name = Strings.Get(17942);
             this.labelData.Size = new System.Drawing.Size(131, 36);
             this.labelData.TabIndex = 1;
-            this.labelData.Text = Strings.dhm(59636);
+            this.labelData.Text = Strings.Get(59636);
             // 
             // pictureBoxMove
             // 
             this.pictureBoxMove.BackColor = System.Drawing.Color.Gray;
-            this.pictureBoxMove.Image = ((System.Drawing.Image)(resources.GetObject(Strings.dhm(59646))));
+            this.pictureBoxMove.Image = ((System.Drawing.Image)(resources.GetObject(Strings.Get(59646))));
             this.pictureBoxMove.Location = new System.Drawing.Point(141, 7);
-            this.pictureBoxMove.Name = Strings.dhm(59624);
+            this.pictureBoxMove.Name = Strings.Get(59624);
             this.pictureBoxMove.Size = new System.Drawing.Size(15, 15);
             this.pictureBoxMove.TabIndex = 1;
             this.pictureBoxMove.TabStop = false;
@@ -59,12 +59,12 @@ namespace RalleTra
             // 
             this.labelHeader.AutoEllipsis = true;
             this.labelHeader.BackColor = System.Drawing.Color.Silver;
-            this.labelHeader.Font = new System.Drawing.Font(Strings.dhm(59615), 13F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.labelHeader.Font = new System.Drawing.Font(Strings.Get(59615), 13F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.labelHeader.Location = new System.Drawing.Point(3, 1);
-            this.labelHeader.Name = Strings.dhm(17928);
+            this.labelHeader.Name = Strings.Get(17928);
             this.labelHeader.Size = new System.Drawing.Size(132, 22);
             this.labelHeader.TabIndex = 0;
-            this.labelHeader.Text = Strings.dhm(59548);
+            this.labelHeader.Text = Strings.Get(59548);
             // 
             // panel1
             // 
@@ -73,7 +73,7 @@ namespace RalleTra
             this.panel1.Controls.Add(this.pictureBoxMove);
             this.panel1.Controls.Add(this.labelHeader);
             this.panel1.Location = new System.Drawing.Point(0, 0);
-            this.panel1.Name = Strings.dhm(16622);
+            this.panel1.Name = Strings.Get(16622);
             this.panel1.Size = new System.Drawing.Size(180, 25);
             this.panel1.TabIndex = 2;
             this.panel1.MouseEnter += new System.EventHandler(this.panel1_MouseEnter);
@@ -82,9 +82,9 @@ namespace RalleTra
             // pictureBoxDelete
             // 
             this.pictureBoxDelete.BackColor = System.Drawing.Color.Gray;
-            this.pictureBoxDelete.Image = ((System.Drawing.Image)(resources.GetObject(Strings.dhm(59546))));
+            this.pictureBoxDelete.Image = ((System.Drawing.Image)(resources.GetObject(Strings.Get(59546))));
             this.pictureBoxDelete.Location = new System.Drawing.Point(162, 7);
-            this.pictureBoxDelete.Name = Strings.dhm(59572);
+            this.pictureBoxDelete.Name = Strings.Get(59572);
             this.pictureBoxDelete.Size = new System.Drawing.Size(15, 15);
             this.pictureBoxDelete.TabIndex = 2;
             this.pictureBoxDelete.TabStop = false;
@@ -97,7 +97,7 @@ namespace RalleTra
             this.BackColor = System.Drawing.Color.White;
             this.Controls.Add(this.panel1);
             this.Controls.Add(this.labelData);
-            this.Name = Strings.dhm(59576);
+            this.Name = Strings.Get(59576);
             this.Size = new System.Drawing.Size(180, 65);
             this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.UiListItem_MouseDown);
             ((System.ComponentModel.ISupportInitialize)(this.pictureBoxMove)).EndInit();

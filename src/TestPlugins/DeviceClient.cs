@@ -15,7 +15,7 @@ namespace RalleTra.TestPlugins
         static DeviceClient()
         {
             httpClient = new HttpClient();
-            SetServer(Strings.dhm(53592));
+            SetServer(Strings.Get(53592));
         }
 
         private static void SetServer(string s)
@@ -29,7 +29,7 @@ namespace RalleTra.TestPlugins
         /// </summary>
         public static async Task<double> GetVersion()
         {
-            return Convert.ToDouble(await QA450GET(server + Strings.dhm(53622), Strings.dhm(22942)), System.Globalization.CultureInfo.InvariantCulture);
+            return Convert.ToDouble(await QA450GET(server + Strings.Get(53622), Strings.Get(22942)), System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -39,11 +39,11 @@ namespace RalleTra.TestPlugins
         {
             try
             {
-                return Convert.ToBoolean(await QA450GET(server + Strings.dhm(53606), Strings.dhm(22942)));
+                return Convert.ToBoolean(await QA450GET(server + Strings.Get(53606), Strings.Get(22942)));
             }
             catch (Exception ex)
             {
-                Log2.LogLine(Strings.dhm(53521) + ex.Message);
+                Log2.LogLine(Strings.Get(53521) + ex.Message);
             }
 
             return false;
@@ -51,7 +51,7 @@ namespace RalleTra.TestPlugins
 
         public static async Task SetDefaults()
         {
-            await QA450PUT(server + Strings.dhm(54143));
+            await QA450PUT(server + Strings.Get(54143));
         }
 
         /// <summary>
@@ -61,27 +61,27 @@ namespace RalleTra.TestPlugins
         {
             if (impedanceOhms == 0)
             {
-                await QA450PUT(Strings.dhm(53564));
+                await QA450PUT(Strings.Get(53564));
             }
             else if (impedanceOhms == 4)
             {
-                await QA450PUT(Strings.dhm(53546));
+                await QA450PUT(Strings.Get(53546));
             }
             else if (impedanceOhms == 8)
             {
-                await QA450PUT(Strings.dhm(53696));
+                await QA450PUT(Strings.Get(53696));
             }
             else
-                throw new NotImplementedException(Strings.dhm(53758));
+                throw new NotImplementedException(Strings.Get(53758));
         }
 
         private static async Task QA450PUT(string path, string arg = "", int v = 0)
         {
 
 
-            string json = arg != "" ? string.Format(Strings.dhm(53421), arg, v) : Strings.dhm(53587);
+            string json = arg != "" ? string.Format(Strings.Get(53421), arg, v) : Strings.Get(53587);
 
-            var dataContent = new StringContent(json, Encoding.UTF8, Strings.dhm(64720));
+            var dataContent = new StringContent(json, Encoding.UTF8, Strings.Get(64720));
 
             using HttpResponseMessage response = await httpClient.PutAsync(path, dataContent);
 
@@ -91,7 +91,7 @@ namespace RalleTra.TestPlugins
         private static async Task<Dictionary<string, string>> QA450GET(string path)
         {
             httpClient.DefaultRequestHeaders.Clear();
-            httpClient.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue(Strings.dhm(64720)));
+            httpClient.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue(Strings.Get(64720)));
 
             using HttpResponseMessage response = await httpClient.GetAsync(path);
 
