@@ -7,7 +7,7 @@ internal static class AppState
 {
     internal static RalleTra.Settings AppSettings;
 
-    internal static AcquisitionResult2 CurrentHost = new AcquisitionResult2();
+    internal static AcquisitionResult CurrentHost = new AcquisitionResult();
 
     internal static AnalyzerDevice Engine = new AnalyzerDevice();
 

@@ -2,7 +2,7 @@ using System;
 using RalleTra;
 
 static class SignalGenerator2 {
-    public static uint GenerateSignal(AcquisitionResult2 settings, bool AddRamps = true, uint StartSample = 0) {
+    public static uint GenerateSignal(AcquisitionResult settings, bool AddRamps = true, uint StartSample = 0) {
         bool DoRounding = settings.Settings.RoundFreqs;
 
         double RoundedGen1Freq = 0, RoundedGen2Freq = 0;
@@ -80,7 +80,7 @@ static class SignalGenerator2 {
         return SampleIndex;
     }
 
-    public static void CopyToOutput(AcquisitionResult2 settings, double[] RawDataLeft, double[] RawDataRight) {
+    public static void CopyToOutput(AcquisitionResult settings, double[] RawDataLeft, double[] RawDataRight) {
         const double ScalingFactor = 0.38899745532;
         for (int i = 0; i < settings.Settings.BufferSize; i++) {
             settings.InputLeft[i + settings.Settings.PreBuf] = ScalingFactor * RawDataLeft[i];

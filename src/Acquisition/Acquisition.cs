@@ -6,7 +6,7 @@ internal static class Acquisition
 {
     private class StreamSlot
     {
-        public AcquisitionResult2 Data;
+        public AcquisitionResult Data;
 
         public byte[] Packed;
     }
@@ -98,9 +98,9 @@ internal static class Acquisition
     /// Make a measurement and return the feed/outData frequency information.
     /// </summary>
     /// <returns>The resulting measurement</returns>
-    public static AcquisitionResult2 Acquire(IProgress<string> progress, RalleTra.AcqSettings aq, CancellationToken cancelToken, double[] txLeft = null, double[] txRight = null)
+    public static AcquisitionResult Acquire(IProgress<string> progress, RalleTra.AcqSettings aq, CancellationToken cancelToken, double[] txLeft = null, double[] txRight = null)
     {
-        AcquisitionResult2 result = new AcquisitionResult2();
+        AcquisitionResult result = new AcquisitionResult();
 
         if (measurementRunning) throw new InvalidOperationException(Strings.Get(29774));
 
@@ -180,11 +180,11 @@ internal static class Acquisition
 
             if (AppState.Engine.IsOutputSwapped(result.Settings))
             {
-                txRawData = AcquisitionResult2.PackInterleaved64(SignalExtensions.Scale(result.InputRight, txTargetAmplitude_Right), SignalExtensions.Scale(result.InputLeft, txTargetAmplitude_Left));
+                txRawData = AcquisitionResult.PackInterleaved64(SignalExtensions.Scale(result.InputRight, txTargetAmplitude_Right), SignalExtensions.Scale(result.InputLeft, txTargetAmplitude_Left));
             }
             else
             {
-                txRawData = AcquisitionResult2.PackInterleaved64(SignalExtensions.Scale(result.InputLeft, txTargetAmplitude_Left), SignalExtensions.Scale(result.InputRight, txTargetAmplitude_Right));
+                txRawData = AcquisitionResult.PackInterleaved64(SignalExtensions.Scale(result.InputLeft, txTargetAmplitude_Left), SignalExtensions.Scale(result.InputRight, txTargetAmplitude_Right));
             }
 
             byte[] rxRaw = new byte[txRawData.Length];
@@ -254,11 +254,11 @@ internal static class Acquisition
 
             if (AppState.Engine.IsInputSwapped(aq))
             {
-                AcquisitionResult2.UnpackInterleaved(rxRaw, out result.ResultRight, out result.ResultLeft);
+                AcquisitionResult.UnpackInterleaved(rxRaw, out result.ResultRight, out result.ResultLeft);
             }
             else
             {
-                AcquisitionResult2.UnpackInterleaved(rxRaw, out result.ResultLeft, out result.ResultRight);
+                AcquisitionResult.UnpackInterleaved(rxRaw, out result.ResultLeft, out result.ResultRight);
             }
 
             int chop = 150;
@@ -295,9 +295,9 @@ internal static class Acquisition
     /// <summary>
     /// Wait until the input crosses the threshold, then capture a buffer.
     /// </summary>
-    public static AcquisitionResult2 AcquireSweep(IProgress<double> progress, RalleTra.AcqSettings aq, double threshholdDbv, TriggerCallback reached, CompletionCallback stopped, CancellationToken cancelToken)
+    public static AcquisitionResult AcquireSweep(IProgress<double> progress, RalleTra.AcqSettings aq, double threshholdDbv, TriggerCallback reached, CompletionCallback stopped, CancellationToken cancelToken)
     {
-        AcquisitionResult2 result = new AcquisitionResult2();
+        AcquisitionResult result = new AcquisitionResult();
 
         if (measurementRunning) throw new InvalidOperationException(Strings.Get(30061));
         try
@@ -333,11 +333,11 @@ internal static class Acquisition
 
                 if (AppState.Engine.IsInputSwapped(aq))
                 {
-                    AcquisitionResult2.UnpackInterleaved(rawResponse, out right, out left);
+                    AcquisitionResult.UnpackInterleaved(rawResponse, out right, out left);
                 }
                 else
                 {
-                    AcquisitionResult2.UnpackInterleaved(rawResponse, out left, out right);
+                    AcquisitionResult.UnpackInterleaved(rawResponse, out left, out right);
                 }
 
                 double left2 = Math.Pow(10.0, (aq.MaxInput + CalibrationRunner.GetValueOrDefault(CalibrationRunner.FirstPhaseXDeltas, aq.MaxInput, 0.0)) / 20.0);
@@ -446,7 +446,7 @@ internal static class Acquisition
             for (int i = 0; i < numBuffersUsed; ++i)
             {
                 buffers[i] = new StreamSlot();
-                buffers[i].Data = new AcquisitionResult2();
+                buffers[i].Data = new AcquisitionResult();
                 buffers[i].Data.Settings = AppState.AppSettings.AcqSettings;
                 buffers[i].Data.InputLeft = new double[4096];
                 buffers[i].Data.InputRight = new double[buffers[i].Data.InputLeft.Length];
@@ -454,11 +454,11 @@ internal static class Acquisition
 
                 if (AppState.Engine.IsOutputSwapped(aq))
                 {
-                    buffers[i].Packed = AcquisitionResult2.PackInterleaved64(SignalExtensions.Scale(buffers[i].Data.InputRight, txRight), SignalExtensions.Scale(buffers[i].Data.InputLeft, txLeft));
+                    buffers[i].Packed = AcquisitionResult.PackInterleaved64(SignalExtensions.Scale(buffers[i].Data.InputRight, txRight), SignalExtensions.Scale(buffers[i].Data.InputLeft, txLeft));
                 }
                 else
                 {
-                    buffers[i].Packed = AcquisitionResult2.PackInterleaved64(SignalExtensions.Scale(buffers[i].Data.InputLeft, txLeft), SignalExtensions.Scale(buffers[i].Data.InputRight, txRight));
+                    buffers[i].Packed = AcquisitionResult.PackInterleaved64(SignalExtensions.Scale(buffers[i].Data.InputLeft, txLeft), SignalExtensions.Scale(buffers[i].Data.InputRight, txRight));
                 }
             }
 
@@ -488,11 +488,11 @@ internal static class Acquisition
 
                 if (AppState.Engine.IsOutputSwapped(aq))
                 {
-                    buffers[buf].Packed = AcquisitionResult2.PackInterleaved64(SignalExtensions.Scale(buffers[buf].Data.InputRight, txRight), SignalExtensions.Scale(buffers[buf].Data.InputLeft, txLeft));
+                    buffers[buf].Packed = AcquisitionResult.PackInterleaved64(SignalExtensions.Scale(buffers[buf].Data.InputRight, txRight), SignalExtensions.Scale(buffers[buf].Data.InputLeft, txLeft));
                 }
                 else
                 {
-                    buffers[buf].Packed = AcquisitionResult2.PackInterleaved64(SignalExtensions.Scale(buffers[buf].Data.InputLeft, txLeft), SignalExtensions.Scale(buffers[buf].Data.InputRight, txRight));
+                    buffers[buf].Packed = AcquisitionResult.PackInterleaved64(SignalExtensions.Scale(buffers[buf].Data.InputLeft, txLeft), SignalExtensions.Scale(buffers[buf].Data.InputRight, txRight));
                 }
 
                 UsbConnection.QueueWrite(buffers[buf].Packed);
@@ -530,7 +530,7 @@ internal static class Acquisition
             for (int i = 0; i < numBuffersUsed; ++i)
             {
                 buffers[i] = new StreamSlot();
-                buffers[i].Data = new AcquisitionResult2();
+                buffers[i].Data = new AcquisitionResult();
                 buffers[i].Data.Settings = AppState.AppSettings.AcqSettings;
                 buffers[i].Data.InputLeft = new double[4096];
                 buffers[i].Data.InputRight = new double[4096];
@@ -553,11 +553,11 @@ internal static class Acquisition
 
                 if (AppState.Engine.IsOutputSwapped(aq))
                 {
-                    buffers[i].Packed = AcquisitionResult2.PackInterleaved64(buffers[i].Data.InputRight, buffers[i].Data.InputLeft);
+                    buffers[i].Packed = AcquisitionResult.PackInterleaved64(buffers[i].Data.InputRight, buffers[i].Data.InputLeft);
                 }
                 else
                 {
-                    buffers[i].Packed = AcquisitionResult2.PackInterleaved64(buffers[i].Data.InputLeft, buffers[i].Data.InputRight);
+                    buffers[i].Packed = AcquisitionResult.PackInterleaved64(buffers[i].Data.InputLeft, buffers[i].Data.InputRight);
                 }
             }
 
@@ -592,11 +592,11 @@ internal static class Acquisition
 
                 if (AppState.Engine.IsOutputSwapped(aq))
                 {
-                    buffers[buf].Packed = AcquisitionResult2.PackInterleaved64(buffers[buf].Data.InputRight, buffers[buf].Data.InputLeft);
+                    buffers[buf].Packed = AcquisitionResult.PackInterleaved64(buffers[buf].Data.InputRight, buffers[buf].Data.InputLeft);
                 }
                 else
                 {
-                    buffers[buf].Packed = AcquisitionResult2.PackInterleaved64(buffers[buf].Data.InputLeft, buffers[buf].Data.InputRight);
+                    buffers[buf].Packed = AcquisitionResult.PackInterleaved64(buffers[buf].Data.InputLeft, buffers[buf].Data.InputRight);
                 }
 
                 UsbConnection.QueueWrite(buffers[buf].Packed);
@@ -650,7 +650,7 @@ internal static class Acquisition
             for (int i = 0; i < numBuffersUsed; ++i)
             {
                 buffers[i] = new StreamSlot();
-                buffers[i].Data = new AcquisitionResult2();
+                buffers[i].Data = new AcquisitionResult();
                 buffers[i].Data.Settings = AppState.AppSettings.AcqSettings;
                 buffers[i].Data.InputLeft = new double[4096];
                 buffers[i].Data.InputRight = new double[4096];
@@ -659,11 +659,11 @@ internal static class Acquisition
 
                 if (AppState.AppSettings.FpIs2Width == 16)
                 {
-                    buffers[i].Packed = AcquisitionResult2.PackInterleaved32(buffers[i].Data.InputLeft, buffers[i].Data.InputRight);
+                    buffers[i].Packed = AcquisitionResult.PackInterleaved32(buffers[i].Data.InputLeft, buffers[i].Data.InputRight);
                 }
                 else
                 {
-                    buffers[i].Packed = AcquisitionResult2.PackInterleaved64(buffers[i].Data.InputLeft, buffers[i].Data.InputRight);
+                    buffers[i].Packed = AcquisitionResult.PackInterleaved64(buffers[i].Data.InputLeft, buffers[i].Data.InputRight);
                 }
             }
 
@@ -687,11 +687,11 @@ internal static class Acquisition
 
                 if (AppState.AppSettings.FpIs2Width == 16)
                 {
-                    buffers[buf].Packed = AcquisitionResult2.PackInterleaved32(buffers[buf].Data.InputLeft, buffers[buf].Data.InputRight);
+                    buffers[buf].Packed = AcquisitionResult.PackInterleaved32(buffers[buf].Data.InputLeft, buffers[buf].Data.InputRight);
                 }
                 else
                 {
-                    buffers[buf].Packed = AcquisitionResult2.PackInterleaved64(buffers[buf].Data.InputLeft, buffers[buf].Data.InputRight);
+                    buffers[buf].Packed = AcquisitionResult.PackInterleaved64(buffers[buf].Data.InputLeft, buffers[buf].Data.InputRight);
                 }
 
                 UsbConnection.QueueStreamWrite(buffers[buf].Packed);

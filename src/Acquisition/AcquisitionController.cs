@@ -363,7 +363,7 @@ internal static class AcquisitionController
             {
                 RalleTra.SynchronizeInvokeExtensions.InvokeIfRequired<MainForm, Task>(AppState.MainWindow, async form =>
                 {
-                    AcquisitionResult2 current = AppState.CurrentHost;
+                    AcquisitionResult current = AppState.CurrentHost;
                     visualizer.ShowData(current.Settings, ArrayHelpers.Slice(current.InputLeft, current.Settings.PreBuf, current.Settings.BufferSize), ArrayHelpers.Slice(current.InputRight, current.Settings.PreBuf, current.Settings.BufferSize), ArrayHelpers.Slice(current.ResultLeft, current.Settings.PreBuf, current.Settings.BufferSize), ArrayHelpers.Slice(current.ResultRight, current.Settings.PreBuf, current.Settings.BufferSize));
                 });
             }
@@ -849,7 +849,7 @@ internal static class AcquisitionController
             ControlPanelBuilder.SetOutputSourceState(source);
         });
     }
-    internal static void ProcessSpectra(IProgress<string> progress, RalleTra.AcqSettings settings, AcquisitionResult2 result)
+    internal static void ProcessSpectra(IProgress<string> progress, RalleTra.AcqSettings settings, AcquisitionResult result)
     {
         double amplitudeCorrection, powerCorrection;
         SpectrumMath.GetWindowFactors(result.Settings.WindowType, out amplitudeCorrection, out powerCorrection);

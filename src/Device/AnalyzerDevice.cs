@@ -307,12 +307,12 @@ internal class AnalyzerDevice : AnalyzerDeviceBase
     {
     }
 
-    public virtual AcquisitionResult2 RunAcquisition(IProgress<string> progress, AcqSettings settings, CancellationToken token, double[] left = null, double[] right = null)
+    public virtual AcquisitionResult RunAcquisition(IProgress<string> progress, AcqSettings settings, CancellationToken token, double[] left = null, double[] right = null)
     {
         return Acquisition.Acquire(progress, settings, token, left, right);
     }
 
-    public override AcquisitionResult2 AcquireTriggered(IProgress<double> progress, AcqSettings settings, double value, Acquisition.TriggerCallback trigger, Acquisition.CompletionCallback completion, CancellationToken token)
+    public override AcquisitionResult AcquireTriggered(IProgress<double> progress, AcqSettings settings, double value, Acquisition.TriggerCallback trigger, Acquisition.CompletionCallback completion, CancellationToken token)
     {
         return Acquisition.AcquireSweep(progress, settings, value, trigger, completion, token);
     }

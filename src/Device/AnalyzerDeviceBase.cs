@@ -87,7 +87,7 @@ abstract class AnalyzerDeviceBase
     {
     }
 
-    public virtual AcquisitionResult2 AcquireTriggered(IProgress<double> progress, RalleTra.AcqSettings settings, double level, Acquisition.TriggerCallback trigger, Acquisition.CompletionCallback completion, CancellationToken token)
+    public virtual AcquisitionResult AcquireTriggered(IProgress<double> progress, RalleTra.AcqSettings settings, double level, Acquisition.TriggerCallback trigger, Acquisition.CompletionCallback completion, CancellationToken token)
     {
         return null;
     }

@@ -12,7 +12,7 @@ using RalleTra;
 /// </summary>
 internal class CalibrationExportForm : Form
 {
-    private AcquisitionResult2 measurement;
+    private AcquisitionResult measurement;
 
     private System.ComponentModel.IContainer components = null;
     private System.Windows.Forms.RadioButton radioButtonLeft;
@@ -29,7 +29,7 @@ internal class CalibrationExportForm : Form
     private System.Windows.Forms.Button buttonSave;
     private System.Windows.Forms.Button buttonCancel;
 
-    public CalibrationExportForm(AcquisitionResult2 measurement)
+    public CalibrationExportForm(AcquisitionResult measurement)
     {
         InitializeComponent();
         this.measurement = measurement;

@@ -32,7 +32,7 @@ internal class MeasurementForm : Form
 
     private void buttonOk_Click(object sender, EventArgs e)
     {
-        AcquisitionResult2 measurement = AppState.CurrentHost;
+        AcquisitionResult measurement = AppState.CurrentHost;
         if (measurement == null || measurement.SpectrumLeft == null)
         {
             labelMessage.Visible = true;

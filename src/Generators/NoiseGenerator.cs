@@ -2,7 +2,7 @@ using System;
 
 internal static class NoiseGenerator
 {
-    public static void FillWhiteNoise(AcquisitionResult2 result)
+    public static void FillWhiteNoise(AcquisitionResult result)
     {
         var rand = new Random();
 

@@ -2,7 +2,7 @@ using System;
 
 internal static class SignalGenerator
 {
-    public static void GenerateSweep(AcquisitionResult2 result, out double windowLength, out bool lowChirpFreq)
+    public static void GenerateSweep(AcquisitionResult result, out double windowLength, out bool lowChirpFreq)
     {
         GenerateExpSweep(ref result.InputLeft, ref result.InputRight, result.Settings.PreBuf, result.Settings.BufferSize,
             result.Settings.SampleRate, result.Settings.SigGenExpoChirpAmpDbv, out windowLength, out lowChirpFreq);

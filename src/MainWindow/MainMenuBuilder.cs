@@ -172,7 +172,7 @@ internal static class MainMenuBuilder {
     }
 
     private static void OnOpenSeries(object sender, EventArgs e) {
-        AcquisitionResult2 result = null;
+        AcquisitionResult result = null;
         if (SeriesExporter.OpenSeriesFile(ref result)) {
             AppState.CurrentHost = result;
             AcquisitionController.ProcessSpectra(null, AppState.AppSettings.AcqSettings, result);
@@ -183,7 +183,7 @@ internal static class MainMenuBuilder {
 
     private static void OnLoadWave(object sender, EventArgs e) {
         OpenFileDialog dialog = new OpenFileDialog();
-        AcquisitionResult2 result = null;
+        AcquisitionResult result = null;
         dialog.Filter = Strings.Get(57457);
         if (dialog.ShowDialog() == DialogResult.OK && SeriesExporter.LoadWaveFile(dialog.FileName, ref result)) {
             AppState.CurrentHost = result;
@@ -234,7 +234,7 @@ internal static class MainMenuBuilder {
     private static void OnResetSettings(object sender, EventArgs e) {
         AcquisitionController.ResetSettingsOnUiThread();
         ControlPanelBuilder.LoadSettingsToUi(AppState.AppSettings);
-        AppState.CurrentHost = new AcquisitionResult2();
+        AppState.CurrentHost = new AcquisitionResult();
         AcquisitionController.ClearDisplay();
         AcquisitionController.FinishAcquisition();
     }

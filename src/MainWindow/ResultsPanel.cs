@@ -195,7 +195,7 @@ internal static class ResultsPanel
             return data.ToString(format);
     }
 
-    public static void UpdateMeasurementValues(AcquisitionResult2 bufs)
+    public static void UpdateMeasurementValues(AcquisitionResult bufs)
     {
         SynchronizeInvokeExtensions.InvokeIfRequired(AppState.MainWindow, form =>
         {

@@ -22,7 +22,7 @@ internal static class SeriesExporter
   // default file directory to start off in
   private static string _directoryForExportGain = "";
 
-  public static void SaveFrequencySeries(AcquisitionResult2 currentMeasure)
+  public static void SaveFrequencySeries(AcquisitionResult currentMeasure)
   {
     if (currentMeasure.SpectrumLeft == null || currentMeasure.SpectrumLeft.Length == 0)
     {
@@ -69,7 +69,7 @@ internal static class SeriesExporter
     }
   }
 
-  public static void SaveTimeSeries(AcquisitionResult2 currentMeasure)
+  public static void SaveTimeSeries(AcquisitionResult currentMeasure)
   {
     if (currentMeasure.ResultLeft == null || currentMeasure.ResultLeft.Length == 0)
     {
@@ -118,7 +118,7 @@ internal static class SeriesExporter
     }
   }
 
-  public static bool ReadSeriesFile(string path, ref AcquisitionResult2 currentImport)
+  public static bool ReadSeriesFile(string path, ref AcquisitionResult currentImport)
   {
     try
     {
@@ -132,7 +132,7 @@ internal static class SeriesExporter
       var inputLeftData = new List<double>();
       var inputRightData = new List<double>();
       var resultRightData = new List<double>();
-      currentImport = new AcquisitionResult2();
+      currentImport = new AcquisitionResult();
       currentImport.Settings = AppState.AppSettings.AcqSettings.CloneIt();
       var header = new CounterSet();
       for (int k = 0; k < currentImport.Settings.PreBuf; k++)
@@ -174,7 +174,7 @@ internal static class SeriesExporter
     return false;
   }
 
-  public static bool OpenSeriesFile(ref AcquisitionResult2 currentImport)
+  public static bool OpenSeriesFile(ref AcquisitionResult currentImport)
   {
     var ofd = new OpenFileDialog();
     ofd.InitialDirectory = AppDefaults.AppDataFolder;
@@ -211,7 +211,7 @@ internal static class SeriesExporter
     }
   }
 
-  public static string ExportPeakReport(AcquisitionResult2 currentMeasure, double heightHz, string pathToSave)
+  public static string ExportPeakReport(AcquisitionResult currentMeasure, double heightHz, string pathToSave)
   {
     var sbT = new System.Text.StringBuilder();
     var sbS = new System.Text.StringBuilder();
@@ -270,12 +270,12 @@ internal static class SeriesExporter
     return sbT.ToString();
   }
 
-  public static bool LoadWaveFile(string path, ref AcquisitionResult2 currentAudio)
+  public static bool LoadWaveFile(string path, ref AcquisitionResult currentAudio)
   {
     try
     {
-      currentAudio = new AcquisitionResult2();
-      AcquisitionResult2 current = currentAudio;
+      currentAudio = new AcquisitionResult();
+      AcquisitionResult current = currentAudio;
       RalleTra.AcqSettings qASet = AppState.AppSettings.AcqSettings.CloneIt();
       current.Settings = qASet;
       double[] left;

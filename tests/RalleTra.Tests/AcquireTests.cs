@@ -267,7 +267,7 @@ namespace RalleTra.Tests
                 return s;
             };
             // Left: 1 kHz out as it went in; right: 3 kHz out at twice what went in
-            AcquisitionResult2 bufs = new AcquisitionResult2
+            AcquisitionResult bufs = new AcquisitionResult
             {
                 Settings = acq, SpectrumLeft = tone(1000, 1), InputSpectrumLeft = tone(1000, 1), SpectrumRight = tone(3000, 2), InputSpectrumRight = tone(3000, 1)
             };
@@ -533,7 +533,7 @@ namespace RalleTra.Tests
             Assert.Equal(WindowTypes.Hann, AppState.AppSettings.AcqSettings.WindowType);
             Assert.NotEqual(before, window.Ui(() => Pane.CurveList[0].Points[20].Y));
             // Before the first capture there is nothing to process again
-            AcquisitionResult2 host = AppState.CurrentHost;
+            AcquisitionResult host = AppState.CurrentHost;
             AppState.CurrentHost = null;
             Click(Button(ButtonId.WindowFunctionFlatTop));
             AppState.CurrentHost = host;

@@ -199,13 +199,13 @@ namespace RalleTra.Tests
         {
             AppState.AppSettings.AcqSettings.SigGen1AmpDbv = -10;
             Switch(ButtonId.Generator1Enable, true);
-            AcquisitionResult2 before = AppState.CurrentHost;
+            AcquisitionResult before = AppState.CurrentHost;
             DlgAcquisition dlg = window.Ui(() => { DlgAcquisition d = new DlgAcquisition(); d.Show(); return d; });
             try
             {
                 window.Ui(() => { Tab(dlg, "tabPagePlay"); Click(dlg, "btnStartPlay"); });
                 Until(() => AppState.CurrentHost != before, 10);
-                AcquisitionResult2 first = AppState.CurrentHost;
+                AcquisitionResult first = AppState.CurrentHost;
                 Until(() => AppState.CurrentHost != first, 10);
                 Assert.Equal(ConnectionState.Acquiring, AcquisitionController.State);
                 Assert.Equal(-10, Peak(900, 1100), 1);
@@ -334,7 +334,7 @@ namespace RalleTra.Tests
         [Fact]
         public void TriggeredCaptureTakesTheSignalThatCrossesTheThreshold()
         {
-            AcquisitionResult2 before = AppState.CurrentHost;
+            AcquisitionResult before = AppState.CurrentHost;
             DlgAcquisition dlg = window.Ui(() => { DlgAcquisition d = new DlgAcquisition(); d.Show(); return d; });
             try
             {
@@ -547,13 +547,13 @@ namespace RalleTra.Tests
 
         private static double Peak(double startHz, double stopHz)
         {
-            AcquisitionResult2 host = AppState.CurrentHost;
+            AcquisitionResult host = AppState.CurrentHost;
             return SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(host.SpectrumLeft, host.Settings.RateToBufferRatio, startHz, stopHz));
         }
 
         private static double Rms(double startHz, double stopHz)
         {
-            AcquisitionResult2 host = AppState.CurrentHost;
+            AcquisitionResult host = AppState.CurrentHost;
             SpectrumMath.GetWindowFactors(host.Settings.WindowType, out double _, out double scale);
             return SignalExtensions.ToDecibels(SpectrumMath.SumBandPower(host.SpectrumLeft, host.Settings.RateToBufferRatio, scale, startHz, stopHz, 0, 0));
         }

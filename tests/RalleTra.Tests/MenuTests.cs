@@ -99,7 +99,7 @@ namespace RalleTra.Tests
         // One acquisition of the 1 kHz, 0 dBV tone of generator 1
         private void Acquire()
         {
-            AcquisitionResult2 last = AppState.CurrentHost;
+            AcquisitionResult last = AppState.CurrentHost;
             window.Ui(() =>
             {
                 AppState.AppSettings.AcqSettings.OutputSource = OutputSources.Sine;
@@ -168,7 +168,7 @@ namespace RalleTra.Tests
         public void FrequencySeriesAndPeakReportAreOfTheMeasurementGiven()
         {
             Acquire();
-            AcquisitionResult2 measured = AppState.CurrentHost;
+            AcquisitionResult measured = AppState.CurrentHost;
             window.Ui(() => AppState.AppSettings.AcqSettings.BufferSize /= 2);
             Acquire();
             string file = Path.Combine(dir, "f.csv");
@@ -189,7 +189,7 @@ namespace RalleTra.Tests
         public void ExportedTimeSeriesReimportsToTheSameSpectrum()
         {
             Acquire();
-            AcquisitionResult2 measured = AppState.CurrentHost;
+            AcquisitionResult measured = AppState.CurrentHost;
             double[] spectrum = measured.SpectrumLeft;
             string file = Path.Combine(dir, "t.csv");
             Click(new[] { File, Export, 59303 }, file);
@@ -212,7 +212,7 @@ namespace RalleTra.Tests
         public void AFileThatFailsToLoadLeavesTheDisplayAsItWas()
         {
             Acquire();
-            AcquisitionResult2 shown = AppState.CurrentHost;
+            AcquisitionResult shown = AppState.CurrentHost;
             string file = Path.Combine(dir, "bad.wav");
             System.IO.File.WriteAllText(file, "no wave");
             Assert.Single(Click(new[] { File, Import, 58414 }, file).Skip(1));
@@ -229,7 +229,7 @@ namespace RalleTra.Tests
             Assert.Equal(AppState.AppSettings.AcqSettings.SampleRate, WaveSampleRate(file));
 
             Click(new[] { File, Import, 58414 }, file);
-            AcquisitionResult2 loaded = AppState.CurrentHost;
+            AcquisitionResult loaded = AppState.CurrentHost;
             Assert.Equal(loaded.Settings.PreBuf + loaded.Settings.BufferSize + loaded.Settings.PostBuf, loaded.ResultLeft.Length);
             int peak = Array.IndexOf(loaded.SpectrumLeft, loaded.SpectrumLeft.Max());
             Assert.InRange(peak * loaded.Settings.RateToBufferRatio, 950, 1050);

@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// Hold all of an acquisition's data in one class.
 /// </summary>
-internal class AcquisitionResult2
+internal class AcquisitionResult
 {
     /// <summary>
     /// Cookie from this run.
