@@ -113,7 +113,7 @@ internal static class Acquisition
             Log2.WriteLineAt(LogLevel.Info, string.Format(string.Format(Strings.Get(29751), aq.SampleRate, aq.BufferSize, aq.WindowType, aq.RoundFreqs, aq.MaxInput), Array.Empty<object>()), ConsoleColor.White);
 
             result.Settings = aq.CloneIt();
-            result.RandomSeed = NewCookie();
+            result.Cookie = NewCookie();
 
             int numBufSamp = aq.BufferSize + aq.PreBuf + aq.PostBuf;
             result.Settings = aq;
@@ -306,7 +306,7 @@ internal static class Acquisition
             Log2.LogLine(Strings.Get(29722));
             Log2.WriteLineAt(LogLevel.Info, string.Format(string.Format(Strings.Get(29751), aq.SampleRate, aq.BufferSize, aq.WindowType, aq.RoundFreqs, aq.MaxInput), Array.Empty<object>()), ConsoleColor.White);
             result.Settings = aq.CloneIt();
-            result.RandomSeed = NewCookie();
+            result.Cookie = NewCookie();
             int numBufSamp = aq.BufferSize + aq.PreBuf + aq.PostBuf;
             int numBlocks = numBufSamp * 8 / 65536 + 1;
             int blocksCaptured = 0;

@@ -8,7 +8,7 @@ internal class AcquisitionResult
     /// <summary>
     /// Cookie from this run.
     /// </summary>
-    public uint RandomSeed = 0;
+    public uint Cookie = 0;
 
     public RalleTra.AcqSettings Settings;
 

@@ -276,7 +276,7 @@ internal class HttpApiServer
     public LevelResult GetVersion()
     {
         LevelResult x = new LevelResult();
-        x.Index = AppState.CurrentHost.RandomSeed;
+        x.Index = AppState.CurrentHost.Cookie;
         x.Level = Convert.ToDouble(typeof(HttpApiServer).Assembly.GetName().Version.ToString(2), System.Globalization.CultureInfo.InvariantCulture);
         return x;
     }
@@ -294,7 +294,7 @@ internal class HttpApiServer
 
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.RandomSeed,
+            Value = AppState.CurrentHost.Cookie,
         };
     }
 
@@ -326,7 +326,7 @@ internal class HttpApiServer
 
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.RandomSeed,
+            Value = AppState.CurrentHost.Cookie,
         };
     }
 
@@ -383,7 +383,7 @@ internal class HttpApiServer
 
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.RandomSeed,
+            Value = AppState.CurrentHost.Cookie,
         };
     }
 
@@ -403,7 +403,7 @@ internal class HttpApiServer
 
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.RandomSeed,
+            Value = AppState.CurrentHost.Cookie,
         };
     }
 
@@ -436,7 +436,7 @@ internal class HttpApiServer
 
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.RandomSeed,
+            Value = AppState.CurrentHost.Cookie,
         };
     }
 
@@ -480,7 +480,7 @@ internal class HttpApiServer
 
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.RandomSeed,
+            Value = AppState.CurrentHost.Cookie,
         };
 
     }
@@ -499,7 +499,7 @@ internal class HttpApiServer
 
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.RandomSeed,
+            Value = AppState.CurrentHost.Cookie,
         };
     }
 
@@ -509,7 +509,7 @@ internal class HttpApiServer
         AppState.AppSettings.AcqSettings.BufferSize = size;
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.RandomSeed,
+            Value = AppState.CurrentHost.Cookie,
         };
     }
 
@@ -532,7 +532,7 @@ internal class HttpApiServer
 
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.RandomSeed,
+            Value = AppState.CurrentHost.Cookie,
         };
     }
 
@@ -558,7 +558,7 @@ internal class HttpApiServer
 
         return new SweepPointResult()
         {
-            Index = AppState.CurrentHost.RandomSeed,
+            Index = AppState.CurrentHost.Cookie,
             Left = channelAResults,
             Right = channelBResults
         };
@@ -573,7 +573,7 @@ internal class HttpApiServer
 
         return new SweepPointResult()
         {
-            Index = AppState.CurrentHost.RandomSeed,
+            Index = AppState.CurrentHost.Cookie,
             Left = channelAResults,
             Right = channelBResults
         };
@@ -587,7 +587,7 @@ internal class HttpApiServer
 
         return new SweepPointResult()
         {
-            Index = AppState.CurrentHost.RandomSeed,
+            Index = AppState.CurrentHost.Cookie,
             Left = channelAResults,
             Right = channelBResults
         };
@@ -619,7 +619,7 @@ internal class HttpApiServer
 
         return new SweepPointResult()
         {
-            Index = AppState.CurrentHost.RandomSeed,
+            Index = AppState.CurrentHost.Cookie,
             Left = channelAResults,
             Right = channelBResults
         };
@@ -652,7 +652,7 @@ internal class HttpApiServer
 
         return new SweepPointResult()
         {
-            Index = AppState.CurrentHost.RandomSeed,
+            Index = AppState.CurrentHost.Cookie,
             Left = channelAResults,
             Right = channelBResults
         };
@@ -686,7 +686,7 @@ internal class HttpApiServer
 
         return new SweepPointResult()
         {
-            Index = AppState.CurrentHost.RandomSeed,
+            Index = AppState.CurrentHost.Cookie,
             Left = channelAResults,
             Right = channelBResults
         };
@@ -718,7 +718,7 @@ internal class HttpApiServer
 
         return new SweepPointResult()
         {
-            Index = AppState.CurrentHost.RandomSeed,
+            Index = AppState.CurrentHost.Cookie,
             Left = channelAResults,
             Right = channelBResults
         };
@@ -750,7 +750,7 @@ internal class HttpApiServer
 
         return new SweepPointResult()
         {
-            Index = AppState.CurrentHost.RandomSeed,
+            Index = AppState.CurrentHost.Cookie,
             Left = channelAResults,
             Right = channelBResults
         };
@@ -761,7 +761,7 @@ internal class HttpApiServer
     {
         return new SpectrumResult()
         {
-            Index = AppState.CurrentHost.RandomSeed,
+            Index = AppState.CurrentHost.Cookie,
             Dx = AppState.CurrentHost.Settings.RateToBufferRatio,
             Left = AppState.CurrentHost.SpectrumLeft,
             Right = AppState.CurrentHost.SpectrumRight,
@@ -774,7 +774,7 @@ internal class HttpApiServer
     {
         return new SpectrumResult()
         {
-            Index = AppState.CurrentHost.RandomSeed,
+            Index = AppState.CurrentHost.Cookie,
             Dx = 1.0/AppState.CurrentHost.Settings.SampleRate,
             Left = AppState.CurrentHost.ResultLeft,
             Right = AppState.CurrentHost.ResultRight,
@@ -813,7 +813,7 @@ internal class HttpApiServer
 
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.RandomSeed,
+            Value = AppState.CurrentHost.Cookie,
         };
     }
 
@@ -825,7 +825,7 @@ internal class HttpApiServer
             ReturnWarning(Strings.Get(64863));
             return new CounterResult()
             {
-                Value = AppState.CurrentHost.RandomSeed,
+                Value = AppState.CurrentHost.Cookie,
             };
         }
 
@@ -859,7 +859,7 @@ internal class HttpApiServer
 
             return new CounterResult()
             {
-                Value = AppState.CurrentHost.RandomSeed,
+                Value = AppState.CurrentHost.Cookie,
             };
         }
         finally
@@ -876,7 +876,7 @@ internal class HttpApiServer
             ReturnWarning(Strings.Get(64881));
             return new CounterResult()
             {
-                Value = AppState.CurrentHost.RandomSeed,
+                Value = AppState.CurrentHost.Cookie,
             };
         }
 
@@ -895,7 +895,7 @@ internal class HttpApiServer
 
             return new CounterResult()
             {
-                Value = AppState.CurrentHost.RandomSeed,
+                Value = AppState.CurrentHost.Cookie,
             };
         }
         finally
@@ -916,14 +916,14 @@ internal class HttpApiServer
         {
             return new FlagResult()
             {
-                Value = AppState.CurrentHost.RandomSeed,
+                Value = AppState.CurrentHost.Cookie,
                 Flag = true
             };
         }
 
         return new FlagResult()
         {
-            Value = AppState.CurrentHost.RandomSeed,
+            Value = AppState.CurrentHost.Cookie,
             Flag = false
         };
     }
@@ -945,7 +945,7 @@ internal class HttpApiServer
 
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.RandomSeed,
+            Value = AppState.CurrentHost.Cookie,
         };
     }
 
@@ -955,7 +955,7 @@ internal class HttpApiServer
         Playback.SetGain(volume);
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.RandomSeed,
+            Value = AppState.CurrentHost.Cookie,
         };
     }
 
@@ -965,7 +965,7 @@ internal class HttpApiServer
         Playback.Stop();
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.RandomSeed,
+            Value = AppState.CurrentHost.Cookie,
         };
     }
 

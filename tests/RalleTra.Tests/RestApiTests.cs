@@ -126,7 +126,7 @@ namespace RalleTra.Tests
         {
             Dictionary<string, string> version = Json(HttpMethod.Get, "Status/Version");
             Assert.Equal(typeof(HttpApiServer).Assembly.GetName().Version.Major, Convert.ToDouble(version["Value"]), 0.1);
-            Assert.Equal(AppState.CurrentHost.RandomSeed.ToString(), version["SessionId"]);
+            Assert.Equal(AppState.CurrentHost.Cookie.ToString(), version["SessionId"]);
             System.Windows.Forms.ToolStripItem remote = window.Ui(() => window.Form.StatusBar.Items[(int)StatusStripEnum.Remote]);
             Assert.StartsWith("REST ", window.Ui(() => remote.Text));
 
@@ -218,7 +218,7 @@ namespace RalleTra.Tests
         {
             SetUpOneKilohertz();
             string session = Json(HttpMethod.Post, "Acquisition")["SessionId"];
-            Assert.Equal(AppState.CurrentHost.RandomSeed.ToString(), session);
+            Assert.Equal(AppState.CurrentHost.Cookie.ToString(), session);
 
             Dictionary<string, string> rms = Json(HttpMethod.Get, "RmsDbv/20/20000");
             Assert.Equal(session, rms["SessionId"]);
