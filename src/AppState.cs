@@ -7,7 +7,7 @@ internal static class AppState
 {
     internal static RalleTra.Settings AppSettings;
 
-    internal static AcquisitionResult CurrentHost = new AcquisitionResult();
+    internal static AcquisitionResult CurrentResult = new AcquisitionResult();
 
     internal static AnalyzerDevice Engine = new AnalyzerDevice();
 

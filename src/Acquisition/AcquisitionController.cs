@@ -75,7 +75,7 @@ internal static class AcquisitionController
             Progress<string> progress = new Progress<string>(message => StatusBarUi.SetAcqStats(message));
             captureTask = Task.Run(() =>
             {
-                AppState.CurrentHost = AppState.Engine.RunAcquisition(progress, AppState.AppSettings.AcqSettings, acquisitionCts.Token, left, right);
+                AppState.CurrentResult = AppState.Engine.RunAcquisition(progress, AppState.AppSettings.AcqSettings, acquisitionCts.Token, left, right);
                 ProcessCapture(progress);
             });
         });
@@ -130,7 +130,7 @@ internal static class AcquisitionController
                 do
                 {
                     acquisitionCts.Token.ThrowIfCancellationRequested();
-                    AppState.CurrentHost = AppState.Engine.RunAcquisition(progress, AppState.AppSettings.AcqSettings, acquisitionCts.Token, left, right);
+                    AppState.CurrentResult = AppState.Engine.RunAcquisition(progress, AppState.AppSettings.AcqSettings, acquisitionCts.Token, left, right);
                     ProcessCapture(progress);
                 }
                 while (repeating);
@@ -234,7 +234,7 @@ internal static class AcquisitionController
         {
             StopPlaybackAsync().Wait();
         }
-        AppState.CurrentHost = AppState.Engine.AcquireTriggered(progress, AppState.AppSettings.AcqSettings, level, trigger, completion, cts.Token);
+        AppState.CurrentResult = AppState.Engine.AcquireTriggered(progress, AppState.AppSettings.AcqSettings, level, trigger, completion, cts.Token);
         if (AppState.AppSettings.IdleToneGeneration)
         {
             StartPlayback(null);
@@ -286,7 +286,7 @@ internal static class AcquisitionController
         graph.ApplyAxisSettings();
         graph.ClearTextObjects();
         UpdateIndicators();
-        if (AppState.CurrentHost != null && AppState.CurrentHost.ResultLeft != null)
+        if (AppState.CurrentResult != null && AppState.CurrentResult.ResultLeft != null)
         {
             PlotResults();
         }
@@ -300,8 +300,8 @@ internal static class AcquisitionController
     private static void PlotResults()
     {
         graph.ClearCurves();
-        double[] left = SignalExtensions.Copy(AppState.CurrentHost.SpectrumLeft);
-        double[] right = SignalExtensions.Copy(AppState.CurrentHost.SpectrumRight);
+        double[] left = SignalExtensions.Copy(AppState.CurrentResult.SpectrumLeft);
+        double[] right = SignalExtensions.Copy(AppState.CurrentResult.SpectrumRight);
         if (AppState.AppSettings.UiSettings.IsFreqDisplay())
         {
             double offset = 0;
@@ -315,21 +315,21 @@ internal static class AcquisitionController
             }
             if (AppState.AppSettings.UiSettings.DisplayLeft)
             {
-                graph.AddTrace(RalleTra.TraceType.LeftMag, System.Drawing.Color.Yellow, AppState.CurrentHost.Settings.RateToBufferRatio, SignalExtensions.ToDecibelSpectrum(SignalExtensions.Scale(left, SignalExtensions.FromDecibels(offset))), 2);
+                graph.AddTrace(RalleTra.TraceType.LeftMag, System.Drawing.Color.Yellow, AppState.CurrentResult.Settings.RateToBufferRatio, SignalExtensions.ToDecibelSpectrum(SignalExtensions.Scale(left, SignalExtensions.FromDecibels(offset))), 2);
             }
             if (AppState.AppSettings.UiSettings.DisplayRight)
             {
-                graph.AddTrace(RalleTra.TraceType.RightMag, System.Drawing.Color.Red, AppState.CurrentHost.Settings.RateToBufferRatio, SignalExtensions.ToDecibelSpectrum(SignalExtensions.Scale(right, SignalExtensions.FromDecibels(offset))), 2);
+                graph.AddTrace(RalleTra.TraceType.RightMag, System.Drawing.Color.Red, AppState.CurrentResult.Settings.RateToBufferRatio, SignalExtensions.ToDecibelSpectrum(SignalExtensions.Scale(right, SignalExtensions.FromDecibels(offset))), 2);
             }
             return;
         }
         if (AppState.AppSettings.UiSettings.DisplayLeft)
         {
-            graph.AddTrace(RalleTra.TraceType.LeftMag, System.Drawing.Color.Yellow, 1.0 / AppState.CurrentHost.Settings.SampleRate, AppState.AppSettings.UiSettings.displayOptions == RalleTra.DisplayOptionsInputOutput.Input ? AppState.CurrentHost.ResultLeft : AppState.CurrentHost.InputLeft, 2);
+            graph.AddTrace(RalleTra.TraceType.LeftMag, System.Drawing.Color.Yellow, 1.0 / AppState.CurrentResult.Settings.SampleRate, AppState.AppSettings.UiSettings.displayOptions == RalleTra.DisplayOptionsInputOutput.Input ? AppState.CurrentResult.ResultLeft : AppState.CurrentResult.InputLeft, 2);
         }
         if (AppState.AppSettings.UiSettings.DisplayRight)
         {
-            graph.AddTrace(RalleTra.TraceType.RightMag, System.Drawing.Color.Red, 1.0 / AppState.CurrentHost.Settings.SampleRate, AppState.AppSettings.UiSettings.displayOptions == RalleTra.DisplayOptionsInputOutput.Input ? AppState.CurrentHost.ResultRight : AppState.CurrentHost.InputRight, 2);
+            graph.AddTrace(RalleTra.TraceType.RightMag, System.Drawing.Color.Red, 1.0 / AppState.CurrentResult.Settings.SampleRate, AppState.AppSettings.UiSettings.displayOptions == RalleTra.DisplayOptionsInputOutput.Input ? AppState.CurrentResult.ResultRight : AppState.CurrentResult.InputRight, 2);
         }
     }
     public static void ProcessCapture(IProgress<string> progress)
@@ -340,7 +340,7 @@ internal static class AcquisitionController
             RalleTra.SynchronizeInvokeExtensions.InvokeIfRequired<MainForm>(AppState.MainWindow, form => ProcessCapture(progress));
             return;
         }
-        if (AppState.CurrentHost == null)
+        if (AppState.CurrentResult == null)
         {
             return;
         }
@@ -353,7 +353,7 @@ internal static class AcquisitionController
         graph.ClearTextObjects();
         graph.SetTitle(AppState.AppSettings.UiSettings.GraphTitle);
         UpdateIndicators();
-        if (AppState.CurrentHost.SpectrumLeft != null && AppState.CurrentHost.SpectrumRight != null)
+        if (AppState.CurrentResult.SpectrumLeft != null && AppState.CurrentResult.SpectrumRight != null)
         {
             if (AppState.AppSettings.AcqSettings.OutputSource == RalleTra.OutputSources.Sine)
             {
@@ -363,26 +363,26 @@ internal static class AcquisitionController
             {
                 RalleTra.SynchronizeInvokeExtensions.InvokeIfRequired<MainForm, Task>(AppState.MainWindow, async form =>
                 {
-                    AcquisitionResult current = AppState.CurrentHost;
+                    AcquisitionResult current = AppState.CurrentResult;
                     visualizer.ShowData(current.Settings, ArrayHelpers.Slice(current.InputLeft, current.Settings.PreBuf, current.Settings.BufferSize), ArrayHelpers.Slice(current.InputRight, current.Settings.PreBuf, current.Settings.BufferSize), ArrayHelpers.Slice(current.ResultLeft, current.Settings.PreBuf, current.Settings.BufferSize), ArrayHelpers.Slice(current.ResultRight, current.Settings.PreBuf, current.Settings.BufferSize));
                 });
             }
             if (MarkerTable.MarkerCount > 0)
             {
-                graph.AddPeakMarkers(MarkerTable.BuildReport(AppState.CurrentHost.SpectrumLeft, AppState.CurrentHost.Settings.RateToBufferRatio));
+                graph.AddPeakMarkers(MarkerTable.BuildReport(AppState.CurrentResult.SpectrumLeft, AppState.CurrentResult.Settings.RateToBufferRatio));
             }
-            SampleHistory.PushSamples(AppState.CurrentHost.SpectrumLeft, AppState.CurrentHost.SpectrumRight);
-            AppState.CurrentHost.SpectrumLeft = SampleHistory.GetFirstAverage();
-            AppState.CurrentHost.SpectrumRight = SampleHistory.GetSecondAverage();
+            SampleHistory.PushSamples(AppState.CurrentResult.SpectrumLeft, AppState.CurrentResult.SpectrumRight);
+            AppState.CurrentResult.SpectrumLeft = SampleHistory.GetFirstAverage();
+            AppState.CurrentResult.SpectrumRight = SampleHistory.GetSecondAverage();
             switch (AppState.AppSettings.Weighting)
             {
                 case RalleTra.WeightingType.AWeight:
-                    AppState.CurrentHost.SpectrumLeft = AWeightingCurve.ApplyWeighting(AppState.CurrentHost.SpectrumLeft, AppState.AppSettings.AcqSettings.RateToBufferRatio);
-                    AppState.CurrentHost.SpectrumRight = AWeightingCurve.ApplyWeighting(AppState.CurrentHost.SpectrumRight, AppState.AppSettings.AcqSettings.RateToBufferRatio);
+                    AppState.CurrentResult.SpectrumLeft = AWeightingCurve.ApplyWeighting(AppState.CurrentResult.SpectrumLeft, AppState.AppSettings.AcqSettings.RateToBufferRatio);
+                    AppState.CurrentResult.SpectrumRight = AWeightingCurve.ApplyWeighting(AppState.CurrentResult.SpectrumRight, AppState.AppSettings.AcqSettings.RateToBufferRatio);
                     break;
                 case RalleTra.WeightingType.User:
-                    AppState.CurrentHost.SpectrumLeft = ResponseTable.ApplyResponse(AppState.CurrentHost.SpectrumLeft, AppState.AppSettings.AcqSettings.RateToBufferRatio);
-                    AppState.CurrentHost.SpectrumRight = ResponseTable.ApplyResponse(AppState.CurrentHost.SpectrumRight, AppState.AppSettings.AcqSettings.RateToBufferRatio);
+                    AppState.CurrentResult.SpectrumLeft = ResponseTable.ApplyResponse(AppState.CurrentResult.SpectrumLeft, AppState.AppSettings.AcqSettings.RateToBufferRatio);
+                    AppState.CurrentResult.SpectrumRight = ResponseTable.ApplyResponse(AppState.CurrentResult.SpectrumRight, AppState.AppSettings.AcqSettings.RateToBufferRatio);
                     break;
                 case RalleTra.WeightingType.None:
                     break;
@@ -395,7 +395,7 @@ internal static class AcquisitionController
         }
         MarkerOverlay.ClearMarkers();
         ResultsPanel.UpdateValuesFromSettings(AppState.AppSettings);
-        ResultsPanel.UpdateMeasurementValues(AppState.CurrentHost);
+        ResultsPanel.UpdateMeasurementValues(AppState.CurrentResult);
         MarkerOverlay.DrawMarkers(graph);
         graph.RefreshAxes();
         if (progress != null)
@@ -411,7 +411,7 @@ internal static class AcquisitionController
                 AppState.AppSettings.FundFreq = AppState.AppSettings.AcqSettings.SigGen1FreqHz;
                 break;
             case RalleTra.EFundSelection.TrackPeak:
-                AppState.AppSettings.FundFreq = SpectrumMath.FindPeakFrequency(AppState.CurrentHost.SpectrumLeft, AppState.AppSettings.AcqSettings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
+                AppState.AppSettings.FundFreq = SpectrumMath.FindPeakFrequency(AppState.CurrentResult.SpectrumLeft, AppState.AppSettings.AcqSettings.RateToBufferRatio, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
                 break;
             case RalleTra.EFundSelection.UserDefined:
                 AppState.AppSettings.FundFreq = AppState.AppSettings.UserFundFreq;
@@ -771,7 +771,7 @@ internal static class AcquisitionController
     }
     public static void ExportFrequencyPlot(double startFreq, double stopFreq)
     {
-        if (AppState.CurrentHost == null || AppState.CurrentHost.Settings == null)
+        if (AppState.CurrentResult == null || AppState.CurrentResult.Settings == null)
         {
             return;
         }
@@ -785,7 +785,7 @@ internal static class AcquisitionController
         }
         if (ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisDbr) && !ControlPanelBuilder.IsButtonOn(ButtonId.WindowYAxisV_pm_1))
         {
-            MarkerTable.AddMarker(AppState.CurrentHost.SpectrumLeft, AppState.CurrentHost.Settings.RateToBufferRatio, startFreq, stopFreq, Strings.Get(5893));
+            MarkerTable.AddMarker(AppState.CurrentResult.SpectrumLeft, AppState.CurrentResult.Settings.RateToBufferRatio, startFreq, stopFreq, Strings.Get(5893));
             return;
         }
         MessageBox.Show(Strings.Get(5895));

@@ -32,7 +32,7 @@ internal class MeasurementForm : Form
 
     private void buttonOk_Click(object sender, EventArgs e)
     {
-        AcquisitionResult measurement = AppState.CurrentHost;
+        AcquisitionResult measurement = AppState.CurrentResult;
         if (measurement == null || measurement.SpectrumLeft == null)
         {
             labelMessage.Visible = true;

@@ -1192,9 +1192,9 @@ internal static class ControlPanelBuilder
         }
 
         // Before the first capture there is nothing to process again
-        if (AppState.CurrentHost != null && AppState.CurrentHost.ResultLeft != null)
+        if (AppState.CurrentResult != null && AppState.CurrentResult.ResultLeft != null)
         {
-            AcquisitionController.ProcessSpectra(null, AppState.AppSettings.AcqSettings, AppState.CurrentHost);
+            AcquisitionController.ProcessSpectra(null, AppState.AppSettings.AcqSettings, AppState.CurrentResult);
             AcquisitionController.ProcessCapture(null);
         }
         AcquisitionController.FinishAcquisition();

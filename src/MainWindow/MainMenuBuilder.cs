@@ -122,7 +122,7 @@ internal static class MainMenuBuilder {
     }
 
     private static void OnSaveTimeSeries(object sender, EventArgs e) {
-        SeriesExporter.SaveTimeSeries(AppState.CurrentHost);
+        SeriesExporter.SaveTimeSeries(AppState.CurrentResult);
     }
 
     private static void OnExportCalibration(object sender, EventArgs e) {
@@ -130,7 +130,7 @@ internal static class MainMenuBuilder {
             MessageBox.Show(Strings.Get(58090));
             return;
         }
-        CalibrationExportForm form = new CalibrationExportForm(AppState.CurrentHost);
+        CalibrationExportForm form = new CalibrationExportForm(AppState.CurrentResult);
         form.ShowDialog();
     }
 
@@ -168,13 +168,13 @@ internal static class MainMenuBuilder {
     }
 
     private static void OnSaveFrequencySeries(object sender, EventArgs e) {
-        SeriesExporter.SaveFrequencySeries(AppState.CurrentHost);
+        SeriesExporter.SaveFrequencySeries(AppState.CurrentResult);
     }
 
     private static void OnOpenSeries(object sender, EventArgs e) {
         AcquisitionResult result = null;
         if (SeriesExporter.OpenSeriesFile(ref result)) {
-            AppState.CurrentHost = result;
+            AppState.CurrentResult = result;
             AcquisitionController.ProcessSpectra(null, AppState.AppSettings.AcqSettings, result);
             AcquisitionController.ProcessCapture(null);
             AcquisitionController.FinishAcquisition();
@@ -186,7 +186,7 @@ internal static class MainMenuBuilder {
         AcquisitionResult result = null;
         dialog.Filter = Strings.Get(57457);
         if (dialog.ShowDialog() == DialogResult.OK && SeriesExporter.LoadWaveFile(dialog.FileName, ref result)) {
-            AppState.CurrentHost = result;
+            AppState.CurrentResult = result;
             AcquisitionController.ProcessSpectra(null, AppState.AppSettings.AcqSettings, result);
             AcquisitionController.ProcessCapture(null);
             AcquisitionController.FinishAcquisition();
@@ -234,7 +234,7 @@ internal static class MainMenuBuilder {
     private static void OnResetSettings(object sender, EventArgs e) {
         AcquisitionController.ResetSettingsOnUiThread();
         ControlPanelBuilder.LoadSettingsToUi(AppState.AppSettings);
-        AppState.CurrentHost = new AcquisitionResult();
+        AppState.CurrentResult = new AcquisitionResult();
         AcquisitionController.ClearDisplay();
         AcquisitionController.FinishAcquisition();
     }

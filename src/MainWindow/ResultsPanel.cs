@@ -224,7 +224,7 @@ internal static class ResultsPanel
                     double fundLimLo = 0.6;
                     double fundLimHi = 1.4;
 
-                    SpectrumMath.GetWindowFactors(AppState.CurrentHost.Settings.WindowType, out _, out double enbw);
+                    SpectrumMath.GetWindowFactors(AppState.CurrentResult.Settings.WindowType, out _, out double enbw);
                     switch (MeasurementLabels.FromLabel(((UiListItem)(flowLayoutPanel.Controls[j])).Header))
                     {
                         case (Measurements.LThdDb):

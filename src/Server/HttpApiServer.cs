@@ -276,7 +276,7 @@ internal class HttpApiServer
     public LevelResult GetVersion()
     {
         LevelResult x = new LevelResult();
-        x.Index = AppState.CurrentHost.Cookie;
+        x.Index = AppState.CurrentResult.Cookie;
         x.Level = Convert.ToDouble(typeof(HttpApiServer).Assembly.GetName().Version.ToString(2), System.Globalization.CultureInfo.InvariantCulture);
         return x;
     }
@@ -294,7 +294,7 @@ internal class HttpApiServer
 
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.Cookie,
+            Value = AppState.CurrentResult.Cookie,
         };
     }
 
@@ -326,7 +326,7 @@ internal class HttpApiServer
 
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.Cookie,
+            Value = AppState.CurrentResult.Cookie,
         };
     }
 
@@ -383,7 +383,7 @@ internal class HttpApiServer
 
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.Cookie,
+            Value = AppState.CurrentResult.Cookie,
         };
     }
 
@@ -403,7 +403,7 @@ internal class HttpApiServer
 
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.Cookie,
+            Value = AppState.CurrentResult.Cookie,
         };
     }
 
@@ -436,7 +436,7 @@ internal class HttpApiServer
 
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.Cookie,
+            Value = AppState.CurrentResult.Cookie,
         };
     }
 
@@ -480,7 +480,7 @@ internal class HttpApiServer
 
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.Cookie,
+            Value = AppState.CurrentResult.Cookie,
         };
 
     }
@@ -499,7 +499,7 @@ internal class HttpApiServer
 
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.Cookie,
+            Value = AppState.CurrentResult.Cookie,
         };
     }
 
@@ -509,7 +509,7 @@ internal class HttpApiServer
         AppState.AppSettings.AcqSettings.BufferSize = size;
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.Cookie,
+            Value = AppState.CurrentResult.Cookie,
         };
     }
 
@@ -532,7 +532,7 @@ internal class HttpApiServer
 
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.Cookie,
+            Value = AppState.CurrentResult.Cookie,
         };
     }
 
@@ -553,12 +553,12 @@ internal class HttpApiServer
             ReturnError("Noise computation minFreq must be >1");
         }
 
-        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoiseRatio(AppState.CurrentHost.SpectrumLeft, AppState.CurrentHost.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05));
-        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoiseRatio(AppState.CurrentHost.SpectrumRight, AppState.CurrentHost.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05));
+        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoiseRatio(AppState.CurrentResult.SpectrumLeft, AppState.CurrentResult.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05));
+        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeNoiseRatio(AppState.CurrentResult.SpectrumRight, AppState.CurrentResult.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05));
 
         return new SweepPointResult()
         {
-            Index = AppState.CurrentHost.Cookie,
+            Index = AppState.CurrentResult.Cookie,
             Left = channelAResults,
             Right = channelBResults
         };
@@ -568,12 +568,12 @@ internal class HttpApiServer
     [ApiRoute("GET", "ThdDb", "/{FundFreq}/{MaxFreq}", "Gets the THD of the prior acquisition, expressed in decibels.<br><br><H3>Arguments:</H3><B>FundFreq:</B> The frequency of the fundamental<br><B>MaxFreq:</B> The maximum frequency at which harmonics will be considered. This must be below the nyquist frequency (0.5 sample rate)<br><br><H3>Example</H3><code>GET ThdDb/1000/20000</code><br><br><H3>Sample returned by server</H3>{\"SessionId\":\"286930\", \"Left\":\"-101.929476869617\", \"Right\":\"-98.8973249362777\"}")]
     public SweepPointResult GetThdDb(double fundHz, double maxHz)
     {
-        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(AppState.CurrentHost.SpectrumLeft, AppState.CurrentHost.Settings.RateToBufferRatio, maxHz, fundHz * .95, fundHz * 1.05));
-        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(AppState.CurrentHost.SpectrumRight, AppState.CurrentHost.Settings.RateToBufferRatio, maxHz, fundHz * .95, fundHz * 1.05));
+        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(AppState.CurrentResult.SpectrumLeft, AppState.CurrentResult.Settings.RateToBufferRatio, maxHz, fundHz * .95, fundHz * 1.05));
+        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(AppState.CurrentResult.SpectrumRight, AppState.CurrentResult.Settings.RateToBufferRatio, maxHz, fundHz * .95, fundHz * 1.05));
 
         return new SweepPointResult()
         {
-            Index = AppState.CurrentHost.Cookie,
+            Index = AppState.CurrentResult.Cookie,
             Left = channelAResults,
             Right = channelBResults
         };
@@ -582,12 +582,12 @@ internal class HttpApiServer
     [ApiRoute("GET", "ThdPct", "/{FundFreq}/{MaxFreq}", "Gets the THD of the prior acquisition, expressed in percent (0 to 100).<H3>Arguments:</H3><B>FundFreq:</B> The frequency of the fundamental<br><B>MaxFreq:</B> The maximum frequency at which harmonics will be considered. This should be below the nyquist frequency (0.5 sample rate)<br><br><H3>Example:</H3><code>GET ThdPct/1000/20000</code><br><br><H3>Sample returned by server</H3>{\"SessionId\":\"286930\", \"Left\":\"0.001698239\", \"Right\":\"0.00153382\"}")]
     public SweepPointResult GetThdPct(double fundHz, double maxHz)
     {
-        double channelAResults = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(AppState.CurrentHost.SpectrumLeft, AppState.CurrentHost.Settings.RateToBufferRatio, maxHz, fundHz * .95, fundHz * 1.05)));
-        double channelBResults = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(AppState.CurrentHost.SpectrumRight, AppState.CurrentHost.Settings.RateToBufferRatio, maxHz, fundHz * .95, fundHz * 1.05)));
+        double channelAResults = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(AppState.CurrentResult.SpectrumLeft, AppState.CurrentResult.Settings.RateToBufferRatio, maxHz, fundHz * .95, fundHz * 1.05)));
+        double channelBResults = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeThd(AppState.CurrentResult.SpectrumRight, AppState.CurrentResult.Settings.RateToBufferRatio, maxHz, fundHz * .95, fundHz * 1.05)));
 
         return new SweepPointResult()
         {
-            Index = AppState.CurrentHost.Cookie,
+            Index = AppState.CurrentResult.Cookie,
             Left = channelAResults,
             Right = channelBResults
         };
@@ -609,17 +609,17 @@ internal class HttpApiServer
             ReturnError("Noise computation minFreq must be >1");
         }
 
-        if (max > 0.5 * AppState.CurrentHost.Settings.SampleRate)
+        if (max > 0.5 * AppState.CurrentResult.Settings.SampleRate)
         {
             ReturnError("Maximum frequency must be <= Fs/2=0.5 sampleRate");
         }
 
-        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(AppState.CurrentHost.SpectrumLeft, AppState.CurrentHost.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05));
-        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(AppState.CurrentHost.SpectrumRight, AppState.CurrentHost.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05));
+        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(AppState.CurrentResult.SpectrumLeft, AppState.CurrentResult.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05));
+        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(AppState.CurrentResult.SpectrumRight, AppState.CurrentResult.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05));
 
         return new SweepPointResult()
         {
-            Index = AppState.CurrentHost.Cookie,
+            Index = AppState.CurrentResult.Cookie,
             Left = channelAResults,
             Right = channelBResults
         };
@@ -642,17 +642,17 @@ internal class HttpApiServer
             ReturnError("Noise computation minFreq must be >1");
         }
 
-        if (max > 0.5 * AppState.CurrentHost.Settings.SampleRate)
+        if (max > 0.5 * AppState.CurrentResult.Settings.SampleRate)
         {
             ReturnError("Maximum frequency must be <= Fs/2=0.5 sampleRate");
         }
 
-        double channelAResults = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(AppState.CurrentHost.SpectrumLeft, AppState.CurrentHost.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05)));
-        double channelBResults = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(AppState.CurrentHost.SpectrumRight, AppState.CurrentHost.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05)));
+        double channelAResults = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(AppState.CurrentResult.SpectrumLeft, AppState.CurrentResult.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05)));
+        double channelBResults = ArrayHelpers.RatioToPercent(SignalExtensions.ToDecibels(SpectrumMath.ComputeHarmonicRatio(AppState.CurrentResult.SpectrumRight, AppState.CurrentResult.Settings.RateToBufferRatio, minHz, maxHz, fundHz * .95, fundHz * 1.05)));
 
         return new SweepPointResult()
         {
-            Index = AppState.CurrentHost.Cookie,
+            Index = AppState.CurrentResult.Cookie,
             Left = channelAResults,
             Right = channelBResults
         };
@@ -674,19 +674,19 @@ internal class HttpApiServer
             ReturnError("Noise computation minFreq must be >1");
         }
 
-        if (max > 0.5 * AppState.CurrentHost.Settings.SampleRate)
+        if (max > 0.5 * AppState.CurrentResult.Settings.SampleRate)
         {
             ReturnError("Maximum frequency must be <= Fs/2=0.5 sampleRate");
         }
 
-        SpectrumMath.GetWindowFactors(AppState.CurrentHost.Settings.WindowType, out double _, out double winScaling);
+        SpectrumMath.GetWindowFactors(AppState.CurrentResult.Settings.WindowType, out double _, out double winScaling);
 
-        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.SumBandPower(AppState.CurrentHost.SpectrumLeft, AppState.CurrentHost.Settings.RateToBufferRatio, winScaling, min, max, 0, 0));
-        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.SumBandPower(AppState.CurrentHost.SpectrumRight, AppState.CurrentHost.Settings.RateToBufferRatio, winScaling, min, max, 0, 0));
+        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.SumBandPower(AppState.CurrentResult.SpectrumLeft, AppState.CurrentResult.Settings.RateToBufferRatio, winScaling, min, max, 0, 0));
+        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.SumBandPower(AppState.CurrentResult.SpectrumRight, AppState.CurrentResult.Settings.RateToBufferRatio, winScaling, min, max, 0, 0));
 
         return new SweepPointResult()
         {
-            Index = AppState.CurrentHost.Cookie,
+            Index = AppState.CurrentResult.Cookie,
             Left = channelAResults,
             Right = channelBResults
         };
@@ -708,17 +708,17 @@ internal class HttpApiServer
             ReturnError("Noise computation minFreq must be >1");
         }
 
-        if (max > 0.5 * AppState.CurrentHost.Settings.SampleRate)
+        if (max > 0.5 * AppState.CurrentResult.Settings.SampleRate)
         {
             ReturnError("Maximum frequency must be <= Fs/2=0.5 sampleRate");
         }
 
-        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(AppState.CurrentHost.SpectrumLeft, AppState.CurrentHost.Settings.RateToBufferRatio, min, max));
-        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(AppState.CurrentHost.SpectrumRight, AppState.CurrentHost.Settings.RateToBufferRatio, min, max));
+        double channelAResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(AppState.CurrentResult.SpectrumLeft, AppState.CurrentResult.Settings.RateToBufferRatio, min, max));
+        double channelBResults = SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(AppState.CurrentResult.SpectrumRight, AppState.CurrentResult.Settings.RateToBufferRatio, min, max));
 
         return new SweepPointResult()
         {
-            Index = AppState.CurrentHost.Cookie,
+            Index = AppState.CurrentResult.Cookie,
             Left = channelAResults,
             Right = channelBResults
         };
@@ -740,17 +740,17 @@ internal class HttpApiServer
             ReturnError("Noise computation minFreq must be >1");
         }
 
-        if (max > 0.5 * AppState.CurrentHost.Settings.SampleRate)
+        if (max > 0.5 * AppState.CurrentResult.Settings.SampleRate)
         {
             ReturnError("Maximum frequency must be <= Fs/2=0.5 sampleRate");
         }
 
-        double channelAResults = SpectrumMath.FindPeakFrequency(AppState.CurrentHost.SpectrumLeft, AppState.CurrentHost.Settings.RateToBufferRatio, min, max);
-        double channelBResults = SpectrumMath.FindPeakFrequency(AppState.CurrentHost.SpectrumRight, AppState.CurrentHost.Settings.RateToBufferRatio, min, max);
+        double channelAResults = SpectrumMath.FindPeakFrequency(AppState.CurrentResult.SpectrumLeft, AppState.CurrentResult.Settings.RateToBufferRatio, min, max);
+        double channelBResults = SpectrumMath.FindPeakFrequency(AppState.CurrentResult.SpectrumRight, AppState.CurrentResult.Settings.RateToBufferRatio, min, max);
 
         return new SweepPointResult()
         {
-            Index = AppState.CurrentHost.Cookie,
+            Index = AppState.CurrentResult.Cookie,
             Left = channelAResults,
             Right = channelBResults
         };
@@ -761,11 +761,11 @@ internal class HttpApiServer
     {
         return new SpectrumResult()
         {
-            Index = AppState.CurrentHost.Cookie,
-            Dx = AppState.CurrentHost.Settings.RateToBufferRatio,
-            Left = AppState.CurrentHost.SpectrumLeft,
-            Right = AppState.CurrentHost.SpectrumRight,
-            Points = AppState.CurrentHost.Settings.BufferSize
+            Index = AppState.CurrentResult.Cookie,
+            Dx = AppState.CurrentResult.Settings.RateToBufferRatio,
+            Left = AppState.CurrentResult.SpectrumLeft,
+            Right = AppState.CurrentResult.SpectrumRight,
+            Points = AppState.CurrentResult.Settings.BufferSize
         };
     }
 
@@ -774,11 +774,11 @@ internal class HttpApiServer
     {
         return new SpectrumResult()
         {
-            Index = AppState.CurrentHost.Cookie,
-            Dx = 1.0/AppState.CurrentHost.Settings.SampleRate,
-            Left = AppState.CurrentHost.ResultLeft,
-            Right = AppState.CurrentHost.ResultRight,
-            Points = AppState.CurrentHost.Settings.BufferSize
+            Index = AppState.CurrentResult.Cookie,
+            Dx = 1.0/AppState.CurrentResult.Settings.SampleRate,
+            Left = AppState.CurrentResult.ResultLeft,
+            Right = AppState.CurrentResult.ResultRight,
+            Points = AppState.CurrentResult.Settings.BufferSize
         };
     }
 
@@ -813,7 +813,7 @@ internal class HttpApiServer
 
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.Cookie,
+            Value = AppState.CurrentResult.Cookie,
         };
     }
 
@@ -825,7 +825,7 @@ internal class HttpApiServer
             ReturnWarning(Strings.Get(64863));
             return new CounterResult()
             {
-                Value = AppState.CurrentHost.Cookie,
+                Value = AppState.CurrentResult.Cookie,
             };
         }
 
@@ -859,7 +859,7 @@ internal class HttpApiServer
 
             return new CounterResult()
             {
-                Value = AppState.CurrentHost.Cookie,
+                Value = AppState.CurrentResult.Cookie,
             };
         }
         finally
@@ -876,7 +876,7 @@ internal class HttpApiServer
             ReturnWarning(Strings.Get(64881));
             return new CounterResult()
             {
-                Value = AppState.CurrentHost.Cookie,
+                Value = AppState.CurrentResult.Cookie,
             };
         }
 
@@ -895,7 +895,7 @@ internal class HttpApiServer
 
             return new CounterResult()
             {
-                Value = AppState.CurrentHost.Cookie,
+                Value = AppState.CurrentResult.Cookie,
             };
         }
         finally
@@ -916,14 +916,14 @@ internal class HttpApiServer
         {
             return new FlagResult()
             {
-                Value = AppState.CurrentHost.Cookie,
+                Value = AppState.CurrentResult.Cookie,
                 Flag = true
             };
         }
 
         return new FlagResult()
         {
-            Value = AppState.CurrentHost.Cookie,
+            Value = AppState.CurrentResult.Cookie,
             Flag = false
         };
     }
@@ -945,7 +945,7 @@ internal class HttpApiServer
 
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.Cookie,
+            Value = AppState.CurrentResult.Cookie,
         };
     }
 
@@ -955,7 +955,7 @@ internal class HttpApiServer
         Playback.SetGain(volume);
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.Cookie,
+            Value = AppState.CurrentResult.Cookie,
         };
     }
 
@@ -965,7 +965,7 @@ internal class HttpApiServer
         Playback.Stop();
         return new CounterResult()
         {
-            Value = AppState.CurrentHost.Cookie,
+            Value = AppState.CurrentResult.Cookie,
         };
     }
 

@@ -240,7 +240,7 @@ internal class SpectrumMath
         }
 
         int peakBin = FindPeakBin(spectrum, startBin, stopBin);
-        GetWindowFactors(AppState.CurrentHost.Settings.WindowType, out double amplitudeCorrection, out double energyCorrection);
+        GetWindowFactors(AppState.CurrentResult.Settings.WindowType, out double amplitudeCorrection, out double energyCorrection);
         return SumBins(spectrum, 1, peakBin, peakBin, 0, 0);
     }
 

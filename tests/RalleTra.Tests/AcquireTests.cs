@@ -533,10 +533,10 @@ namespace RalleTra.Tests
             Assert.Equal(WindowTypes.Hann, AppState.AppSettings.AcqSettings.WindowType);
             Assert.NotEqual(before, window.Ui(() => Pane.CurveList[0].Points[20].Y));
             // Before the first capture there is nothing to process again
-            AcquisitionResult host = AppState.CurrentHost;
-            AppState.CurrentHost = null;
+            AcquisitionResult host = AppState.CurrentResult;
+            AppState.CurrentResult = null;
             Click(Button(ButtonId.WindowFunctionFlatTop));
-            AppState.CurrentHost = host;
+            AppState.CurrentResult = host;
             Assert.Equal(WindowTypes.FlatTop, AppState.AppSettings.AcqSettings.WindowType);
             Gen1Off();
         }

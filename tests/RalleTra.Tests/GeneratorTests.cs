@@ -156,7 +156,7 @@ namespace RalleTra.Tests
             Acquire();
 
             double[] response = Enumerable.Range(0, 40).Select(i => 100 * Math.Pow(100, i / 40.0))
-                .Select(f => SignalExtensions.ToDecibels(AppState.CurrentHost.SpectrumLeft[(int)Math.Round(f / AppState.CurrentHost.Settings.RateToBufferRatio)])).ToArray();
+                .Select(f => SignalExtensions.ToDecibels(AppState.CurrentResult.SpectrumLeft[(int)Math.Round(f / AppState.CurrentResult.Settings.RateToBufferRatio)])).ToArray();
             Assert.True(response.Max() - response.Min() < 0.5, string.Join(" ", response.Select(r => r.ToString("0.00"))));
         }
 
@@ -199,17 +199,17 @@ namespace RalleTra.Tests
         {
             AppState.AppSettings.AcqSettings.SigGen1AmpDbv = -10;
             Switch(ButtonId.Generator1Enable, true);
-            AcquisitionResult before = AppState.CurrentHost;
+            AcquisitionResult before = AppState.CurrentResult;
             DlgAcquisition dlg = window.Ui(() => { DlgAcquisition d = new DlgAcquisition(); d.Show(); return d; });
             try
             {
                 window.Ui(() => { Tab(dlg, "tabPagePlay"); Click(dlg, "btnStartPlay"); });
-                Until(() => AppState.CurrentHost != before, 10);
-                AcquisitionResult first = AppState.CurrentHost;
-                Until(() => AppState.CurrentHost != first, 10);
+                Until(() => AppState.CurrentResult != before, 10);
+                AcquisitionResult first = AppState.CurrentResult;
+                Until(() => AppState.CurrentResult != first, 10);
                 Assert.Equal(ConnectionState.Acquiring, AcquisitionController.State);
                 Assert.Equal(-10, Peak(900, 1100), 1);
-                Assert.Equal(-10, SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(AppState.CurrentHost.SpectrumRight, AppState.CurrentHost.Settings.RateToBufferRatio, 900, 1100)), 1);
+                Assert.Equal(-10, SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(AppState.CurrentResult.SpectrumRight, AppState.CurrentResult.Settings.RateToBufferRatio, 900, 1100)), 1);
 
                 window.Ui(() => Click(dlg, "btnStopPlay"));
                 Until(() => AcquisitionController.State == ConnectionState.Idle, 10);
@@ -334,7 +334,7 @@ namespace RalleTra.Tests
         [Fact]
         public void TriggeredCaptureTakesTheSignalThatCrossesTheThreshold()
         {
-            AcquisitionResult before = AppState.CurrentHost;
+            AcquisitionResult before = AppState.CurrentResult;
             DlgAcquisition dlg = window.Ui(() => { DlgAcquisition d = new DlgAcquisition(); d.Show(); return d; });
             try
             {
@@ -344,7 +344,7 @@ namespace RalleTra.Tests
                 double[] tone = Enumerable.Range(0, 48000).Select(i => Math.Sqrt(2) * 0.5 * Math.Sin(2 * Math.PI * 1000 * i / 48000)).ToArray();
                 AnalyzerEmulator.FeedInput(tone, new double[tone.Length]);
 
-                Until(() => AppState.CurrentHost != before && !Acquisition.IsAcquiring(), 10);
+                Until(() => AppState.CurrentResult != before && !Acquisition.IsAcquiring(), 10);
                 Assert.Equal(-6, Peak(900, 1100), 0);
                 // the level can be changed for the next measurement
                 Until(() => window.Ui(() => Field(dlg, "numGen1Level").Enabled), 5);
@@ -531,7 +531,7 @@ namespace RalleTra.Tests
         {
             Task run = window.Ui(() => AcquisitionController.RunAcquisitionAsync(false));
             Assert.True(run.Wait(TimeSpan.FromSeconds(30)), "the acquisition did not end");
-            Assert.NotNull(AppState.CurrentHost.SpectrumLeft);
+            Assert.NotNull(AppState.CurrentResult.SpectrumLeft);
         }
 
         /// <summary>
@@ -547,13 +547,13 @@ namespace RalleTra.Tests
 
         private static double Peak(double startHz, double stopHz)
         {
-            AcquisitionResult host = AppState.CurrentHost;
+            AcquisitionResult host = AppState.CurrentResult;
             return SignalExtensions.ToDecibels(SpectrumMath.ComputeWindowedPower(host.SpectrumLeft, host.Settings.RateToBufferRatio, startHz, stopHz));
         }
 
         private static double Rms(double startHz, double stopHz)
         {
-            AcquisitionResult host = AppState.CurrentHost;
+            AcquisitionResult host = AppState.CurrentResult;
             SpectrumMath.GetWindowFactors(host.Settings.WindowType, out double _, out double scale);
             return SignalExtensions.ToDecibels(SpectrumMath.SumBandPower(host.SpectrumLeft, host.Settings.RateToBufferRatio, scale, startHz, stopHz, 0, 0));
         }

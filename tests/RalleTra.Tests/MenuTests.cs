@@ -99,7 +99,7 @@ namespace RalleTra.Tests
         // One acquisition of the 1 kHz, 0 dBV tone of generator 1
         private void Acquire()
         {
-            AcquisitionResult last = AppState.CurrentHost;
+            AcquisitionResult last = AppState.CurrentResult;
             window.Ui(() =>
             {
                 AppState.AppSettings.AcqSettings.OutputSource = OutputSources.Sine;
@@ -109,7 +109,7 @@ namespace RalleTra.Tests
                 AcquisitionController.Start();
             });
             DateTime end = DateTime.Now.AddSeconds(30);
-            while (!window.Ui(() => AcquisitionController.State == ConnectionState.Idle && AppState.CurrentHost != last))
+            while (!window.Ui(() => AcquisitionController.State == ConnectionState.Idle && AppState.CurrentResult != last))
             {
                 Assert.True(DateTime.Now < end, "no acquisition");
                 Thread.Sleep(50);
@@ -157,18 +157,18 @@ namespace RalleTra.Tests
             Click(new[] { File, Export, 59279 }, file);
             double[][] rows = System.IO.File.ReadAllLines(file).Where(l => !l.StartsWith("#") && l.Contains(','))
                 .Select(l => l.Split(',').Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray()).ToArray();
-            Assert.Equal(AppState.CurrentHost.SpectrumLeft.Length, rows.Length);
+            Assert.Equal(AppState.CurrentResult.SpectrumLeft.Length, rows.Length);
             double[] peak = rows.OrderBy(r => r[1]).Last();
             Assert.InRange(peak[0], 985, 1015);
             Assert.InRange(peak[1], -0.5, 0.5);
-            Assert.Equal(AppState.CurrentHost.Settings.RateToBufferRatio, rows[1][0], 2);
+            Assert.Equal(AppState.CurrentResult.Settings.RateToBufferRatio, rows[1][0], 2);
         }
 
         [Fact]
         public void FrequencySeriesAndPeakReportAreOfTheMeasurementGiven()
         {
             Acquire();
-            AcquisitionResult measured = AppState.CurrentHost;
+            AcquisitionResult measured = AppState.CurrentResult;
             window.Ui(() => AppState.AppSettings.AcqSettings.BufferSize /= 2);
             Acquire();
             string file = Path.Combine(dir, "f.csv");
@@ -189,7 +189,7 @@ namespace RalleTra.Tests
         public void ExportedTimeSeriesReimportsToTheSameSpectrum()
         {
             Acquire();
-            AcquisitionResult measured = AppState.CurrentHost;
+            AcquisitionResult measured = AppState.CurrentResult;
             double[] spectrum = measured.SpectrumLeft;
             string file = Path.Combine(dir, "t.csv");
             Click(new[] { File, Export, 59303 }, file);
@@ -199,12 +199,12 @@ namespace RalleTra.Tests
             window.Ui(() => AppState.AppSettings.AcqSettings.BufferSize = fftSize / 2);
             Click(new[] { File, Import, 58419 }, file);
             Assert.Equal(fftSize / 2, AppState.AppSettings.AcqSettings.BufferSize);
-            Assert.Equal(fftSize, AppState.CurrentHost.Settings.BufferSize);
-            Assert.NotSame(measured, AppState.CurrentHost);
-            Assert.Equal(spectrum.Length, AppState.CurrentHost.SpectrumLeft.Length);
+            Assert.Equal(fftSize, AppState.CurrentResult.Settings.BufferSize);
+            Assert.NotSame(measured, AppState.CurrentResult);
+            Assert.Equal(spectrum.Length, AppState.CurrentResult.SpectrumLeft.Length);
             for (int i = 0; i < spectrum.Length; i++)
             {
-                Assert.Equal(spectrum[i], AppState.CurrentHost.SpectrumLeft[i], 4);
+                Assert.Equal(spectrum[i], AppState.CurrentResult.SpectrumLeft[i], 4);
             }
         }
 
@@ -212,12 +212,12 @@ namespace RalleTra.Tests
         public void AFileThatFailsToLoadLeavesTheDisplayAsItWas()
         {
             Acquire();
-            AcquisitionResult shown = AppState.CurrentHost;
+            AcquisitionResult shown = AppState.CurrentResult;
             string file = Path.Combine(dir, "bad.wav");
             System.IO.File.WriteAllText(file, "no wave");
             Assert.Single(Click(new[] { File, Import, 58414 }, file).Skip(1));
             Assert.Contains(Strings.Get(14898), Click(new[] { File, Import, 58419 }, file).Last());
-            Assert.Same(shown, AppState.CurrentHost);
+            Assert.Same(shown, AppState.CurrentResult);
         }
 
         [Fact]
@@ -229,7 +229,7 @@ namespace RalleTra.Tests
             Assert.Equal(AppState.AppSettings.AcqSettings.SampleRate, WaveSampleRate(file));
 
             Click(new[] { File, Import, 58414 }, file);
-            AcquisitionResult loaded = AppState.CurrentHost;
+            AcquisitionResult loaded = AppState.CurrentResult;
             Assert.Equal(loaded.Settings.PreBuf + loaded.Settings.BufferSize + loaded.Settings.PostBuf, loaded.ResultLeft.Length);
             int peak = Array.IndexOf(loaded.SpectrumLeft, loaded.SpectrumLeft.Max());
             Assert.InRange(peak * loaded.Settings.RateToBufferRatio, 950, 1050);

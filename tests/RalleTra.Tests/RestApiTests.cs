@@ -126,7 +126,7 @@ namespace RalleTra.Tests
         {
             Dictionary<string, string> version = Json(HttpMethod.Get, "Status/Version");
             Assert.Equal(typeof(HttpApiServer).Assembly.GetName().Version.Major, Convert.ToDouble(version["Value"]), 0.1);
-            Assert.Equal(AppState.CurrentHost.Cookie.ToString(), version["SessionId"]);
+            Assert.Equal(AppState.CurrentResult.Cookie.ToString(), version["SessionId"]);
             System.Windows.Forms.ToolStripItem remote = window.Ui(() => window.Form.StatusBar.Items[(int)StatusStripEnum.Remote]);
             Assert.StartsWith("REST ", window.Ui(() => remote.Text));
 
@@ -218,7 +218,7 @@ namespace RalleTra.Tests
         {
             SetUpOneKilohertz();
             string session = Json(HttpMethod.Post, "Acquisition")["SessionId"];
-            Assert.Equal(AppState.CurrentHost.Cookie.ToString(), session);
+            Assert.Equal(AppState.CurrentResult.Cookie.ToString(), session);
 
             Dictionary<string, string> rms = Json(HttpMethod.Get, "RmsDbv/20/20000");
             Assert.Equal(session, rms["SessionId"]);
@@ -238,14 +238,14 @@ namespace RalleTra.Tests
             double dx = Convert.ToDouble(spectrum["Dx"]);
             Assert.Equal(48000.0 / 32768, dx, 1e-9);
             double[] left = Doubles(spectrum["Left"]);
-            Assert.Equal(AppState.CurrentHost.SpectrumLeft.Length, left.Length);
+            Assert.Equal(AppState.CurrentResult.SpectrumLeft.Length, left.Length);
             Assert.Equal(1.0, left.Max(), 0.02);
             Assert.Equal(1000, Array.IndexOf(left, left.Max()) * dx, 2.0);
 
             Dictionary<string, string> time = Json(HttpMethod.Get, "Data/Time/Input");
             Assert.Equal(1.0 / 48000, Convert.ToDouble(time["Dx"]), 1e-12);
             double[] right = Doubles(time["Right"]);
-            Assert.Equal(AppState.CurrentHost.ResultRight.Length, right.Length);
+            Assert.Equal(AppState.CurrentResult.ResultRight.Length, right.Length);
             Assert.Equal(Math.Sqrt(2), right.Max(), 0.03);
         }
 
