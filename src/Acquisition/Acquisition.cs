@@ -156,7 +156,7 @@ internal static class Acquisition
                 else if (result.Settings.OutputSource == RalleTra.OutputSources.Sine)
                 {
                     if (result.Settings.SigGen1Enabled || result.Settings.SigGen2Enabled)
-                        SignalGenerator2.GenerateSignal(result, true, 0u);
+                        SignalGenerator.GenerateSignal(result, true, 0u);
                 }
                 else if (result.Settings.OutputSource == RalleTra.OutputSources.Multitone)
                 {
@@ -450,7 +450,7 @@ internal static class Acquisition
                 buffers[i].Data.Settings = AppState.AppSettings.AcqSettings;
                 buffers[i].Data.InputLeft = new double[4096];
                 buffers[i].Data.InputRight = new double[buffers[i].Data.InputLeft.Length];
-                generatorCookie = SignalGenerator2.GenerateSignal(buffers[i].Data, AddRamps: false, generatorCookie);
+                generatorCookie = SignalGenerator.GenerateSignal(buffers[i].Data, AddRamps: false, generatorCookie);
 
                 if (AppState.Engine.IsOutputSwapped(aq))
                 {
@@ -484,7 +484,7 @@ internal static class Acquisition
 
                 UsbConnection.CompleteWrite();
 
-                generatorCookie = SignalGenerator2.GenerateSignal(buffers[buf].Data, AddRamps: false, generatorCookie);
+                generatorCookie = SignalGenerator.GenerateSignal(buffers[buf].Data, AddRamps: false, generatorCookie);
 
                 if (AppState.Engine.IsOutputSwapped(aq))
                 {
@@ -655,7 +655,7 @@ internal static class Acquisition
                 buffers[i].Data.InputLeft = new double[4096];
                 buffers[i].Data.InputRight = new double[4096];
 
-                generatorCookie = SignalGenerator2.GenerateSignal(buffers[i].Data, false, generatorCookie);
+                generatorCookie = SignalGenerator.GenerateSignal(buffers[i].Data, false, generatorCookie);
 
                 if (AppState.AppSettings.FpIs2Width == 16)
                 {
@@ -683,7 +683,7 @@ internal static class Acquisition
             {
                 UsbConnection.CompleteStreamWrite();
 
-                generatorCookie = SignalGenerator2.GenerateSignal(buffers[buf].Data, false, generatorCookie);
+                generatorCookie = SignalGenerator.GenerateSignal(buffers[buf].Data, false, generatorCookie);
 
                 if (AppState.AppSettings.FpIs2Width == 16)
                 {

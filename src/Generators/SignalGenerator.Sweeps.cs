@@ -1,6 +1,6 @@
 using System;
 
-internal static class SignalGenerator
+internal static partial class SignalGenerator
 {
     public static void GenerateSweep(AcquisitionResult result, out double windowLength, out bool lowChirpFreq)
     {

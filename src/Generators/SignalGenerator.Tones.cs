@@ -1,7 +1,7 @@
 using System;
 using RalleTra;
 
-static class SignalGenerator2 {
+static partial class SignalGenerator {
     public static uint GenerateSignal(AcquisitionResult settings, bool AddRamps = true, uint StartSample = 0) {
         bool DoRounding = settings.Settings.RoundFreqs;
 
