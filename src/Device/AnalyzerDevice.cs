@@ -16,7 +16,7 @@ internal class AnalyzerDevice : AnalyzerDeviceBase
     public readonly int[] GainSteps = new int[] { -12, -2, 8, 18 };
     public readonly int[] SampleRates = new int[] { 48000, 96000, 192000 };
     private int lastGain = int.MinValue;
-    private int currentChannel = int.MaxValue;
+    private int currentRange = int.MaxValue;
 
     public AnalyzerDevice()
     {
@@ -40,7 +40,7 @@ internal class AnalyzerDevice : AnalyzerDeviceBase
             this.isOpen = true;
             this.ResetCounters();
             this.lastGain = int.MinValue;
-            this.currentChannel = int.MaxValue;
+            this.currentRange = int.MaxValue;
             return this.isOpen;
         }
         catch
@@ -104,24 +104,24 @@ internal class AnalyzerDevice : AnalyzerDeviceBase
         return Math.Pow(10d, 1.625) * Math.Sqrt(2d);
     }
 
-    public override void SetInputRange(int channel)
+    public override void SetInputRange(int range)
     {
-        if (!this.AllBins.Contains(channel))
+        if (!this.AllBins.Contains(range))
         {
             throw new CalibrationException(Strings.Get(16035));
         }
-        this.InputRange = channel;
-        if (channel == this.currentChannel)
+        this.InputRange = range;
+        if (range == this.currentRange)
         {
             return;
         }
         this.lastChange = DateTime.Now;
         this.rangeSwitched = false;
-        if (channel < 18 && this.currentChannel >= 18 || channel >= 18 && this.currentChannel < 18)
+        if (range < 18 && this.currentRange >= 18 || range >= 18 && this.currentRange < 18)
         {
             this.rangeSwitched = true;
         }
-        switch (channel)
+        switch (range)
         {
             case 0:
                 UsbConnection.WriteRegister(5, 0U);
@@ -150,7 +150,7 @@ internal class AnalyzerDevice : AnalyzerDeviceBase
             default:
                 throw new CalibrationException(Strings.Get(16004));
         }
-        this.currentChannel = channel;
+        this.currentRange = range;
     }
 
     public override void Start()

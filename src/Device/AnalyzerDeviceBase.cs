@@ -16,7 +16,7 @@ abstract class AnalyzerDeviceBase
     public abstract bool Open();
     public abstract void Close();
     public abstract bool IsOpen { get; }
-    public abstract void SetInputRange(int channel);
+    public abstract void SetInputRange(int range);
     public abstract void SelectOutputRange(double level, out int gain);
     public abstract int GetOutputRange();
     public abstract void Configure(Command command, int value);
