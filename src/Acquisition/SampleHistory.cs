@@ -126,17 +126,17 @@ internal static class SampleHistory
     /// <summary>
     /// Load new arrays into the averagers
     /// </summary>
-    /// <param name="newFFT">New values for the first averager</param>
-    /// <param name="newSignal">New values for the second averager</param>
-    public static void PushSamples(double[] newFFT, double[] newSignal)
+    /// <param name="newLeft">New values for the first averager</param>
+    /// <param name="newRight">New values for the second averager</param>
+    public static void PushSamples(double[] newLeft, double[] newRight)
     {
         // Check for no data and return
-        if (newFFT == null) return;
-        if (newSignal == null) return;
+        if (newLeft == null) return;
+        if (newRight == null) return;
 
-        m_leftAvgr.Push(newFFT);
+        m_leftAvgr.Push(newLeft);
 
-        m_rightAvgr.Push(newSignal);
+        m_rightAvgr.Push(newRight);
     }
 
     /// <summary>
