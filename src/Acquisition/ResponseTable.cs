@@ -16,31 +16,30 @@ internal static class ResponseTable
         {
             curve = new InterpolatedCurve();
             SourcePath = path;
-            string[] array = File.ReadAllLines(path);
-            string[] array2 = array;
-            for (int i = 0; i < array2.Length; i++)
+            string[] lines = File.ReadAllLines(path);
+            for (int i = 0; i < lines.Length; i++)
             {
-                string array3 = array2[i].Trim(new char[]
+                string line = lines[i].Trim(new char[]
                 {
                     ' ',
                     '\t'
                 });
-                if (!(array3 == "") && array3[0] != '#' && array3[0] != '*')
+                if (!(line == "") && line[0] != '#' && line[0] != '*')
                 {
-                    string[] array4 = array3.Split(new char[]
+                    string[] fields = line.Split(new char[]
                     {
                         ',',
                         '\t'
                     });
-                    if (array4.Count() == 2)
+                    if (fields.Count() == 2)
                     {
-                        Point2D point = new Point2D(Convert.ToDouble(array4[0], CultureInfo.InvariantCulture), Math.Pow(10, Convert.ToDouble(array4[1], CultureInfo.InvariantCulture) / 20));
+                        Point2D point = new Point2D(Convert.ToDouble(fields[0], CultureInfo.InvariantCulture), Math.Pow(10, Convert.ToDouble(fields[1], CultureInfo.InvariantCulture) / 20));
                         point.Y = 1 / point.Y;
                         curve.Add(point);
                     }
                     else
                     {
-                        throw new InvalidDataException("Filter file has incorrect record :" + array3);
+                        throw new InvalidDataException("Filter file has incorrect record :" + line);
                     }
                 }
             }
