@@ -36,9 +36,9 @@ internal static class LogDecoder
         var ralleTraLogBinary = ReadBytes(content, ralleTraLogPayloadOffset, ralleTraLogPayloadSize);
         ralleTraLogBinary = ShiftContents(ralleTraLogBinary, ralleTraLogPayloadShift);
         double logClockHz = 1.5E+08;
-        var sampleRate = 256;
+        var clockDivider = 256;
         var cpuSpeed = 200;
-        var ralleTraLogTimeBase = 1.0 / logClockHz * sampleRate;
+        var ralleTraLogTimeBase = 1.0 / logClockHz * clockDivider;
         var offset = 0;
         double ralleTraLogTime = 0;
         double ralleTraLogTimePrevious = 0;
