@@ -166,21 +166,21 @@ internal class AnalyzerDevice : AnalyzerDeviceBase
         }
     }
 
-    public override void GetOutputCorrection(int channel, out double left, out double right)
+    public override void GetOutputCorrection(int range, out double left, out double right)
     {
-        left = SignalExtensions.FromDecibels(CalibrationRunner.GetValueOrDefault<int, double>(CalibrationRunner.SecondPhaseXDeltas, channel, 0d));
-        right = SignalExtensions.FromDecibels(CalibrationRunner.GetValueOrDefault<int, double>(CalibrationRunner.SecondPhaseYDeltas, channel, 0d));
+        left = SignalExtensions.FromDecibels(CalibrationRunner.GetValueOrDefault<int, double>(CalibrationRunner.SecondPhaseXDeltas, range, 0d));
+        right = SignalExtensions.FromDecibels(CalibrationRunner.GetValueOrDefault<int, double>(CalibrationRunner.SecondPhaseYDeltas, range, 0d));
     }
 
-    public override void GetInputCorrection(int channel, out double left, out double right)
+    public override void GetInputCorrection(int range, out double left, out double right)
     {
-        left = SignalExtensions.FromDecibels(CalibrationRunner.GetValueOrDefault<int, double>(CalibrationRunner.FirstPhaseXDeltas, channel, 0d));
-        right = SignalExtensions.FromDecibels(CalibrationRunner.GetValueOrDefault<int, double>(CalibrationRunner.FirstPhaseYDeltas, channel, 0d));
+        left = SignalExtensions.FromDecibels(CalibrationRunner.GetValueOrDefault<int, double>(CalibrationRunner.FirstPhaseXDeltas, range, 0d));
+        right = SignalExtensions.FromDecibels(CalibrationRunner.GetValueOrDefault<int, double>(CalibrationRunner.FirstPhaseYDeltas, range, 0d));
     }
 
-    public override double GetScale(int channel)
+    public override double GetScale(int range)
     {
-        return SignalExtensions.FromDecibels(-channel - 3);
+        return SignalExtensions.FromDecibels(-range - 3);
     }
 
     public override void SelectOutputRange(double level, out int gain)

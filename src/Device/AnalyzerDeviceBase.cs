@@ -168,19 +168,19 @@ abstract class AnalyzerDeviceBase
         return false;
     }
 
-    public virtual void GetOutputCorrection(int channel, out double left, out double right)
+    public virtual void GetOutputCorrection(int range, out double left, out double right)
     {
         left = 1;
         right = 1;
     }
 
-    public virtual void GetInputCorrection(int channel, out double left, out double right)
+    public virtual void GetInputCorrection(int range, out double left, out double right)
     {
         left = 1;
         right = 1;
     }
 
-    public virtual double GetScale(int channel)
+    public virtual double GetScale(int range)
     {
         return 1;
     }
