@@ -64,23 +64,23 @@ internal class HidBridge
         stream.Write(array, 0, array.Length);
         DateTime now = DateTime.Now;
         progress.Report("Send buffer...");
-        int num = 0;
-        while (num < buffer.Length)
+        int offset = 0;
+        while (offset < buffer.Length)
         {
             if (DateTime.Now.Subtract(now).TotalSeconds > 0.2)
             {
-                progress.Report($"Bytes left {num} / {buffer.Length}");
+                progress.Report($"Bytes left {offset} / {buffer.Length}");
                 now = DateTime.Now;
             }
             uint[] words = new uint[7];
             for (int i = 0; i < 7; i++)
             {
-                words[i] = BitConverter.ToUInt32(buffer, num + i * 4);
+                words[i] = BitConverter.ToUInt32(buffer, offset + i * 4);
             }
             Log2.LogText("Sending 28 bytes");
             byte[] array2 = BuildDataPacket(words);
             stream.Write(array2, 0, array2.Length);
-            num += 28;
+            offset += 28;
         }
         progress.Report("Done.");
     }
