@@ -426,7 +426,7 @@ namespace RalleTra.Tests
                     All(d).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
                     button = All(d).OfType<Button>().First(b => b.Text == "Save" || b.Text == "Open");
                 }
-                else if (d is ConformanceExportDialog)
+                else if (d is TraceNameDialog)
                 {
                     All(d).OfType<TextBox>().First().Text = name;
                 }

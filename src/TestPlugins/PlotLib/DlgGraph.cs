@@ -714,7 +714,7 @@ namespace RalleTra.TestPlugins.PlotLib
                 return;
             if (chosenCurveComboBox.SelectedIndex == -1)
                 return;
-            ConformanceExportDialog nameDialog = new ConformanceExportDialog(((LineItem)graph.GraphPane.CurveList[chosenCurveComboBox.SelectedIndex]).Label.Text);
+            TraceNameDialog nameDialog = new TraceNameDialog(((LineItem)graph.GraphPane.CurveList[chosenCurveComboBox.SelectedIndex]).Label.Text);
             DialogResult dialogResult = nameDialog.ShowDialog();
 
 
@@ -795,7 +795,7 @@ namespace RalleTra.TestPlugins.PlotLib
                     string name = Path.GetFileNameWithoutExtension(openFileDialog1.FileNames[i]);
                     if (openFileDialog1.FileNames.Length == 1)
                     {
-                        var prompt = new ConformanceExportDialog(name);
+                        var prompt = new TraceNameDialog(name);
 
                         if (prompt.ShowDialog() == DialogResult.OK)
                         {

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-internal class ConformanceExportDialog : Form
+internal class TraceNameDialog : Form
 {
     public string EnteredText;
 
@@ -16,13 +16,13 @@ internal class ConformanceExportDialog : Form
 
     private Button button2;
 
-    public ConformanceExportDialog(string path)
+    public TraceNameDialog(string path)
     {
         InitializeComponent();
         tbPath.Text = path;
     }
 
-    private void ConformanceExportDialog_FormClosing(object sender, FormClosingEventArgs e)
+    private void TraceNameDialog_FormClosing(object sender, FormClosingEventArgs e)
     {
         EnteredText = tbPath.Text;
     }
@@ -70,16 +70,16 @@ internal class ConformanceExportDialog : Form
         base.Controls.Add(button1);
         base.Controls.Add(tbPath);
         FormBorderStyle = FormBorderStyle.FixedDialog;
-        base.Name = "ConformanceExportDialog";
+        base.Name = "TraceNameDialog";
         StartPosition = FormStartPosition.CenterParent;
         Text = "Enter file path to save";
-        base.FormClosing += new FormClosingEventHandler(ConformanceExportDialog_FormClosing);
-        base.Load += new EventHandler(ConformanceExportDialog_Load);
+        base.FormClosing += new FormClosingEventHandler(TraceNameDialog_FormClosing);
+        base.Load += new EventHandler(TraceNameDialog_Load);
         ResumeLayout(false);
         PerformLayout();
     }
 
-    private void ConformanceExportDialog_Load(object sender, EventArgs e)
+    private void TraceNameDialog_Load(object sender, EventArgs e)
     {
     }
 }
