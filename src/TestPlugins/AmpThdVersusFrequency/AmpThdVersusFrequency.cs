@@ -242,7 +242,7 @@ namespace RalleTra.TestPlugins.AmpThdVersusFrequency
                 var count = MeasurementSequence.Where(c => c.Index == seq).Count();
 
                 var pplTHD = new ZedGraph.PointPairList();
-                var pplWolframBestCurve = new ZedGraph.PointPairList();
+                var pplTHDRight = new ZedGraph.PointPairList();
 
                 SweepRecord pt = null;
 
@@ -251,14 +251,14 @@ namespace RalleTra.TestPlugins.AmpThdVersusFrequency
                 {
                     pt = MeasurementSequence[seq * count + j];
                     pplTHD.Add(new ZedGraph.PointPair(pt.FrequencyHz, pt.Result.Left));
-                    pplWolframBestCurve.Add(new ZedGraph.PointPair(pt.FrequencyHz, pt.Result.Right));
+                    pplTHDRight.Add(new ZedGraph.PointPair(pt.FrequencyHz, pt.Result.Right));
                 }
 
                 graph.AddY1Trace("THD @ " + pt.Label, pplTHD, graph.GetColorList()[seq * 2], 2, false);
 
                 if (settings.PlotRight)
                 {
-                    graph.AddY1Trace("THD WBC @ " + pt.Label, pplWolframBestCurve, graph.GetColorList()[seq * 2 + 1], 2, false);
+                    graph.AddY1Trace("THD WBC @ " + pt.Label, pplTHDRight, graph.GetColorList()[seq * 2 + 1], 2, false);
                 }
             }
 
