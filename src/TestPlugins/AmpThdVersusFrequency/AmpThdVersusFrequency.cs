@@ -202,18 +202,18 @@ namespace RalleTra.TestPlugins.AmpThdVersusFrequency
                 await Analyzer.DoAcquisition();
 
                 // Take data for our frequency and level
-                var responseVoltage = await Analyzer.MeasurePeakFrequency(AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
+                var fundamental = await Analyzer.MeasurePeakFrequency(AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
 
                 // Idenity measured for harmonic distortion method
                 if (settings.IsTHDpN == true)
                 {
-                    var thdpn = await Analyzer.GetTHDpN(responseVoltage.Left, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
+                    var thdpn = await Analyzer.GetTHDpN(fundamental.Left, AppState.AppSettings.MeasureStartFreq, AppState.AppSettings.MeasureStopFreq);
 
                     MeasurementSequence[i].Result = thdpn;
                 }
                 else
                 {
-                    var thd = await Analyzer.GetTHD(responseVoltage.Left, AppState.AppSettings.MeasureStopFreq);
+                    var thd = await Analyzer.GetTHD(fundamental.Left, AppState.AppSettings.MeasureStopFreq);
 
                     MeasurementSequence[i].Result = thd;
                 }
