@@ -187,12 +187,12 @@ namespace RalleTra.TestPlugins.AmpThdVersusFrequency
                 statusUpdateCallback?.Invoke($"Measuring point {i + 1} of {MeasurementSequence.Count}");
 
                 // And the requested output amplitude
-                var outDbv = (int)Math.Round(MeasurementSequence[i].LevelDbv + settings.InputLevelAdder + adjustmentDb);
+                var inputRangeDbv = (int)Math.Round(MeasurementSequence[i].LevelDbv + settings.InputLevelAdder + adjustmentDb);
 
                 // Set the input range if the user wants
                 if (settings.AutosetInputRange == true)
                 {
-                    await Analyzer.SetInputRange(outDbv, true);
+                    await Analyzer.SetInputRange(inputRangeDbv, true);
                 }
 
                 // This will stop capturing, set voltage, start capturing
