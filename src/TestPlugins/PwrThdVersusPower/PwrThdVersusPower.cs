@@ -127,8 +127,8 @@ namespace RalleTra.TestPlugins.PwrThdVersusPower
                 await Analyzer.SetInputLevel(AppState.Engine.AllBins.Max(), true);
                 await Analyzer.SetOutput(1000, testPoints[0].OutputLevelDbv, true);
                 await Analyzer.DoAcquisition();
-                var noise = await Analyzer.MeasureLevel(900, 1100);
-                offset = noise.Left - testPoints[0].OutputLevelDbv;
+                var measuredLevel = await Analyzer.MeasureLevel(900, 1100);
+                offset = measuredLevel.Left - testPoints[0].OutputLevelDbv;
             }
 
             for (int curTestPoint = 0;
