@@ -97,10 +97,10 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance
                 double freqFrom = set.StartFreqHz;
                 while (freqFrom < set.StopFreqHz)
                 {
-                    FirstPass.Add(new CalibrationPoint { Level = Utils.Clamp(freqFrom,
-                        AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), Frequency = UnitConversion.LinearToDb(set.OutputLevel, set.Units.Amplitude) });
-                    SecondPass.Add(new CalibrationPoint { Level = Utils.Clamp(freqFrom,
-                        AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), Frequency = UnitConversion.LinearToDb(set.OutputLevel, set.Units.Amplitude) });
+                    FirstPass.Add(new CalibrationPoint { Frequency = Utils.Clamp(freqFrom,
+                        AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), Level = UnitConversion.LinearToDb(set.OutputLevel, set.Units.Amplitude) });
+                    SecondPass.Add(new CalibrationPoint { Frequency = Utils.Clamp(freqFrom,
+                        AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), Level = UnitConversion.LinearToDb(set.OutputLevel, set.Units.Amplitude) });
                     freqFrom *= multiplier;
                 }
             }
@@ -109,18 +109,18 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance
                 double freqFrom = set.StartFreqHz;
                 while (freqFrom < set.StopFreqHz)
                 {
-                    FirstPass.Add(new CalibrationPoint { Level = Utils.Clamp(freqFrom,
-                        AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), Frequency = UnitConversion.LinearToDb(set.OutputLevel, set.Units.Amplitude) });
-                    SecondPass.Add(new CalibrationPoint { Level = Utils.Clamp(freqFrom,
-                        AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), Frequency = UnitConversion.LinearToDb(set.OutputLevel, set.Units.Amplitude) });
+                    FirstPass.Add(new CalibrationPoint { Frequency = Utils.Clamp(freqFrom,
+                        AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), Level = UnitConversion.LinearToDb(set.OutputLevel, set.Units.Amplitude) });
+                    SecondPass.Add(new CalibrationPoint { Frequency = Utils.Clamp(freqFrom,
+                        AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), Level = UnitConversion.LinearToDb(set.OutputLevel, set.Units.Amplitude) });
                     freqFrom += set.HzPerStep;
                 }
             }
 
-            FirstPass.Add(new CalibrationPoint { Level = Utils.Clamp(set.StopFreqHz,
-                AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), Frequency = UnitConversion.LinearToDb(set.OutputLevel, set.Units.Amplitude) });
-            SecondPass.Add(new CalibrationPoint { Level = Utils.Clamp(set.StopFreqHz,
-                AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), Frequency = UnitConversion.LinearToDb(set.OutputLevel, set.Units.Amplitude) });
+            FirstPass.Add(new CalibrationPoint { Frequency = Utils.Clamp(set.StopFreqHz,
+                AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), Level = UnitConversion.LinearToDb(set.OutputLevel, set.Units.Amplitude) });
+            SecondPass.Add(new CalibrationPoint { Frequency = Utils.Clamp(set.StopFreqHz,
+                AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1), Level = UnitConversion.LinearToDb(set.OutputLevel, set.Units.Amplitude) });
 
             return new TestResult { Successful = true };
 
@@ -141,7 +141,7 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance
             {
                 ct.ThrowIfCancellationRequested();
                 statusUpdateCallback?.Invoke(string.Format(Strings.Get(50211), i + 1, FirstPass.Count + SecondPass.Count));
-                await Analyzer.SetGenerator(FirstPass[i].Level, FirstPass[i].Frequency, true); //sets output level
+                await Analyzer.SetGenerator(FirstPass[i].Frequency, FirstPass[i].Level, true); //sets output level
 
                 await Analyzer.DoAcquisition();
                 var t1 = await Analyzer.MeasureRms(1, Utils.Clamp(95000, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1));
@@ -156,7 +156,7 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance
 
                 ct.ThrowIfCancellationRequested();
                 statusUpdateCallback?.Invoke(string.Format(Strings.Get(50211), FirstPass.Count + i + 1, FirstPass.Count + SecondPass.Count));
-                await Analyzer.SetGenerator(SecondPass[i].Level, SecondPass[i].Frequency, true); //sets output level
+                await Analyzer.SetGenerator(SecondPass[i].Frequency, SecondPass[i].Level, true); //sets output level
 
                 await Analyzer.DoAcquisition();
                 var t1 = await Analyzer.MeasureRms(1, Utils.Clamp(95000, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1));
@@ -189,8 +189,8 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance
 
                 CalculateOutputImpedance(PF, PS, LI1, LI2, out double leftImpedance, out double rightImpedance);
 
-                PL1.Add(new ZedGraph.PointPair(FirstPass[i].Level, leftImpedance));
-                PL2.Add(new ZedGraph.PointPair(FirstPass[i].Level, rightImpedance));
+                PL1.Add(new ZedGraph.PointPair(FirstPass[i].Frequency, leftImpedance));
+                PL2.Add(new ZedGraph.PointPair(FirstPass[i].Frequency, rightImpedance));
             }
 
             graph.AddY1Trace(set.SeriesName + Strings.Get(51160), PL1, System.Drawing.Color.Blue, 2, false);
