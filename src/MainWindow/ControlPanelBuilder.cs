@@ -1772,7 +1772,7 @@ internal static class ControlPanelBuilder
         if (!UsbConnection.IsConnected)
             return;
 
-        // Since this can be called programmatically, we must explicitly change the sample rate here
+        // Since this can be called programmatically, we must explicitly change the input range here
         AcquisitionController.SetMaxInput(System.Convert.ToInt32((sender as QAControls.QAButton).TextWhenOn), true, false);
     }
 

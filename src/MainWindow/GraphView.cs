@@ -42,7 +42,7 @@ class GraphView
         // Dock it to parent
         m_PlotGraph.Dock = DockStyle.Fill;
 
-        // Add the new PlotGraphControl to the Form
+        // Add the new ZedGraphControl to the Form
         panel.Controls.Add(m_PlotGraph);
 
         // Assign a MouseClick event handler

@@ -2,6 +2,6 @@ namespace RalleTra
 {
     internal class Result
     {
-        public virtual string Describe() { return "Error: no ToExport() method defined."; }
+        public virtual string Describe() { return "Error: no Describe() method defined."; }
     }
 }

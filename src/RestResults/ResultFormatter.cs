@@ -3,6 +3,6 @@ using System;
 static class ResultFormatter {
     public static string DescribeResult(object result) {
         if (result is RalleTra.Result) return ((RalleTra.Result)result).Describe();
-        throw new NotImplementedException(@"Called ConvertResultObjectToString with unsupported (non-derived class) object.");
+        throw new NotImplementedException(@"Called DescribeResult with unsupported (non-derived class) object.");
     }
 }
