@@ -72,7 +72,7 @@ internal static class AcquisitionController
         {
             acquisitionCts.Dispose();
             acquisitionCts = new CancellationTokenSource();
-            Progress<string> progress = new Progress<string>(message => StatusBarUi.SetAcqStats(message));
+            Progress<string> progress = new Progress<string>(message => StatusBarUi.SetAcqEngineStatus(message));
             captureTask = Task.Run(() =>
             {
                 AppState.CurrentResult = AppState.Engine.RunAcquisition(progress, AppState.AppSettings.AcqSettings, acquisitionCts.Token, left, right);
@@ -122,7 +122,7 @@ internal static class AcquisitionController
         repeating = repeat;
         acquisitionCts.Dispose();
         acquisitionCts = new CancellationTokenSource();
-        Progress<string> progress = new Progress<string>(message => StatusBarUi.SetAcqStats(message));
+        Progress<string> progress = new Progress<string>(message => StatusBarUi.SetAcqEngineStatus(message));
         acquisitionTask = Task.Run(() =>
         {
             try
@@ -147,15 +147,15 @@ internal static class AcquisitionController
         await acquisitionTask;
         if (cancelled)
         {
-            StatusBarUi.SetAcqStats(Strings.Get(6036));
+            StatusBarUi.SetAcqEngineStatus(Strings.Get(6036));
         }
         else if (repeating || failed)
         {
-            StatusBarUi.SetAcqStats(Strings.Get(18706));
+            StatusBarUi.SetAcqEngineStatus(Strings.Get(18706));
         }
         else
         {
-            StatusBarUi.SetAcqStats(Strings.Get(6036));
+            StatusBarUi.SetAcqEngineStatus(Strings.Get(6036));
         }
         ClearBusyStatus();
         State = ConnectionState.Idle;

@@ -95,11 +95,11 @@ static class StatusBarUi
         });
     }
 
-    public static void SetAcqStats(string text)
+    public static void SetAcqEngineStatus(string text)
     {
         if (AppState.MainWindow.StatusBar.InvokeRequired)
         {
-            AppState.MainWindow.StatusBar.BeginInvoke(new Action(() => SetAcqStats(text)));
+            AppState.MainWindow.StatusBar.BeginInvoke(new Action(() => SetAcqEngineStatus(text)));
             return;
         }
 
