@@ -744,7 +744,7 @@ internal static class ControlPanelBuilder
             Strings.Get(11512)
         );
         auxiliary.OptionMenuIndicator = true;
-        auxiliary.ButtonOptions += ShowFpIs2Dialog;
+        auxiliary.ButtonOptions += ShowMonitorSettingsDialog;
     }
 
     //And all the functions that go with the buttons
@@ -1801,11 +1801,11 @@ internal static class ControlPanelBuilder
         AcquisitionController.ToggleIdleTone(buttons[ButtonId.OctaveResolutionProgress].On);
     }
 
-    private static void ShowFpIs2Dialog(object sender, System.EventArgs e)
+    private static void ShowMonitorSettingsDialog(object sender, System.EventArgs e)
     {
-        RalleTra.DlgMonitorSettings dlgFpIs2 = new RalleTra.DlgMonitorSettings();
+        RalleTra.DlgMonitorSettings dlgMonitorSettings = new RalleTra.DlgMonitorSettings();
 
-        dlgFpIs2.ShowDialog();
+        dlgMonitorSettings.ShowDialog();
     }
 
     public static async void ToggleMonitorAsync(object sender, System.EventArgs e)
