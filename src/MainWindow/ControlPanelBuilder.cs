@@ -449,7 +449,7 @@ internal static class ControlPanelBuilder
             Strings.Get(12137)
         );
         btnThd.OptionMenuIndicator = true;
-        btnThd.ButtonOptions += ShowInputDialog;
+        btnThd.ButtonOptions += ShowThdSettingsDialog;
 
         var btnThdn = AddButton(
             c,
@@ -1468,11 +1468,11 @@ internal static class ControlPanelBuilder
     }
 
 
-    private static void ShowInputDialog(object sender, System.EventArgs e)
+    private static void ShowThdSettingsDialog(object sender, System.EventArgs e)
     {
-        ThdSettingsDialog dlgInput = new ThdSettingsDialog();
+        ThdSettingsDialog dlgThdSettings = new ThdSettingsDialog();
 
-        dlgInput.ShowDialog();
+        dlgThdSettings.ShowDialog();
     }
 
     private static void ShowRmsDialog(object sender, System.EventArgs e)
