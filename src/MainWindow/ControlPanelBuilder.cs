@@ -298,7 +298,7 @@ internal static class ControlPanelBuilder
 
         var next_x = size.Width + spacing;
 
-        var ButtonMIC1 = AddButton(
+        var ButtonNoWeighting = AddButton(
             c,
             ButtonId.AdcModeLinear,
             pos.Position(),
@@ -308,12 +308,12 @@ internal static class ControlPanelBuilder
             Strings.Get(12022),
             Strings.Get(12018)
         );
-        ButtonMIC1.SetState(true);
-        ButtonMIC1.AllowAllOff = false;
+        ButtonNoWeighting.SetState(true);
+        ButtonNoWeighting.AllowAllOff = false;
 
         pos = pos.MoveRight(next_x);
 
-        var ButtonMIC2 = AddButton(
+        var ButtonAWeighting = AddButton(
             c,
             ButtonId.AdcModeA,
             pos.Position(),
@@ -323,7 +323,7 @@ internal static class ControlPanelBuilder
             Strings.Get(11925),
             Strings.Get(11927)
         );
-        ButtonMIC2.AllowAllOff = false;
+        ButtonAWeighting.AllowAllOff = false;
 
         pos = pos.MoveDown(35);
 
