@@ -144,12 +144,12 @@ internal static class MainMenuBuilder {
         dialog.InitialDirectory = AppDefaults.AppDataFolder;
         dialog.Filter = Strings.Get(58365);
         dialog.OverwritePrompt = true;
-        double threshold = Convert.ToDouble(form.LevelInput.Value);
+        double level = Convert.ToDouble(form.LevelInput.Value);
         int bufferSize = Convert.ToInt32(form.BufferSizeBox.SelectedValue);
         int sampleRate = Convert.ToInt32(form.SampleRateBox.SelectedValue);
-        dialog.FileName = string.Format(Strings.Get(58261), new object[]{sampleRate / 1000, bufferSize / 1024, AppState.AppSettings.AcqSettings.PreBuf / 1024, threshold});
+        dialog.FileName = string.Format(Strings.Get(58261), new object[]{sampleRate / 1000, bufferSize / 1024, AppState.AppSettings.AcqSettings.PreBuf / 1024, level});
         if (dialog.ShowDialog() == DialogResult.OK) {
-            SeriesExporter.GenerateTestWave(dialog.FileName, threshold, bufferSize, sampleRate);
+            SeriesExporter.GenerateTestWave(dialog.FileName, level, bufferSize, sampleRate);
         }
     }
 
