@@ -164,7 +164,7 @@ class GraphView
                 break;
 
             default:
-                throw new NotImplementedException("SetTrace: TraceType");
+                throw new NotImplementedException("AddMaskTrace: TraceType");
         }
 
         LineItem line = new LineItem("", ppl, Color.Goldenrod, SymbolType.None);
