@@ -1633,7 +1633,7 @@ internal static class ControlPanelBuilder
                         AppState.AppSettings.AcqSettings.SigGenWhiteNoiseAmpDbv += coarse;
                         AppState.AppSettings.AcqSettings.SigGenWhiteNoiseAmpDbv = Utils.Clamp(
                             AppState.AppSettings.AcqSettings.SigGenWhiteNoiseAmpDbv,
-                            AppState.Engine.GainSteps.Max() - AppDefaults.ZoomStep,
+                            AppState.Engine.GainSteps.Max() - AppDefaults.NoiseGenHeadroomDb,
                             AppDefaults.NoiseFloorDb
                         );
                         AcquisitionController.AddMeasurement(

@@ -390,7 +390,7 @@ internal class HttpApiServer
     [ApiRoute("PUT", "Settings/NoiseGen", "/{Amplitude}", "Set the amplitude of the noise generator. The amplitude specified will be the RMS noise in a 20 to 20 kHz measurement bandwidth. <H3>Arguments</H3><B>Amplitude</b> Specifies the generator amplitude in dBV. Valid values are >= -120 dBV and <= 0 dBV<H3>Example</H3><br><code>HTTP PUT localhost:9401/Settings/NoiseGen/-10</code><br><br>Sets the noise generator to -10 dBV. The noise generator must also be selected via the Settings/OutputSource/WhiteNoise")]
     public CounterResult SetNoiseGenAmplitude(double amplitude)
     {
-        double max = AppState.Engine.GainSteps.Max() - AppDefaults.ZoomStep;
+        double max = AppState.Engine.GainSteps.Max() - AppDefaults.NoiseGenHeadroomDb;
 
         if (amplitude < -120 || amplitude > 0)
         {

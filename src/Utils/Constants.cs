@@ -20,7 +20,7 @@ internal class AppDefaults
     public static int MinBufferSize;
     public static int MaxBufferSize;
     public static int NoiseFloorDb;
-    public static int ZoomStep;
+    public static int NoiseGenHeadroomDb;
     public static int MinFrequencyHz;
     public static int ChirpOctaves;
     public static int ChirpOctaves192k;
@@ -58,7 +58,7 @@ internal class AppDefaults
         MinBufferSize = (int)Math.Pow(2, 10);
         MaxBufferSize = (int)Math.Pow(2, 20);
         NoiseFloorDb = -120;
-        ZoomStep = 20;
+        NoiseGenHeadroomDb = 20;
         MinFrequencyHz = 1;
 
         // Octaves spanned by the expo chirp, which ends at fs/2
