@@ -402,7 +402,7 @@ internal static class Acquisition
 
                 UsbConnection.QueueRead(65536);
             }
-            int offset = (int)Math.Round(AppDefaults.MaxHistory / 1000.0 * AppState.AppSettings.AcqSettings.SampleRate);
+            int offset = (int)Math.Round(AppDefaults.TriggerToneMs / 1000.0 * AppState.AppSettings.AcqSettings.SampleRate);
             offset += 300;
             int skip = 656;
             Array.Copy(captureLeft, triggerIndex + offset, result.ResultLeft, skip, result.ResultLeft.Length - skip);

@@ -327,7 +327,7 @@ internal static class SeriesExporter
       noisy_r[j] = rnd.NextDouble() * noiseLinear;
     }
 
-    int f2 = (int)Math.Round(AppDefaults.MaxHistory / 1000.0 * samplingRate);
+    int f2 = (int)Math.Round(AppDefaults.TriggerToneMs / 1000.0 * samplingRate);
     for (int j = 0; j < (f2); j++)
     {
       noisy_l[j + AppState.AppSettings.AcqSettings.PreBuf * (f1 - samplingRate / 48000)] = ampLin * Math.Sin(2 * Math.PI * 1000 * j / samplingRate);

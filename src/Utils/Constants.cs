@@ -31,7 +31,7 @@ internal class AppDefaults
     public static readonly string TertiaryLabel;
     public static int MinorTickCount;
     public static int RetryDelay;
-    public static int MaxHistory;
+    public static int TriggerToneMs;
     public static readonly Color PassColor;
     public static readonly Color WarningColor;
     public static readonly Color FailColor;
@@ -73,7 +73,7 @@ internal class AppDefaults
 
         MinorTickCount = 8;
         RetryDelay = 10;
-        MaxHistory = 50;
+        TriggerToneMs = 50;
 
         PassColor = Color.LawnGreen;
         WarningColor = Color.Orange;
