@@ -128,7 +128,7 @@ internal static class Utils
         {
             return "---";
         }
-        return EngineeringFormat.FormatEngineeringShort(value, digits);
+        return EngineeringFormat.FormatEngineeringLong(value, digits);
     }
 
     public static string ToCompactString(this double value, int digits = 3)
@@ -151,7 +151,7 @@ internal static class Utils
         {
             return "---";
         }
-        return EngineeringFormat.FormatEngineeringLong(value, digits);
+        return EngineeringFormat.FormatEngineeringShort(value, digits);
     }
     public static class EngineeringFormat
     {
@@ -239,10 +239,10 @@ internal static class Utils
 
         public static string ToFiveDigitString(double value)
         {
-            return FormatEngineeringLong(value, 5);
+            return FormatEngineeringShort(value, 5);
         }
 
-        public static string FormatEngineeringLong(double value, int digits)
+        public static string FormatEngineeringShort(double value, int digits)
         {
             string[] array = FormatSignificant(value, digits).Split(new char[1]
             {
@@ -279,7 +279,7 @@ internal static class Utils
             return array[0] + " E" + Convert.ToInt16(array[1]);
         }
 
-        public static string FormatEngineeringShort(double value, int digits)
+        public static string FormatEngineeringLong(double value, int digits)
         {
             string[] array = FormatSignificant(value, digits).Split(new char[1]
             {
