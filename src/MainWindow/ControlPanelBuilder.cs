@@ -1608,7 +1608,7 @@ internal static class ControlPanelBuilder
                         AppState.AppSettings.AcqSettings.SigGen1AmpDbv = Utils.Clamp(
                             AppState.AppSettings.AcqSettings.SigGen1AmpDbv,
                             AppState.Engine.GainSteps.Max(),
-                            AppDefaults.NoiseFloorDb
+                            AppDefaults.MinGeneratorLevelDbv
                         );
                         AcquisitionController.AddMeasurement(
                             RalleTra.Measurements.SysGen1,
@@ -1621,7 +1621,7 @@ internal static class ControlPanelBuilder
                         AppState.AppSettings.AcqSettings.SigGenMultitoneAmpDbv = Utils.Clamp(
                             AppState.AppSettings.AcqSettings.SigGenMultitoneAmpDbv,
                             AppState.Engine.GainSteps.Max(),
-                            AppDefaults.NoiseFloorDb
+                            AppDefaults.MinGeneratorLevelDbv
                         );
                         AcquisitionController.AddMeasurement(
                             RalleTra.Measurements.SysGenMultitone,
@@ -1634,7 +1634,7 @@ internal static class ControlPanelBuilder
                         AppState.AppSettings.AcqSettings.SigGenWhiteNoiseAmpDbv = Utils.Clamp(
                             AppState.AppSettings.AcqSettings.SigGenWhiteNoiseAmpDbv,
                             AppState.Engine.GainSteps.Max() - AppDefaults.NoiseGenHeadroomDb,
-                            AppDefaults.NoiseFloorDb
+                            AppDefaults.MinGeneratorLevelDbv
                         );
                         AcquisitionController.AddMeasurement(
                             RalleTra.Measurements.SysGenWhiteNoise,
@@ -1647,7 +1647,7 @@ internal static class ControlPanelBuilder
                         AppState.AppSettings.AcqSettings.SigGenExpoChirpAmpDbv = Utils.Clamp(
                             AppState.AppSettings.AcqSettings.SigGenExpoChirpAmpDbv,
                             AppState.Engine.GainSteps.Max(),
-                            AppDefaults.NoiseFloorDb
+                            AppDefaults.MinGeneratorLevelDbv
                         );
                         AcquisitionController.AddMeasurement(
                             RalleTra.Measurements.SysGenExpoChirp,
@@ -1708,7 +1708,7 @@ internal static class ControlPanelBuilder
                 AppState.AppSettings.AcqSettings.SigGen2AmpDbv = Utils.Clamp(
                     AppState.AppSettings.AcqSettings.SigGen2AmpDbv,
                     AppState.Engine.GainSteps.Max(),
-                    AppDefaults.NoiseFloorDb
+                    AppDefaults.MinGeneratorLevelDbv
                 );
                 AcquisitionController.AddMeasurement(
                     RalleTra.Measurements.SysGen2,

@@ -19,7 +19,7 @@ internal class AppDefaults
     public static int SampleRate;
     public static int MinBufferSize;
     public static int MaxBufferSize;
-    public static int NoiseFloorDb;
+    public static int MinGeneratorLevelDbv;
     public static int NoiseGenHeadroomDb;
     public static int MinFrequencyHz;
     public static int ChirpOctaves;
@@ -57,7 +57,7 @@ internal class AppDefaults
         SampleRate = 48000;
         MinBufferSize = (int)Math.Pow(2, 10);
         MaxBufferSize = (int)Math.Pow(2, 20);
-        NoiseFloorDb = -120;
+        MinGeneratorLevelDbv = -120;
         NoiseGenHeadroomDb = 20;
         MinFrequencyHz = 1;
 
