@@ -28,8 +28,8 @@ internal static class ToneGenerator
             // We'll start at 20Hz
             double lowerFrequency = 20;
 
-            // Number of notes per octave
-            double notesPerOctave = Math.Pow(2, 1.0 / bandsPerOctave);
+            // Frequency ratio between neighbouring bands
+            double bandRatio = Math.Pow(2, 1.0 / bandsPerOctave);
 
             // Calculate how many bands there are in this frequency range
             int numerOfBands = (int)Math.Round(Math.Log(20000 / lowerFrequency, 2) * bandsPerOctave);
@@ -59,7 +59,7 @@ internal static class ToneGenerator
                 }
 
                 // Next frequency
-                f *= notesPerOctave;
+                f *= bandRatio;
 
                 // Done once we pass 20kHz
                 if (f > 20000)
@@ -91,8 +91,8 @@ internal static class ToneGenerator
         // We'll start at 20Hz
         double lowerFrequency = 20;
 
-        // Number of notes per octave
-        double notesPerOctave = Math.Pow(2, 1.0 / bandsPerOctave);
+        // Frequency ratio between neighbouring bands
+        double bandRatio = Math.Pow(2, 1.0 / bandsPerOctave);
 
         // Calculate how many bands there are in this frequency range
         int numerOfBands = (int)Math.Round(Math.Log(20000 / lowerFrequency, 2) * bandsPerOctave);
@@ -124,7 +124,7 @@ internal static class ToneGenerator
             }
 
             // Next frequency
-            f *= notesPerOctave;
+            f *= bandRatio;
 
             // Done once we pass 20kHz
             if (f > 20000)
