@@ -61,7 +61,7 @@
              this.label1.TabIndex = 1;
              this.label1.Text = "Test in progress...";
              // 
-             // CancelDialog
+             // CancelForm
              // 
              this.AcceptButton = this.ButtonCancel;
              this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
@@ -71,7 +71,7 @@
              this.Controls.Add(this.label1);
              this.Controls.Add(this.ButtonCancel);
              this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
-             this.Name = "CancelDialog";
+             this.Name = "CancelForm";
              this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
              this.Text = "Please wait";
              this.ResumeLayout(false);
