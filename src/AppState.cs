@@ -26,7 +26,7 @@ internal static class AppState
 
     internal static bool IsCalibrated = false;
 
-    internal static bool IsExporting = false;
+    internal static bool IsUpdatingFirmware = false;
 
     internal static List<RalleTra.Visualizers.IVisualizer> Visualizers = new List<RalleTra.Visualizers.IVisualizer>();
 }

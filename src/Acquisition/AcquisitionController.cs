@@ -648,7 +648,7 @@ internal static class AcquisitionController
         }
         try
         {
-            AppState.IsExporting = true;
+            AppState.IsUpdatingFirmware = true;
             try
             {
                 using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(Strings.Get(4673)))
@@ -687,7 +687,7 @@ internal static class AcquisitionController
         }
         finally
         {
-            AppState.IsExporting = false;
+            AppState.IsUpdatingFirmware = false;
         }
     }
     public static void ResetSettingsOnUiThread()

@@ -85,7 +85,7 @@ static class StatusBarUi
             string text = usbConnected ? Strings.Get(11139) : Strings.Get(59395);
             Color color = usbConnected ? DefaultColor : AppDefaults.WarningColor;
 
-            if (AppState.IsExporting)
+            if (AppState.IsUpdatingFirmware)
             {
                 text = Strings.Get(59451);
                 color = AppDefaults.PassColor;
