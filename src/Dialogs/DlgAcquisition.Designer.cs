@@ -51,7 +51,7 @@ namespace RalleTra
             groupBox4 = new GroupBox();
             lblWsePlayback = new Label();
             btnStopPlayWSE = new Button();
-            ComboSweepSpeed = new ComboBox();
+            ComboOutputRange = new ComboBox();
             lblLevel = new Label();
             tbarGenLevel = new NumericUpDown();
             lblGenLevel = new Label();
@@ -248,7 +248,7 @@ namespace RalleTra
             //
             groupBox4.Controls.Add(lblWsePlayback);
             groupBox4.Controls.Add(btnStopPlayWSE);
-            groupBox4.Controls.Add(ComboSweepSpeed);
+            groupBox4.Controls.Add(ComboOutputRange);
             groupBox4.Controls.Add(lblLevel);
             groupBox4.Controls.Add(tbarGenLevel);
             groupBox4.Controls.Add(lblGenLevel);
@@ -282,14 +282,14 @@ namespace RalleTra
             btnStopPlayWSE.UseVisualStyleBackColor = true;
             btnStopPlayWSE.Click += btnStopPlayWSE_Click;
             //
-            // ComboSweepSpeed
+            // ComboOutputRange
             //
-            ComboSweepSpeed.DropDownStyle = ComboBoxStyle.DropDownList;
-            ComboSweepSpeed.FormattingEnabled = true;
-            ComboSweepSpeed.Location = new Point(272, 186);
-            ComboSweepSpeed.Name = "ComboSweepSpeed";
-            ComboSweepSpeed.Size = new Size(76, 21);
-            ComboSweepSpeed.TabIndex = 8;
+            ComboOutputRange.DropDownStyle = ComboBoxStyle.DropDownList;
+            ComboOutputRange.FormattingEnabled = true;
+            ComboOutputRange.Location = new Point(272, 186);
+            ComboOutputRange.Name = "ComboOutputRange";
+            ComboOutputRange.Size = new Size(76, 21);
+            ComboOutputRange.TabIndex = 8;
             //
             // lblLevel
             //
@@ -405,7 +405,7 @@ namespace RalleTra
         private NumericUpDown tbarGenLevel;
         private Label lblGenLevel;
         private Button btnStopPlayWSE;
-        private ComboBox ComboSweepSpeed;
+        private ComboBox ComboOutputRange;
         private Button btnOpenWSE;
         private Label lblWsePlayback;
         private Label lblPlaybackDescr;

@@ -24,7 +24,7 @@ namespace RalleTra
             btnStartPlayback.Enabled = false;
             btnStopPlayWSE.Enabled = false;
 
-            var sweepRates = new List<ComboItem>
+            var outputRanges = new List<ComboItem>
             {
                 new ComboItem { Text = Strings.ssRange18Dbv, Value = 18 },
                 new ComboItem { Text = Strings.ssRange8Dbv, Value = 8 },
@@ -32,10 +32,10 @@ namespace RalleTra
                 new ComboItem { Text = Strings.ssRangeMinus12Dbv, Value = -12 }
             };
 
-            ComboSweepSpeed.DataSource = sweepRates;
-            ComboSweepSpeed.DisplayMember = "Text";
-            ComboSweepSpeed.ValueMember = "Value";
-            ComboSweepSpeed.SelectedIndex = 0;
+            ComboOutputRange.DataSource = outputRanges;
+            ComboOutputRange.DisplayMember = "Text";
+            ComboOutputRange.ValueMember = "Value";
+            ComboOutputRange.SelectedIndex = 0;
 
             lblStatus.Text = "";
             lblNote.Text = "";
@@ -103,7 +103,7 @@ namespace RalleTra
         private void btnStartPlayback_Click(object sender, EventArgs e)
         {
             double dblLevel = Math.Pow(10, Convert.ToDouble(tbarGenLevel.Value) / 20);
-            Playback.Play(((ComboItem)ComboSweepSpeed.SelectedItem).Value, dblLevel, false);
+            Playback.Play(((ComboItem)ComboOutputRange.SelectedItem).Value, dblLevel, false);
             btnStartPlayback.Enabled = false;
             btnStopPlayWSE.Enabled = true;
         }
