@@ -150,7 +150,6 @@ public static class Analyzer
     }
 
     public static Task<MeasurementResult> ComputeRms(double startHz, double stopHz) => MeasureRms(startHz, stopHz);
-    public static Task<MeasurementResult> GetAnalyzerResultDb(double startHz, double stopHz) => MeasureRms(startHz, stopHz);
     public static Task<MeasurementResult> MeasureNoise(double startHz, double stopHz) => MeasureRms(startHz, stopHz);
 
     /// <summary>

@@ -188,7 +188,7 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
                 await Analyzer.PlaySineTone(freqs[i].FrequencyHz, freqs[i].LevelDbv, true);
                 await Analyzer.DoAcquisition();
 
-                var dB = await Analyzer.GetAnalyzerResultDb(1, Utils.Clamp(95000, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1));
+                var dB = await Analyzer.MeasureRms(1, Utils.Clamp(95000, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1));
                 freqs[i].Measurement = dB;
             }
 
@@ -203,7 +203,7 @@ namespace RalleTra.TestPlugins.PwrOutputImpedance_Q45x
                 await Analyzer.PlaySineTone(secondPassFreqs[i].FrequencyHz, secondPassFreqs[i].LevelDbv, true);
                 await Analyzer.DoAcquisition();
 
-                var dB = await Analyzer.GetAnalyzerResultDb(1, Utils.Clamp(95000, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1));
+                var dB = await Analyzer.MeasureRms(1, Utils.Clamp(95000, AppState.AppSettings.AcqSettings.SampleRate * 0.499, 1));
                 secondPassFreqs[i].Measurement = dB;
             }
 
