@@ -237,7 +237,7 @@ public static class Analyzer
     /// <summary>
     /// Linear spectra of the last acquisition, BinSize in Hz
     /// </summary>
-    public static async Task<ChannelData> QaGetAcqResult()
+    public static async Task<ChannelData> QaGetFrequencyData()
     {
         return await AnalyzerGETData("Data/Frequency/Input");
     }
@@ -245,7 +245,7 @@ public static class Analyzer
     /// <summary>
     /// Time data of the last acquisition in volts, BinSize in seconds
     /// </summary>
-    public static async Task<ChannelData> QaGetChannelResult()
+    public static async Task<ChannelData> QaGetTimeData()
     {
         return await AnalyzerGETData("Data/Time/Input");
     }

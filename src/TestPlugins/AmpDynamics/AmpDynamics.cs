@@ -202,7 +202,7 @@ namespace RalleTra.TestPlugins.AmpDynamics
             if (graph == null)
                 return;
 
-            var r = await Analyzer.QaGetChannelResult();
+            var r = await Analyzer.QaGetTimeData();
             var s1 = toPointPairList(mSignals.SineSignal, 1.0 / AppState.AppSettings.AcqSettings.SampleRate);
             var s2 = toPointPairList(r.Left, 1.0 / AppState.AppSettings.AcqSettings.SampleRate);
             // calc the error vector

@@ -116,7 +116,7 @@ namespace RalleTra.TestPlugins.AmpFrequencyResponseChirp
             await Analyzer.QaGenerateStop();
             ct.ThrowIfCancellationRequested();
 
-            mResult = await Analyzer.QaGetAcqResult();
+            mResult = await Analyzer.QaGetFrequencyData();
 
             statusUpdateCallback?.Invoke("");
         }
