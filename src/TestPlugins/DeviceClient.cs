@@ -75,11 +75,11 @@ namespace RalleTra.TestPlugins
                 throw new NotImplementedException(Strings.Get(53758));
         }
 
-        private static async Task QA450PUT(string path, string arg = "", int v = 0)
+        private static async Task QA450PUT(string path, string key = "", int value = 0)
         {
 
 
-            string json = arg != "" ? string.Format(Strings.Get(53421), arg, v) : Strings.Get(53587);
+            string json = key != "" ? string.Format(Strings.Get(53421), key, value) : Strings.Get(53587);
 
             var dataContent = new StringContent(json, Encoding.UTF8, Strings.Get(64720));
 
