@@ -49,19 +49,19 @@ internal class HidBridge
     public static void QueryRegister(uint register, uint value, uint extra = 0u)
     {
         Log2.LogLine(string.Format("Set register {0} to 0x{1:x8}", register.ToString(), value));
-        byte[] array = BuildCommand(CommandType.Read, Opcode.Stop, 0, register, value, extra);
-        stream.Write(array, 0, array.Length);
-        byte[] array2 = new byte[60];
-        stream.Read(array2, 0, array2.Length);
-        ParseResponse(array2);
+        byte[] command = BuildCommand(CommandType.Read, Opcode.Stop, 0, register, value, extra);
+        stream.Write(command, 0, command.Length);
+        byte[] response = new byte[60];
+        stream.Read(response, 0, response.Length);
+        ParseResponse(response);
     }
 
     public static void UploadFirmware(byte[] data, IProgress<string> progress)
     {
         byte[] buffer = new byte[(int)Math.Ceiling(data.Length / 28.0) * 28];
         Array.Copy(data, buffer, data.Length);
-        byte[] array = BuildCommand(CommandType.Read, Opcode.Firmware, 0, (uint)buffer.Length);
-        stream.Write(array, 0, array.Length);
+        byte[] command = BuildCommand(CommandType.Read, Opcode.Firmware, 0, (uint)buffer.Length);
+        stream.Write(command, 0, command.Length);
         DateTime now = DateTime.Now;
         progress.Report("Send buffer...");
         int offset = 0;
@@ -78,8 +78,8 @@ internal class HidBridge
                 words[i] = BitConverter.ToUInt32(buffer, offset + i * 4);
             }
             Log2.LogText("Sending 28 bytes");
-            byte[] array2 = BuildDataPacket(words);
-            stream.Write(array2, 0, array2.Length);
+            byte[] packet = BuildDataPacket(words);
+            stream.Write(packet, 0, packet.Length);
             offset += 28;
         }
         progress.Report("Done.");
@@ -96,8 +96,8 @@ internal class HidBridge
         if (response[0] == 3 && response[4] == 160)
         {
             Log2.LogText("Registers: ");
-            int num = response[7];
-            for (int i = 0; i < num; i++)
+            int count = response[7];
+            for (int i = 0; i < count; i++)
             {
                 int value = BitConverter.ToInt32(response, 8 + 4 * i);
                 Log2.LogText("Register " + value.ToString() + " ");
@@ -112,52 +112,52 @@ internal class HidBridge
         }
         if (response[0] == 4)
         {
-            int num2 = (response[3] << 8) + response[2];
-            byte[] array = new byte[num2];
-            Array.Copy(response, 4, array, 0, num2);
-            string text = BitConverter.ToString(array);
+            int length = (response[3] << 8) + response[2];
+            byte[] payload = new byte[length];
+            Array.Copy(response, 4, payload, 0, length);
+            string text = BitConverter.ToString(payload);
             Log2.LogLine("Register received: " + text);
         }
     }
 
     private static byte[] BuildCommand(CommandType type, Opcode opcode, byte flags, params uint[] values)
     {
-        byte[] array = new byte[60];
-        int num = 0;
-        array[num++] = (byte)type;
-        array[num++] = 0;
-        int num2 = values.Length * 4 + 4;
-        array[num++] = (byte)num2;
-        array[num++] = (byte)(num2 >> 8);
-        array[num++] = (byte)opcode;
-        array[num++] = flags;
-        array[num++] = 0;
-        array[num++] = (byte)values.Length;
+        byte[] packet = new byte[60];
+        int index = 0;
+        packet[index++] = (byte)type;
+        packet[index++] = 0;
+        int length = values.Length * 4 + 4;
+        packet[index++] = (byte)length;
+        packet[index++] = (byte)(length >> 8);
+        packet[index++] = (byte)opcode;
+        packet[index++] = flags;
+        packet[index++] = 0;
+        packet[index++] = (byte)values.Length;
         for (int i = 0; i < values.Length; i++)
         {
-            array[num++] = (byte)values[i];
-            array[num++] = (byte)(values[i] >> 8);
-            array[num++] = (byte)(values[i] >> 16);
-            array[num++] = (byte)(values[i] >> 24);
+            packet[index++] = (byte)values[i];
+            packet[index++] = (byte)(values[i] >> 8);
+            packet[index++] = (byte)(values[i] >> 16);
+            packet[index++] = (byte)(values[i] >> 24);
         }
-        return array;
+        return packet;
     }
 
     private static byte[] BuildDataPacket(params uint[] values)
     {
-        byte[] array = new byte[60];
-        int num = 0;
-        array[num++] = 2;
-        array[num++] = 0;
-        array[num++] = (byte)(values.Length * 4);
-        array[num++] = (byte)(values.Length * 4 >> 8);
+        byte[] packet = new byte[60];
+        int index = 0;
+        packet[index++] = 2;
+        packet[index++] = 0;
+        packet[index++] = (byte)(values.Length * 4);
+        packet[index++] = (byte)(values.Length * 4 >> 8);
         for (int i = 0; i < values.Length; i++)
         {
-            array[num++] = (byte)values[i];
-            array[num++] = (byte)(values[i] >> 8);
-            array[num++] = (byte)(values[i] >> 16);
-            array[num++] = (byte)(values[i] >> 24);
+            packet[index++] = (byte)values[i];
+            packet[index++] = (byte)(values[i] >> 8);
+            packet[index++] = (byte)(values[i] >> 16);
+            packet[index++] = (byte)(values[i] >> 24);
         }
-        return array;
+        return packet;
     }
 }
