@@ -65,12 +65,12 @@ internal static class ResponseTable
         {
             return data;
         }
-        double[] array = SignalExtensions.Copy(data);
+        double[] result = SignalExtensions.Copy(data);
         for (int i = 0; i < data.Length; i++)
         {
-            double num = i * binWidth;
-            array[i] = data[i] * curve.Interpolate(num);
+            double frequency = i * binWidth;
+            result[i] = data[i] * curve.Interpolate(frequency);
         }
-        return array;
+        return result;
     }
 }
