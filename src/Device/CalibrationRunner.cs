@@ -30,24 +30,24 @@ internal static class CalibrationRunner
         await Analyzer.SetFftSize(8192u);
         await Analyzer.SetGenerator(1000, dbv, true);
 
-        for (int num = 0; num < AppState.Engine.AllBins.Length; num++)
+        for (int i = 0; i < AppState.Engine.AllBins.Length; i++)
         {
-            Log2.LogLine("Frequency: " + AppState.Engine.AllBins[num].ToString());
-            await Analyzer.SetInputRange(AppState.Engine.AllBins[num], false);
+            Log2.LogLine("Frequency: " + AppState.Engine.AllBins[i].ToString());
+            await Analyzer.SetInputRange(AppState.Engine.AllBins[i], false);
             await Analyzer.DoAcquisition();
             Analyzer.MeasurementResult measured = await Analyzer.MeasureLevel(900, 1100);
             Log2.LogLine("Measured (L: " + measured.Left.ToString("F3") + ", R: " + measured.Right.ToString("F3") + ")");
-            FirstPhaseXDeltas.Add(AppState.Engine.AllBins[num], dbv + expectedDBVLeft - measured.Left);
-            FirstPhaseYDeltas.Add(AppState.Engine.AllBins[num], dbv + expectedDBVRight - measured.Right);
-            Log2.LogLine("Delta (L: " + FirstPhaseXDeltas[AppState.Engine.AllBins[num]].ToString("F3") + ", R: " + FirstPhaseYDeltas[AppState.Engine.AllBins[num]].ToString("F3") + ")");
+            FirstPhaseXDeltas.Add(AppState.Engine.AllBins[i], dbv + expectedDBVLeft - measured.Left);
+            FirstPhaseYDeltas.Add(AppState.Engine.AllBins[i], dbv + expectedDBVRight - measured.Right);
+            Log2.LogLine("Delta (L: " + FirstPhaseXDeltas[AppState.Engine.AllBins[i]].ToString("F3") + ", R: " + FirstPhaseYDeltas[AppState.Engine.AllBins[i]].ToString("F3") + ")");
         }
 
         await Analyzer.SetInputRange(6, false);
         int gainOffset = 18;
-        for (int num = 0; num < AppState.Engine.GainSteps.Length; num++)
+        for (int i = 0; i < AppState.Engine.GainSteps.Length; i++)
         {
-            double level = AppState.Engine.GainSteps[num] - gainOffset;
-            Log2.LogLine("Amplitude: " + AppState.Engine.GainSteps[num].ToString());
+            double level = AppState.Engine.GainSteps[i] - gainOffset;
+            Log2.LogLine("Amplitude: " + AppState.Engine.GainSteps[i].ToString());
             await Analyzer.SetGenerator(1000, level, true);
             await Analyzer.DoAcquisition();
             Analyzer.MeasurementResult measured = await Analyzer.MeasureLevel(900, 1100);
