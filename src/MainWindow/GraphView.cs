@@ -234,11 +234,11 @@ class GraphView
 
     public void AddReferenceLabel(double generatorVal)
     {
-        TextObj text3 = new TextObj("Generator", generatorVal, 0.98, CoordType.XScaleYChartFraction, AlignH.Center, AlignV.Bottom);
-        text3.FontSpec.Fill.Color = Color.Green;
-        text3.FontSpec.Size = 14;
+        TextObj label = new TextObj("Generator", generatorVal, 0.98, CoordType.XScaleYChartFraction, AlignH.Center, AlignV.Bottom);
+        label.FontSpec.Fill.Color = Color.Green;
+        label.FontSpec.Size = 14;
 
-        m_PlotGraph.GraphPane.GraphObjList.Add(text3);
+        m_PlotGraph.GraphPane.GraphObjList.Add(label);
     }
 
     double ScaleX(int x)
