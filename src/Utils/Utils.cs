@@ -157,7 +157,7 @@ internal static class Utils
     {
         public static string FormatBytes(UInt64 bytes)
         {
-            string[] array = new string[7]
+            string[] units = new string[7]
             {
                 "By",
                 "KB",
@@ -167,13 +167,13 @@ internal static class Utils
                 "PB",
                 "HB"
             };
-            double num = bytes;
+            double size = bytes;
             int i;
-            for (i = 0; i < array.Length - 1 && !(num < 1024.0); num /= 1024.0)
+            for (i = 0; i < units.Length - 1 && !(size < 1024.0); size /= 1024.0)
             {
                 i++;
             }
-            return string.Format("{0} {1}", num.ToString("0.##"), array[i]);
+            return string.Format("{0} {1}", size.ToString("0.##"), units[i]);
         }
 
         public static bool TryParseUnits(string input, out double value)
