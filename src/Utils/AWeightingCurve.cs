@@ -7,12 +7,12 @@ internal static class AWeightingCurve
 {
     public static double[] ApplyWeighting(double[] data, double binWidth)
     {
-        double[] array = SignalExtensions.Copy(data);
+        double[] result = SignalExtensions.Copy(data);
         for (int i = 0; i < data.Length; i++)
         {
-            array[i] = data[i] * GetGain(i * binWidth);
+            result[i] = data[i] * GetGain(i * binWidth);
         }
-        return array;
+        return result;
     }
 
     /// <summary>

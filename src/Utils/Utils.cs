@@ -191,18 +191,18 @@ internal static class Utils
                     }
                 }
                 input = Regex.Replace(input, "\\s+", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
-                string[] array = input.Split(new char[1]
+                string[] parts = input.Split(new char[1]
                 {
                     ' '
                 });
-                array[0] = array[0].Trim();
-                if (array.Length > 1)
+                parts[0] = parts[0].Trim();
+                if (parts.Length > 1)
                 {
-                    array[1] = array[1].Trim().ToUpper();
-                    string text = array[1];
-                    if (text != null)
+                    parts[1] = parts[1].Trim().ToUpper();
+                    string unit = parts[1];
+                    if (unit != null)
                     {
-                        switch (text)
+                        switch (unit)
                         {
                             case "MEG":
                             case "MEGA":
@@ -224,7 +224,7 @@ internal static class Utils
                         }
                     }
                 }
-                if (double.TryParse(array[0], out value))
+                if (double.TryParse(parts[0], out value))
                 {
                     value *= multiplier;
                     return true;
@@ -244,76 +244,76 @@ internal static class Utils
 
         public static string FormatEngineeringShort(double value, int digits)
         {
-            string[] array = FormatSignificant(value, digits).Split(new char[1]
+            string[] parts = FormatSignificant(value, digits).Split(new char[1]
             {
                 'E'
             });
-            string text = array[1];
-            if (text != null)
+            string exponent = parts[1];
+            if (exponent != null)
             {
-                if (text == "12")
+                if (exponent == "12")
                 {
-                    return array[0] + " T";
+                    return parts[0] + " T";
                 }
-                if (text == "9")
+                if (exponent == "9")
                 {
-                    return array[0] + " G";
+                    return parts[0] + " G";
                 }
-                if (text == "-1")
+                if (exponent == "-1")
                 {
-                    return array[0] + " d";
+                    return parts[0] + " d";
                 }
-                if (text == "-2")
+                if (exponent == "-2")
                 {
-                    return array[0] + " c";
+                    return parts[0] + " c";
                 }
-                if (text == "6")
+                if (exponent == "6")
                 {
-                    return array[0] + " MEG";
+                    return parts[0] + " MEG";
                 }
-                if (text == "3")
+                if (exponent == "3")
                 {
-                    return array[0] + " K";
+                    return parts[0] + " K";
                 }
             }
-            return array[0] + " E" + Convert.ToInt16(array[1]);
+            return parts[0] + " E" + Convert.ToInt16(parts[1]);
         }
 
         public static string FormatEngineeringLong(double value, int digits)
         {
-            string[] array = FormatSignificant(value, digits).Split(new char[1]
+            string[] parts = FormatSignificant(value, digits).Split(new char[1]
             {
                 'E'
             });
-            string text = array[1];
-            if (text != null)
+            string exponent = parts[1];
+            if (exponent != null)
             {
-                if (text == "12")
+                if (exponent == "12")
                 {
-                    return array[0] + " Tera";
+                    return parts[0] + " Tera";
                 }
-                if (text == "9")
+                if (exponent == "9")
                 {
-                    return array[0] + " Giga";
+                    return parts[0] + " Giga";
                 }
-                if (text == "-1")
+                if (exponent == "-1")
                 {
-                    return array[0] + " deci";
+                    return parts[0] + " deci";
                 }
-                if (text == "-2")
+                if (exponent == "-2")
                 {
-                    return array[0] + " centi";
+                    return parts[0] + " centi";
                 }
-                if (text == "6")
+                if (exponent == "6")
                 {
-                    return array[0] + " Mega";
+                    return parts[0] + " Mega";
                 }
-                if (text == "3")
+                if (exponent == "3")
                 {
-                    return array[0] + " Kilo";
+                    return parts[0] + " Kilo";
                 }
             }
-            return array[0] + " E" + Convert.ToInt16(array[1]);
+            return parts[0] + " E" + Convert.ToInt16(parts[1]);
         }
 
         public static string FormatEngineering(double value, int digits = 3)
