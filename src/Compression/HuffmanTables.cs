@@ -431,7 +431,7 @@ internal sealed class HuffmanTables
             for(int j = maxBits - 1; j >= 0; j--)
             {
                 int[] level = levels[j]; 
-                int num = 0;
+                int packageCount = 0;
                 for(int colind = 0, rowind = 0; colind < active * 2; ++colind)
                 {
                     if(rowind < frequencies.Length && frequencies[rowind] == level[colind])
@@ -441,11 +441,11 @@ internal sealed class HuffmanTables
                     }
                     else
                     {
-                        num++;
+                        packageCount++;
                     }
                 }
                 
-                active = num;
+                active = packageCount;
             }
 
             return result;
