@@ -265,11 +265,11 @@ internal static class Acquisition
             Array.Copy(result.ResultLeft, chop, result.ResultLeft, 0, result.ResultLeft.Length - chop);
             Array.Copy(result.ResultRight, chop, result.ResultRight, 0, result.ResultRight.Length - chop);
 
-            double left2 = Math.Pow(10.0, (aq.MaxInput + CalibrationRunner.GetValueOrDefault(CalibrationRunner.FirstPhaseXDeltas, aq.MaxInput, 0.0)) / 20.0);
-            result.ResultLeft = SignalExtensions.Scale(result.ResultLeft, left2);
+            double scale = Math.Pow(10.0, (aq.MaxInput + CalibrationRunner.GetValueOrDefault(CalibrationRunner.FirstPhaseXDeltas, aq.MaxInput, 0.0)) / 20.0);
+            result.ResultLeft = SignalExtensions.Scale(result.ResultLeft, scale);
 
-            left2 = Math.Pow(10.0, (aq.MaxInput + CalibrationRunner.GetValueOrDefault(CalibrationRunner.FirstPhaseYDeltas, aq.MaxInput, 0.0)) / 20.0);
-            result.ResultRight = SignalExtensions.Scale(result.ResultRight, left2);
+            scale = Math.Pow(10.0, (aq.MaxInput + CalibrationRunner.GetValueOrDefault(CalibrationRunner.FirstPhaseYDeltas, aq.MaxInput, 0.0)) / 20.0);
+            result.ResultRight = SignalExtensions.Scale(result.ResultRight, scale);
 
             if (!AppState.IsCancelMode)
             {
@@ -340,10 +340,10 @@ internal static class Acquisition
                     AcquisitionResult.UnpackInterleaved(rawResponse, out left, out right);
                 }
 
-                double left2 = Math.Pow(10.0, (aq.MaxInput + CalibrationRunner.GetValueOrDefault(CalibrationRunner.FirstPhaseXDeltas, aq.MaxInput, 0.0)) / 20.0);
-                left = SignalExtensions.Scale(left, left2);
-                left2 = Math.Pow(10.0, (aq.MaxInput + CalibrationRunner.GetValueOrDefault(CalibrationRunner.FirstPhaseYDeltas, aq.MaxInput, 0.0)) / 20.0);
-                right = SignalExtensions.Scale(right, left2);
+                double scale = Math.Pow(10.0, (aq.MaxInput + CalibrationRunner.GetValueOrDefault(CalibrationRunner.FirstPhaseXDeltas, aq.MaxInput, 0.0)) / 20.0);
+                left = SignalExtensions.Scale(left, scale);
+                scale = Math.Pow(10.0, (aq.MaxInput + CalibrationRunner.GetValueOrDefault(CalibrationRunner.FirstPhaseYDeltas, aq.MaxInput, 0.0)) / 20.0);
+                right = SignalExtensions.Scale(right, scale);
 
                 if (!AppState.IsCancelMode)
                 {
