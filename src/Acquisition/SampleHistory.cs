@@ -70,10 +70,10 @@ internal static class SampleHistory
             double[] av = new double[m_accumulators[0].Length];
             for (int i = 0; i < m_accumulators[0].Length; i++)
             {
-                double av1 = 0;
+                double sum = 0;
                 for (int j = 0; j < m_accumulators.Count; j++)
-                    av1 += m_accumulators[j][i];
-                av[i] = av1 / m_accumulators.Count;
+                    sum += m_accumulators[j][i];
+                av[i] = sum / m_accumulators.Count;
             }
 
             return av;
