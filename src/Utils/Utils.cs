@@ -334,39 +334,39 @@ internal static class Utils
             {
                 return "Inf";
             }
-            string[] array = FormatSignificant(value, digits).Split(new char[1]
+            string[] parts = FormatSignificant(value, digits).Split(new char[1]
             {
                 'E'
             });
-            string text = array[1];
-            if (text != null)
+            string exponent = parts[1];
+            if (exponent != null)
             {
-                if (text == "12")
+                if (exponent == "12")
                 {
-                    return array[0] + " Tt";
+                    return parts[0] + " Tt";
                 }
-                if (text == "9")
+                if (exponent == "9")
                 {
-                    return array[0] + " Gg";
+                    return parts[0] + " Gg";
                 }
-                if (text == "-1")
+                if (exponent == "-1")
                 {
-                    return array[0] + " dd";
+                    return parts[0] + " dd";
                 }
-                if (text == "-2")
+                if (exponent == "-2")
                 {
-                    return array[0] + " cc";
+                    return parts[0] + " cc";
                 }
-                if (text == "6")
+                if (exponent == "6")
                 {
-                    return array[0] + " Mm";
+                    return parts[0] + " Mm";
                 }
-                if (text == "3")
+                if (exponent == "3")
                 {
-                    return array[0] + " Kk";
+                    return parts[0] + " Kk";
                 }
             }
-            return array[0] + " E" + Convert.ToInt16(array[1]);
+            return parts[0] + " E" + Convert.ToInt16(parts[1]);
         }
 
         public static bool TryParseShortUnits(string input, out double value)
@@ -384,24 +384,24 @@ internal static class Utils
                     }
                 }
                 input = Regex.Replace(input, "\\s+", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
-                string[] array = input.Split(new char[1]
+                string[] parts = input.Split(new char[1]
                 {
                     ' '
                 });
-                array[0] = array[0].Trim();
-                if (array.Length > 1)
+                parts[0] = parts[0].Trim();
+                if (parts.Length > 1)
                 {
-                    array[1] = array[1].Trim();
-                    string text = array[1];
-                    if (text != null)
+                    parts[1] = parts[1].Trim();
+                    string unit = parts[1];
+                    if (unit != null)
                     {
-                        if (!(text == "M"))
+                        if (!(unit == "M"))
                         {
-                            if (text == "m" || text == "Milli")
+                            if (unit == "m" || unit == "Milli")
                             {
                                 multiplier = 0.001;
                             }
-                            else if (text == "." || text == ",")
+                            else if (unit == "." || unit == ",")
                             {
                                 multiplier = 1E-06;
                             }
@@ -412,7 +412,7 @@ internal static class Utils
                         }
                     }
                 }
-                if (double.TryParse(array[0], out value))
+                if (double.TryParse(parts[0], out value))
                 {
                     value *= multiplier;
                     return true;
@@ -432,39 +432,39 @@ internal static class Utils
 
         public static string FormatCompact(double value, int digits)
         {
-            string[] array = FormatSignificant(value, digits).Split(new char[1]
+            string[] parts = FormatSignificant(value, digits).Split(new char[1]
             {
                 'E'
             });
-            string text = array[1];
-            if (text != null)
+            string exponent = parts[1];
+            if (exponent != null)
             {
-                if (text == "12")
+                if (exponent == "12")
                 {
-                    return array[0] + " T";
+                    return parts[0] + " T";
                 }
-                if (text == "9")
+                if (exponent == "9")
                 {
-                    return array[0] + " G";
+                    return parts[0] + " G";
                 }
-                if (text == "-1")
+                if (exponent == "-1")
                 {
-                    return array[0] + " d";
+                    return parts[0] + " d";
                 }
-                if (text == "3")
+                if (exponent == "3")
                 {
-                    return array[0] + " K";
+                    return parts[0] + " K";
                 }
-                if (text == "6")
+                if (exponent == "6")
                 {
-                    return array[0] + " M";
+                    return parts[0] + " M";
                 }
-                if (text == "-2")
+                if (exponent == "-2")
                 {
-                    return array[0] + " c";
+                    return parts[0] + " c";
                 }
             }
-            return array[0] + " E" + Convert.ToInt16(array[1]);
+            return parts[0] + " E" + Convert.ToInt16(parts[1]);
         }
 
         public static bool TryParseSiUnits(string input, out double value)
@@ -483,20 +483,20 @@ internal static class Utils
                     }
                 }
                 input = Regex.Replace(input, "\\s+", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
-                string[] array = input.Split(new char[1]
+                string[] parts = input.Split(new char[1]
                 {
                     ' '
                 });
-                array[0] = array[0].Trim();
-                if (array.Length > 1)
+                parts[0] = parts[0].Trim();
+                if (parts.Length > 1)
                 {
-                    array[1] = array[1].Trim().ToUpper();
-                    string text = array[1];
-                    if (text == null)
+                    parts[1] = parts[1].Trim().ToUpper();
+                    string unit = parts[1];
+                    if (unit == null)
                     {
                         return false;
                     }
-                    switch (text)
+                    switch (unit)
                     {
                         case "C":
                             multiplier = 0.01;
@@ -517,7 +517,7 @@ internal static class Utils
                             multiplier = 1E+12;
                             break;
                         default:
-                            if (!text.StartsWith("E") || !int.TryParse(text.Substring(1), out int exponent))
+                            if (!unit.StartsWith("E") || !int.TryParse(unit.Substring(1), out int exponent))
                             {
                                 return false;
                             }
@@ -525,7 +525,7 @@ internal static class Utils
                             break;
                     }
                 }
-                if (double.TryParse(array[0], out value))
+                if (double.TryParse(parts[0], out value))
                 {
                     value *= multiplier;
                     return true;
