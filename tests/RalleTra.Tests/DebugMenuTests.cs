@@ -153,9 +153,8 @@ namespace RalleTra.Tests
         public void ACalibrationThatFailsItsChecksKeepsTheCalibrationAndItsFiles()
         {
             byte[] factory = AppState.Engine.ReadFlashPage(0u);
-            string[] files = { "CAL_FREQS_VPEAK", "VERIFY_FREQS_VPEAK_LEFT", "VERIFY_THD_FREQS_DBV_LEFT", "VERIFY_FREQS_VPEAK_RIGTH" };
-            string[] kept = files.Select(f => File.Exists(f) ? File.ReadAllText(f) : null).ToArray();
-            Array.ForEach(files, f => File.WriteAllText(f, "{}"));
+            string[] kept = CalibrationFiles.Select(f => File.Exists(f) ? File.ReadAllText(f) : null).ToArray();
+            Array.ForEach(CalibrationFiles, f => File.WriteAllText(f, "{}"));
             try
             {
                 // 1.2 V entered where the unit plays 1.03 V
@@ -163,15 +162,15 @@ namespace RalleTra.Tests
 
                 Assert.Contains(shown, s => s.StartsWith("Calibration failed"));
                 Assert.Equal(factory, AppState.Engine.ReadFlashPage(0u));
-                Assert.All(files, f => Assert.Equal("{}", File.ReadAllText(f)));
+                Assert.All(CalibrationFiles, f => Assert.Equal("{}", File.ReadAllText(f)));
             }
             finally
             {
                 AppState.Engine.WriteFlashPage(0u, factory);
                 CalibrationRunner.TryLoadCalibration();
-                for (int i = 0; i < files.Length; i++)
+                for (int i = 0; i < CalibrationFiles.Length; i++)
                 {
-                    if (kept[i] == null) File.Delete(files[i]); else File.WriteAllText(files[i], kept[i]);
+                    if (kept[i] == null) File.Delete(CalibrationFiles[i]); else File.WriteAllText(CalibrationFiles[i], kept[i]);
                 }
             }
         }
@@ -180,8 +179,7 @@ namespace RalleTra.Tests
         public void ErasedPageZeroIsRewrittenByCalibrateWithWhatTheLoopbackMeasures()
         {
             byte[] factory = AppState.Engine.ReadFlashPage(0u);
-            string[] files = { "CAL_FREQS_VPEAK", "VERIFY_FREQS_VPEAK_LEFT", "VERIFY_THD_FREQS_DBV_LEFT", "VERIFY_FREQS_VPEAK_RIGTH" };
-            string[] written = files.Where(f => !File.Exists(f)).ToArray();
+            string[] written = CalibrationFiles.Where(f => !File.Exists(f)).ToArray();
             try
             {
                 Dialogs(() => Press(MainMenuBuilder.debugMenu, 57860), f => f.DialogResult = DialogResult.Yes, s => true);
@@ -263,6 +261,11 @@ namespace RalleTra.Tests
                 menu.DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == Strings.Get(text)).PerformClick();
             });
         }
+
+        /// <summary>
+        /// The files CalibrationRunner saves its results to
+        /// </summary>
+        private static readonly string[] CalibrationFiles = { "CAL_FREQS_VPEAK", "VERIFY_FREQS_VPEAK_LEFT", "VERIFY_THD_FREQS_DBV_LEFT", "VERIFY_FREQS_VPEAK_RIGTH" };
 
         /// <summary>
         /// Debug > Calibrate with the volts entered for both channels: the messages shown until it ends
